@@ -1,0 +1,12 @@
+namespace NowherePatrol.Engine.graphics
+{
+    /// <summary>
+    /// Values follow declaration order: left 0, center 1, right 2.
+    /// </summary>
+    public enum Align
+    {
+        left,
+        center,
+        right
+    }
+}

@@ -1,0 +1,1078 @@
+using System;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework;
+using NowherePatrol.Engine.graphics;
+using NowherePatrol.Engine;
+using NowherePatrol.Engine.masks;
+using NowherePatrol.Engine.input;
+using NowherePatrol.Entities.Enemies;
+using NowherePatrol.Entities.Scenery;
+
+namespace NowherePatrol.Entities
+{
+    public partial class Global : Entity
+    {
+        #region Function
+        
+        /// <summary>
+        /// Starts a time stop, or a time slow when the player is focused. Does nothing while a slow
+        /// or a full stop is already running. A call while the clock entity exists only restarts
+        /// its timer.
+        /// </summary>
+        public static void TimeStop(float[] a)
+        {
+            if (TimeSlow || Scene.timeStop) return;
+
+            bool focus = Player.focused;
+            
+            // Focused casts always last 15 frames. Otherwise the duration grows with MP: with MP =
+            // 4 it is 45 + 30 * 3 = 135 frames.
+            TimeStopDuration = focus? 15 : (int)(45 + 30 * (MP * .75f));
+
+            // The meter value is captured before MP is changed below, so the stop strength and
+            // tick amount use the pre-cast amount.
+            int i = mp;
+
+            // A focused cast costs one point, and a full stop drains MP to zero. The duration is
+            // already computed above, so it is not affected.
+            MP = focus ? MP - 1 : 0;
+
+            // A clock from an earlier cast is still alive, so only its alarm timer is refilled and
+            // the clock is flagged to reset. No second clock, shader or alarm is created.
+            if (CLOCK != null)
+            {
+				Console.WriteLine(c.timer);
+				c.timer = TimeStopDuration;
+				Console.WriteLine(c.timer);
+                CLOCK.property.reset = true;
+            }
+            else
+            {
+                // Horizontal player speed is cleared on cast so the player does not keep sliding
+                // through the start of the effect.
+                Scene.player.spd.X = 0;
+
+                float TimeStopT = 0;
+                float GrayT = -.25f;
+                // The stop flag is cleared first and set only on a full stop. A focused cast
+                // leaves the scene running and sets TimeSlow further down.
+                Scene.timeStop = false;
+                if (!focus)
+                {
+                    Scene.timeStop = true;
+                    TimeStopStrength = i;
+                }
+
+                Sound.timestop.Play();
+
+                // Scene.timeskip is set to 10 on every new cast.
+                Scene.timeskip = (10);
+
+                Image i1 = new Image(Game1.Request<Texture2D>("graphics/entity/items_other"), new Rectangle(0, 16, 48, 48));
+                Image hand = new Image(Game1.Request<Texture2D>("graphics/entity/items_other"), new Rectangle(48, 16, 16, 8));
+                Image face = new Image(items_large.texture, new Rectangle(0, 512, 378, 378));
+                hand.origin = new Vector2(4, 4);
+                i1.centerOrigin();
+
+                var prt = new BlendState[]{PSBlendState.Darken, PSBlendState.Lighten, PSBlendState.LinearDodge,
+                    PSBlendState.LinearBurn, PSBlendState.Multiply, PSBlendState.Screen, BlendState.Additive, BlendState.AlphaBlend,
+                    BlendState.NonPremultiplied, BlendState.Opaque};
+                int ee = 0;
+
+                // TimeSlow is true only for a focused cast. Together with Scene.timeStop it blocks
+                // re-entry at the top of this method.
+                TimeSlow = focus;
+
+                float t = 0;
+                // The tick amount scales with the MP captured before the drain, for example 4
+                // points gives 40.
+                int tickamount = (10) * i;
+                Bullet b = new Bullet(Scene.player.x, Scene.player.y, i1, ClockUpdate);
+
+                // The flash is played at the clock's centre, taken once at spawn time.
+                float m1 = b.cX, m2 = b.cY;
+
+                Scene.Emit.play(FX.Slash, FP.array<float>(m1, m2), FX.StrangeMatterAnim, true);
+
+                float _t, ts;
+
+                face.centerOrigin();
+                face.scale = 0;
+                _t = 0; ts = 0;
+
+                b.RenderScript = ClockRender;
+                b.addGraphic(hand);
+                b.setHitbox(32, 32);
+                b.layer = Scene.player.layer;
+
+                b.priority = 5;
+                b.property.reset = false;
+                b.debugDraw = false;
+
+                // CLOCK is assigned as the clock is added to the world. The re-entry branch above
+                // depends on this reference until the time stop ends.
+                FP.world.add(CLOCK = b);
+				ShaderArg s = new ShaderArg("timestop", Game1.Request<Effect>("graphics/shader/Ripple"), RippleParameters, false, true, false);
+				// The player's layer is excluded so the ripple shader distorts the world but not
+				// the player.
+				World.exclude = Scene.player.layer;
+				Game1.Shader.Add(s);
+                // The alarm handle is kept in c so a later cast can extend the same timer instead
+                // of stacking a new one.
+                c = Alarm.addFromFrames(TimeStopEnd, (TimeStopDuration));
+            }
+        }
+
+        /// <summary>
+        /// Throws the hammer. While hovering it fires a star instead. A new hammer is thrown only
+        /// if time is stopped or the previous hammer is gone or destroyed.
+        /// </summary>
+        public static void MakersMallet(float[] stuff)
+        {
+            if (Scene.player.hover)
+            {
+                star(stuff);
+                return;
+            }
+
+            if (Scene.timeStop || Hammer == null || Hammer.destroyed || Scene.player.hover)
+            {
+                Sound.playershoot.Play();
+
+                Vector2 dir = setdirection(true);
+                float width = Player.direction.X;
+    
+                Image img = new Image(items_other.texture, new Rectangle(112, 216, 48, 32));
+                    img.centerOrigin();
+
+                float posx = Scene.player.x; 
+                float posy = Scene.player.y - 8;
+                float startx = posx, starty = posy;
+                // A hammer thrown in stopped time lives 180 frames instead of 60.
+                int life = Scene.timeStop ? 180 : 60;
+
+                float angle = 0, t = 0f;
+
+                // The direction is mapped to a numpad-style code: 8 up, 2 down, 6 right, 4 left.
+                int d = dir.Y == -1 ? 8 : dir.Y == 1 ? 2 : dir.X == 1 ? 6 : 4;
+                Player p = Scene.player;
+                
+                float xdif = 1, prevx = 1, prevy = 1;
+				float prevfinx = 0, prevfiny = 0;
+				
+				// In normal time the hammer orbits the player as a shield. In stopped time, or
+				// while hovering, it flies free.
+				bool followplayer = !Scene.timeStop;
+
+				if (p.hover) followplayer = false;
+
+                // The stickfactor is chosen at random for each throw, so each hammer lerps toward
+                // its orbit point at a different rate.
+                float stickfactor = FP.choose<float>(.5f, .1f, .15f);
+				img.flip(1, (int)(dir.X));
+				bool phasethrough = false;
+
+                float spin = 0;
+
+                // A free hammer gets a random spread. A horizontal throw tilts upward by up to a
+                // quarter unit, and a vertical throw drifts sideways by up to half a unit.
+                if(followplayer == false)
+                {
+                    if(dir.Y == 0)
+                    {
+                        dir.Y = -.25f + FP.rand(25) * .01f;
+
+						if (p.hover) phasethrough = true;
+                    }
+                    else dir.X = FP.rand(50) * .01f * Player.direction.X;
+                }
+				
+				float ellipseAngle = 0, finalx = 0, finaly = 0;
+
+				bool stuck = false;
+
+				float dmgmodifier = 1;
+				Entity stuckent = null;
+				Vector2 relative = Vector2.Zero;
+
+				// Two flashes are drawn behind the player, at plus and minus 15 degrees around the
+				// throw angle. 57.29578 converts radians to degrees.
+				Scene.BackEmit.play(FX.Shrink, FP.array<float>(p.x, p.y, 2
+					, -((float)Math.Atan2(dir.Y != 0 ? -1 : dir.Y, -dir.X)) * -57.29578f + 15, 30), FX.MedFlashAnim, true);
+				Scene.BackEmit.play(FX.Shrink, FP.array<float>(p.x, p.y, 2
+					, -((float)Math.Atan2(dir.Y != 0 ? -1 : dir.Y, -dir.X)) * -57.29578f - 15, 30), FX.MedFlashAnim, true);
+
+
+                Hammer = new Bullet(null, posx, posy, delegate(Bullet b)
+                {
+                    // Following mode: the hammer acts as a shield while the player is not hurt,
+                    // and turns back into an attack on layer 20 while the player is hurt.
+                    if(followplayer && b.type == CollideType.attack)
+                    {
+                        if (p.hurt == 0) 
+                        {
+                            if (b.interrupt || p.hover) b.die(null);
+
+                            b.layer = 3;
+                            b.type = CollideType.shield;
+                        }
+                        else  
+                        {
+                            b.layer = 20;
+                            b.type = CollideType.attack;
+                        }
+                        b.xscale = width;
+                        b.angle = 0;
+
+                        FP.EllipsePoint(ellipseAngle, 24, 24, p.x, p.y, out finalx, out finaly);
+                        // The catch-up step doubles each frame: 2, 4, 8 and so on. It resets to 1
+                        // once the hammer has moved 2 pixels or less since the last frame.
+                        FP.approach(ref b.x, p.x, xdif *= 2);
+                        FP.approach(ref b.y, p.y, xdif *= 2);
+
+                        if (FP.distanceSquared(prevfinx, prevfiny, b.x, b.y) <= 4) xdif = 1;
+
+                        prevx = finalx; prevy = finaly;
+                        prevfinx = b.x; prevfiny = b.y;
+						
+						FP.approachAngle(ref ellipseAngle, 0, 6);
+
+						// Within 16 pixels of the player, the orbit target is pulled one unit
+						// further toward the player's position.
+						if (FP.distanceSquared(b.x, b.y, p.x, p.y) < 256)
+						{
+							FP.approach(ref finaly, p.y, 1);
+							FP.approach(ref finalx, p.x, 1);
+						}
+
+						b.x = FP.lerp(b.x, finalx, stickfactor);
+						b.y = FP.lerp(b.y, finaly, stickfactor);
+						
+                    }
+                    else
+                    {
+                        if (b.type == CollideType.attack)
+                        {
+                            // The velocity is normalized, so a hammer that is standing still gives
+                            // NaN components. The angle checks below then see no exact 0 or 1.
+                            Vector2 vel = Vector2.Normalize(new Vector2(b.cV.X, b.cV.Y));
+                            if (phasethrough)
+                            {
+                                b.setHitboxTo(new Rectangle(0, 0, 0, 0).ToPolygon());
+                            }
+                            // A stuck hammer is pinned relative to stuckent instead of moving.
+                            if (stuck)
+                            {
+                                if (stuckent != null)
+                                {
+                                    if (stuckent.destroyed)
+                                    {
+                                        b.x = stuckent.x + relative.X;
+                                        b.y = stuckent.y + relative.Y;
+                                    }
+                                    else b.x = p.x + relative.X * 2;
+                                }
+                            }
+                            else if(phasethrough) b.move(b.xspeed, b.yspeed);
+                            else b.move(dir.X, dir.Y);
+							if (!b.collideTypes(CollideType.block, b.x, b.y))
+                            {
+                                b.angle = (float)Math.Atan2(vel.Y, vel.X);
+                                spin = 0;
+                                b.priority = 4;
+                            }
+                            else
+                            {
+                                // Touching a block sticks the hammer. The angle is snapped to the
+                                // nearest of 0, 90 or 180 degrees based on the travel axis.
+                                stuck = true;
+                                if (vel.X == 0)
+                                {
+                                    if ((vel.Y == 1 && dir.Y == 1) && p.onGround) { b.priority = 5; }
+    
+                                    b.angle = (float)Math.Atan2(vel.Y, 0);
+    
+                                    if (Math.Abs(b.angle * 57.29578) > 15 && Math.Abs(b.angle * 57.29578) < 165)
+                                    {
+                                        spin = 0;
+                                        b.angle = 3.14159f * 0.5f;
+                                    }
+                                    else if (Math.Abs(b.angle * 57.29578) < 15)
+                                    {
+                                        b.angle = 0;
+                                        spin = 0;
+                                        if (b.xscale == 0) b.xscale = width;
+                                    }
+                                    else
+                                    {
+                                        b.angle = 3.14159f;
+                                        spin = 0;
+                                        if (b.xscale == 0) b.xscale = width;
+                                    }
+                                }
+                                else if (vel.Y == 0)
+                                {
+
+                                    if (Math.Abs(b.angle * 57.29578) > 20 && Math.Abs(b.angle * 57.29578) < 340)
+                                    {
+                                        spin = 0;
+                                        b.angle = 0;
+                                    }
+                                    else if (Math.Abs(b.angle * 57.29578) < 20)
+                                    {
+                                        b.angle = 0;
+                                        spin = 0;
+                                        if (b.xscale == 0) b.xscale = width;
+                                    }
+                                    else
+                                    {
+                                        b.angle = 3.14159f;
+                                        spin = 0;
+                                        if (b.xscale == 0) b.xscale = width;
+                                    }
+                                }
+                                if (b.angle == 0) b.xscale = width;
+                            }
+                        }
+                        FP.approach(ref spin, 0, Time.Delta * 6);
+                    }
+                });
+                	// One handler serves both axes. It sticks a free hammer on its first wall
+                	// contact and re-applies the shield or attack role.
+                	Hammer.horizontalCollide = Hammer.verticalCollide = delegate {
+                        if (!followplayer && !stuck)
+                        {
+							// A stuck entity that is destroyed and not solid is dropped, so the
+							// hammer stops following it.
+							if (stuckent != null && stuckent.destroyed && !stuckent.solid) stuckent = null;
+                            stuck = true;
+                        }
+
+                        Bullet b = Hammer;
+
+                        if (followplayer && p.hurt == 0)
+                        {
+                            if (b.interrupt || p.hover) b.die(null);
+
+                            b.layer = 3;
+                            b.type = CollideType.shield;
+                        }
+                        else
+                        {
+							
+                            if (stuckent != null) {
+								if (stuckent.destroyed) {
+									b.x = stuckent.x + relative.X;
+									b.y = stuckent.y + relative.Y;
+								} else b.x = p.x + relative.X * 2;
+							}
+							else {
+							if(!phasethrough) {
+							b.x = p.x + dmgmodifier * b.xspeed;
+							} else {
+								// The small constant keeps the squared speed from ever being
+								// exactly zero.
+								float velocitySquared = b.yspeed*b.yspeed + b.xspeed*b.xspeed + 0.00001f;
+								
+								float velocityX = -b.yspeed * velocitySquared;
+								float velocityY = b.xspeed * velocitySquared;
+								
+								b.x = p.x + dmgmodifier * (b.xspeed - velocityX);
+								b.y = p.y + dmgmodifier * (-b.yspeed - velocityY);
+							}
+							}
+							
+                            b.layer = 20;
+                            b.type = CollideType.attack;
+                        }
+                    };
+
+                Hammer.RenderScript = HammerRender;
+
+                // A hovering throw gets 25 HP instead of 200. The damage is derived from HP: 200 *
+                // 0.00005 = 0.01.
+                Hammer.HP = p.hover ? 25 : 200;
+                Hammer.DMG = Hammer.HP * .00005f;
+                // The hammer is interrupted after 3 hits in stopped time and after 5 otherwise.
+                Hammer.interruptmax = Scene.timeStop ? 3 : 5;
+                Hammer.interrupt = true;
+                Hammer.feed = !Scene.timeStop;
+
+                Hammer.mask = Polygon.Square(16, 16, -8, -8);
+                // The hammer starts as both attack and shield. The update delegate narrows this to
+                // a single type.
+                Hammer.type = CollideType.attack | CollideType.shield;
+                Hammer.priority = 5 + FP.rand(10);
+
+                // The hammer is hidden at spawn. HammerRender is expected to draw it.
+                Hammer.visible = false;
+                FP.world.add(Hammer);
+				float amnt =  dir.X == 0 ? 1 : dir.X;
+				amnt *= 3;
+            }
+        }
+
+        /// <summary>
+        /// Fires three screws in a spread, or a star while hovering. In normal time it is blocked
+        /// while blast is positive.
+        /// </summary>
+        public static void Screw(float[] stuff)
+		{
+			if (Scene.player.hover)
+			{
+				star(stuff);
+				return;
+			}
+			if (blast > 0 && !Scene.timeStop) return;
+			Sound.playershoot.Play();
+
+			int amount = (int)stuff[0];
+            int mode = (int)stuff[1];
+			Player p = Scene.player;
+			Vector2 dir = setdirection(true);
+
+            // The amount from the input data is overridden: exactly three screws are always fired.
+            amount = 3;
+
+            if (Scene.timeStop) mode = 0;
+
+            // Shooting down in mid-air damps the fall by 15% and slows the drift, giving a small
+            // hover.
+            if (dir.Y == 1 && !p.onGround && !p.hover)
+            {
+                p.spd.Y *= .85f;
+                p.spd.X = FP.lerp(p.spd.X, 0, .05f);
+            }
+
+            int width = 0;
+            // Counts down, so the screws use ind = 2, 1 and 0. Index 1 is the large centre screw,
+            // with its own sprite and higher damage.
+            for (int i = amount; i-- > 0;)
+            {
+                width += 20 * (int)Player.direction.X;
+                int ind = i;
+                Image img = new Image(items_other.texture, ind == 1 ? new Rectangle(0, 64, 48, 32) : new Rectangle(8, 96, 40, 16));
+                    img.centerOrigin();
+                float spawn = 1;
+                float speed = (p.hover ? 32 : 20);
+                img.visible = false;
+                int add = (5 + (((ind + 1) % 2) * 5)) + FP.choose(0, 1, 2);
+                int ff = ind % 3;
+                int layer = ff == 2 ? 1: ff == 0 ? -1 : 0;
+                float _dir = dir.X;
+                float otherAngle = (float)Math.Atan2(dir.Y, dir.X), ang = otherAngle;
+                if(dir.Y != 0) { otherAngle += width * -(float)Math.PI / 180 * dir.Y; ang = otherAngle;}
+                if (Scene.timeStop) { otherAngle += FP.randrange(15) * -(float)Math.PI / 180; ang = otherAngle;}
+                // Each screw is offset by -15, 0 or +15 degrees, mirrored by the facing direction.
+                otherAngle += new int[]{-1, 0, 1}[ind % 3] * 15 * -(float)Math.PI / 180 * (dir.X); ang = otherAngle;
+                img.effect = dir.X == 1 ? 0 : SpriteEffects.FlipHorizontally;
+
+                float m1 = dir.Y != 0 ? 0 :
+                                    Scene.player.onGround ? (float)(- (8)) : - dir.Y * 16;
+				
+                bool stuck = false; int vanishing = 0;
+				
+				float dcos = (float)Math.Cos(ang), dsin = (float)Math.Sin(ang);
+				
+				float minus = -1 + ind;
+                bool fall = false;
+
+                Image spinimg = new Image(Game1.Request<Texture2D>("graphics/entity/items_other"), new Rectangle(64, 0, 64, 64));
+                    spinimg.centerOrigin();
+                    spinimg.visible = false;
+                Scene.BackEmit.play(FX.Shrink, FP.array<float>(p.x, p.y, 2
+					, -((float)Math.Atan2(dir.Y != 0 ? -1 : dir.Y, -dir.X)) * -57.29578f + 15, 30), FX.MedFlashAnim, true);
+				Scene.BackEmit.play(FX.Shrink, FP.array<float>(p.x, p.y, 2
+					, -((float)Math.Atan2(dir.Y != 0 ? -1 : dir.Y, -dir.X)) * -57.29578f - 15, 30), FX.MedFlashAnim, true);
+
+                float spinmagnitude = .05f;
+
+                if (dir.Y == 1) m1 = 0;
+
+                bool stoppedbullet = false;
+                if (Scene.timeStop) stoppedbullet = true;
+
+                Bullet b = null;
+                // vanishing states: 0 is just spawned, 1 is flying as a shield, 2 is fading out as
+                // an attack after a block hit or after the counter passes 7.
+                b = new Bullet(null, p.x, p.y - m1 + ((ind % 3) * m1) + (FP.randrange(3)), delegate(Bullet self)
+                {
+                    if(vanishing == 0)
+                    {
+                        vanishing = 1; b.type = CollideType.shield;
+                    }
+                    else if(!stuck && vanishing == 2)
+                    {
+                        b.visible = false;
+						b.setHitboxTo(new Rectangle(0, 0, 0, 0).ToPolygon());
+                        FP.approach(ref b.alpha, 0, .1f);
+                    }
+                    if(vanishing == 1)
+					{
+                    if(dir.Y == 0)
+                    {
+						b.speed += dcos * Time.Delta * speed;
+						b.speed += dsin * Time.Delta * speed;
+					}
+					else 
+					{
+						if(otherAngle != ang) {
+						float goTowards = (float)System.Math.Atan2((p.y - b.y), (p.x - b.x));
+						
+						
+						FP.approachAngle(ref ang, goTowards, .01f * Time.Delta * speed);
+						}
+						dcos = (float)Math.Cos(ang); dsin = (float)Math.Sin(ang);
+						
+						b.speed += dcos * Time.Delta * speed*0.01f;
+						b.speed += dsin * Time.Delta * speed*0.01f;
+						spinmagnitude = 0.5f;
+					}
+					}
+                    FP.approach(ref spawn, 0, .1f);
+
+                    // A hit on a block, or a destroyed archieve, switches the screw to an attack
+                    // and starts it fading. If the screw is attached, the stuck entity is pushed
+                    // along the screw's velocity, scaled by damage.
+                    if (b.collideTypes(CollideType.block, b.x, b.y) || archieve.destroyed)
+                    {
+                        b.type = CollideType.attack;
+						vanishing = 2;
+						if(stuckent != null)
+						{
+							randomstate = new Random();
+							if(randomstate.Next(0,100) < 25) 
+							{
+							Scene.Emit.play(FX.Shrink, FP.array<float>(stuckent.x + greenstick.X + randomstate.Next(0, 10), stuckent.y + greenstick.Y + randomstate.Next(0, 10), randomstate.Next(7,12),
+										((randomstate.Next(0,361))) * -57.29578f, 30), FX.MedFlashAnim, true);
+							}
+							
+							velocitySquared = b.yspeed*b.yspeed + b.xspeed*b.xspeed + 0.00001f;
+							
+							velocityX = -b.yspeed * velocitySquared;
+							velocityY = b.xspeed * velocitySquared;
+							
+							float multiply = 0.01f;
+							
+							stuckent.spd.X += (b.xspeed - velocityX) * multiply * b.DMG;
+							stuckent.spd.Y += (-b.yspeed - velocityY) * multiply * b.DMG;
+						}
+                    }
+                    spinmagnitude -= (Time.Delta / 60) * 10;
+                    if(spinmagnitude < 0.05f) spinmagnitude = 0.05f;
+
+                    if(vanishing == 2)
+                    {
+                        FP.approach(ref spinmagnitude, 0, 15f); 
+                        if(stoppedbullet) spinmagnitude = 0;
+                    }
+					counting += Time.Delta;
+					if(counting > 7f) {
+						vanishing = 2;
+					}
+
+                    // When the screw is destroyed, a debris burst plays on the back emitter if one
+                    // exists. Otherwise it plays on the front emitter with the animated frame.
+                    if(b.destroyed) { 
+						Emitter DesEmit = Scene.Emit;
+						Particle RainParticle = FX.Frame;
+
+						if(Scene.BackEmit != null) {
+							DesEmit = Scene.BackEmit;
+						} 
+						else {
+							b.layer = 3;
+							RainParticle = FX.FrameAnim;
+							b.render(Scene.player.layer);
+
+						}
+						DesEmit.play(RainParticle, FP.array<float>(b.x + FP.randrange(2), b.y + FP.randrange(2), 7, 
+							(1 + -(float)Math.Atan2((b.yspeed * 4 - 8 * dir.Y / 2 - p.spd.Y / 2) != 0 && dir.Y == 0 ? -1: (b.yspeed * 4 - 8  * dir.Y/ 2 - p.spd.Y / 2), -(b.xspeed * 4 - 8 * dir.X/ 2 - p.spd.X / 2))) * -57.29578f, 120), FX.MedFlashAnim, true);
+						Sound.basshit.Play();
+					}
+                });
+
+                    // On a wall hit the screw records its offset from archieve's centre so the
+                    // screw can stay attached to it.
+                    b.horizontalCollide = b.verticalCollide = delegate {
+						if (archieve == null || archieve.destroyed) 
+						{
+							return;
+						}
+
+						greenstick = new Vector2(archieve.cX - b.cX, archieve.cY - b.cY);
+						
+						stuckent = archieve;
+					};
+
+                    spinimg.x = b.x;
+                    spinimg.y = b.y;
+
+                    b.HP = 1f;
+                    // The centre screw deals 0.004 and the side screws 0.00001. Screws fired in
+                    // stopped time get an extra 0.0025 or 0.00015.
+                    b.DMG = ind == 1 ? .004f : .00001f;
+					b.DMG += stoppedbullet ? ind == 1 ? .0025f : .00015f : 0;
+                    
+					if(ind != 1) {
+						b.hitfeed = Scene.t + Math.Abs(ind - 1) % 3 == 0;
+					}
+                    b.interruptmax = ind == 1 ? (ind == 0 ? 5 : 7) : 7;
+					if (Scene.t % 3 == 0 && ind == 1) b.feed = false;
+                    b.mask = null;
+                    b.priority = Scene.timeStop ? add : 4;
+                    b.angle = (float)Math.Atan2(dir.Y, dir.X);
+                    b.addGraphic(spinimg);
+                    int of = FP.choose(0, 1);
+                    b.RenderScript = delegate(Entity e)
+                    {
+                        if(e.collideTypes(new Solid(), e.x, e.y) || stuck || vanishing == 2)
+                        {
+                            if(vanishing == 2) {if(b.alpha == 1) b.alpha = 0;}
+                            else {spinimg.angle = ((0.01745329f * 4));}
+                        }
+                        else
+                            spinimg.angle = ((0.01745329f * 4) * ((e.xspeed) != 0 ? (dir.Y == 1 ? 1 
+                            : (dir.Y == -1 ? -1 : ((e.xspeed > 0)) ? 1 : -1)) : -1)) +  (0.01745329f * 4 + ((0.01745329f * 4) * (1.6f - (b.angle))));
+
+                        if (b.xscale == 0) b.xscale = b.cV.X == 0 ? .25f : -.25f;
+                        // Scale and alpha animate only while the screw moves on both axes away
+                        // from its spawn point, or during a time stop. A fully faded screw that
+                        // has not moved is hidden and its hitbox removed.
+                        if ((b.x != spinimg.x && b.y != spinimg.y) || Scene.timeStop)
+                        {
+                            if (b.defAlpha == 1)
+                            {
+                                if (vanishing == 2) b.xscale -= .4f * (Scene.mTime * .5f);
+                                else
+                                {
+                                    b.xscale += .4f * (Scene.mTime * .5f);
+                                }
+
+                                if (b.xscale > 1 && vanishing != 2) b.xscale = 1;
+                                if (b.xscale < 0 && vanishing == 2) b.xscale = 0;
+
+                                b.defAlpha = 0;
+
+                                if (vanishing == 2) b.denyRender = true;
+                            }
+                            else {
+                            if (vanishing == 2) 
+                            {
+                                FP.approach(ref b.alpha, 0, 2.5f);
+                                if (b.alpha == 0) b.denyRender = true;
+                            }
+                            else FP.approach(ref b.alpha, 1, 3.5f);
+                            }
+                        }
+                        else if (!(b.x != spinimg.x && b.y != spinimg.y) && b.alpha == 0)
+                        {
+                            b.visible = false;
+							b.setHitboxTo(new Rectangle(0, 0, 0, 0).ToPolygon());
+                            return false;
+                        }
+                        return true;
+                    };
+                FP.world.add(b);
+            }
+        }
+        /// <summary>
+        /// Summons three shields orbiting the player. A second use while the shields are up cancels
+        /// instead of summoning again.
+        /// </summary>
+        public static void shieldSuper(float[] data)
+        {
+            int retino = 3;
+            // With no live shields left, the break marker is cleared so the next use summons.
+            if (!(shieldlive > 0))
+            {
+                dobreak = -1;
+                shieldlive = 0;
+            }
+
+            if (dobreak != -1)
+            {
+                dobreak = -1;
+                return;
+            }
+
+            int amount = (int)data[0];
+            if (amount <= 0) return;
+            Sound.familiarsummon.Play();
+            // Each summon costs one MP and grants 48 frames of hurt immunity.
+            MP--;
+
+            Scene.player.hurt = 48;
+
+            for (int i = 0; i < retino; i++)
+            {
+                shieldlive++;
+
+                Entity p = Scene.player;
+                // The shields are spaced evenly around the player: 0, 120 and 240 degrees.
+                int r = (360 / retino) * i;
+                int w = items_other.texture.Width, h = items_other.texture.Height;
+
+                TrailGraphicEntity img = null;
+
+				Quad quad = new Quad(items_other.texture, 16, 16, new Vector3(8, 8, 0));
+				quad.UVPoints = Quad.PixelToUV(new Rectangle(208, CHARGE_SECOND, 16, 16), w, h);
+				Quad quad1 = new Quad(items_other.texture, 16, 16, new Vector3(8, 8, 0));
+				quad1.UVPoints = Quad.PixelToUV(new Rectangle(192, CHARGE_SECOND, 16, 16), w, h);
+				Quad quad2 = new Quad(items_other.texture, 16, 16, new Vector3(8, 8, 0));
+				quad2.UVPoints = Quad.PixelToUV(new Rectangle(176, CHARGE_SECOND, 16, 16), w, h);
+    
+                img = new TrailGraphicEntity(p.x, p.y, quad, quad1, quad2);
+                
+                FP.world.add(img);
+                img.layer = -2;
+                (img as TrailGraphicEntity).wormCount = 2;
+                
+                float radius = 32;
+                float speed = 10;
+                bool locked = true;
+                
+                Bullet b = null;
+                b = new Bullet(p.x, p.y, null, delegate(Bullet self)
+                {
+                    if(!locked)
+                    {
+                        if(img is TrailGraphicEntity)  (img as TrailGraphicEntity).getLastDrawPoint(b.xscale);
+                    }
+                    
+                    if(locked) {
+                    speed = 10;
+                    radius = 32;
+                    img.flip = p.flip;
+                    }
+                    
+                    // Orbit position: the angle advances by speed every scene tick from the
+                    // shield's start angle, offset by 20, at a radius of 32.
+                    FP.EllipsePoint((r + 20) + (speed * Scene.t), radius, radius
+                    , p.x, p.y, out b.spd.X, out b.spd.Y);
+                    
+					if(FP.distance(b.cX, b.cY, p.x, p.y) <= 4) stop = false;
+					
+                    // Any hurt on the player kills the shield. The die function then adds 48 more
+                    // hurt frames and decrements shieldlive.
+                    if (p.hurt != 0)
+                    {
+                        b.MANUALKILL();
+                        return;
+                    }
+                });
+                    b.dieFunction = delegate { Scene.player.hurt += 48; shieldlive--; };
+                    b.layer = -4;
+
+                    (img as TrailGraphicEntity).stretch = 1;
+
+                    dobreak = USEINDEX;
+
+                    b.HP = 10f;
+                    b.DMG = .001f;
+                    b.child = img;
+                    b.angle = r;
+                    b.priority = 60;
+                    b.interrupt = false;
+                    (img as TrailGraphicEntity).priority = 60;
+                    FP.world.add(b);
+            }
+        }
+
+        /// <summary>
+        /// Fires a laser probe at 16 pixels per frame. When it first finds a shield ahead, it
+        /// splits once into four spread shots.
+        /// </summary>
+        public static void laser(float[] a)
+        {
+            Player p = Scene.player;
+            float _dir = Player.direction.X;
+            bool shot = false;
+            Bullet b = null;
+            b = new Bullet(p.x, p.y, null, delegate(Bullet self){
+                b.setFrame(0);
+            if(!shot)
+				{
+					if(b.collideWithTypes(CollideType.shield, b.x + b.width * _dir, b.y) != null)
+					{
+						shot = true;
+						int width = 30;
+						// The loop runs for i = 1 to 4. The offsets come from the table, so the
+						// widths run 15, 30, 30, 15 degrees.
+						for(int i = 0;i++ < 4;)
+						{
+						width += new int[]{0, -15, 15}[i%3];
+						Bullet bb = new Bullet(b.x, b.y, null);
+						bb.layer = b.layer-1;
+						bb.visible = bb.active = true;
+						Image img = new Image(items_other.texture, new Rectangle(112, 0, 48, 32));
+						img.angle = (float)(_dir == -1 ? 180 * 0.0174533f : 0);
+						img.angle += (float)(width * 0.0174533f);
+						bb.addGraphic(img);
+						bb.RenderScript += delegate(Entity e)
+						{
+							img.centerOrigin();
+							if(bb.property){ bb.destroyed = true; return true;};
+							bb.width = 32 - 8;
+							bb.height = 32 - 8;
+							if((bb as Bullet).collideWith(bb, bb.x, bb.y))
+							{
+							foreach(Entity enti in bb.collisions)
+							if(enti is Entity && !(enti is Wall))
+							{
+								// An enemy that is already hurt stops the scan, so each shot
+								// damages an enemy at most once per hurt window of 24 frames.
+								if((enti as Entity).hurt != 0) return true;
+								(enti as Entity).hit(0.005f, bb);
+								(enti as Entity).hurt = 24;
+							}
+							}
+							return true;
+						};
+						bb.HP = 10;
+						FP.world.add(bb);
+						}
+					}
+				}
+			});
+            b.spd.X = _dir * 16;
+            FP.world.add(b);
+        }
+
+        /// <summary>
+        /// Builds the aim from the facing direction and the up/down input. Down counts on the
+        /// ground only when CanDownOnGround is set. Vertical aim clears X unless the player is
+        /// hovering.
+        /// </summary>
+        public static Vector2 setdirection(bool CanDownOnGround = false)
+        {
+            Vector2 _dir = new Vector2(Player.direction.X, 0);
+            if (Input.check(Controls.up))
+            {
+                _dir.Y = -1;
+            }
+            if (Input.check(Controls.down)) if (CanDownOnGround || (!CanDownOnGround && !Scene.player.onGround)) _dir.Y = 1;
+            if (_dir.Y != 0 && !Scene.player.hover)
+            {
+                _dir.X = 0;
+            }
+            return _dir;
+        }
+
+		/// <summary>
+		/// Fires one star shot. The glow image is created on first use and then reused.
+		/// </summary>
+		public static void star(float[] stuff)
+		{
+			if(glow == null) { glow = new Image(Game1.Request<Texture2D>("graphics/effect/radialgradientsmall"));
+			glow.centerOrigin();
+			}
+			
+			int amount = (int)stuff[0];
+			int mode = (int)stuff[1];
+			Player p = Scene.player;
+			Vector2 dir = setdirection(true);
+			
+			
+			Sound.playershoot.ForcePlay = false;
+			Sound.playershoot.Play();
+			
+			// The input amount is ignored: always one star.
+			amount = 1;
+
+            if (Scene.timeStop) mode = 0;
+
+            // Vertical aim doubles X. X is normally zero here, so this only matters while
+            // hovering.
+            if (dir.Y != 0) dir.X *= 2;
+
+            int width = 0;
+            for (int i = amount; i-- > 0;)
+            {
+                width += 20 * (int)Player.direction.X;
+                int ind = i + mode;
+                
+                Image img = new Animation(items_other, new []{0}, 1, new Rectangle(160, 168, 16, 16), 16, 16, false);
+                   img.centerOrigin();
+                float spawn = 1;
+                float speed = (32);
+                img.visible = false;
+                int add = (5 - ((ind % 2) * 3)) + FP.choose(0, 1, 2);
+                int ff = ind % 3;
+                int layer = ff == 2 ? 1: ff == 0 ? -1 : 0;
+                float _dir = dir.X;
+                float otherAngle = (float)Math.Atan2(dir.Y, dir.X), ang = otherAngle;
+                if(dir.Y != 0) { otherAngle += width * -(float)Math.PI / 180 * dir.Y; ang = otherAngle;}
+                img.effect = dir.X == 1 ? 0 : SpriteEffects.FlipHorizontally;
+
+                float m1 = Scene.timeStop && dir.Y == 0 ? 24 :
+                                    Scene.player.onGround ? 8 : - dir.Y * 16;
+				
+                bool stuck = false; int vanishing = 0;
+				
+				float dcos = (float)Math.Cos(ang), dsin = (float)Math.Sin(ang);
+				
+				float minus = FP.choose(-1, 0, 1) * (Scene.timeStop ? 3 : 1);
+                bool fall = false;
+
+                Image spinimg = new Image(Game1.Request<Texture2D>("graphics/entity/items_other"), new Rectangle(64, 0, 64, 64));
+                    spinimg.centerOrigin();
+                    spinimg.visible = false;
+                Scene.BackEmit.play(FX.Shrink, FP.array<float>(p.x, p.y, 2
+					, -((float)Math.Atan2(dir.Y != 0 ? -1 : dir.Y, -dir.X)) * -57.29578f + 15, 30), FX.MedFlashAnim, true);
+				Scene.BackEmit.play(FX.Shrink, FP.array<float>(p.x, p.y, 2
+					, -((float)Math.Atan2(dir.Y != 0 ? -1 : dir.Y, -dir.X)) * -57.29578f - 15, 30), FX.MedFlashAnim, true);
+
+                float spinmagnitude = .05f;
+
+                if (dir.Y == 1) m1 = 0;
+
+                bool stoppedbullet = Scene.timeStop;
+
+                Bullet b = null;
+                b = new Bullet(null, p.x, p.y - FP.randrange(4, true), delegate(Bullet self)
+                {
+                    if(vanishing == 0)
+                    {
+                        vanishing = 1; b.type = CollideType.shield;
+                    }
+                    else if(!stuck && vanishing == 2)
+                    {
+                        b.visible = false;
+						b.setHitboxTo(new Rectangle(0, 0, 0, 0).ToPolygon());
+                        FP.approach(ref b.alpha, 0, .1f);
+                    }
+                    if(vanishing == 1)
+					{
+                    if(dir.Y == 0)
+                    {
+						b.speed += dcos * Time.Delta * speed;
+						b.speed += dsin * Time.Delta * speed;
+					}
+					else 
+					{
+						if(otherAngle != ang) {
+						float goTowards = (float)System.Math.Atan2((p.y - b.y), (p.x - b.x));
+						
+						
+						FP.approachAngle(ref ang, goTowards, .01f * Time.Delta * speed);
+						}
+						dcos = (float)Math.Cos(ang); dsin = (float)Math.Sin(ang);
+						
+						b.speed += dcos * Time.Delta * speed*0.01f;
+						b.speed += dsin * Time.Delta * speed*0.01f;
+						spinmagnitude = 0.5f;
+					}
+					}
+                    FP.approach(ref spawn, 0, .1f);
+
+                    // On a block hit the star is moved forward until it is inside the block, then
+                    // pushed 24 more steps along its velocity. The wall sound and flash play only
+                    // on the first contact.
+                    if (b.collideTypes(CollideType.block, b.x, b.y))
+                    {
+                        if (!stuck)
+                        {
+							vanishing = 2;
+                            Sound.hittingwall.Play();
+                            Scene.BackEmit.play(FX.Frame, FP.array<float>(b.x - (b.xspeed * 6), b.y - (b.yspeed * 6), 12,
+                                90), FX.Glowing, true);
+                        }
+                        
+                        stuck = true;
+                        stoppedbullet = true;
+                        b.type = CollideType.attack;
+                        b.destroyed = true;
+                        while(!b.collideTypes(CollideType.block, b.x, b.y))
+                        {
+							b.x += b.xspeed;
+							b.y += b.yspeed;
+						}
+                        b.x += b.xspeed* 24;
+						b.y += b.yspeed* 24;
+                    }
+                    spinmagnitude -= (Time.Delta / 60) * 10;
+                    if(spinmagnitude < 0.05f) spinmagnitude = 0.05f;
+
+                    if(vanishing == 2)
+                    {
+                        FP.approach(ref spinmagnitude, 0, 15f); 
+                        if(stoppedbullet) spinmagnitude = 0;
+                    }
+					counting += Time.Delta;
+					if(counting > 7f) {
+						vanishing = 2;
+					}
+                    // The destroyed flag set above is cleared in the same frame, and the state
+                    // goes back to 0, so the star is reused instead of removed.
+                    if(b.destroyed) { b.destroyed = false; stuck = false; vanishing = 0;}
+                });
+
+                    spinimg.x = b.x;
+                    spinimg.y = b.y;
+
+                    // The star has 0.3 HP and deals 0.004 damage. It is interrupted after 3 hits
+                    // in stopped time and after 5 otherwise.
+                    b.HP = .3f;
+                    b.DMG = .004f;
+                    b.interruptmax = Scene.timeStop ? 3 : 5;
+                    b.mask = null;
+                    b.feed = !stoppedbullet;
+                    b.priority = Scene.timeStop ? add : 4;
+                    b.angle = (float)Math.Atan2(dir.Y, dir.X);
+                    b.addGraphic(spinimg);
+                    int of = FP.choose(0, 1);
+                    img.color = FP.choose(Color.HotPink, Color.White, Color.Cyan);
+                    b.RenderScript = delegate(Entity e)
+                    {
+                        if(e.collideTypes(new Solid(), e.x, e.y) || stuck || vanishing == 2)
+                        {
+                            if(vanishing == 2) {if(b.alpha == 1) b.alpha = 0;}
+                            else {spinimg.angle = ((0.01745329f * 4));}
+                        }
+                        else
+                            spinimg.angle = ((0.01745329f * 4) * ((e.xspeed) != 0 ? (dir.Y == 1 ? 1 
+                            : (dir.Y == -1 ? -1 : ((e.xspeed > 0)) ? 1 : -1)) : -1)) +  (0.01745329f * 4 + ((0.01745329f * 4) * (1.6f - (b.angle))));
+
+                        if (b.xscale == 0) b.xscale = b.cV.X == 0 ? .25f : -.25f;
+                        if ((b.x != spinimg.x && b.y != spinimg.y || Scene.timeStop))
+                        {
+                            if (b.defAlpha == 1)
+                            {
+                                if (vanishing == 2) b.xscale -= .4f * (Scene.mTime * .5f);
+                                else
+                                {
+                                    b.xscale += .4f * (Scene.mTime * .5f);
+                                }
+
+                                if (b.xscale > 1 && vanishing != 2) b.xscale = 1;
+                                if (b.xscale < 0 && vanishing == 2) b.xscale = 0;
+
+                                b.defAlpha = 0;
+
+                                if (vanishing == 2) b.denyRender = true;
+                            }
+                            else {
+                            if (vanishing == 2) 
+                            {
+                                FP.approach(ref b.alpha, 0, 2.5f);
+                                if (b.alpha == 0) b.denyRender = true;
+                            }
+                            else FP.approach(ref b.alpha, 1, 3.5f);
+                            }
+                        }
+                        else if (!(b.x != spinimg.x && b.y != spinimg.y) && b.alpha == 0)
+                        {
+                            b.visible = false;
+							b.setHitboxTo(new Rectangle(0, 0, 0, 0).ToPolygon());
+                            return false;
+                        }
+                        return true;
+                    };
+                FP.world.add(b);
+            }
+        		
+		}
+        #endregion
+    }
+}
