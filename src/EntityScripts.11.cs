@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using NowherePatrol.Engine;
-using NowherePatrol.Graphics;
 using NowherePatrol.Entities;
 using Microsoft.Xna.Framework;
 namespace NowherePatrol

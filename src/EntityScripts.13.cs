@@ -9,10 +9,7 @@ using Microsoft.Xna.Framework.Media;
 using NowherePatrol.Entities;
 using NowherePatrol.Engine;
 using NowherePatrol.Engine.masks;
-using NowherePatrol.Helpers.Parameterization;
 using System.Linq;
-using peelo;
-using NowherePatrol.Helpers;
 using NowherePatrol.Engine.graphics;
 
 namespace NowherePatrol

@@ -7,14 +7,9 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 
 using NowherePatrol.Engine;
-using NowherePatrol.Engine.Debug;
 using NowherePatrol.Engine.graphics;
 using graph = NowherePatrol.Engine.graphics;
 using NowherePatrol.Entities;
-using NowherePatrol.IO;
-using NowherePatrol.Scenes;
-using flag = NowherePatrol.Constants.Counters;
-using colour = NowherePatrol.Engine.Colour;
 
 namespace NowherePatrol
 {

@@ -3,12 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using NowherePatrol.Entities;
 using NowherePatrol.Engine;
-using NowherePatrol.Engine.template;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using NowherePatrol.Engine.graphics;
-using NowherePatrol.Engine.Cameras;
 namespace NowherePatrol
 {
 	public partial class EntityScripts : Script

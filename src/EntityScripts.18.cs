@@ -3,19 +3,13 @@ using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Graphics;
 using NowherePatrol.Engine;
 using NowherePatrol.Engine.graphics;
-using NowherePatrol.Engine.Input;
 using NowherePatrol.Entities;
-using NowherePatrol.Helpers;
-using NowherePatrol.HUD;
 using Steamworks;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
 using Image = NowherePatrol.Engine.graphics.Image;
-using EntityHUD = NowherePatrol.Engine.EntityHUD;
-using FMOD;
-using FMOD.Studio;
 using Poly2Tri;
 
 

@@ -3,12 +3,8 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using NowherePatrol.Engine;
 using NowherePatrol.Engine.graphics;
-using NowherePatrol.Engine.config;
 using NowherePatrol.Engine.masks;
-using NowherePatrol.Engine.worldobject;
-using NowherePatrol.Entities.Commands;
 using NowherePatrol.Entities;
-using NowherePatrol.Entities.Levels;
 using Microsoft.Xna.Framework.Graphics;
 namespace NowherePatrol
 {

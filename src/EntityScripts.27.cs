@@ -2,15 +2,12 @@ using System;
 using System.Linq;
 using NowherePatrol.Engine;
 using NowherePatrol.Engine.graphics;
-using NowherePatrol.Engine.config;
 using NowherePatrol.Entities;
 using Microsoft.Xna.Framework;
 using Steamworks;
 using Microsoft.Xna.Framework.Graphics;
-using NowherePatrol.Engine.dialogue;
 using NCalc;
 using NowherePatrol.Engine.masks;
-using NowherePatrol.Entities.Levels;
 namespace NowherePatrol
 {
     public partial class EntityScripts : Script

@@ -7,13 +7,9 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Content;
 
 using NowherePatrol.Entities;
-using NowherePatrol.Engine.input;
 using NowherePatrol.Engine.graphics;
 using NowherePatrol.Engine.masks;
 using NowherePatrol.Engine;
-using NowherePatrol.Entities.Enemies;
-using NowherePatrol.Engine.threading;
-using NowherePatrol.Engine.replay;
 
 namespace NowherePatrol
 {

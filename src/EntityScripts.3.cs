@@ -6,7 +6,6 @@ using NowherePatrol.Engine;
 using NowherePatrol.Engine.graphics;
 using NowherePatrol.Engine.masks;
 using NowherePatrol.Entities;
-using NowherePatrol.Entities.graphics;
 
 namespace NowherePatrol {
     public partial class EntityScripts : Script {

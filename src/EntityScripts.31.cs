@@ -2,8 +2,6 @@ using Microsoft.Xna.Framework;
 using NowherePatrol.Engine;
 using NowherePatrol.Engine.graphics;
 using NowherePatrol.Engine.masks;
-using NowherePatrol.Engine.ui;
-using NowherePatrol.Enums;
 using NowherePatrol.Entities;
 using System;
 using System.Collections.Generic;

@@ -5,24 +5,17 @@ using Microsoft.Xna.Framework.Input;
 using NowherePatrol.Engine;
 using NowherePatrol.Engine.graphics;
 using NowherePatrol.Engine.masks;
-using NowherePatrol.Engine.tile;
 using NowherePatrol.Entities;
 using Steamworks;
-using BlendState = NowherePatrol.Engine.graphics.BlendState;
-using NowherePatrol.Engine.graphics.fonts;
-using TexturePackerLoader;
-using Effect = NowherePatrol.Engine.graphics.Effect;
 using Vector2 = Microsoft.Xna.Framework.Vector2;
 using Microsoft.Xna.Framework.Media;
 using NCalc;
-using System.Windows.Forms;
-using HoneycombLoader;
 
 namespace NowherePatrol {
     public partial class EntityScripts : Script {
         private static string NAME = "";
         private static string PATH = "";
-        public static string BULLETSCRIPTDIR = "content/Scripts/";
+        public static string BULLETSCRIPTDIR = "Content/Scripts/";
         public static Image EYE = new Image(Game1.Request<Texture2D>("graphics/entity/mob/minion_atlas"), new Rectangle(59, 70, 34, 34));
         public static Image TOP = new Image(Game1.Request<Texture2D>("graphics/entity/mob/minion_atlas"), new Rectangle(24, 70, 34, 34));
         public static Image BOTTOM = new Image(Game1.Request<Texture2D>("graphics/entity/mob/minion_atlas"), new Rectangle(24, 105, 34, 18));

@@ -6,7 +6,6 @@ namespace NowherePatrol
     using NowherePatrol.Engine;
     using NowherePatrol.Engine.graphics;
     using NowherePatrol.Engine.masks;
-    using NowherePatrol.Engine.partitions;
     using NowherePatrol.Entities;
     using System;
     using System.Collections.Generic;

@@ -4,7 +4,6 @@ using NowherePatrol.Engine;
 using NowherePatrol.Engine.graphics;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using NowherePatrol.Scripts;
 using Effect = Microsoft.Xna.Framework.Graphics.Effect;
 
 namespace NowherePatrol

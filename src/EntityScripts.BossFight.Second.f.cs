@@ -2,37 +2,15 @@ using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using NowherePatrol.Engine.audio;
 using NowherePatrol.Engine;
-using NowherePatrol.Engine.collision;
-using NowherePatrol.Engine.data;
 using NowherePatrol.Engine.graphics;
 using NowherePatrol.Engine.masks;
 using NowherePatrol.Entities;
-using NowherePatrol.Graphics;
-using NowherePatrol.Graphics.Effects;
-using NowherePatrol.Pieces;
-using NowherePatrol.Scripts;
-using NowherePatrol.Scripts.Entities;
 using static NowherePatrol.Entities.Events;
-using static NowherePatrol.Entities.FoeUtils;
 using static NowherePatrol.Entities.Player;
 using static NowherePatrol.Engine.Sound;
-using static NowherePatrol.Pieces.Particles;
-using static NowherePatrol.Scripts.ph4Extras;
-using static NowherePatrol.Engine.Tools;
-using static NowherePatrol.Scripts.ExtraUtils;
-using static NowherePatrol.Entities.MooverUtils;
-using static NowherePatrol.Scripts.GeometryUtils;
-using static NowherePatrol.Pieces.Lines;
-using static NowherePatrol.Pieces.Parallax;
-using static NowherePatrol.Engine.ExtraFP;
 using static NowherePatrol.Engine.FP;
 using static NowherePatrol.Entities.Global;
-using static NowherePatrol.Entities.Particles;
-using static NowherePatrol.Entities.Polygonals;
-using static NowherePatrol.Entities.Rooms;
-using static NowherePatrol.Entities.Enemies;
 
 
 //scripts! here we go!

@@ -10,7 +10,6 @@ using NowherePatrol.Engine;
 using NowherePatrol.Engine.graphics;
 using Microsoft.Xna.Framework.Audio;
 using Steamworks;
-using NowherePatrol.Entities.Damage;
 
 
 namespace NowherePatrol

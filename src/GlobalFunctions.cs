@@ -4,7 +4,6 @@ using Microsoft.Xna.Framework.Graphics;
 using NowherePatrol.Engine;
 using NowherePatrol.Engine.graphics;
 using NowherePatrol.Entities;
-using Type = NowherePatrol.Prefab.Type;
 
 namespace NowherePatrol
 {

@@ -5,8 +5,6 @@ using Microsoft.Xna.Framework.Input;
 using NowherePatrol.Engine;
 using NowherePatrol.Engine.graphics;
 using NowherePatrol.Entities;
-using ParticleType = NowherePatrol.Engine.graphics.Particle;
-using Type = NowherePatrol.Prefab.Type;
 
 namespace NowherePatrol
 {

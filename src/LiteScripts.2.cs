@@ -4,13 +4,9 @@ using Microsoft.Xna.Framework.Input;
 using System;
 using System.Linq;
 using Microsoft.Xna.Framework.Audio;
-using Microsoft.Xna.Framework.Storage;
 using NowherePatrol.Engine;
-using NowherePatrol.Tweens;
 using NowherePatrol.Engine.graphics;
 using NowherePatrol.Engine.masks;
-using NowherePatrol.Engine.misc;
-using NowherePatrol.Engine.sfx;
 
 namespace NowherePatrol
 {

@@ -230,7 +230,7 @@ namespace NowherePatrol
 
             if (!LOADED) {
                 g.LoadLevel();
-                g.AddScript("pillar_bouncelaser", "", "content/Scripts/pillar_bouncelaser.bum", true);
+                g.AddScript("pillar_bouncelaser", "", "Content/Scripts/pillar_bouncelaser.bum", true);
                 #region Level One Trailer Bullet
                 Bullet trailer = new Bullet(0, 0, null, "pillar_bouncelaser");
                 FP.world.add(trailer);

@@ -2,7 +2,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using NowherePatrol.Engine;
-using NowherePatrol_Core.Code.Utils;
 using NowherePatrol.Engine.graphics;
 
 namespace NowherePatrol.Entities

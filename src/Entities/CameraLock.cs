@@ -6,7 +6,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using NowherePatrol.Engine.graphics;
 using NowherePatrol.Engine.masks;
-using NowherePatrol.Engine.utils;
 using Microsoft.Xna.Framework.Content;
 
 namespace NowherePatrol.Entities

@@ -7,9 +7,6 @@ using NowherePatrol.Engine.graphics;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Audio;
-using StringExtensions;
-using NowherePatrol_Core.Code.Utils;
-using NowherePatrol.Code.Engine.graphics;
 
 
 namespace NowherePatrol.Entities

@@ -10,8 +10,6 @@ using System.Linq;
 using Steamworks;
 using NowherePatrol.Engine.masks;
 using System.Xml.Serialization;
-using NowherePatrol.Parse;
-using System.Windows.Forms;
 using Keys = Microsoft.Xna.Framework.Input.Keys;
 
 namespace NowherePatrol.Entities

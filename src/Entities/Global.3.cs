@@ -4,9 +4,6 @@ using Microsoft.Xna.Framework;
 using NowherePatrol.Engine.graphics;
 using NowherePatrol.Engine;
 using NowherePatrol.Engine.masks;
-using NowherePatrol.Engine.input;
-using NowherePatrol.Entities.Enemies;
-using NowherePatrol.Entities.Scenery;
 
 namespace NowherePatrol.Entities
 {

@@ -4,9 +4,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using NowherePatrol.Engine;
-using NowherePatrol.Engine.shapes;
 using NowherePatrol.Engine.graphics;
-using NowherePatrol.Engine.collision;
 using NowherePatrol.Engine.masks;
 
 

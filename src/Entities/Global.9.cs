@@ -4,7 +4,6 @@ using NowherePatrol.Engine.masks;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using System.Windows.Forms;
 using Steamworks;
 using System.IO.Compression;
 using NowherePatrol.Engine.graphics;

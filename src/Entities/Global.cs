@@ -176,7 +176,7 @@ namespace NowherePatrol.Entities
 
 		public static void LoadLocalLeaderBoard()
 		{
-			string path = "saves\\localleaderboard.sav";
+			string path = "saves/localleaderboard.sav";
 			if (File.Exists(path))
 			{
 				FileStream stream = new FileStream(path, FileMode.Open);
@@ -215,8 +215,8 @@ namespace NowherePatrol.Entities
 		{
 			try
 			{
-				string savePath = "saves\\savedata.sav";
-				string rankPath = "content\\rankdata.file";
+				string savePath = "saves/savedata.sav";
+				string rankPath = "Content/rankdata.file";
 				if (!File.Exists(savePath))
 					SaveLevel();
 
@@ -231,7 +231,7 @@ namespace NowherePatrol.Entities
 				// load.
 				if (save.Length <= 76)
 				{
-					File.Move(savePath, "saves\\savedata_old.sav");
+					File.Move(savePath, "saves/savedata_old.sav");
 					SaveLevel();
 					save = File.ReadAllText(savePath).Split(',').Select(x => parse(x)).ToArray();
 				}
@@ -306,7 +306,7 @@ namespace NowherePatrol.Entities
 		{
 			try
 			{
-				string path = "saves\\savedata.sav";
+				string path = "saves/savedata.sav";
 				string data = "";
 				// The saves directory is created only when the file is missing. SaveLevel runs
 				// before the first read, so LoadLevel depends on this.
@@ -348,7 +348,7 @@ namespace NowherePatrol.Entities
 
 		public static void AppendBoard(LBRecord r)
 		{
-			string path = "saves\\localleaderboard.sav";
+			string path = "saves/localleaderboard.sav";
 			// An empty file is created first so that OpenWrite and Seek always append to an
 			// existing file.
 			if (!File.Exists(path))

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.IO.Compression;
 using System.Linq;
-using System.Windows.Forms;
 
 namespace NowherePatrol.Entities
 {

@@ -2,12 +2,6 @@ using System;
 using System.Linq;
 
 using NowherePatrol;
-using NowherePatrol.Graphics;
-using NowherePatrol.Components;
-using NowherePatrol.Maths;
-using NowherePatrol.Levels;
-using NowherePatrol.Animations;
-using NowherePatrol.Collision;
 using NowherePatrol.Engine;
 using NowherePatrol.Engine.masks;
 using NowherePatrol.Engine.graphics;

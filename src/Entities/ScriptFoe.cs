@@ -3,7 +3,6 @@ using Microsoft.Xna.Framework.Graphics;
 using NowherePatrol.Engine;
 using NowherePatrol.Engine.graphics;
 using NowherePatrol.Engine.masks;
-using NowherePatrol.Entities.Enemies.PlayerProjs;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

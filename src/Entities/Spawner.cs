@@ -11,7 +11,6 @@ using System.Xml;
 using Microsoft.Xna.Framework.Graphics;
 using System.Runtime.CompilerServices;
 using System.Resources;
-using NowherePatrol.Entities.Enemies.PlayerProjs;
 
 namespace NowherePatrol.Entities {
     /// <summary>

@@ -2,17 +2,9 @@ using System;
 using System.Linq;
 
 using NowherePatrol;
-using NowherePatrol.Graphics;
-using NowherePatrol.Maths;
-using NowherePatrol.Components;
-using NowherePatrol.Animations;
 using NowherePatrol.Engine;
 using NowherePatrol.Engine.masks;
 using NowherePatrol.Engine.graphics;
-using NowherePatrol.Collision;
-using NowherePatrol.Levels;
-using NowherePatrol.Debug;
-using NowherePatrol.Engine.locks;
 
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;

@@ -3,8 +3,6 @@ namespace NowherePatrol.Entities {
     using System.Collections.Generic;
     using System.Linq;
 
-    using Scene = NowherePatrol.Engine.Scene;
-    using Input = NowherePatrol.Engine.Input;
     using Key = Microsoft.Xna.Framework.Input.Keys;
 
     using Engine;
