@@ -92,6 +92,10 @@ namespace NowherePatrol
         public CameraState state = CameraState.Free;
 
         public Vector2 UnCentered = new Vector2();
+        /// <summary>
+        /// Left edge of the view in world pixels.
+        /// </summary>
+        public float x { get { return UnCentered.X; } }
         public Vector2 Shake = new Vector2(); 
         float Z = 1.5f;
 

@@ -14,7 +14,9 @@ namespace NowherePatrol
   public partial class EntityScripts : Script
     { 
         private sealed partial class ik{
+            public ScriptFoe E; public int Phase; public Engine.graphics.Image chargecircle; public List<ScriptFoe> weakness;
             internal sealed partial class iu{
+                public ik byf; public ScriptFoe W;
                 public void byg (float dmg){if (this.W.HP <= 0f){this.byf.weakness.Remove(this.W);} if (this.byf.E.HP > 0f){this.byf.E.INDEX.X = dmg*0.9f;}}
                 public void byh (NowherePatrol.Engine.Entity _w){if(this.byf.Phase>1)this.W.INDEX.X=_w.x; this.W.INDEX.Y=_w.y; this.W.stepmask=NowherePatrol.Engine.CollideType.none; this.W.interuptable=true;if(!this.byf.E.alive)NowherePatrol.Engine.FP.world.remove(this.W);this.W.canRemove=false;}
                 public void byi (SpriteBatch T){if (this.W.INDEX.Z>0f){this.byf.chargecircle.x=this.W.INDEX.X;this.byf.chargecircle.y=this.W.INDEX.Y;this.byf.chargecircle.scale=0.75f+NowherePatrol.Engine.FP.choose<float>(new float[]{0.25f,0.20f,0.15f});this.byf.chargecircle.visible=((Scene.t+1)%4==0);this.byf.chargecircle.render(T);}this.byf.chargecircle.visible=false;}

@@ -151,15 +151,15 @@ namespace NowherePatrol
                         break;
                     case (1 << 20):
                         {
-                            Reposition reposition = new Reposition();
-                            reposition.pattern = pattern;
+                            SwoopMove reposition = new SwoopMove();
+                            reposition.call = pattern;
                             reposition.boss = this;
                             reposition.starty = 0;
                             reposition.startx = 0;
 
                             // ResumeMoving runs when the event ends, so the boss hovers again
                             // after it repositions.
-                            returner = array(EasyEvent(120, reposition.Begin, reposition.Step, pattern.ResumeMoving, false));
+                            returner = array(EasyEvent(120, reposition.Start, reposition.Update, pattern.ResumeMoving, false));
                         }
                         break;
 
@@ -258,6 +258,9 @@ namespace NowherePatrol
 
             public void Update(Entity _e)
             {
+                // The bridges and centre are looked up on the first step (BridgeShift moves them).
+                if (bridges == null)
+                    FindBridges();
                 E.DMGMODIFIER = 1.33f;
                 glow.blend = PSBlendState.LinearDodge;
                 glow.Color.A = (byte)(Math.Abs(Math.Cos(Scene.t * 0.025f)) * 128 + 64);

@@ -12,8 +12,8 @@ namespace NowherePatrol
 	public partial class EntityScripts : Script
 	{
 
-		//transition to next part, parameters are: the entity this occurs to, how long before it moves towards the player, what to do at the start of the transition, what to do at the end.
-		SceneEvent[] Transition(Entity E, int delay, Action start, Action end)
+		//transition to next part, parameters are: the entity this occurs to, how long before it moves towards the player, what to do at the start of the transition, what to do at the end, what to do every frame in between.
+		static SceneEvent[] BonusTransition(Entity E, int delay, Action start, Action end, Action update = null)
 		{
 			SceneEventHandler se = new SceneEventHandler();
 
@@ -40,11 +40,11 @@ namespace NowherePatrol
 
 			return new SceneEvent[]
 			{
-				new FUNCTION(()=>{ start(); se.Start(); }).AsEvent(),
+				Events.EasyEvent(1, ()=>{ start(); se.Start(); }),
 
-				Awaiter.INSTANCE(se),
+				Events.EasyEvent(delay, null, update),
 
-				new FUNCTION(()=>{ if(end!=null) end();
+				Events.EasyEvent(1, ()=>{ if(end!=null) end();
 
 				//put a shader above the scene.
 				FP.world.add(new LiteEntity(){label="SHIPSHADER"});
@@ -53,7 +53,7 @@ namespace NowherePatrol
 				ScoreNotify("[shake]Encore![/]",10000000,2f); 
 
 				//dims the screen.
-				FP.world.add(new GraphicEntity(null){RenderScript=T=>Primitives2D.FillRectangle(T,Game1.cam.UnCentered,new Vector2(Game1.WIDTH,Game1.HEIGHT),new Color(Color.Black,0.25f)),layer=-1});
+				FP.world.add(new GraphicEntity(null,0,-1){RenderScript=T=>Primitives2D.FillRectangle(T,Game1.cam.UnCentered,new Vector2(Game1.WIDTH,Game1.HEIGHT),new Color(Color.Black,0.25f)),layer=-1});
 
 				//fancy diamonds falling apart.
 				for(int i=0;i<15;i++)
@@ -73,7 +73,7 @@ namespace NowherePatrol
 				// Set after the dimming overlay and shrink alarms are queued, so the flash begins
 				// in the same step they are added.
 				Global.WhiteFlash=new Vector2(1f,0.1f);
-				}).AsEvent()
+				})
 			};
 		}
 
@@ -128,7 +128,7 @@ namespace NowherePatrol
 
 			int Phase=0; //This refers to what instance of the boss is currently being created, so for the first boss it's 0, second = 1, third = 2.
 
-			var p=Global.PRIMARY_PLAYER;
+			var p=Scene.player;
 			if(p==null)
 				return ;
 
@@ -184,7 +184,7 @@ namespace NowherePatrol
 					b.y=FP.lerp(b.y,E.y+E.levelHeight/2+ShieldOffset.Y-yoff,0.25f);
 					ShieldOffset=Vector2.Zero;
 
-					shieldangle=anglerp(shieldangle,0,0.3f);
+					shieldangle=FP.lerp(0,shieldangle,0.3f);
 					b.spd=Vector2.Zero;
 
 
@@ -298,7 +298,7 @@ namespace NowherePatrol
 		//a foe that darts off either edge of the screen and comes back, guarded by weak points that share its health.
 		public static void SetWeakpoints(ScriptFoe E, List<ScriptFoe> weakness, Image chargecircle)
 		{
-			var cam=Game1.cam;
+			var cam=FP.GetEntity("CAM");
 			float bt=0,t=0,desiredX=0,layer=1;
 			string state="start";
 

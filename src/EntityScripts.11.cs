@@ -3,13 +3,68 @@ using System.Collections.Generic;
 using System.Linq;
 using NowherePatrol.Engine;
 using NowherePatrol.Entities;
+using NowherePatrol.Engine.graphics;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using NowherePatrol.Engine.masks;
 namespace NowherePatrol
 {
     public partial class EntityScripts : Script
     {
-        private sealed partial class fk
+        // The knight's update/pattern part; its render and attack steps are the other part of
+        // the same closure (.12).
+        /// <summary>KNIFEHOOF (miniboss 1): the fight runs in KnightFight.</summary>
+        public static void KNIGHT(Entity _E)
         {
+            new KnightFight().Init((ScriptFoe)_E);
+        }
+
+        private sealed partial class KnightFight
+        {
+            public ScriptFoe E;
+            public Player p;
+            public int Phase;
+            public float dir = 1f;
+            public string state = "";
+            public bool activated, started, updatehp;
+            public float bt, t, jump, jumpdelay, cornered, grv = 0.25f, movedampen = 1f;
+            public float xdif, ydif, prevx, prevy, xt, yt, percent, inversepercent;
+            public Vector2 pPrev, pdif, spawnoffset, ShotPoint, ShieldOffset;
+            public Bullet a, blade;
+            public GraphicEntity frontlayer;
+            public Image chargecircle, head, legFront, legBack, swordgraphic, handFront, handBack;
+            public float headang, spawnalpha, legoffset, shieldangle, shotcharge;
+            public int charge;
+            public string shield_state;
+            public SceneEventHandler se;
+            public Func<int, SceneEvent[]> populate;
+            public int QueuedState;
+            public List<int> actions;
+            public Action enable;
+
+            // A puff of dust and smoke at E's centre plus offset.
+            internal sealed class DustGuy
+            {
+                public DustGuy(Entity E, Vector2 offset = default)
+                {
+                    int n = 2 + FP.rand(3u);
+                    while (n-- > 0)
+                        Scene.Emit.play(FX.Angular, FP.array<float>(E.cX + offset.X + FP.randrange(16u), E.cY + offset.Y + FP.randrange(8u), 0.5f, FP.rand(360u), 60f), FX.SmokeSlowAnim, true);
+                }
+            }
+
+            // The lightning strike: a flash and a shake, once.
+            internal sealed class OpenedLighting : Entity
+            {
+                public override void added()
+                {
+                    Global.WhiteFlash = new Vector2(1f, 0.1f);
+                    Scene.DoShake = new Vector3(4f, 4f, 15f);
+                    FP.world.remove(this);
+                }
+            }
+
+
             // nowhere patrol boss script
             public SceneEvent[] Populate(int toreturn)
             {
@@ -46,13 +101,13 @@ namespace NowherePatrol
                         {
                             // A walk that carries the 64 flag moves at 2 instead of 3.5, so the
                             // combined move is slower than a plain move.
-                            E.spd.X = E.dir * (hasflag(flags, 64) ? 2f : 3.5f);
+                            E.spd.X = dir * (hasflag(flags, 64) ? 2f : 3.5f);
                         }, () =>
                          {
                              // Reverses horizontal speed when the boss is at or past the "left" or
                              // "right" marker and still facing out. This keeps it between the two
                              // markers.
-                             if ((E.x >= right && E.dir == 1) || (E.x <= left && E.dir == -1))
+                             if ((E.x >= right && dir == 1) || (E.x <= left && dir == -1))
                                  E.spd.X *= -1;
                          }
                         )
@@ -61,11 +116,11 @@ namespace NowherePatrol
                         {
                             // At a bound the speed is zeroed instead of reversed. Otherwise speed
                             // eases toward 4 in the facing direction by 1 per step.
-                            if ((E.x >= right && E.dir == 1) || (E.x <= left && E.dir == -1))
+                            if ((E.x >= right && dir == 1) || (E.x <= left && dir == -1))
                                 E.spd.X *= 0f;
                             else
                             {
-                                E.spd.X = FP.approach(E.spd.X, E.dir * 4f, 1f);
+                                E.spd.X = FP.approach(E.spd.X, dir * 4f, 1f);
                             }
                         }, () =>
                         {
@@ -82,12 +137,12 @@ namespace NowherePatrol
                             if (FP.CHANCE(0.5f))
                             {
                                 E.spd.Y = -6f;
-                                E.SwitchSFX("Effects_earthmonster-jump", 0.25f);
+                                Sound.jump.Play();
                             }
                             else
                             {
                                 E.spd.Y = -4f;
-                                E.SwitchSFX("Effects_1-ghost2jump", 0.25f);
+                                Sound.dash.Play();
                             }
                         }
                          , () =>
@@ -164,7 +219,7 @@ namespace NowherePatrol
                         add = FP.array(
                             Events.EasyEvent(1, null, null, () =>
                             {
-                                Scene.instance.Add(new OpenedLighting());
+                                FP.world.add(new OpenedLighting());
                             })
                         );
                         break;
@@ -191,7 +246,7 @@ namespace NowherePatrol
                             }, () =>
                             {
                                 new DustGuy(E, new Vector2(ox, oy));
-                                E.SwitchSFX("Effects_30-lizardtransform", 1f);
+                                Sound.familiarsummon.Play();
                             }
 
                             ,
@@ -430,7 +485,7 @@ namespace NowherePatrol
                         add = FP.array(
                             Events.EasyEvent(30, () =>
                         {
-                            E.MoveTo(startpos, starty);
+                            E.Position = new Vector2(startpos, starty);
                         }, () =>
                         {
                             E.visible = false;
@@ -450,7 +505,7 @@ namespace NowherePatrol
                                     // The blade angle follows dir: 0 when facing left and 180
                                     // otherwise. frontlayer and blade copy E.visible so all three
                                     // layers show together.
-                                    blade.Angle = dir < 0 ? 0 : 180;
+                                    blade.angle = dir < 0 ? 0 : 180;
                                     E.visible = true;
                                     frontlayer.visible = E.visible;
                                     blade.visible = E.visible;
@@ -473,11 +528,10 @@ namespace NowherePatrol
                         {
                             if (E.HP > 0)
                             {
-                                // Stun and kill-region are cleared only at the end of the
+                                // The stun is cleared only at the end of the
                                 // sequence, while the boss is alive. enable() then hands control
                                 // back to normal behaviour.
-                                E.STUNNED = false;
-                                E.KILLREGION = false;
+                                E.interupted = 0f;
                                 enable();
                             }
                         }
@@ -748,6 +802,165 @@ namespace NowherePatrol
                 }
                 if (charge == 0)
                     shotcharge = FP.approach(shotcharge, 0f, World.Elapsed);
+            }
+
+            public float ret, ground;
+
+            /// <summary>
+            /// Sets the knight up on E (the KNIGHT entry): its parts, the blade it holds, the event
+            /// handler, and E's update, render and phase hooks. Three phases, one HP each.
+            /// </summary>
+            public void Init(ScriptFoe e)
+            {
+                E = e;
+                p = Scene.player;
+                Phase = 1;
+                activated = updatehp = true;
+                dir = FP.sign(p.x - (E.x + E.levelWidth / 2f));
+                if (dir == 0f) dir = -1f;
+                E.stepmask = CollideType.level | CollideType.ground;
+                E.delay = -1;
+                E.layer = -3;
+                E.interuptable = true;
+                E.ishazard = false;
+                E.mask = Polygon.Square(E.levelWidth, E.levelHeight, 0, 0);
+                E.OLDHP = E.MAXHP = E.HP = 3f;
+                ShotPoint = new Vector2(E.levelWidth / 2, E.levelHeight / 2);
+                ground = FP.GetEntity("ground").y;
+                spawnalpha = 1f;
+                shield_state = "locked";
+
+                Texture2D atlas = Game1.Request<Texture2D>("graphics/entity/mob/boss_atlas");
+                head = new Image(atlas, new Rectangle(0, 0, 64, 48));
+                legFront = new Image(atlas, new Rectangle(64, 0, 16, 32));
+                legBack = new Image(atlas, new Rectangle(80, 0, 16, 32));
+                handFront = new Image(atlas, new Rectangle(96, 0, 32, 16));
+                handBack = new Image(atlas, new Rectangle(96, 16, 32, 16));
+                swordgraphic = new Image(atlas, new Rectangle(128, 0, 64, 16));
+                foreach (Image i in new[] { head, legFront, legBack, handFront, handBack, swordgraphic })
+                    i.centerOrigin();
+                chargecircle = new Image(Game1.Request<Texture2D>("graphics/effect/fx1"), new Rectangle(0, 192, 64, 64));
+                chargecircle.centerOrigin();
+
+                blade = new Bullet(E.x + ShotPoint.X, E.y + ShotPoint.Y, null, PartAngle);
+                blade.type = CollideType.hazard;
+                blade.mask = Polygon.Square(48, 8, -24, -4);
+                blade.PARENT = E;
+                blade.RenderScript = RenderBlade;
+                FP.world.add(blade);
+                frontlayer = new GraphicEntity(handFront, 0, blade.layer + 1);
+                FP.world.add(frontlayer);
+
+                se = new SceneEventHandler();
+                actions = new List<int>();
+                populate = Populate;
+                enable = () => state = "moving";
+                E.img.visible = false;
+                E.UpdateScript = Update;
+                E.RenderScript = Render;
+                // NextPhase moves on while HP is left; the fatal hit runs the death once (DieFunc
+                // clears canRemove).
+                E.PhaseChange = () =>
+                {
+                    NextPhase();
+                    if (E.HP <= 0f && E.canRemove)
+                    {
+                        Cleanup();
+                        OnDeath();
+                    }
+                };
+            }
+
+            /// <summary>
+            /// The blade's step: shield_state "locked" holds it at the knight's side, "spin shot"
+            /// lets a thrown blade slow down and spin, "spin return" flies it back to the shot
+            /// point and "locked angreset" settles its angle before it locks again.
+            /// </summary>
+            public void PartAngle(Bullet b)
+            {
+                b.label = "NO";
+                float xoff = 12f * dir;
+                float yoff = 4f;
+                if (b.ishazard)
+                    b.type = CollideType.hazard | CollideType.shield;
+                else if (QueuedState != 8192)
+                    b.type = CollideType.hazard;
+                if (shield_state == "locked" || shield_state == "spin locked" || shield_state == "locked angreset")
+                {
+                    b.x = FP.lerp(b.x, E.x + E.levelWidth / 2f + dir * (64f + ShieldOffset.X) - xoff, 0.25f);
+                    b.y = FP.lerp(b.y, E.y + E.levelHeight / 2 + ShieldOffset.Y - yoff, 0.25f);
+                }
+                if (shield_state == "spin locked")
+                    shieldangle -= 35;
+                if (shield_state == "locked angreset")
+                {
+                    b.ishazard = false;
+                    ShieldOffset = Vector2.Zero;
+                    shieldangle = FP.lerp(0, shieldangle, 0.3f);
+                    b.spd = Vector2.Zero;
+                    if (++ret >= 5)
+                    {
+                        int i = 5;
+                        while (i-- > 0)
+                            Scene.Emit.play(FX.Angular, FP.array(b.x, b.y, 2.25f, 72 * i, 60), FX.SmokeAnim, true);
+                        ret = 0;
+                        shield_state = "locked";
+                        shieldangle = 0;
+                    }
+                }
+                if (shield_state == "spin shot")
+                {
+                    b.spd = FP.lerp(b.spd, Vector2.Zero, 0.05f);
+                    shieldangle -= 25;
+                    ret++;
+                    if (ret == 60)
+                        Warn(b.x, b.y, FP.angle(b.x, b.y, E.x + ShotPoint.X, E.y + ShotPoint.Y), 48, true, true, false);
+                    if (ret >= 120)
+                    {
+                        ret = 0;
+                        shield_state = "spin return";
+                        Sound.slash.Play();
+                    }
+                    BladeTrail(b);
+                }
+                if (shield_state == "spin return")
+                {
+                    float f = 7;
+                    b.spd = FP.lerp(b.spd, new Vector2(b.x > E.x + ShotPoint.X ? -f : f, b.y > E.y + ShotPoint.Y ? -f : f), 0.2f);
+                    shieldangle -= 25;
+                    ret++;
+                    BladeTrail(b);
+                    if (FP.distance(b.x, b.y, E.x + ShotPoint.X, E.y + ShotPoint.Y) < 16f)
+                    {
+                        b.ishazard = false;
+                        ret = 0;
+                        shield_state = "locked angreset";
+                        Sound.slash.Play();
+                    }
+                }
+                b.x -= spawnoffset.X;
+                (b.mask as Polygon).angle = (45f + shieldangle) * dir;
+            }
+
+            // Smoke along the ground under a flying blade and slash sparks, every other frame.
+            void BladeTrail(Bullet b)
+            {
+                if (Scene.t % 2 != 0) return;
+                if (b.collide(CollideType.level, b.x, b.y) == null)
+                {
+                    Scene.Emit.play(FX.Angular, FP.array(b.x - 8, ground, 0.25f, FP.rand(360), 60f), FX.SmokeSlowAnim, true);
+                    Scene.Emit.play(FX.Angular, FP.array(b.x + 8, ground, 0.25f, FP.rand(360), 60f), FX.SmokeSlowAnim, true);
+                }
+                Scene.Emit.play(FX.Slash, FP.array(b.x + FP.randrange(32), b.y + FP.randrange(32)), FX.SlashAnim, true);
+            }
+
+            public void RenderBlade(SpriteBatch T)
+            {
+                swordgraphic.angle = shieldangle * dir * (-MathHelper.Pi / 180f);
+                swordgraphic.flip(-(int)dir, 1);
+                swordgraphic.x = blade.x;
+                swordgraphic.y = blade.y;
+                swordgraphic.render(T);
             }
         }
     }

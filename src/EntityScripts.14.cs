@@ -17,8 +17,24 @@ namespace NowherePatrol
     {
         private sealed partial class fv
         {
+            public ScriptFoe E;
+            public Player p;
+            public int Phase;
+            public float dir = 1f;
+            public string state;
+            public float bt, jumpdelay, shoottimer, shotcharge, shieldangle;
+            public float altwalkt = -1f;
+            public int charge, warnpos;
+            public Bullet a, spoutbullet;
+            public Vector2 ShotPoint, ShieldOffset;
+            public ScriptFoe shield;
+            public bool shielddead, shieldflicker;
+
             internal sealed partial class fw
             {
+                public fv bfj;
+                public float et;
+
                 public void EmitChargeFast()
                 {
                     et++;
@@ -464,8 +480,61 @@ namespace NowherePatrol
             }
         }
 
+        /// <summary>FURNACE MIMIC (boss 2): the pawn; the fight runs in gg.</summary>
+        public static void PAWN(Entity _E)
+        {
+            new gg().Init((ScriptFoe)_E);
+        }
+
         private sealed partial class gg
         {
+            /// <summary>
+            /// Sets the pawn up on E: its bullet scripts, charge circle and event handler, and
+            /// E's update (bhl), render (bhm) and phase hooks. Phase 2 starts at half HP (bhl);
+            /// the death sequence ends the level.
+            /// </summary>
+            public void Init(ScriptFoe e)
+            {
+                E = e;
+                p = Scene.player;
+                dir = FP.sign(p.x - (E.x + E.levelWidth / 2f));
+                state = "";
+                activated = true;
+                grv = 0.25f;
+                // bhl starts an action once jumpdelay has reached 30 and nothing lowers it there.
+                jumpdelay = 120f;
+                E.stepmask = CollideType.level | CollideType.ground;
+                E.delay = -1;
+                E.layer = -3;
+                E.interuptable = true;
+                E.ishazard = false;
+                E.mask = NowherePatrol.Engine.masks.Polygon.Square(E.levelWidth, E.levelHeight, 0, 0);
+                E.OLDHP = E.MAXHP = E.HP = 1f;
+                ShotPoint = new Vector2(E.levelWidth / 2, E.levelHeight / 4);
+                foreach (string s in new[] { "testbullet", "pawn_shot", "pawn_jumpshot", "pawn_jumpshotburst" })
+                    Global.AddScript(s, "", BULLETSCRIPTDIR + s + ".bum", true);
+                chargecircle = new Image(Game1.Request<Texture2D>("graphics/effect/fx1"), new Rectangle(0, 192, 64, 64));
+                chargecircle.centerOrigin();
+                se = new SceneEventHandler();
+                actions = new List<int>();
+                populate = bhk;
+                E.UpdateScript = _e =>
+                {
+                    bhl(_e);
+                    SetBossHP(E.HP, Phase, E.MAXHP);
+                };
+                E.RenderScript = bhm;
+                E.PhaseChange = () =>
+                {
+                    if (E.HP <= 0f && E.canRemove)
+                    {
+                        se.Clear();
+                        PhaseChange(true, null);
+                        Alarm.add(() => Global.TestEnt.Proxy(1), DieFunc(E, E.levelWidth, E.levelHeight, 1f, 0f, 0f, true) / 60f);
+                    }
+                };
+            }
+
             public ScriptFoe E;
             public float dir;
             public float jump;

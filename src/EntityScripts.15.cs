@@ -48,7 +48,7 @@ namespace NowherePatrol
 							{
 								bt = 0f;
 								E.startY = E.y;
-							}, hover.bir, null, false),
+							}, hover.Lift, null, false),
 							Events.Wait(EntityScripts.Wait),
 							Events.EasyEvent(EntityScripts.WaitLong, () =>
 							{
@@ -98,8 +98,8 @@ namespace NowherePatrol
 						});
 						break;
 					case 6:
-						gj barrage = new gj();
-						barrage.biv = this;
+						JumpLift barrage = new JumpLift();
+						barrage.owner = this;
 						barrage.playerx = 0f;
 						events = FP.array(new SceneEvent[]
 						{
@@ -107,7 +107,7 @@ namespace NowherePatrol
 							{
 								bt = 0f;
 								E.startY = E.y;
-							}, barrage.biw, null, false),
+							}, barrage.Lift, null, false),
 							Events.Wait(EntityScripts.Wait),
 							Events.EasyEvent(420, () =>
 							{
@@ -128,8 +128,8 @@ namespace NowherePatrol
 						});
 						break;
 					case 7:
-						gm chase = new gm();
-						chase.bjb = this;
+						BounceSlide chase = new BounceSlide();
+						chase.owner = this;
 						chase.startpos = FP.GetEntity("start").x;
 						events = FP.array(new SceneEvent[]
 						{
@@ -137,12 +137,12 @@ namespace NowherePatrol
 							{
 								bt = 0f;
 								E.startX = E.x;
-							}, chase.bjc, null, false)
+							}, chase.Slide, null, false)
 						});
 						break;
 					case 8:
-						gn drop = new gn();
-						drop.bjd = this;
+						LinearSlide drop = new LinearSlide();
+						drop.owner = this;
 						drop.startpos = FP.GetEntity("start").x;
 						events = FP.array(new SceneEvent[]
 						{
@@ -165,7 +165,7 @@ namespace NowherePatrol
 								// Repositions the boss just above the top of the camera view so it
 								// falls in from off screen.
 								E.y = Game1.cam.UnCentered.Y - E.levelHeight;
-							}, drop.bje, null, false),
+							}, drop.Slide, null, false),
 							Events.EasyEvent(15, () =>
 							{
 								bt = 0f;
@@ -329,8 +329,8 @@ namespace NowherePatrol
 				// the first grounded frame.
 				if (E.onGround && bt <= 0f)
 				{
-					gi impact = new gi();
-					impact.bis = this;
+					SlowSmokeBurst impact = new SlowSmokeBurst();
+					impact.owner = this;
 					bt++;
 					Scene.DoShake = new Vector3(2f, 4f, 8f);
 					impact.xx = E.x + ShotPoint.X;
@@ -346,15 +346,15 @@ namespace NowherePatrol
 					{
 						Scene.Emit.play(FX.Angular, FP.array(new float[] { impact.xx + FP.randrange(32u, false), impact.yy + FP.randrange(8u, false), 0f, 0f, 15f }), FX.FlashAnim, true);
 						// Each flash also schedules a delayed follow-up, 0.1 s apart.
-						Alarm.add(impact.biu, 0.1f + count * 0.1f);
+						Alarm.add(impact.Emit, 0.1f + count * 0.1f);
 					}
 				}
 			}
 
 			public void HoverBarrage ()
 			{
-				gk burst = new gk();
-				burst.bix = this;
+				ShortSmokeBurst burst = new ShortSmokeBurst();
+				burst.owner = this;
 				// Dividing by 6 spreads bt from 0 to 1 over roughly six seconds of elapsed time.
 				bt += World.Elapsed / 6f;
 				// Easing.backOut scaled by 0.15 only drifts the boss 15% of the way toward the
@@ -394,7 +394,7 @@ namespace NowherePatrol
 					int count = 2 + FP.rand(3u);
 					while (count-- > 0)
 					{
-						Alarm.add(burst.biy, 0.1f + count * 0.1f);
+						Alarm.add(burst.Emit, 0.1f + count * 0.1f);
 					}
 				}
 			}
@@ -403,8 +403,8 @@ namespace NowherePatrol
 			{
 				if (E.onGround && bt <= 0f)
 				{
-					gl impact = new gl();
-					impact.biz = this;
+					SlowSmokeBurst2 impact = new SlowSmokeBurst2();
+					impact.owner = this;
 					bt++;
 					Scene.DoShake = new Vector3(2f, 4f, 8f);
 					impact.xx = E.x + ShotPoint.X;
@@ -418,7 +418,7 @@ namespace NowherePatrol
 					while (count-- > 0)
 					{
 						Scene.Emit.play(FX.Angular, FP.array(new float[] { impact.xx + FP.randrange(32u, false), impact.yy + FP.randrange(8u, false), 0f, 0f, 15f }), FX.FlashAnim, true);
-						Alarm.add(impact.bja, 0.1f + count * 0.1f);
+						Alarm.add(impact.Emit, 0.1f + count * 0.1f);
 					}
 				}
 			}
@@ -427,8 +427,8 @@ namespace NowherePatrol
 			{
 				if (E.onGround && bt <= 0f)
 				{
-					gp impact = new gp();
-					impact.bjf = this;
+					SlowSmokeBurst3 impact = new SlowSmokeBurst3();
+					impact.owner = this;
 					bt++;
 					Scene.DoShake = new Vector3(2f, 4f, 8f);
 					impact.xx = E.x + ShotPoint.X;
@@ -442,15 +442,15 @@ namespace NowherePatrol
 					while (count-- > 0)
 					{
 						Scene.Emit.play(FX.Angular, FP.array(new float[] { impact.xx + FP.randrange(32u, false), impact.yy + FP.randrange(8u, false), 0f, 0f, 15f }), FX.FlashAnim, true);
-						Alarm.add(impact.bjg, 0.1f + count * 0.1f);
+						Alarm.add(impact.Emit, 0.1f + count * 0.1f);
 					}
 				}
 			}
 
 			public void FireShot ()
 			{
-				gq shot = new gq();
-				shot.bjh = this;
+				ShortSmokeBurst2 shot = new ShortSmokeBurst2();
+				shot.owner = this;
 				charge = 0;
 				FP.world.add(a = new Bullet(E.x + ShotPoint.X, E.y + ShotPoint.Y, null, "pawn_shot"));
 				a.PARENT = E;
@@ -460,7 +460,7 @@ namespace NowherePatrol
 				int count = 2 + FP.rand(3u);
 				while (count-- > 0)
 				{
-					Alarm.add(shot.bji, 0.1f + count * 0.1f);
+					Alarm.add(shot.Emit, 0.1f + count * 0.1f);
 				}
 			}
 

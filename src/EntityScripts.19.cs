@@ -14,9 +14,10 @@ namespace NowherePatrol
 {
     public partial class EntityScripts : Script
     {
-        private sealed partial class ha
+        // BellBoss under its compiler name: hi is the fist's sweep part (.17 FistScope).
+        private sealed partial class BellBoss
         {
-            internal sealed partial class hi
+            internal sealed partial class FistScope
             {
                 public void FireSweep()
                 {
@@ -62,7 +63,7 @@ namespace NowherePatrol
 
             internal sealed class WeakPoint
             {
-                public ha Owner;
+                public BellBoss Owner;
                 public ScriptFoe W;
                 public float _shotcharge;
 
@@ -335,6 +336,9 @@ namespace NowherePatrol
 
             public void Update(Entity _e)
             {
+                // The fatal hit runs the death once (DieFunc clears canRemove).
+                if (E.HP <= 0 && E.canRemove)
+                    Die();
                 E.collidable = activated;
 
                 // percent rises from 0 to 1 as HP falls; inversepercent is its mirror. Both divide
@@ -532,6 +536,19 @@ namespace NowherePatrol
             }
 
 
+            /// <summary>
+            /// The fatal hit (E.PhaseChange once HP is gone): the queue stops, the weak points go
+            /// and the death sequence ends the level.
+            /// </summary>
+            public void Die()
+            {
+                se.Clear();
+                PhaseChange(true, null);
+                foreach (ScriptFoe w in weakness)
+                    if (!w.destroyed) w.destroy();
+                Alarm.add(() => Global.TestEnt.Proxy(1), DieFunc(E, E.levelWidth, E.levelHeight, 1f, 0f, 0f, true) / 60f);
+            }
+
             public void Render(SpriteBatch T)
             {
                 for (int i = 0; i < weakness.Count; i++)
@@ -552,7 +569,8 @@ namespace NowherePatrol
             }
         }
 
-        private sealed partial class ho
+        // BridgeScript's field and pattern part (.20 holds its update, render and BridgeShot).
+        private sealed partial class BridgeScript
         {
             public ScriptFoe E;
             public float dir;
@@ -589,8 +607,8 @@ namespace NowherePatrol
 
             public SceneEvent[] Populate(int toreturn)
             {
-                hq f = new hq();
-                f.bri = this;
+                BridgeShot f = new BridgeShot();
+                f.owner = this;
                 SceneEvent[] events = null;
                 f.flags = toreturn;
 
@@ -606,7 +624,7 @@ namespace NowherePatrol
                 {
                     case 0x1000:
                         events = array(
-                            Events.EasyEvent(60, f.brk, null, f.brj)
+                            Events.EasyEvent(60, f.StartCharge, null, f.Fire)
                             );
                         break;
                     case 1:

@@ -186,7 +186,7 @@ namespace NowherePatrol
                     actions.Add(count);
                     actions.Add(0);
                     actions.Add(type);
-                    actions.Add(target.INDEX);
+                    actions.Add((int)target.INDEX.X);
                 };
 
 
@@ -213,9 +213,9 @@ namespace NowherePatrol
             {
                 Transition tr = new Transition(0.75f, HSVFade.TRANSITION_ONE('r', 30, 0), () =>
                 {
-                    cam.TARGET = Scene.player;
+                    Scene.player.SecondCenter = false;
 
-                    secondWeakness.removenextframe = true;
+                    FP.world.remove(secondWeakness);
 
                 });
 
@@ -226,11 +226,10 @@ namespace NowherePatrol
             {
                 Transition tr = new Transition(0.75f, HSVFade.TRANSITION_ONE('v', 30, 0), () =>
                 {
-                    cam.TARGET = Scene.player;
+                    Scene.player.SecondCenter = false;
 
-                    secondWeakness.removenextframe = true;
+                    FP.world.remove(secondWeakness);
 
-                    Scene.player.push.restTime = -0.5f;
 
                 });
 
@@ -246,7 +245,7 @@ namespace NowherePatrol
 
                 // Only phases 0 and 5 are handled here. Phase 0 shows the ropes and phase 5 hides
                 // them again, each once its fade finishes; other phases change nothing here.
-                if (E.Phase == 0)
+                if (Phase == 0)
                 {
                     Transition tr = new Transition(0.9f, HSVFade.TRANSITION_ONE('c', 0, 30),
                         delegate
@@ -256,7 +255,7 @@ namespace NowherePatrol
 
                     FP.world.add(tr);
                 }
-                else if (E.Phase == 5)
+                else if (Phase == 5)
                 {
                     Transition tr = new Transition(2f, HSVFade.TRANSITION_ONE('c', 0, 30),
                         delegate
@@ -331,16 +330,81 @@ namespace NowherePatrol
             // The default image is hidden because the boss is drawn from the images set up here.
             E.img.visible = false;
 
-            E.RenderScript = (g, e) =>
+            E.RenderScript = (g) =>
             {
                 // These are set again on every draw, so changes made to light elsewhere do not
                 // carry into this render.
-                light.relativeCoord = true;
                 light.angle = 0;
                 light.scale = 1f;
             };
 
 
+            // The fight itself runs in BellBoss: it gets these locals and drives the hooks.
+            BellBoss boss = new BellBoss();
+            boss.E = E;
+            boss.dir = dir;
+            boss.jump = jump;
+            boss.jumpdelay = jumpdelay;
+            boss.amnt = amnt;
+            boss.movespeed = movespeed;
+            boss.p = p;
+            boss.Phase = Phase;
+            boss.state = state;
+            boss.activated = activated;
+            boss.started = started;
+            boss.bt = bt;
+            boss.b = b;
+            boss.c = c;
+            boss.ShotPoint = ShotPoint;
+            boss.chargecircle = chargecircle;
+            boss.charge = charge;
+            boss.layer = layer;
+            boss.shotcharge = shotcharge;
+            boss.inversepercent = inversepercent;
+            boss.desiredX = desiredX;
+            boss.desiredY = desiredY;
+            boss.t = t;
+            boss.bullett = bullett;
+            boss.deltat = deltat;
+            boss.tsign = tsign;
+            boss.weakness = weakness;
+            boss.UpDownPoints = UpDownPoints;
+            boss.LeftRightPoints = LeftRightPoints;
+            boss.firstWeakness = firstWeakness;
+            boss.secondWeakness = secondWeakness;
+            boss.lefty = lefty;
+            boss.righty = righty;
+            boss.cam = cam;
+            boss.updatehp = updatehp;
+            boss.QueuedState = QueuedState;
+            boss.se = se;
+            boss.jumpdelayghost = jumpdelayghost;
+            boss.xdif = xdif;
+            boss.ydif = ydif;
+            boss.prevx = prevx;
+            boss.prevy = prevy;
+            boss.xt = xt;
+            boss.yt = yt;
+            boss.light = light;
+            boss.body = body;
+            boss.back = back;
+            boss.yaranaika = yaranaika;
+            boss.yaranaika2 = yaranaika2;
+            boss.link = link;
+            boss.wing = wing;
+            boss.hand = hand;
+            boss.percent = percent;
+            boss.inversepercent = inversepercent;
+            boss.actions = new List<int>();
+            boss.a = a as Bullet;
+            populate = boss.BossEvents;
+            boss.populate = populate;
+            // The weak points get their damage, update and render hooks from the boss.
+            boss.init(1, 8, firstWeakness);
+            boss.init(1, 8, secondWeakness);
+            E.UpdateScript = boss.Update;
+            E.RenderScript = boss.Render;
+            E.PhaseChange = boss.IfDead;
         }
 
 
@@ -478,7 +542,7 @@ namespace NowherePatrol
                     actions.Add(count);
                     actions.Add(0);
                     actions.Add(type);
-                    actions.Add(target.INDEX);
+                    actions.Add((int)target.INDEX.X);
                 };
 
 
@@ -508,10 +572,55 @@ namespace NowherePatrol
             float anim = 0;
 
 
-            E.RenderScript = (g, e) =>
+            E.RenderScript = (g) =>
             {
 
             };
+            // The fight itself runs in DrumBoss: it gets these locals and drives the hooks.
+            DrumBoss boss = new DrumBoss();
+            boss.E = E;
+            boss.dir = dir;
+            boss.jump = jump;
+            boss.jumpdelay = jumpdelay;
+            boss.amnt = amnt;
+            boss.movespeed = movespeed;
+            boss.p = p;
+            boss.state = state;
+            boss.activated = activated;
+            boss.started = started;
+            boss.bt = bt;
+            boss.a = a as Bullet;
+            boss.ShotPoint = ShotPoint;
+            boss.chargecircle = chargecircle;
+            boss.charge = charge;
+            boss.layer = layer;
+            boss.percent = percent;
+            boss.inversepercent = inversepercent;
+            boss.desiredX = desiredX;
+            boss.desiredY = desiredY;
+            boss.t = t;
+            boss.bullett = bullett;
+            boss.tsign = tsign;
+            boss.weakness = weakness;
+            boss.weakcount = weakcount;
+            boss.secondWeakness = secondWeakness;
+            boss.QueuedState = QueuedState;
+            boss.se = se;
+            boss.actions = actions;
+            boss.jumpdelayghost = jumpdelayghost;
+            boss.deltat = deltat;
+            boss.angle = angle;
+            boss.tsign = tsign;
+            boss.weaksize = weaksize;
+            boss.weakcount = weakcount;
+            boss.firstWeakness = firstWeakness;
+            boss.secondWeakness = secondWeakness;
+            populate = boss.Populate;
+            boss.populate = populate;
+            for (int i = 0; i < weakness.Count; i++)
+                boss.SetupWeakness(weakhp, i, weakness[i]);
+            E.UpdateScript = boss.Update;
+            E.RenderScript = boss.Render;
         }
 
 
@@ -634,7 +743,7 @@ namespace NowherePatrol
             E.damagedscript = ((damage) =>
             {
                 if (parent != null)
-                    parent.damagedscript(damage);
+                    (parent as ScriptFoe)?.damagedscript?.Invoke(damage);
             }
             );
 
@@ -660,11 +769,49 @@ namespace NowherePatrol
 
             float anim = 0;
 
-            E.RenderScript = (g, e) =>
+            E.RenderScript = (g) =>
             {
 
             };
 
+            // The fight itself runs in BridgeScript: it gets these locals and drives the hooks.
+            BridgeScript boss = new BridgeScript();
+            boss.E = E;
+            boss.dir = dir;
+            boss.jump = jump;
+            boss.jumpdelay = jumpdelay;
+            boss.amnt = amnt;
+            boss.movespeed = movespeed;
+            boss.p = p;
+            boss.state = state;
+            boss.activated = activated;
+            boss.started = started;
+            boss.a = a as Bullet;
+            boss.ShotPoint = ShotPoint;
+            boss.img = img;
+            boss.eye = eye;
+            boss.chargecircle = chargecircle;
+            boss.charge = charge;
+            boss.layer = layer;
+            boss.shotcharge = shotcharge;
+            boss.percent = percent;
+            boss.inversepercent = inversepercent;
+            boss.desiredX = desiredX;
+            boss.t = t;
+            boss.bullett = bullett;
+            boss.deltat = deltat;
+            boss.tsign = tsign;
+            boss.QueuedState = QueuedState;
+            boss.se = se;
+            boss.actions = actions;
+            boss.jumpdelayghost = jumpdelayghost;
+            boss.parent = parent as ScriptFoe;
+            boss._started = _started;
+            populate = boss.Populate;
+            boss.populate = populate;
+            E.damagedscript = boss.OnDamaged;
+            E.UpdateScript = boss.Update;
+            E.RenderScript = boss.Render;
         }
 
 
@@ -810,8 +957,8 @@ namespace NowherePatrol
             // the player again.
             NowherePatrol.Engine.Alarm.add(() =>
             {
-                Scene.player.setState(Player.STATE_NORMAL);
-                ((CameraLock)FP.GetEntity("CAM")).TARGET = Scene.player;
+                Scene.player.state = Act.idle;
+                Scene.player.SecondCenter = false;
             }, 0.5f);
 
 
@@ -821,28 +968,24 @@ namespace NowherePatrol
 
             E.destroyeffect = (() =>
             {
-                FP.world.clearGarbage();
             });
 
             E.PhaseChange = (() =>
             {
                 if (centerEnt != null)
                 {
-                    centerEnt.play(E.Phase);
+                    (centerEnt.graphic as Spritemap)?.play(Phase.ToString());
                     // Starts at 1 because index 0 is E itself, which is not given the phase
                     // animation here.
                     for (int i = 1; i < bridges.Count(); i++)
-                        bridges[i].play(E.Phase);
+                        (bridges[i].graphic as Spritemap)?.play(Phase.ToString());
                 }
                 else
                 {
-                    E.play("COLOR");
+                    (E.graphic as Spritemap)?.play("COLOR");
                     // With no centre entity, the tilemaps of the first bridge (E) are shown in
                     // place of the phase animation.
-                    foreach (Tilemap sd in bridges[0].GetMaps)
-                    {
-                        sd.visible = true;
-                    }
+                    bridges[0].visible = true;
                 }
             });
 
@@ -877,22 +1020,11 @@ namespace NowherePatrol
                         d.width = 64 * 7;
                         d.height = 64 * 4;
 
-                        d.fixcam_level = false;
-
-                        d.depth = -1;
-                        d.reset();
-                        d.start();
-
-                        // These are cleared after reset() and start(), so anything those calls put
-                        // into levelWidth or levelHeight is overwritten.
+                        // The level size is cleared so the bridges keep only the hitbox size.
                         d.levelWidth = d.levelHeight = 0;
                     }
 
 
-                    // The two extra bridges use different scroll factors, 0.25 and 0.75, so the
-                    // three layers move at different rates. E keeps its own scroll value.
-                    bridges[2].scrollX = 0.75f;
-                    bridges[1].scrollX = 0.25f;
 
                     // Runs once the array exists, because PhaseChange indexes bridges. Calling it
                     // while bridges is still null would throw.
@@ -902,11 +1034,47 @@ namespace NowherePatrol
 
             float anim = 0;
 
-            E.RenderScript = (g, e) =>
+            E.RenderScript = (g) =>
             {
 
             };
 
+            // The fight itself runs in BridgeBossScript: it gets these locals and drives the hooks.
+            BridgeBossScript boss = new BridgeBossScript();
+            boss.E = E;
+            boss.Phase = Phase;
+            boss.dir = dir;
+            boss.jump = jump;
+            boss.jumpdelay = jumpdelay;
+            boss.amnt = amnt;
+            boss.movespeed = movespeed;
+            boss.p = p;
+            boss.state = state;
+            boss.activated = activated;
+            boss.started = started;
+            boss.bt = bt;
+            boss.a = a as Bullet;
+            boss.ShotPoint = ShotPoint;
+            boss.chargecircle = chargecircle;
+            boss.charge = charge;
+            boss.layer = layer;
+            boss.percent = percent;
+            boss.inversepercent = inversepercent;
+            boss.t = t;
+            boss.bullett = bullett;
+            boss.deltat = deltat;
+            boss.tsign = tsign;
+            boss.se = se;
+            boss.QueuedState = QueuedState;
+            boss.actions = actions;
+            boss.jumpdelayghost = jumpdelayghost;
+            populate = boss.Populate;
+            boss.populate = populate;
+            boss.Setup();
+            // NextPhase moves on while HP is left; the fatal hit runs the death (Die) once.
+            E.PhaseChange = () => { boss.NextPhase(); if (E.HP <= 0 && E.canRemove) boss.Die(); };
+            E.UpdateScript = boss.Update;
+            E.RenderScript = boss.Render;
         }
     }
 }

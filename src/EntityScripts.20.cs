@@ -50,8 +50,8 @@ namespace NowherePatrol
                 {
                     // Offsets are rolled once per piece, outside the alarm, so each delayed spawn
                     // keeps its own position.
-                    var randxo = FP.randrange(m.levelWidth / 2, false);
-                    var randyo = FP.randrange(m.levelHeight / 2, false);
+                    var randxo = FP.randrange((uint)(m.levelWidth / 2), false);
+                    var randyo = FP.randrange((uint)(m.levelHeight / 2), false);
                     // Copies f so each closure gets its own index and not the last value of the
                     // loop.
                     var index = f;
@@ -701,6 +701,122 @@ namespace NowherePatrol
                     E.collidable = false;
                     E.spd = Vector2.Zero;
                     E.layer = -2;
+                }
+            }
+
+            // The flag word of one Populate call. bsf starts the bridges' wave once the warning is
+            // over; bsg stops it.
+            internal sealed class hu
+            {
+                public BridgeBossScript bse;
+                public int flags;
+
+                public void bsf()
+                {
+                    BridgeSine = new Vector3(1f, 0f, 16f);
+                }
+
+                public void bsg()
+                {
+                    BridgeSine.X = 0f;
+                }
+            }
+
+            // Bit 8 words: each selected bridge's eye opens (1 << 27), closes (1 << 26) or, with
+            // neither, toggles; an open eye (INDEX.Z 1) takes bullets. The word is also queued to
+            // the bridge itself.
+            internal sealed class hv
+            {
+                public hu bsh;
+                public BridgeBossScript bsi;
+                public int[] prequeue;
+
+                public void bsj()
+                {
+                    for (int i = 0; i < prequeue.Length; i++)
+                    {
+                        if (prequeue[i] == -1) continue;
+                        Entity bridge = bsi.bridges[i];
+                        bridge.INDEX.Z = hasflag(prequeue[i], 134217728) ? 1f : hasflag(prequeue[i], 67108864) ? 0f : 1f - bridge.INDEX.Z;
+                        bridgequeue[i] = prequeue[i];
+                    }
+                }
+            }
+
+            // Bit 4096 words: each selected, living bridge runs the attack itself (its Populate).
+            internal sealed class hw
+            {
+                public hu bsk;
+                public BridgeBossScript bsl;
+                public int[] prequeue;
+
+                public void bsm()
+                {
+                    for (int i = 0; i < prequeue.Length; i++)
+                    {
+                        if (prequeue[i] != -1)
+                            bridgequeue[i] = prequeue[i];
+                    }
+                }
+            }
+
+            // Bit 65536 words: the selected bridges move dist from their spawn height over the
+            // event.
+            internal sealed class hx
+            {
+                public hu bsn;
+                public BridgeBossScript bso;
+                public int[] index;
+                public float[] startY;
+                public float dist;
+
+                public void bsq()
+                {
+                    bso.bt = 0f;
+                    startY = bso.bridges.Select(br => br.y).ToArray();
+                }
+
+                public void bsr()
+                {
+                    bso.bt = FP.approach(bso.bt, 1f, World.Elapsed);
+                    for (int i = 0; i < index.Length; i++)
+                    {
+                        if (index[i] == -1) continue;
+                        Entity bridge = bso.bridges[index[i]];
+                        bridge.y = FP.lerp(startY[index[i]], bridge.startY + dist, Easing.bounceInOut(bso.bt));
+                    }
+                }
+            }
+
+            // Bit 2048: the wave stops and every bridge settles back to its spawn height with its
+            // eye closed.
+            internal sealed class hy
+            {
+                public hu bst;
+                public BridgeBossScript bsu;
+                public float[] startY;
+
+                public void bsw()
+                {
+                    bsu.bt = 0f;
+                    BridgeSine.X = 0f;
+                    startY = bsu.bridges.Select(br => br.y).ToArray();
+                }
+
+                public void bsx()
+                {
+                    bsu.bt = FP.approach(bsu.bt, 1f, World.Elapsed / 1.5f);
+                    for (int i = 0; i < bsu.bridges.Length; i++)
+                        bsu.bridges[i].y = FP.lerp(startY[i], bsu.bridges[i].startY, Easing.bounceInOut(bsu.bt));
+                }
+
+                public void bsy()
+                {
+                    foreach (Entity bridge in bsu.bridges)
+                    {
+                        bridge.y = bridge.startY;
+                        bridge.INDEX.Z = 0f;
+                    }
                 }
             }
 

@@ -304,7 +304,8 @@ namespace NowherePatrol
                 se.Clear();
                 E.canRemove = false;
                 PhaseChange(false, null);
-                DieFunc(E, FP.getRect(E.x, E.y, E.width, E.height), 1, true);
+                // The death sequence's length in frames, over 60, is when the level ends.
+                Alarm.add(() => Global.TestEnt.Proxy(1), DieFunc(E, FP.getRect(E.x, E.y, E.width, E.height), 1, true) / 60f);
             }
 
             public void Phase_Next()

@@ -13,16 +13,18 @@ namespace NowherePatrol
 {
     public partial class EntityScripts : Engine.Script
     {
-        private sealed partial class BridgeBoss
+        // FlyerBoss's scopes (EntityScriptScene.cs) under other names: this part of BridgeShift is
+        // its Finish, SwoopMove is the reposition step and its call is the Pattern.
+        private sealed partial class FlyerBoss
         {
-            internal sealed partial class BridgeBounce
+            internal sealed partial class BridgeShift
             {
-                public void Bounce()
+                public void Finish()
                 {
                     bridgedelta = 1f;
-                    for (int b = 0; b < bwa.bridges.Length; b++)
+                    for (int b = 0; b < boss.bridges.Length; b++)
                     {
-                        Entity bridge = bwa.bridges[b];
+                        Entity bridge = boss.bridges[b];
                         // Falloff runs from about 1 for a bridge whose centre is at BridgeForce.X
                         // down to 0 one screen width away; further bridges give a negative value
                         // that the easer then receives.
@@ -35,8 +37,8 @@ namespace NowherePatrol
             }
             internal sealed class SwoopMove
             {
-                public PopulateCall call;
-                public BridgeBoss boss;
+                public Pattern call;
+                public FlyerBoss boss;
                 public float starty;
                 public float startx;
                 public void Start()
@@ -289,7 +291,7 @@ namespace NowherePatrol
                         W.index = 1;
                     else if(dir == -1)
                         W.index = 0;
-                    else if(FP.sign(Scene.player.x - Scene.camera.Center.X) == -1)
+                    else if(FP.sign(Scene.player.x - (Game1.cam.UnCentered.X + Game1.WIDTH / 2)) == -1)
                         W.index = 0;
                     else
                         W.index = 1;

@@ -323,7 +323,7 @@ namespace NowherePatrol
 				}
 			}
 		}
-		private sealed partial class jc
+		private sealed partial class WormBoss4Scope
 		{
 			public ScriptFoe E;
 			public Texture2D tex;
@@ -378,14 +378,75 @@ namespace NowherePatrol
 			public float scalery;
 
 			public Entity _E;
+
+			/// <summary>
+			/// Builds HOT DOG on E (the registered WORM hands its foe here after loading the bullet
+			/// scripts): three body segments on a chain (cal) that take the damage, the wings, the
+			/// pattern table can, and the update, render and phase hooks (cap per phase, cao at
+			/// death). Each HP point is one of the phases 1 to 3.
+			/// </summary>
+			public void Init(ScriptFoe E)
+			{
+				this.E = E;
+				_E = E;
+				tex = Game1.Request<Texture2D>("graphics/entity/mob/worm");
+				p = Scene.player;
+				dir = FP.sign(p.x - E.x + E.levelWidth / 2);
+				state = "";
+				activated = true;
+				updatehp = true;
+				E.delay = -1;
+				E.interuptable = true;
+				E.ishazard = true;
+				E.layer = -5;
+				layer = E.layer + 3;
+				E.mask = NowherePatrol.Engine.masks.Polygon.Square(64, 64, -32, -32);
+				E.OLDHP = E.MAXHP = E.HP = 3;
+				ShotPoint = new Vector2(E.levelWidth / 2, E.levelHeight / 2);
+				chargecircle = new Image(Game1.Request<Texture2D>("graphics/effect/fx1"), new Rectangle(0, 192, 64, 64));
+				chargecircle.centerOrigin();
+				desiredX = 32;
+				deltat = 0.5f;
+				tsign = 0.5f;
+				wingoff = 36;
+				wing = new Spritemap(tex, new Rectangle(0, 64, 64, 32), 32, 32);
+				wing.centerOrigin();
+				wing.origin.X = 32;
+				se = new SceneEventHandler();
+				populate = can;
+				actions = new List<int>();
+				amount = 3;
+				linkList = new Entity[amount];
+				for (int i = 0; i < amount; i++)
+					cal(i);
+				chain = new ChainWeld(0.5f);
+				chain.visible = false;
+				FP.world.add(chain);
+				Entity.CreateLink(chain, linkList);
+				Entity.CreateLink(E, chain);
+				chain.closeAnchor = true;
+				backwing = new GraphicEntity(null, 0, E.layer + 5);
+				backwing.RenderScript = RenderBack;
+				FP.world.add(backwing);
+				E.damagedscript = null;
+				E.UpdateScript = Update;
+				E.RenderScript = RenderFront;
+				E.PhaseChange = () =>
+				{
+					if (E.HP <= 0 && !(Global.CanBonus && !Global.Bonused))
+						cao();
+					else
+						cap();
+				};
+			}
 			
 			public void cal(int index)
 			{
 				int frame1 = 1;
 				int frame2 = 3;
 
-				jd p = new jd();
-				p.cbc = this;
+				SegmentScope p = new SegmentScope();
+				p.boss = this;
 				p.index = index;
 
 				p._b = new ScriptFoe(_E.x, _E.y, (Mask)NowherePatrol.Engine.masks.Polygon.Square(64f, 64f, -32f, -32f));
@@ -408,17 +469,17 @@ namespace NowherePatrol
 				}
 
 				p._b.interuptable = true;
-				p._b.damagedscript = p.cbd;
+				p._b.damagedscript = p.Damaged;
 				
 				p._b.graphic = p.anim;
 				p._b.label = "manual";
 
 				p.shotcharge = 0;
 
-				p._b.PreUpdateScript = p.cbe;
+				p._b.PreUpdateScript = p.UpdateSegment;
 				p._b.levelWidth = 32;
 
-				p._b.RenderScript = p.cbf;
+				p._b.RenderScript = p.RenderSegment;
 				// Each segment is placed one layer behind the previous one because layer is
 				// decremented after each use.
 				p._b.layer = layer--;
@@ -431,8 +492,8 @@ namespace NowherePatrol
 			public SceneEvent[] can(int toreturn)
 			{
 				SceneEvent[] se = null;
-				je p = new je();
-				p.cbg = this;
+				AttackScope p = new AttackScope();
+				p.boss = this;
 				p.flags = toreturn;
 				// Flag values 2048, 4096 and 1073741824 take precedence, in that order, over other
 				// bits, and the full flags stay available on p.flags. For example, 1073741840
@@ -443,9 +504,9 @@ namespace NowherePatrol
 				{
 					case 5:
 
-					jf jet = new jf();
-					jet.cbl = p;
-					jet.cbm = this;
+					EntranceScope jet = new EntranceScope();
+					jet.attack = p;
+					jet.boss = this;
 
 					jet.starty = 0;
 					jet.finaly = 0;
@@ -454,29 +515,29 @@ namespace NowherePatrol
 
 					se = FP.array
 					(
-						Events.EasyEvent(180, jet.cbn, jet.cbo, p.cbh, false)
+						Events.EasyEvent(180, jet.Begin, jet.Step, p.NextPhase, false)
 					);
 					break;
 
 					case 1073741824:
 						se = FP.array
 						(
-							Events.EasyEvent(1, p.cbi, null, null, false)
+							Events.EasyEvent(1, p.SpawnHazards, null, null, false)
 						);
 					break;
 
 					case 4096:
 						se = FP.array
 						(
-							Events.EasyEvent(60, p.cbk, null, p.cbj, false)
+							Events.EasyEvent(60, p.ChargeShot, null, p.FireShot, false)
 						);
 					break;
 
 					case 2048:
 
-					jg wof = new jg();
-					wof.cbp = p;
-					wof.cbq = this;
+					MoveScope wof = new MoveScope();
+					wof.attack = p;
+					wof.boss = this;
 
 					wof.starty = 0;
 					wof.finaly = 0;
@@ -485,7 +546,7 @@ namespace NowherePatrol
 
 					se = FP.array
 					(
-						Events.EasyEvent(60 * (hasflag(p.flags, 8192) ? 4 : 2), wof.cbr, wof.cbs, null, false)
+						Events.EasyEvent(60 * (hasflag(p.flags, 8192) ? 4 : 2), wof.Begin, wof.Step, null, false)
 					);
 					break;
 					case 1:

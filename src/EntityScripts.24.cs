@@ -494,7 +494,7 @@ namespace NowherePatrol
             }
         }
 
-        private sealed partial class WormBossScope
+        private sealed partial class jh
         {
             public ScriptFoe E;
             public float dir;
@@ -535,8 +535,8 @@ namespace NowherePatrol
             public SceneEvent[] Populate(int toreturn)
             {
                 SceneEvent[] returnevents = null;
-                var scope = new PopulateScope();
-                scope.boss = this;
+                var scope = new FlagActions();
+                scope.owner = this;
                 scope.flags = toreturn;
 
                 // A value carrying the 2048 or 4096 bit is collapsed to that bit alone so the
@@ -551,34 +551,34 @@ namespace NowherePatrol
                 switch (toreturn)
                 {
                     case 4096:
-                        returnevents = FP.array(Events.EasyEvent(60, scope.StartTaunt, null, scope.EndTaunt));
+                        returnevents = FP.array(Events.EasyEvent(60, scope.FireAgain, null, scope.DoCharge));
                         break;
                     case 2048:
-                        // When a 2048 action has any of the 128, 256 or 512 bits set it spawns
-                        // something, running for 180 frames when 8388608 is also set, or it plays
-                        // a one-frame bomb taunt. Without those bits it fires a laser for 180
-                        // frames.
+                        // When a 2048 action has any of the 128, 256 or 512 bits set the body
+                        // slides to that spot over 180 frames when 8388608 is also set, or jumps
+                        // there in one frame. Without those bits it makes a 180-frame vertical
+                        // move and then goes back to "moving".
                         if (hasflag(scope.flags, 896))
                         {
                             if (hasflag(scope.flags, 8388608))
                             {
-                                var spawn = new SpawnScope();
-                                spawn.action = scope;
-                                spawn.boss = this;
+                                var spawn = new HorizontalMove();
+                                spawn.flagActions = scope;
+                                spawn.owner = this;
                                 spawn.startx = 0;
                                 spawn.endx = 0;
-                                returnevents = FP.array(Events.EasyEvent(180, spawn.Start, spawn.Step, null));
+                                returnevents = FP.array(Events.EasyEvent(180, spawn.Begin, spawn.Step, null));
                             }
                             else
-                                returnevents = FP.array(Events.EasyEvent(1, scope.StartBombTaunt, null, null));
+                                returnevents = FP.array(Events.EasyEvent(1, scope.MoveToFlagX, null, null));
                         }
                         else
                         {
-                            var laser = new LaserScope();
-                            laser.action = scope;
-                            laser.boss = this;
+                            var laser = new VerticalMove();
+                            laser.flagActions = scope;
+                            laser.owner = this;
                             laser.starty = 0;
-                            returnevents = FP.array(Events.EasyEvent(180, laser.Start, laser.Step, scope.EndLaser));
+                            returnevents = FP.array(Events.EasyEvent(180, laser.Begin, laser.Step, scope.ResetState));
                         }
 
                         break;
@@ -604,28 +604,28 @@ namespace NowherePatrol
             /// </summary>
             public void CreateWeakpoint(int hp, int index, Entity _W)
             {
-                var scope = new WeakpointScope();
-                scope.boss = this;
+                var scope = new Weakpoint();
+                scope.owner = this;
                 scope.W = _W as ScriptFoe;
                 scope.W.HP = scope.W.MAXHP = hp;
                 scope.W.type = CollideType.hazard;
-                scope.W.damagedscript = scope.Damaged;
+                scope.W.damagedscript = scope.OnDamage;
                 scope.W.INDEX.Y = 1;
-                scope.W.UpdateScript = scope.UpdateWeakpoint;
-                scope.W.RenderScript = scope.RenderWeakpoint;
+                scope.W.UpdateScript = scope.OnUpdate;
+                scope.W.RenderScript = scope.OnRender;
             }
 
             public void CreateDeadWeakpointScript(int hp, int index, Entity _W)
             {
-                var scope = new DeadWeakpointScope();
-                scope.boss = this;
+                var scope = new ArmoredWeakpoint();
+                scope.owner = this;
                 scope.W = _W as ScriptFoe;
                 scope.W.HP = scope.W.MAXHP = hp;
                 scope.W.type = CollideType.hazard;
-                scope.W.damagedscript = scope.Damaged;
+                scope.W.damagedscript = scope.OnDamage;
                 scope.W.INDEX.Y = 1;
-                scope.W.UpdateScript = scope.UpdateWeakpoint;
-                scope.W.RenderScript = scope.RenderWeakpoint;
+                scope.W.UpdateScript = scope.OnUpdate;
+                scope.W.RenderScript = scope.OnRender;
             }
         }
 

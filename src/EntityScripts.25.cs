@@ -695,6 +695,84 @@ namespace NowherePatrol
             public Vector2 facelook;
             public float la;
             public float ra;
+
+            /// <summary>
+            /// Builds MURKY on E (the registered GIANT hands its foe here after loading the bullet
+            /// scripts): head weak point (cdi) that passes its damage to E, the two hands (cdh,
+            /// contact hazards), the ropes "lefty"/"righty" of the room, the body parts, the
+            /// pattern table cdg, and the update, render and phase hooks (cdk per phase, cdj at
+            /// death, which hands over to the PREMURKY cut-in).
+            /// </summary>
+            public void Init(ScriptFoe E)
+            {
+                this.E = E;
+                p = Scene.player;
+                dir = FP.sign(p.x - E.x + E.levelWidth / 2);
+                state = "";
+                activated = true;
+                updatehp = true;
+                E.delay = -1;
+                E.layer = -2;
+                E.interuptable = true;
+                E.ishazard = true;
+                E.mask = Polygon.Square(E.levelWidth, E.levelHeight);
+                E.OLDHP = E.MAXHP = E.HP = 6;
+                ShotPoint = new Vector2(E.levelWidth / 2, E.levelHeight / 2);
+                chargecircle = new Image(Game1.Request<Texture2D>("graphics/effect/fx1"), new Rectangle(0, 192, 64, 64));
+                chargecircle.centerOrigin();
+                layer = 1;
+                desiredX = E.startX + E.levelWidth / 2;
+                desiredY = E.startY;
+                deltat = 0.5f;
+                tsign = 0.5f;
+                lasernums = new int[] { 44, 654, 152, 153, 434, 694 };
+                lefty = FP.GetEntity("lefty") as Rope;
+                righty = FP.GetEntity("righty") as Rope;
+                se = new SceneEventHandler();
+                populate = cdg;
+                actions = new List<int>();
+                weaksize = 32;
+                weakness = new List<ScriptFoe>();
+                ScriptFoe w = new ScriptFoe(E.x, E.y, new Circle(weaksize, -weaksize, -weaksize)) { label = "manual" };
+                cdi(150, 0, w);
+                w.damagedscript = dmg => { if (E.HP > 0) E.HP -= dmg; };
+                weakness.Add(w);
+                FP.world.add(w);
+                headent = w;
+                LeftHand = new ScriptFoe(E.x, E.y, new Circle(24, -24, -24)) { label = "manual" };
+                RightHand = new ScriptFoe(E.x, E.y, new Circle(24, -24, -24)) { label = "manual" };
+                cdh(50, 0, LeftHand);
+                cdh(50, 1, RightHand);
+                FP.world.add(LeftHand);
+                FP.world.add(RightHand);
+                head = new Image(Game1.Request<Texture2D>("graphics/entity/mob/giantmurky"), new Rectangle(0, 128, 128, 96));
+                head.centerOrigin();
+                arm = new Image(head.texture, new Rectangle(192, 0, 32, 32));
+                arm.centerOrigin();
+                bodyhalf = new Image(head.texture, new Rectangle(80, 0, 80, 128));
+                bodyhalf.origin.X = bodyhalf.width;
+                hand = new Spritemap(head.texture, new Rectangle(128, 128, 128, 128), 64, 64);
+                hand.centerOrigin();
+                face = new ModelGraphic(Game1.Request<Model>("graphics/entity/mob/plane"), Game1.Request<Texture2D>("graphics/entity/mob/murkyface"), null);
+                face.scale = 2;
+                clothbit = new Image(head.texture, new Rectangle(160, 64, 64, 64));
+                clothbit.origin.X = clothbit.width;
+                Bullet.FuncProxy[0] = cdl;
+                E.damagedscript = null;
+                E.UpdateScript = Update;
+                E.RenderScript = Render;
+                E.PhaseChange = () =>
+                {
+                    if (E.HP <= 0 && !(Global.CanBonus && !Global.Bonused))
+                    {
+                        if (state == "dying") return;
+                        state = "dying";
+                        cdj();
+                    }
+                    else
+                        cdk();
+                };
+            }
         }
     }
 }

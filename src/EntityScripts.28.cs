@@ -17,6 +17,133 @@ namespace NowherePatrol
     {
         private sealed partial class Boss_FoeArbiter_P1
         {
+            public ScriptFoe E;
+            public int Phase;
+            public float dir, jump, jumpdelay, amnt, movespeed;
+            public Player p;
+            public string state;
+            public bool activated, started;
+            public float bt;
+            public Bullet a;
+            public Vector2 ShotPoint;
+            public Image chargecircle;
+            public int charge;
+            public int layer;
+            public float shotcharge;
+            public float percent, inversepercent, desiredX, desiredY, t, bullett, deltat, angle, tsign;
+            public CameraLock cam;
+            public Vector2 campos;
+            public int QueuedState;
+            public SceneEventHandler se;
+            public Func<int, SceneEvent[]> populate;
+            public List<int> actions;
+            public float xdif, ydif, prevx, prevy, xt, yt;
+            public float maskbreak;
+            public ModelGraphic bodymodel;
+            public Image body, wing, mouth;
+            public Spritemap mask;
+
+            /// <summary>
+            /// Builds the finale MURKY on E (the registered CORRUPTMURKY hands its foe here after
+            /// loading the bullet scripts): parts, pattern table, and the update, render and phase
+            /// hooks. Every HP point lost is a phase; phases 7 to 9 play finale_part1 to 3.
+            /// </summary>
+            public void Init(ScriptFoe E)
+            {
+                this.E = E;
+                p = Scene.player;
+                dir = FP.sign(p.x - E.x + E.levelWidth / 2);
+                state = "";
+                activated = true;
+                E.delay = -1;
+                E.layer = -2;
+                E.interuptable = true;
+                E.ishazard = true;
+                E.mask = Polygon.Square(E.levelWidth, E.levelHeight);
+                E.img.visible = false;
+                E.HP = E.MAXHP = E.OLDHP = 9;
+                ShotPoint = new Vector2(E.levelWidth / 2, E.levelHeight / 2);
+                chargecircle = new Image(Game1.Request<Texture2D>("graphics/effect/fx1"), new Rectangle(0, 192, 64, 64));
+                chargecircle.centerOrigin();
+                layer = 1;
+                desiredX = Game1.WIDTH / 3;
+                deltat = 0.5f;
+                tsign = 0.5f;
+                bodymodel = new ModelGraphic(Game1.Request<Model>("graphics/entity/mob/murkybody"), Game1.Request<Texture2D>("graphics/entity/mob/cmtexture"));
+                body = new Image(Game1.Request<Texture2D>("graphics/entity/mob/boss_atlas"), new Rectangle(320, 224, 64, 64));
+                body.centerOrigin();
+                mask = new Spritemap(body.texture, new Rectangle(320, 288, 64, 32), 32, 32);
+                mask.centerOrigin();
+                wing = new Image(body.texture, new Rectangle(384, 224, 40, 64));
+                wing.centerOrigin();
+                wing.origin.X = 0;
+                mouth = new Image(body.texture, new Rectangle(384, 288, 32, 32));
+                mouth.centerOrigin();
+                se = new SceneEventHandler();
+                populate = Populate;
+                actions = new List<int>();
+                E.damagedscript = null;
+                E.UpdateScript = update;
+                E.RenderScript = render;
+                E.PhaseChange = () =>
+                {
+                    if (E.HP <= 0)
+                    {
+                        if (state == "dying") return;
+                        state = "dying";
+                        E.canRemove = false;
+                        se.Clear();
+                        actions.Clear();
+                        EntityScripts.PhaseChange(true, null);
+                        EndLevel(DieFunc(E, E.levelWidth, E.levelHeight, 1, 0, 0, true) / 60f);
+                        return;
+                    }
+                    // The next phase's list starts at once; a finale part that held the queue
+                    // (QueuedState -2) lets go here.
+                    Phase++;
+                    EntityScripts.PhaseChange(false, null);
+                    se.Clear();
+                    actions.Clear();
+                    QueuedState = 0;
+                    state = "moving";
+                    charge = 0;
+                };
+            }
+
+            /// <summary>
+            /// One queued action code: 1073741824 moves (MoveScope), 536870912 charges and fires
+            /// (ActionScope; with 67108864 at once, the charge being held), 5 is the opening
+            /// warning, 1 to 4 are waits. Other codes return null.
+            /// </summary>
+            public SceneEvent[] Populate(int toreturn)
+            {
+                var action = new ActionScope();
+                action.boss = this;
+                action.flags = toreturn;
+                toreturn = hasflag(toreturn, 1073741824) ? 1073741824 : hasflag(toreturn, 536870912) ? 536870912 : toreturn;
+                switch (toreturn)
+                {
+                    case 5:
+                        return FP.array(Events.EasyEvent(60, action.AddWarning, null, action.EnterFirstPhase));
+                    case 1073741824:
+                        var move = new MoveScope();
+                        move.action = action;
+                        move.boss = this;
+                        return FP.array(Events.EasyEvent(hasflag(action.flags, 33554432) ? 60 : 30, move.Begin, move.Step, move.End));
+                    case 536870912:
+                        return FP.array(Events.EasyEvent(hasflag(action.flags, 67108864) ? 1 : 60, action.StartCharge, null, action.Fire));
+                    case 1:
+                        return FP.array(Events.Wait(60));
+                    case 2:
+                        return FP.array(Events.Wait(30));
+                    case 3:
+                        return FP.array(Events.Wait(180));
+                    case 4:
+                        return FP.array(Events.Wait(5));
+                }
+                return null;
+            }
+
             public void update(Entity _e)
             {
                 #region phases

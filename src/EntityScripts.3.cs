@@ -127,7 +127,8 @@ namespace NowherePatrol {
             CameraLock cam = FP.GetEntity("CENTER") as CameraLock;
 
             SceneEventHandler se = new SceneEventHandler();
-            Func<int, SceneEvent[]> populate = KettlePatterns;
+            ChargerBoss boss = new ChargerBoss();
+            Func<int, SceneEvent[]> populate = boss.Populate;
             int QueuedState = 0;
             List<int> actions = new List<int>();
 
@@ -160,6 +161,46 @@ namespace NowherePatrol {
             E.RenderScript = delegate (SpriteBatch T) {
 
             };
+            // The fight itself runs in ChargerBoss: it gets these locals and drives the hooks.
+            boss.E = E;
+            boss.Phase = Phase;
+            boss.dir = dir;
+            boss.jump = jump;
+            boss.jumpdelay = jumpdelay;
+            boss.amnt = amnt;
+            boss.movespeed = movespeed;
+            boss.p = p;
+            boss.state = state;
+            boss.activated = activated;
+            boss.started = started;
+            boss.bt = bt;
+            boss.ShotPoint = ShotPoint;
+            boss.charge = charge;
+            boss.layer = layer;
+            boss.shotcharge = shotcharge;
+            boss.percent = percent;
+            boss.inversepercent = inversepercent;
+            boss.maxwidth = maxwidth;
+            boss.desiredX = desiredX;
+            boss.desiredY = desiredY;
+            boss.t = t;
+            boss.bullett = bullett;
+            boss.deltat = deltat;
+            boss.tsign = tsign;
+            boss.cam = cam;
+            boss.se = se;
+            boss.QueuedState = QueuedState;
+            boss.actions = actions;
+            boss.jumpdelayghost = jumpdelayghost;
+            boss.xdif = xdif;
+            boss.ydif = ydif;
+            boss.prevx = prevx;
+            boss.prevy = prevy;
+            boss.body = img;
+            boss.populate = populate;
+            E.UpdateScript = boss.Think;
+            // Phase_Next moves on while HP is left; the fatal hit runs the death (Phase_4) once.
+            E.PhaseChange = () => { boss.Phase_Next(); if (E.HP <= 0 && E.canRemove) boss.Phase_4(); };
         }
 
 
@@ -299,7 +340,8 @@ namespace NowherePatrol {
             ScriptFoe _bottom = new ScriptFoe(E.x, E.y, new Circle(weaknessradius, -weaknessradius, -weaknessradius));
 
             SceneEventHandler se = new SceneEventHandler();
-            Func<int, SceneEvent[]> populate = FlyerPatterns;
+            FlyerBoss boss = new FlyerBoss();
+            Func<int, SceneEvent[]> populate = boss.Populate;
             int QueuedState = 0;
             List<int> actions = new List<int>();
 
@@ -350,6 +392,59 @@ namespace NowherePatrol {
             E.RenderScript = delegate (SpriteBatch T) {
             
             };
+            // The fight itself runs in FlyerBoss: it gets these locals and drives the hooks.
+            boss.E = E;
+            boss.Phase = Phase;
+            boss.bonus = bonus;
+            boss.dir = dir;
+            boss.jump = jump;
+            boss.jumpdelay = jumpdelay;
+            boss.amnt = amnt;
+            boss.movespeed = movespeed;
+            boss.p = p;
+            boss.state = state;
+            boss.activated = activated;
+            boss.started = started;
+            boss.bt = bt;
+            boss.ShotPoint = ShotPoint;
+            boss.hands = hands;
+            boss.wing = wing;
+            boss.clapper = clapper;
+            boss.face = face;
+            boss.charge = charge;
+            boss.layer = layer;
+            boss.shotcharge = shotcharge;
+            boss.percent = percent;
+            boss.inversepercent = inversepercent;
+            boss.desiredX = desiredX;
+            boss.desiredY = desiredY;
+            boss.bridges = bridges;
+            boss.t = t;
+            boss.bullett = bullett;
+            boss.deltat = deltat;
+            boss.tsign = tsign;
+            boss.centerEnt = centerEnt;
+            boss.se = se;
+            boss.QueuedState = QueuedState;
+            boss.actions = actions;
+            boss.jumpdelayghost = jumpdelayghost;
+            boss.xdif = xdif;
+            boss.ydif = ydif;
+            boss.prevx = prevx;
+            boss.prevy = prevy;
+            boss.xt = xt;
+            boss.yt = yt;
+            boss.glow = glow;
+            boss.clapperverlet = clapperverlet;
+            boss.docharge = docharge;
+            boss.randframe = randframe;
+            boss.handcenter = handcenter;
+            boss.body = img;
+            boss.populate = populate;
+            E.UpdateScript = boss.Update;
+            E.RenderScript = boss.Render;
+            // NextPhase moves on while HP is left; the fatal hit runs the death (OnDeath) once.
+            E.PhaseChange = () => { boss.NextPhase(); if (E.HP <= 0 && E.canRemove) boss.OnDeath(); };
         }
 
         public static void NINE(Entity _E) {
@@ -442,18 +537,19 @@ namespace NowherePatrol {
             CameraLock cam = FP.GetEntity("CAM") as CameraLock;
 
             SceneEventHandler se = new SceneEventHandler();
-            Func<int, SceneEvent[]> populate = NinePatterns;
+            ClimberBoss boss = new ClimberBoss();
+            Func<int, SceneEvent[]> populate = boss.PopulateScene_Jumper;
             int QueuedState = 0;
             List<int> actions = new List<int>();
 
 
             // Stores a slanted segment on the entity, running from its position to w along X (in
             // the direction of sign) and w upward, then moves the end 50 back down. With w = 100,
-            // sign = -1 and position (200, 300), points becomes (200, 300, 100, 250).
+            // sign = -1 and position (200, 300), INDEX becomes (200, 300, 100, 250).
             Action<float, int, Entity> addWeakness = delegate (float w, int sign, Entity add) {
 
-                add.points = new Vector4(add.x, add.y, add.x + w * sign, add.y - w);
-                add.points.W+= 50;
+                add.INDEX = new Vector4(add.x, add.y, add.x + w * sign, add.y - w);
+                add.INDEX.W+= 50;
                 return;
             };
 
@@ -492,11 +588,53 @@ namespace NowherePatrol {
             E.RenderScript = delegate (SpriteBatch T) {
           
             };
+            // The fight itself runs in ClimberBoss: it gets these locals and drives the hooks.
+            boss.E = E;
+            boss.Phase = Phase;
+            boss.dir = dir;
+            boss.jump = jump;
+            boss.jumpdelay = jumpdelay;
+            boss.amnt = amnt;
+            boss.movespeed = movespeed;
+            boss.p = p;
+            boss.state = state;
+            boss.activated = activated;
+            boss.started = started;
+            boss.bt = bt;
+            boss.ShotPoint = ShotPoint;
+            boss.chargecircle = chargecircle;
+            boss.charge = charge;
+            boss.layer = layer;
+            boss.percent = percent;
+            boss.inversepercent = inversepercent;
+            boss.desiredX = desiredX;
+            boss.desiredY = desiredY;
+            boss.t = t;
+            boss.bullett = bullett;
+            boss.deltat = deltat;
+            boss.tsign = tsign;
+            boss.weakness = weakness;
+            boss.centerEnt = centerEnt;
+            boss.firstWeakness = firstWeakness;
+            boss.secondWeakness = secondWeakness;
+            boss.cam = cam;
+            boss.se = se;
+            boss.QueuedState = QueuedState;
+            boss.actions = actions;
+            boss.jumpdelayghost = jumpdelayghost;
+            boss.populate = populate;
+            boss.a = tangle;
+            boss.MakeAWarn(100, -1, firstWeakness);
+            boss.MakeAWarn(100, 1, secondWeakness);
+            E.UpdateScript = boss.BossScript;
+            // BossScript changes the phases itself; the fatal hit runs the death (BossKillCommand) once.
+            E.PhaseChange = () => { if (E.HP <= 0 && E.canRemove) boss.BossKillCommand(); };
+            E.RenderScript = boss.PostRenderScript;
         }
 
         /// <summary>
-        /// Shows the clear notice and the elapsed time only when flash is set. The level-win
-        /// sequence that follows runs in every case.
+        /// Shows the clear notice and the elapsed time only when flash is set. The white flash
+        /// that follows runs in every case.
         /// </summary>
         public static void PhaseChange(bool flash = true, Entity E = null) {
             if (flash) {
@@ -507,14 +645,14 @@ namespace NowherePatrol {
             SceneEventHandler se = new SceneEventHandler();
 
             int cleared = 0;
-            // The queue waits first, then runs the timed event: LevelWin's change at the start,
-            // and ready set to true when it ends. Reordering these would let the win screen react
-            // before the pause.
+            // The queue waits first, then runs the timed event: a white flash at its start. The
+            // level itself is ended by the boss (EndLevel or Global.TestEnt.Proxy(1)) after its
+            // death sequence.
             se.AddList(new SceneEvent[] {
                 Events.Wait(5),
 
-                Events.EasyEvent(15, delegate { LevelWin.Global().change(); }, delegate { }, delegate {
-                    LevelWin.Global().ready = true;}, false)
+                Events.EasyEvent(15, delegate { Global.WhiteFlash = new Vector2(1f, 0.05f); }, delegate { }, delegate {
+                    }, false)
 
             });
 
@@ -627,7 +765,8 @@ namespace NowherePatrol {
             float oneoff = 0f;
             bool resetfrompenta = false;
             SceneEventHandler se = new SceneEventHandler();
-            Func<int, SceneEvent[]> populate = PillarPatterns;
+            iw boss = new iw();
+            Func<int, SceneEvent[]> populate = boss.byt;
             int QueuedState = 0;
             List<int> actions = new List<int>();
 
@@ -677,6 +816,53 @@ namespace NowherePatrol {
             E.RenderScript = delegate (SpriteBatch T) {
 
             };      
+            // The fight itself runs in iw: it gets these locals and drives the hooks.
+            boss.E = E;
+            boss.img = img;
+            boss.Phase = Phase;
+            boss.dir = dir;
+            boss.jump = jump;
+            boss.jumpdelay = jumpdelay;
+            boss.movespeed = movespeed;
+            boss.p = p;
+            boss.state = state;
+            boss.activated = activated;
+            boss.started = started;
+            boss.bt = bt;
+            boss.ShotPoint = ShotPoint;
+            boss.chargecircle = chargecircle;
+            boss.charge = charge;
+            boss.layer = layer;
+            boss.altcharge = altcharge;
+            boss.percent = percent;
+            boss.inversepercent = inversepercent;
+            boss.desiredY = desiredY;
+            boss.t = t;
+            boss.bullett = bullett;
+            boss.deltat = deltat;
+            boss.tsign = tsign;
+            boss.cam = cam;
+            boss.campos = campos;
+            boss.oneoff = oneoff;
+            boss.resetfrompenta = resetfrompenta;
+            boss.se = se;
+            boss.QueuedState = QueuedState;
+            boss.actions = actions;
+            boss.jumpdelayghost = jumpdelayghost;
+            boss.dif = dif;
+            boss.smalldif = smalldif;
+            boss.prevx = prevx;
+            boss.offsett = offsett;
+            boss.osos = osos;
+            boss.updatehp = updatehp;
+            boss.invinc = invinc;
+            boss.populate = populate;
+            boss.face = (ModelGraphic)face;
+            E.damagedscript = boss.byu;
+            // byw turns a fatal hit into the bonus round or the next phase; with no bonus left, byv runs the death once.
+            E.PhaseChange = () => { boss.byw(); if (E.HP <= 0 && E.canRemove) boss.byv(); };
+            E.UpdateScript = boss.byx;
+            E.RenderScript = boss.byy;
         }
 
 

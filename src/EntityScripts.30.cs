@@ -13,6 +13,8 @@ namespace NowherePatrol
     {
         private sealed partial class BulletTrail
         {
+            public Bullet bu;
+
             /// <summary>
             /// Each spark lands up to 4 units off the bullet's centre. Slots 2 and 3 stay zero, and
             /// slot 4 is set to 15.
@@ -80,6 +82,71 @@ namespace NowherePatrol
             public float xdif, ydif;
             public float prevx, prevy;
             public float xt = 0, yt = 0;
+
+            /// <summary>
+            /// Builds THE HANDLER on E (the registered HANDLORD hands its foe here after loading the
+            /// bullet scripts): two hand cannons that take the damage, the pattern table, and the
+            /// update, render and phase hooks.
+            /// </summary>
+            public void Init(ScriptFoe E)
+            {
+                this.E = E;
+                p = Scene.player;
+                dir = FP.sign(p.x - E.x + E.levelWidth / 2);
+                state = "";
+                activated = true;
+                updatehp = true;
+                E.delay = -1;
+                E.layer = -2;
+                E.interuptable = true;
+                E.ishazard = true;
+                E.mask = Polygon.Square(E.levelWidth, E.levelHeight);
+                E.img.visible = false;
+                E.HP = E.MAXHP = E.OLDHP = 9;
+                ShotPoint = new Vector2(E.levelWidth / 2, E.levelHeight / 2);
+                chargecircle = new Image(Game1.Request<Texture2D>("graphics/effect/fx1"), new Rectangle(0, 192, 64, 64));
+                chargecircle.centerOrigin();
+                layer = 1;
+                deltat = 0.5f;
+                tsign = 0.5f;
+                handradius = 64;
+                angdir = 1;
+                angspeed = 1;
+                hidelefthand = 1;
+                Texture2D atlas = Game1.Request<Texture2D>("graphics/entity/mob/boss_atlas");
+                body = new Image(atlas, new Rectangle(160, 384, 96, 96));
+                body.centerOrigin();
+                eye = new Image(atlas, new Rectangle(128, 448, 32, 32));
+                eye.centerOrigin();
+                iris = new Image(atlas, new Rectangle(128, 448 + 32, 8, 8));
+                iris.centerOrigin();
+                lasernums = new int[] { 44, 654, 152, 153, 434, 694, 143, 155, 336, 454, 292, 999, 199 };
+                se = new SceneEventHandler();
+                populate = Populate;
+                actions = new List<int>();
+                bullets = new Bullet[2];
+                cannons = new ScriptFoe[2];
+                for (int i = 0; i < 2; i++)
+                    FP.world.add(cannons[i] = (ScriptFoe)MakeCannon(i, E.x, E.y));
+                E.damagedscript = null;
+                E.PreUpdateScript = MyPreUpdateScript;
+                E.UpdateScript = null;
+                E.RenderScript = MyRenderScript;
+                // Every HP point lost is a phase (DieScript); at zero HP, once the bonus round is
+                // spent or not allowed, the death sequence runs once and ends the level.
+                E.PhaseChange = () =>
+                {
+                    if (E.HP <= 0 && !(Global.CanBonus && !Global.Bonused))
+                    {
+                        if (state == "dying") return;
+                        state = "dying";
+                        E.canRemove = false;
+                        PhaseEnter();
+                    }
+                    else
+                        DieScript();
+                };
+            }
 
             public Entity MakeCannon(int index, float x, float y)
             {
@@ -362,7 +429,7 @@ namespace NowherePatrol
 
                     actions.Clear();
                     se.Clear();
-                    if(Global.difficulty == Global.Difficulty.BEGINNER)
+                    if(Global.difficulty == Difficulty.easy)
                     {
                         // On beginner, phases 3 and 5 are skipped. The extra HP point removed
                         // keeps HP in step with the phase count.
@@ -785,6 +852,398 @@ namespace NowherePatrol
                         Owner.E.HP -= dmg * (5 / 4f);
                     // After every hit, the boss's HP is held within 0 to 9.
                     Owner.E.HP = FP.clamp(Owner.E.HP, 0, 9);
+                }
+
+                /// <summary>
+                /// Keeps the hand on its orbit around the boss (cannon 0 is parked above the camera
+                /// while hidelefthand is 1 and glides back while it is 2), turns it toward
+                /// handangle while aiming, and pins its bullet to it.
+                /// </summary>
+                public void PreUpdate(Entity __E)
+                {
+                    if (index == 0 && Owner.hidelefthand != 0)
+                    {
+                        if (Owner.hidelefthand == 1 && Owner.cam != null)
+                            foe.Position = new Vector2(Owner.cam.x + 64, Owner.cam.y - foe.height);
+                        if (Owner.hidelefthand == 2)
+                            foe.Position = FP.lerp(foe.Position, Owner.E.Center + FP.Direction(cangle + (offset == -1 ? 180 : 0), Owner.handradius) + FP.Direction(Scene.t + 90 * offset, 4), 0.1f);
+                    }
+                    else
+                        foe.Position = Owner.E.Center + FP.Direction(cangle + (offset == -1 ? 180 : 0), Owner.handradius) + FP.Direction(Scene.t + 90 * offset, 4);
+                    if (foe.INDEX.X == 1)
+                        cangle = FP.LerpAngle(cangle, Owner.handangle, 0.1f);
+                    mask.angle = cangle + 90;
+                    if (foe.INDEX.Z == 0)
+                        _shotcharge = FP.approach(_shotcharge, 0, World.Elapsed);
+                    else
+                        convert(ref _shotcharge, chargemax);
+                    foe.INDEX.Y = cangle + (offset == 1 ? 180 : 0);
+                    if (Owner.bullets != null && Owner.bullets[index] != null)
+                    {
+                        var b = Owner.bullets[index];
+                        b.x = foe.cX;
+                        b.y = foe.cY;
+                        if (b.index != -2)
+                            b.angle = foe.INDEX.Y;
+                    }
+                    foe.IGNOREBULLETS = index == 0 && Owner.hidelefthand == 1 || !foe.visible;
+                    foe.visible = Owner.E.visible;
+                }
+
+                public void Render(SpriteBatch T)
+                {
+                    Owner.body.shader = foe.shader;
+                    Owner.body.x = foe.cX;
+                    Owner.body.y = foe.cY;
+                    Owner.body.angle = (cangle + (offset == -1 ? 180 : 0)) * (-MathHelper.Pi / 180f);
+                    Owner.body.render(T);
+                    if (!Scene.PAUSE && Scene.t % 2 == 0)
+                        Scene.BackAfterimages.Add(Owner.body, 0.05f, true);
+                    Owner.eye.x = foe.x;
+                    Owner.eye.y = foe.y;
+                    Owner.eye.render(T);
+                    var ap = FP.anchorTo(Owner.p.Center, foe.Center, 6);
+                    Owner.iris.x = ap.X;
+                    Owner.iris.y = ap.Y;
+                    Owner.iris.render(T);
+                    Scene.ShotWarn(foe.Center, _shotcharge, 1.5f, T);
+                    Owner.chargecircle.visible = false;
+                }
+            }
+
+            /// <summary>
+            /// One queued action code. flags keeps the whole code for the modifier bits.
+            /// </summary>
+            internal sealed class PatternScope
+            {
+                public Boss Owner;
+                public int flags;
+                public int basetimer;
+
+                // The intro hold (phase 0) ends with the boss warning, and the frame after it
+                // starts phase 1, so phase 0's list is not refilled.
+                public void PauseEnd()
+                {
+                    AddWarn(Owner.se);
+                }
+
+                public void PauseFollowUp()
+                {
+                    Owner.Phase = 1;
+                }
+
+                // Opening of phase 2: cannon 0, parked above the screen through phase 1, glides
+                // back to its orbit while the warning plays, and orbits normally afterwards.
+                public void WideStart()
+                {
+                    Owner.hidelefthand = 2;
+                    AddWarn(Owner.se);
+                    Owner.E.IGNOREBULLETS = true;
+                }
+
+                public void WideEnd()
+                {
+                    Owner.hidelefthand = 0;
+                }
+            }
+
+            internal sealed class PauseScope
+            {
+                public PatternScope Pattern;
+                public Boss Owner;
+                public float starty, startx;
+
+                // The hold keeps the boss where phase 0 put it (below the camera) until the rise.
+                public void Start()
+                {
+                    Owner.bt = 0;
+                    startx = Owner.desiredX;
+                    starty = Owner.desiredY;
+                }
+            }
+
+            /// <summary>
+            /// Moves the boss: bits 12288 give the held bob 32 up (4096) or down, otherwise it
+            /// travels to a third of the screen picked by 128/256/512 and 16/32/64, or lines up
+            /// with the player (1024, 2048). Bit 268435456 is the slow, snapping variant.
+            /// </summary>
+            internal sealed class TopLeftPattern
+            {
+                public PatternScope Pattern;
+                public Boss Owner;
+                public float starty, endy, startx, endx;
+
+                public void HeldStart()
+                {
+                    Owner.bt = 0;
+                    starty = Owner.desiredY;
+                    endy = hasflag(Pattern.flags, 4096) ? starty - 32 : starty + 32;
+                }
+
+                public void HeldStep()
+                {
+                    Owner.desiredY = FP.lerp(starty, FP.clamp(endy, -(Game1.HEIGHT / 3), Game1.HEIGHT / 3), Owner.bt);
+                    Owner.bt += World.Elapsed * (hasflag(Pattern.flags, 268435456) ? 1 : 2);
+                }
+
+                public void Start()
+                {
+                    int flags = Pattern.flags;
+                    Owner.bt = 0;
+                    startx = Owner.desiredX;
+                    starty = Owner.desiredY;
+                    float xx = Game1.WIDTH / 3;
+                    float yy = Game1.HEIGHT / 3;
+                    endx = hasflag(flags, 1024) ? Owner.p.x - Owner.cam.x - xx - Owner.E.levelWidth :
+                           (flags & 128) != 0 ? -1f * xx :
+                           (flags & 512) != 0 ? 1f * xx :
+                           (flags & 256) != 0 ? 0 :
+                           Owner.desiredX;
+                    endy = hasflag(flags, 2048) ? Owner.p.y - Owner.cam.y - yy - Owner.E.levelHeight / 2 :
+                           (flags & 16) != 0 ? -1f * yy :
+                           (flags & 64) != 0 ? 1f * yy :
+                           (flags & 32) != 0 ? 0 :
+                           Owner.desiredY;
+                    endx = FP.clamp(endx, -xx, xx);
+                    Owner.state = "other";
+                }
+
+                public void Step()
+                {
+                    Boss o = Owner;
+                    o.E.x = FP.lerp(o.E.x, -o.E.levelWidth / 2 + o.cam.x + Game1.WIDTH / 2 + o.desiredX + (float)Math.Cos(Scene.t * 0.01) * 5, 0.2f);
+                    o.E.y = FP.lerp(o.E.y, -o.E.levelHeight / 2 + o.cam.y + Game1.HEIGHT / 2 + o.desiredY + (float)Math.Sin(Scene.t * 0.01) * 3, 0.2f);
+                    o.desiredX = FP.lerp(startx, endx, Easing.backInOut(o.bt));
+                    o.desiredY = FP.lerp(starty, endy, Easing.backInOut(o.bt));
+                    o.bt += World.Elapsed * (hasflag(Pattern.flags, 268435456) ? 1 : 2);
+                }
+
+                public void End()
+                {
+                    Boss o = Owner;
+                    if (hasflag(Pattern.flags, 268435456))
+                    {
+                        o.desiredX = endx;
+                        o.desiredY = endy;
+                        o.E.x = FP.lerp(o.E.x, -o.E.levelWidth / 2 + o.cam.x + Game1.WIDTH / 2 + o.desiredX + (float)Math.Cos(Scene.t * 0.01) * 5, 1f);
+                        o.E.y = FP.lerp(o.E.y, -o.E.levelHeight / 2 + o.cam.y + Game1.HEIGHT / 2 + o.desiredY + (float)Math.Sin(Scene.t * 0.01) * 3, 1f);
+                        var m = o.E;
+                        int n = 4;
+                        while (n-- > 0)
+                        {
+                            Alarm.add(() =>
+                            {
+                                float rx = FP.randrange(32, false);
+                                float ry = FP.randrange(16, false);
+                                int k = 5;
+                                while (k-- > 0)
+                                    Scene.Emit.play(FX.Angular, FP.array(m.x + m.levelWidth / 2 + rx, m.y + m.levelHeight / 2 + ry, 1.5f, 90 + 72f * k, 45f),
+                                        k % 2 == 0 ? FX.SmokeSlowAnim : FX.SmokeAnim, true);
+                            }, n * 0.02f);
+                        }
+                    }
+                    o.state = "moving";
+                }
+            }
+
+            /// <summary>
+            /// The cannons picked by bits 2 and 4 charge and then fire the kind named by the flags;
+            /// with none picked the boss charges and fires from ShotPoint.
+            /// </summary>
+            internal sealed class FirstShotPattern
+            {
+                public PatternScope Pattern;
+                public Boss Owner;
+                public int[] prequeue;
+                public bool cannonfire;
+
+                public void Start()
+                {
+                    for (int n = 0; n < 2; n++)
+                    {
+                        if (prequeue[n] == -1 || Owner.cannons[n] == null) continue;
+                        cannonfire = true;
+                        Owner.cannons[n].INDEX.Z = 1;
+                    }
+                    if (!cannonfire)
+                        Owner.charge = 10;
+                }
+
+                public void End()
+                {
+                    int flags = Pattern.flags;
+                    string kind = hasflag(flags, 48) ? "handlord_heartcross" :
+                                  hasflag(flags, 64) ? "handlord_pulseblast" :
+                                  hasflag(flags, 128) ? "handlord_rayreflect" :
+                                  hasflag(flags, 256) ? "handlord_raytri" :
+                                  hasflag(flags, 512) ? "handlord_ringcycle" :
+                                  hasflag(flags, 8) ? "handlord_shot" :
+                                  hasflag(flags, 1024) ? "handlord_swipe" :
+                                  hasflag(flags, 2048) ? "handlord_swipefast" :
+                                  null;
+                    if (cannonfire)
+                    {
+                        for (int n = 0; n < 2; n++)
+                        {
+                            if (prequeue[n] == -1 || Owner.cannons[n] == null) continue;
+                            var c = Owner.cannons[n];
+                            var b = Owner.bullets[n] = new Bullet(c.x, c.y, null, kind ?? "testbullet");
+                            b.parent = c;
+                            b.angle = hasflag(flags, 4096) ? FP.angle(c.Center, Owner.p.Center) : c.INDEX.Y;
+                            b.index = hasflag(flags, 16) ? 45 : hasflag(flags, 32) ? 90 : hasflag(flags, 4096) ? -2 : (int)Owner.dir;
+                            c.INDEX.Z = 0;
+                            FP.world.add(b);
+                        }
+                    }
+                    else
+                    {
+                        FP.world.add(Owner.bu = new Bullet(Owner.ShotPoint.X, Owner.ShotPoint.Y, null, kind ?? (hasflag(flags, 8192) ? "tower_rayarts" : "testbullet")));
+                        Owner.bu.PARENT = Owner.E;
+                        Owner.bu.index = hasflag(flags, 64) ? 1 : hasflag(flags, 16) ? -1 : (int)Owner.dir;
+                        if (hasflag(flags, 8192))
+                            Owner.bu.n = Owner.lasernums[Owner.laserindex++ % Owner.lasernums.Length];
+                        Owner.charge = 0;
+                    }
+                }
+            }
+
+            /// <summary>Raises the charge of the picked cannons, or of the boss when none is picked.</summary>
+            internal sealed class BeamPattern
+            {
+                public PatternScope Pattern;
+                public Boss Owner;
+                public int[] prequeue;
+
+                public void Start()
+                {
+                    bool cannonfire = false;
+                    for (int n = 0; n < 2; n++)
+                    {
+                        if (prequeue[n] == -1 || Owner.cannons[n] == null) continue;
+                        cannonfire = true;
+                        Owner.cannons[n].INDEX.Z = 1;
+                    }
+                    if (!cannonfire)
+                        Owner.charge = 10;
+                }
+            }
+
+            /// <summary>Hand orbit radius: 90 with bit 32, 64 with bit 16, otherwise 32.</summary>
+            internal sealed class FromSidesPattern
+            {
+                public PatternScope Pattern;
+                public Boss Owner;
+                public float current, next;
+
+                public void Start()
+                {
+                    Owner.bt = 0;
+                    current = Owner.handradius;
+                    next = hasflag(Pattern.flags, 32) ? 90 : hasflag(Pattern.flags, 16) ? 64 : 32;
+                }
+
+                public void Step()
+                {
+                    Owner.handradius = FP.lerp(current, next, Easing.backInOut(Owner.bt));
+                    Owner.bt += World.Elapsed * (hasflag(Pattern.flags, 268435456) ? c(180f) : c(Pattern.basetimer));
+                }
+
+                public void End()
+                {
+                    Owner.handradius = next;
+                }
+            }
+
+            /// <summary>Spin direction of the hands: 1 with bit 8, -1 with bit 16, otherwise 0.</summary>
+            internal sealed class RadialPattern
+            {
+                public PatternScope Pattern;
+                public Boss Owner;
+                public float current, next;
+
+                public void Start()
+                {
+                    Owner.bt = 0;
+                    current = Owner.angdir;
+                    next = hasflag(Pattern.flags, 8) ? 1 : hasflag(Pattern.flags, 16) ? -1 : 0;
+                }
+
+                public void Step()
+                {
+                    Owner.angdir = FP.lerp(current, next, Easing.backInOut(Owner.bt));
+                    Owner.bt += World.Elapsed * (hasflag(Pattern.flags, 268435456) ? c(180f) : c(Pattern.basetimer));
+                }
+
+                public void End()
+                {
+                    Owner.angdir = next;
+                }
+            }
+
+            /// <summary>Hand angle: 90 with bit 16, 270 with 64, 180 with 128, otherwise 0.</summary>
+            internal sealed class ScatterPattern
+            {
+                public PatternScope Pattern;
+                public Boss Owner;
+                public float current, next;
+
+                public void Start()
+                {
+                    Owner.bt = 0;
+                    current = Owner.handangle;
+                    next = hasflag(Pattern.flags, 16) ? 90 : hasflag(Pattern.flags, 64) ? 270 : hasflag(Pattern.flags, 128) ? 180 : 0;
+                }
+
+                public void Step()
+                {
+                    Owner.handangle = FP.LerpAngle(current, next, Easing.backInOut(Owner.bt));
+                    Owner.bt += World.Elapsed * (hasflag(Pattern.flags, 268435456) ? c(180f) : c(Pattern.basetimer));
+                }
+
+                public void End()
+                {
+                    Owner.handangle = next;
+                }
+            }
+
+            /// <summary>Hand spin speed over one second: 0.5 with bit 268435456, 2 with 134217728, otherwise 1.</summary>
+            internal sealed class SpigotPattern
+            {
+                public PatternScope Pattern;
+                public Boss Owner;
+                public float current, next;
+
+                public void Start()
+                {
+                    Owner.bt = 0;
+                    current = Owner.angspeed;
+                    next = hasflag(Pattern.flags, 268435456) ? 0.5f : hasflag(Pattern.flags, 134217728) ? 2 : 1;
+                }
+
+                public void Step()
+                {
+                    Owner.angspeed = FP.lerp(current, next, Easing.backInOut(Owner.bt));
+                    Owner.bt += World.Elapsed;
+                }
+
+                public void End()
+                {
+                    Owner.angspeed = next;
+                }
+            }
+
+            /// <summary>End of the bonus round: the boss comes back and the action queue restarts.</summary>
+            internal sealed class BonusScope
+            {
+                public Boss Owner;
+                public float old;
+
+                public void Resume()
+                {
+                    Owner.E.visible = true;
+                    Owner.updatehp = true;
+                    Owner.p.ambientspeed = old;
+                    Owner.QueuedState = 0;
                 }
             }
         }

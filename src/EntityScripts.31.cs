@@ -10,6 +10,11 @@ namespace NowherePatrol
 {
     public partial class EntityScripts
     {
+        private sealed partial class Boss
+        {
+        // Rate of the hand blends below: c(basetimer) finishes them in 45 frames.
+        public int basetimer = 45;
+
         Entity CreateHand(int index, float x, float y)
         {
             Polygon mask;
@@ -132,7 +137,7 @@ namespace NowherePatrol
             return ca;
         }
         #region Phase1 Stuff
-        public SceneEvent[] populate(int toreturn)
+        public SceneEvent[] PopulateHands(int toreturn)
         {
             SceneEvent[] ctoreturn = null;
             int flags = toreturn;
@@ -326,11 +331,11 @@ namespace NowherePatrol
                           () =>
                           {
 
-                              // Queued phase 1 events are cleared before Phase2 starts, so none of
-                              // them run into the new phase.
-                              ClearEvents();
+                              // Queued phase 1 events are cleared before the next phase starts, so
+                              // none of them run into it.
+                              se.Clear();
 
-                              Phase2();
+                              NextPhase();
                           }, false));
 
                     }
@@ -497,7 +502,7 @@ namespace NowherePatrol
 
             };
             actions.Add(2);
-            SceneEvents.AddSEs(events);
+            se.AddList(events);
         }
         #endregion
         void HideHands(int flags)
@@ -517,7 +522,7 @@ namespace NowherePatrol
                     hidelefthand = 0;
                 })
                 };
-            SceneEvents.AddSEs(events);
+            se.AddList(events);
         }
 
         void HandRadius(int flags)
@@ -525,7 +530,7 @@ namespace NowherePatrol
             float current = 0;
             float next = 0;
 
-            SceneEvents.AddSE(EasyEvent(1, () =>
+            se.Add(EasyEvent(1, () =>
             {
                 bt = 0;
                 current = handradius;
@@ -576,7 +581,7 @@ namespace NowherePatrol
 
             };
 
-            SceneEvents.AddSEs(events);
+            se.AddList(events);
         }
 
         void CannonAngspeed(int flags)
@@ -584,7 +589,7 @@ namespace NowherePatrol
             float current = 0;
             float next = 0;
 
-            SceneEvents.AddSE(EasyEvent(1, () =>
+            se.Add(EasyEvent(1, () =>
             {
                 bt = 0;
                 current = angspeed;
@@ -609,7 +614,7 @@ namespace NowherePatrol
             float current = 0;
             float next = 0;
 
-            SceneEvents.AddSE(EasyEvent(1, () =>
+            se.Add(EasyEvent(1, () =>
             {
                 bt = 0;
                 current = angdir;
@@ -640,7 +645,7 @@ namespace NowherePatrol
                     prequeue[i] = 1;
             }
 
-            SceneEvents.AddSE(EasyEvent(1, () =>
+            se.Add(EasyEvent(1, () =>
             {
                 int n = 0;
                 while (n < 2)
@@ -670,7 +675,7 @@ namespace NowherePatrol
             // The begin and end callbacks share the captured cannonfire. Whether any cannon was
             // selected at the start decides whether the end fires from the cannons or from
             // ShotPoint.
-            SceneEvents.AddSE(EasyEvent(1, () =>
+            se.Add(EasyEvent(1, () =>
             {
                 int n = 0;
                 while (n < 2)
@@ -722,22 +727,23 @@ namespace NowherePatrol
                 }
                 else
                 {
-                    shot = new Bullet(ShotPoint.X, ShotPoint.Y, null,
+                    bu = new Bullet(ShotPoint.X, ShotPoint.Y, null,
                         kind ?? (hasflag(flags, 8192) ? "tower_rayarts" : "testbullet"));
-                    FP.world.add(shot);
-                    shot.PARENT = E;
-                    shot.index = (int)dir;
+                    FP.world.add(bu);
+                    bu.PARENT = E;
+                    bu.index = (int)dir;
                     // Flag 64 is checked after flag 16, so it wins when both are set.
                     if (hasflag(flags, 16))
-                        shot.index = -1;
+                        bu.index = -1;
                     if (hasflag(flags, 64))
-                        shot.index = 1;
+                        bu.index = 1;
                     // Each laser shot takes the next value in lasernums, wrapping at the end.
                     if (hasflag(flags, 8192))
-                        shot.n = lasernums[laserindex++ % lasernums.Length];
+                        bu.n = lasernums[laserindex++ % lasernums.Length];
                     charge = 0;
                 }
             }));
         }
+    }
     }
 }

@@ -7,7 +7,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 
 using NowherePatrol.Engine;
-using E = NowherePatrol.Engine.graphics.Emitter;
 using X = NowherePatrol.Engine.masks.Polygon;
 using P = NowherePatrol.Engine.FP;
 using I = NowherePatrol.Engine.graphics.Image;
@@ -24,6 +23,35 @@ namespace NowherePatrol
     {
         private sealed partial class lf
         {
+            public ScriptFoe E;
+            public int Phase;
+            public float dir, jump, jumpdelay, amnt, movespeed;
+            public Player p;
+            public string state;
+            public bool activated, started;
+            public float bt;
+            public Bullet a;
+            public Vector2 ShotPoint;
+            public I chargecircle;
+            public int charge;
+            public int layer;
+            public float shotcharge;
+            public float percent, inversepercent, desiredX, desiredY, t, bullett, deltat, angle, tsign;
+            public CameraLock cam;
+            public Vector2 campos;
+            public int QueuedState;
+            public SceneEventHandler se;
+            public Func<int, SceneEvent[]> populate;
+            public List<int> actions;
+            public float xdif, ydif, prevx, prevy, xt, yt;
+            public int spawnt, spawnoffset;
+            public Action<float, float> spawnfunc;
+            public Vector2[] offsets;
+            public ScriptFoe[] cannons;
+            public Bullet[] bullets;
+            public I body, img;
+            public Spritemap canonimg;
+
             public void BossUpdate(Entity _e)
             {
                 // Boss bullets only register in phase 3. In other phases damage reaches the boss

@@ -32,6 +32,9 @@ namespace NowherePatrol
 
         private sealed partial class BigStarDrop
         {
+            public NowherePatrol.Entities.Bullet bul;
+            public int die;
+
             public void Render(SpriteBatch T)
             {
                 // BigStarDrop reuses the shared Global.consumable sprite, so position, frame and
@@ -710,6 +713,38 @@ namespace NowherePatrol
                     b.type = sign >= 1 ? NowherePatrol.Engine.CollideType.bullet : NowherePatrol.Engine.CollideType.none;
                     // MPGainer is forced to 0 on every frame that any ring rift exists.
                     NowherePatrol.Entities.Global.MPGainer = 0;
+                }
+
+                internal void Render(SpriteBatch T)
+                {
+                    // Same open and close as RiftBullet: the height bounces open, the width
+                    // stretches, and after 60 frames it runs back down and is destroyed.
+                    if (bul.t > 60) sign = -1;
+                    if (t < 0) bul.destroy();
+                    if (t < 1)
+                    {
+                        scaleY = FP.lerp(0, data.finaly, Easing.bounceOut(t));
+                        t += World.Elapsed * (sign == 1 ? 4 : 3) * sign;
+                    }
+                    else
+                    {
+                        if (t < 2) t += World.Elapsed * (sign == 1 ? 8 : 2) * sign;
+                        else t = 2;
+                        if (sign == -1 && t == 2) t += World.Elapsed * 2 * sign;
+                        scaleX = FP.lerp(data.basex, data.finalx, Easing.bounceIn(t - 1));
+                    }
+                    data.rift.visible = !((Scene.t + spawner._i) % 4 == 0);
+                    NowherePatrol.Entities.Global.BlackMask.Parameters["MaskTexture"].SetValue(NowherePatrol.Entities.Global.RIFT_TEXTURE);
+                    NowherePatrol.Entities.Global.BlackMask.Parameters["time"].SetValue((Scene.t + o) * 0.001f);
+                    data.rift.x = bul.x;
+                    data.rift.y = bul.y;
+                    data.rift.scaleX = scaleX;
+                    data.rift.scaleY = scaleY;
+                    data.rift.angle = angle;
+                    data.rift.blend = PSBlendState.Multiply;
+                    data.rift.render(T);
+                    data.rift.blend = null;
+                    data.rift.render(T);
                 }
             }
 

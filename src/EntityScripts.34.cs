@@ -16,8 +16,11 @@ namespace NowherePatrol
         /// </summary>
         public static Bullet StellarDial(params float[] args)
         {
-            var dial = new Bullet(Sprites.util.StellarDialClosed, 1, NowherePatrol.Entities.HazardTypes.Good, noatlasadd: true);
-            dial.node.img.scale = 0.75f;
+            // The closed dial is the first frame of the spray's disc on the items sheet.
+            var img = new NowherePatrol.Engine.graphics.Image(Game1.Request<Texture2D>("graphics/entity/items_other"), new Rectangle(80, 216, 32, 32));
+            img.centerOrigin();
+            var dial = new Bullet(Scene.player.x, Scene.player.y, null) { type = CollideType.attack, mask = new NowherePatrol.Engine.masks.Circle(12, -12, -12) };
+            img.scale = 0.75f;
 
             if (args.Length > 2)
             {
@@ -40,7 +43,6 @@ namespace NowherePatrol
                 : (Player.direction *
                    new Vector2(Input.check(Controls.up) ? 0 : Input.check(Controls.down) ? 0 : 1,
                        Input.check(Controls.up) ? 1 : Input.check(Controls.down) ? -1 : 0));
-            var img = dial.node.img;
             var angle = 0f;
             var secondangle = 0f;
             var delay = 16f;
@@ -59,7 +61,8 @@ namespace NowherePatrol
             var basegravity = -0.5f;
             var bouncecount = 5f;
 
-            dial.NEW = (bul) =>
+            System.Action OnHit = null, OnWall = null;
+            dial.action = (bul) =>
             {
                 offsetangle = Input.check(Controls.up) ? 90
                     : Input.check(Controls.down) ? 270
@@ -80,7 +83,9 @@ namespace NowherePatrol
                 if (enemy is NowherePatrol.Entities.Enemy && !(enemy as NowherePatrol.Entities.Enemy).IGNOREBULLETS)
                 {
                     (enemy as NowherePatrol.Entities.Enemy).GetHit(bul);
+                    OnHit();
                 }
+                if (bul.collide(CollideType.level, bul.x + bul.spd.X, bul.y + bul.spd.Y) != null) OnWall();
 
                 // Lowering priority every frame keeps each newer bullet ordered behind older ones.
                 bul.priority -= 1;
@@ -101,7 +106,7 @@ namespace NowherePatrol
                 img.visible = (true);
             };
 
-            dial.OnHit = () =>
+            OnHit = () =>
             {
                 img.visible = (false);
                 if (Sound.slash.Playing == false)
@@ -118,7 +123,7 @@ namespace NowherePatrol
                 img.scaleY = 1f;
             };
 
-            dial.OnWall = () =>
+            OnWall = () =>
             {
                 img.visible = false;
                 if (Sound.slash.Playing == false)
@@ -170,7 +175,7 @@ namespace NowherePatrol
                     true);
             };
 
-            dial.OnRender = (T) =>
+            dial.RenderScript = (T) =>
             {
                 // Faces the sprite along its velocity before rendering; position is synced
                 // afterwards, so the image draws with the previous frame's coordinates.
@@ -181,10 +186,7 @@ namespace NowherePatrol
                 img.x = dial.x;
                 img.y = dial.y;
             };
-            dial.RenderStyle = RenderStyle.Equalize;
-
-            dial.node.depth = 105;
-            NowherePatrol.Entities.Global.LAYER.Bullets.Add(dial);
+            FP.world.add(dial);
 
             return dial;
         }

@@ -28,6 +28,7 @@ namespace NowherePatrol {
 
             bool activated = true;
             bool started = false;
+            bool flipx = false;
 
             E.ishazard = false;
 
@@ -74,12 +75,15 @@ namespace NowherePatrol {
             // midx is half the screen width and midy is 35% of the screen height.
             float midx = Game1.WIDTH * .5f, midy = Game1.HEIGHT * 0.35f;
 
+            List<int> actions = new List<int>() {
+            };
+
             // The single event queues state 1 only while the boss is still at full health.
             Func<int, SceneEvent[]> populate = (int Q) => {
                 return new SceneEvent[] {
-                    new SceneEvent(null,delegate () {
+                    Events.EasyEvent(1, delegate () {
                         if (E.HP == E.MAXHP) {
-                            E.QueueState(1);
+                            actions.Add(1);
                         }
                     })
                 };
@@ -88,9 +92,6 @@ namespace NowherePatrol {
             int QueuedState = 0;
 
             SceneEventHandler se = new SceneEventHandler();
-
-            List<int> actions = new List<int>() {
-            };
 
             float jumpdelayghost = 0;
 
@@ -103,43 +104,50 @@ namespace NowherePatrol {
 
             // actions is passed by ref to a captured local. If ActionSequence replaces the list,
             // the next frame sees the new one.
-            E.UpdateScript = delegate () {
+            E.UpdateScript = delegate (Entity _e) {
 
-                ActionSequence(ref actions);
-                se.Run();
+                // One queued action at a time: its events go to se, then QueuedState frees the queue.
+                    if (actions.Count > 0 && QueuedState == 0) { QueuedState = actions[0]; actions.RemoveAt(0); se.AddList(populate(QueuedState)); se.Add(Events.EasyEvent(1, null, null, () => QueuedState = 0)); }
+                if (!started) { started = true; se.Persistent = true; se.Start(); }
 
             };
 
             float fightStartLayerSwitch = 0;
 
-            E.RenderScript = delegate () {
-                if (!Configs.MODE_BULLETHELL) {
-                    float inversex = E.flipx ? -1 : 1;
+            // MURKY's body model and mask image, drawn over the handler.
+            ModelGraphic murkymodel = new ModelGraphic(Game1.Request<Model>("graphics/entity/mob/murkybody"), Game1.Request<Texture2D>("graphics/entity/mob/cmtexture"));
+            Image murkiemn = new Image(Game1.Request<Texture2D>("graphics/entity/mob/boss_atlas"), new Rectangle(64 * 5, 56 * 4, 64, 64));
+            murkiemn.centerOrigin();
+
+            E.RenderScript = delegate (SpriteBatch _sb) {
+                if (activated) {
+                    float inversex = flipx ? -1 : 1;
 
 
-                    // The model comes from Global.boss[0], not from E. The explicit cast throws if
-                    // the "murkiemn" component is not an Image.
-                    Image Murkiemn = (Image)Global.boss[0].Model.GetComponent("murkiemn");
+                    // The model and the mask image are MURKY's, not E's.
+                    Image Murkiemn = murkiemn;
 
                     float ang = MathHelper.PiOver2;
                     const int murkyoffsetdistance = 2;
                     Vector2 murkydist = new Vector2(murkyoffsetdistance, 0);
-                    // A 2-unit offset rotated through GetRotation, with its Y mirrored when flipx
-                    // is set.
-                    Vector2 offset = E.Position + murkydist.GetRotation(-ang) * new Vector2(1, E.flipx ? -1 : 1);
+                    // A 2-unit offset rotated by -ang, with its Y mirrored when flipx is set.
+                    Vector2 offset = E.Position + Vector2.Transform(murkydist, Matrix.CreateRotationZ(-ang)) * new Vector2(1, flipx ? -1 : 1);
 
                     // Render is called before this frame's rotation, position, scale and angle are
                     // assigned. Moving it below the assignments changes which frame's values it
                     // draws with.
-                    foreach (ModelGraphic mg in Global.boss[0].Model.components.Values) {
-                        mg.Render();
-                        mg.xRot = -MathHelper.PiOver2;
-                        mg.position = Scene.ToVector3(offset);
+                    foreach (ModelGraphic mg in new[] { murkymodel }) {
+                        mg.render(_sb);
+                        mg.Rotation.X = -MathHelper.PiOver2;
+                        mg.x = offset.X;
+                        mg.y = offset.Y;
                         mg.scale = 2;
-                        mg.SetAngle(ang, new Vector3(1, 0, 0));
+                        mg.Rotation.X += ang;
                     }
                     Murkiemn.Scale = 1;
-                    Murkiemn.Draw(Scene.batch, new Vector2(0.05f, -10.5f).Zed() + E.Position);
+                    Murkiemn.x = E.x + 0.05f;
+                    Murkiemn.y = E.y - 10.5f;
+                    Murkiemn.render(_sb);
                 }
             };
 
@@ -166,6 +174,7 @@ namespace NowherePatrol {
 
             bool activated = true;
             bool started = false;
+            bool flipx = false, posflipx = false;
 
             E.ishazard = true;
 
@@ -193,6 +202,10 @@ namespace NowherePatrol {
             Global.AddScript("worm_sprayshot", "", EntityScripts.BULLETSCRIPTDIR + "worm_sprayshot.bum");
 
             Global.AddScript("piano_rayring", "", EntityScripts.BULLETSCRIPTDIR + "piano_rayring.bum");
+            // The fight itself runs in WormBoss4Scope: Init builds HOT DOG on E (parts, pattern table, update,
+            // render and phase hooks). The older setup below is not reached.
+            new WormBoss4Scope().Init(E);
+            return;
 
             Image chargecircle = new Image(
                                 Game1.Request<Microsoft.Xna.Framework.Graphics.Texture2D>("graphics/effect/fx1"),
@@ -258,7 +271,7 @@ namespace NowherePatrol {
 
             Func<int, SceneEvent[]> populate = (int Q) => {
                 return new SceneEvent[] {
-                    new SceneEvent(null, delegate () { })
+                    Events.EasyEvent(1, delegate () { })
                 };
             };
 
@@ -299,6 +312,10 @@ namespace NowherePatrol {
             
             //Backwing of the wings
             GraphicEntity backwing = new GraphicEntity(null,0, E.layer + 5);
+            // Eases the back wing toward an offset from the worm.
+            Action<float, float, float> slideBack = (sx, sy, rate) => { backwing.x = FP.approach(backwing.x, E.x + sx, rate); backwing.y = FP.approach(backwing.y, E.y + sy, rate); };
+            string chainsequence = "";
+            float chaintimer = 0, chaindelay = 0;
 
             // backwing is a separate world entity, so it must be removed here or it outlives the
             // worm.
@@ -316,50 +333,49 @@ namespace NowherePatrol {
             float xdif = 0, ydif = 0, prevx = 0, prevy = 0;
             float xt = 0, yt = 0;
 
-            E.UpdateScript = delegate () {
-                if (!Configs.MODE_BULLETHELL) {
+            E.UpdateScript = delegate (Entity _e) {
+                if (activated) {
 
                     if (E.Phase == 0) {
 
-                        if (E.hurt) {
-                            backwing.slideTo(8, 0, 8);
+                        if (E.hit) {
+                            { backwing.x = FP.approach(backwing.x, E.x + 8, 8); backwing.y = FP.approach(backwing.y, E.y, 8); }
                             // The timer is reset only when switching into "E" from another
                             // sequence, so repeated hurt frames keep the animation running.
-                            chain.animationTimer = chain.sequence == "E" ? chain.animationTimer : 0;
-                            chain.sequence = "E";
-                            chain.animationDelay = 0.025f;
+                            chaintimer = chainsequence == "E" ? chaintimer : 0;
+                            chainsequence = "E";
+                            chaindelay = 0.025f;
                             ydif = 0;
                             // Clearing hurt makes this branch run once per hit rather than every
                             // frame.
-                            E.hurt = false;
+                            E.blink = 0;
 
                         } else {
-                            if (E.posflipx != E.flipx) {
-                                foreach (ScriptFoe n in E.GetLinks()) {
-                                    if (n.Layer == 0) continue;
+                            if (posflipx != flipx) {
+                                foreach (ScriptFoe n in linkList) {
+                                    if (n.layer == 0) continue;
                                     xdif = (E.Position - E.Position).X;
                                     ydif = (E.Position - E.Position).Y;
-                                    n.Layer = -(n.startLayer + 3);
+                                    n.layer = -(layer + 3);
                                 }
 
-                                chain.velocity.X = 0;
-                                E.force.X += -Math.Sign(xdif) * 5;
+                                E.spd.X += -Math.Sign(xdif) * 5;
 
-                                if (FP.approach01(ref xt, xdif == 0, 0.05f)) {
+                                if ((xt = FP.approach(xt, xdif == 0 ? 1 : 0, 0.05f)) >= 1) {
                                     xt = 0;
                                     ydif = 0;
                                     xdif = 0;
-                                    E.posflipx = E.flipx;
+                                    posflipx = flipx;
                                 }
                             } else {
-                                ydif = FP.approach(ydif, 0, FP.Phase(yt, 0, 1));
+                                ydif = FP.approach(ydif, 0, FP.clamp(yt, 0, 1));
                                 xdif = 0;
 
-                                if (FP.approach01(ref yt, ydif == 0, 0.01f)) {
+                                if ((yt = FP.approach(yt, ydif == 0 ? 1 : 0, 0.01f)) >= 1) {
                                     yt = 0;
                                     ydif = 0;
-                                    foreach (ScriptFoe n in E.GetLinks()) {
-                                        n.Layer = (int)(n.startLayer);
+                                    foreach (ScriptFoe n in linkList) {
+                                        n.layer = (int)(layer);
                                     }
                                 }
 
@@ -368,7 +384,7 @@ namespace NowherePatrol {
                     }
 
                     if (updatehp) {
-                        foreach (ScriptFoe n in E.GetLinks()) {
+                        foreach (ScriptFoe n in linkList) {
                             E.HP += n.HP;
                             if (n.HP <= 0) {
                                 n.destroy();
@@ -385,14 +401,14 @@ namespace NowherePatrol {
                         E.Phase = E.HP == E.MAXHP / 2 ? 1 : 0;
 
                         if (E.Phase == 1) {
-                            E.moveBy(E.velocity, new CollideType(CollideType.level, CollideType.solid), "ground");
-                            chain.sequence = "time";
-                            backwing.slideTo(0, 0, 16);
-                            E.QueueState(1);
+                            E.step(CollideType.level | CollideType.ground);
+                            chainsequence = "time";
+                            { backwing.x = FP.approach(backwing.x, E.x, 16); backwing.y = FP.approach(backwing.y, E.y, 16); }
+                            actions.Add(1);
                             E.visible = true;
-                            foreach (ScriptFoe n in E.GetLinks()) {
-                                E.Layer = n.Layer == 0 ? E.visible ? E.layer : 0 : n.Layer;
-                                n.Layer = 0;
+                            foreach (ScriptFoe n in linkList) {
+                                E.layer = n.layer == 0 ? E.visible ? E.layer : 0 : n.layer;
+                                n.layer = 0;
                                 E.levelWidth = (int)MathHelper.Lerp(0, 32, (float)E.HP / E.MAXHP);
                                 chain.visible = E.HP <= 8;
                             }
@@ -405,15 +421,15 @@ namespace NowherePatrol {
 
                     // flipx changes only when one of the two axis checks returns 1. Otherwise the
                     // previous facing is kept.
-                    E.flipx = FP.AxisPos(E.Momentum.X, 0.25f) == 1 ? true : FP.AxisNeg(E.Momentum.X, 0.25f) == 1 ? false : E.flipx;
+                    flipx = E.spd.X > 0.25f ? true : E.spd.X < -0.25f ? false : flipx;
 
                     ScriptFoe wormleft, wormright;
 
                     // GetLinks is indexed up to [2] below, so at least three links must exist.
-                    if (E.GetLinks().Length > 2) {
-                        wormleft = (ScriptFoe)E.GetLinks()[0];
-                        wormright = (ScriptFoe)E.GetLinks()[2];
-                        if (!E.hurt) {
+                    if (linkList.Length > 2) {
+                        wormleft = (ScriptFoe)linkList[0];
+                        wormright = (ScriptFoe)linkList[2];
+                        if (!E.hit) {
                             if (wormleft.x > linkList[0].x)
                                 wormleft.x = Math.Min(wormleft.x, linkList[0].x - linkList[0].x);
                             if (wormright.x < linkList[2].x)
@@ -421,7 +437,6 @@ namespace NowherePatrol {
                         }
                     }
 
-                    E.TriggerActions("wingcontrol");
                 }
             };
 
@@ -429,41 +444,31 @@ namespace NowherePatrol {
 
             float scaler = 0, scalery = 0;
 
-            backwing.RenderScript = delegate () {
-                backwing.scaleTo(scaler, scalery, 6);
-                backwing.totalXRot = E.xRot;
-                backwing.totalYRot = E.yRot;
-                backwing.xRot = -MathHelper.PiOver2;
-                backwing.position = Scene.ToVector3(E.Position);
-                // XNA multiplies row vectors, so scale applies first and translation last. The
-                // translation Y is levelHeight / 2 - 40, for example -8 when levelHeight is 64.
-                backwing.transformMatrix = Matrix.CreateScale(backwing.scale) * Matrix.CreateRotationX(backwing.xRot) * Matrix.CreateRotationY(backwing.yRot + backwing.totalYRot) * Matrix.CreateRotationX(backwing.totalXRot) * Matrix.CreateTranslation(new Vector3(0, E.levelHeight / 2 - 16 - 24, 0));
+            backwing.RenderScript = delegate (SpriteBatch _sb) {
+                // The back wing hangs levelHeight / 2 - 40 below the worm, for example -8 when
+                // levelHeight is 64, scaled by scaler × scalery.
+                wing.scaleX = -Math.Max(scaler, 0.5f);
+                wing.scaleY = Math.Max(scalery, 0.5f);
+                wing.x = backwing.x;
+                wing.y = backwing.y + E.levelHeight / 2 - 16 - 24;
+                wing.render(_sb);
+                wing.scaleX = wing.scaleY = 1;
             };
 
             float wingoff = 36;
 
-            E.RenderScript = delegate () {
-                if (!Configs.MODE_BULLETHELL)
+            E.RenderScript = delegate (SpriteBatch _sb) {
+                if (activated)
                 {
                     // Keeps both scale targets at 0.5 or above.
-                    backwing.scaleTo(Math.Max(scaler, 0.5f), Math.Max(scalery, 0.5f), 8);
                     Vector3 offset = new Vector3(wingoff, 0, 0);
-                    wing.xRot = E.xRot;
-                    wing.yRot = E.yRot;
-                    wing.position = Scene.ToVector3(E.Position) + offset;
-                    // This adds the translation part of the matrix from the previous frame. The
-                    // matrix rebuilt on the next line has no translation, so once it is assigned
-                    // this term is zero.
-                    wing.position += Vector3.Transform(Vector3.Zero, wing.transformMatrix);
-                    wing.transformMatrix = Matrix.CreateScale(wing.scale) * Matrix.CreateRotationX(wing.xRot) * Matrix.CreateRotationY(wing.yRot);
-
-                    Vector2 testad = new Vector2(0, E.yAngleRot);
-
-                    wing.rot = testad;
+                    wing.x = E.x + offset.X;
+                    wing.y = E.y;
+                    wing.render(_sb);
 
                     // Reset on every draw to a 64x64 square with no offset, replacing the centered
                     // mask from setup.
-                    E.SetMask(Polygon.Square(64, 64));
+                    E.mask = Polygon.Square(64, 64);
 
                     // While HP is at least half of MAXHP, the ratio clamps to 0.5 and valu is
                     // Lerp(48, 10, 0.5) = 29. The line below then raises it to 36.
@@ -474,18 +479,18 @@ namespace NowherePatrol {
 
                     // MathHelper.Lerp does not clamp, so a momentum term above 3 pushes the result
                     // past 80 and wingheight.
-                    backwing.slideTo(
+                    slideBack(
                         MathHelper.Lerp(
-                            Math.Min(wing.width - 8, Math.Max(Math.Abs(E.Momentum.X) * 8 - 8, 0)),
+                            Math.Min(wing.width - 8, Math.Max(Math.Abs(E.spd.X) * 8 - 8, 0)),
                             80,
-                            Math.Max(E.Momentum.X * Scene.player.direction, 0) / 3
+                            Math.Max(E.spd.X * Player.direction.X, 0) / 3
                         ),
                         MathHelper.Lerp(
                             8,
                             wingheight,
                             Math.Max(
-                                Math.Max(Math.Abs(E.Momentum.Y) * 8 * Scene.player.direction - 8, 0),
-                                Math.Max(Math.Abs(E.Momentum.Y) * 8 * Scene.player.direction - 8, 0)
+                                Math.Max(Math.Abs(E.spd.Y) * 8 * Player.direction.X - 8, 0),
+                                Math.Max(Math.Abs(E.spd.Y) * 8 * Player.direction.X - 8, 0)
                             ) / 3
                         ),
                         8
@@ -522,6 +527,7 @@ namespace NowherePatrol {
 
             bool activated = true;
             bool started = false;
+            bool flipx = false;
 
             E.ishazard = true;
             E.mask = Polygon.Square(E.levelWidth, E.levelHeight);
@@ -568,7 +574,7 @@ namespace NowherePatrol {
 
             Func<int, SceneEvent[]> populate = (int Q) => {
                 return new SceneEvent[] {
-                    new SceneEvent(null, delegate ()
+                    Events.EasyEvent(1, delegate ()
                     {
 
                     })
@@ -595,15 +601,15 @@ namespace NowherePatrol {
                     w.visible = false;
                 };
 
-                w.alpha = 0;
+                w.visible = false;
 
                 w.OLDHP = w.MAXHP = w.HP = Q;
 
                 w.interuptable = true;
 
-                w.UpdateScript = delegate () {
-                    w.moveTowardsPosition(m.Position, 5);
-                    w.justdamaged = m.justdamaged;
+                w.UpdateScript = delegate (Entity _e) {
+                    w.Position = FP.approach(w.Position, m.Position, 5);
+                    w.blink = (m as Enemy).blink;
                 };
             };
 
@@ -633,18 +639,18 @@ namespace NowherePatrol {
 
             E.layer = -2;
 
-            E.UpdateScript = delegate () {
-                if (!Configs.MODE_BULLETHELL) {
+            E.UpdateScript = delegate (Entity _e) {
+                if (activated) {
 
                 }
             };
 
             float Charm = 0;
 
-            E.RenderScript = delegate () {
-                if (!Configs.MODE_BULLETHELL)
+            E.RenderScript = delegate (SpriteBatch _sb) {
+                if (activated)
                 {
-                    float inversex = E.flipx ? -1 : 1;
+                    float inversex = flipx ? -1 : 1;
 
                 }
             };
@@ -666,6 +672,7 @@ namespace NowherePatrol {
 
             bool activated = true;
             bool started = false;
+            bool flipx = false;
 
             E.ishazard = false;
 
@@ -723,7 +730,7 @@ namespace NowherePatrol {
 
             Func<int, SceneEvent[]> populate = (int Q) => {
                 return new SceneEvent[] {
-                    new SceneEvent(null,delegate () {  })
+                    Events.EasyEvent(1, delegate () {  })
                 };
             };
 
@@ -740,21 +747,22 @@ namespace NowherePatrol {
 
             E.OLDHP = E.MAXHP = E.HP = 555;
 
-            E.UpdateScript = delegate () {
-                if (!Configs.MODE_BULLETHELL) {
+            E.UpdateScript = delegate (Entity _e) {
+                if (activated) {
 
-                    ActionSequence(ref actions);
-                    se.Run();
+                    // One queued action at a time: its events go to se, then QueuedState frees the queue.
+                    if (actions.Count > 0 && QueuedState == 0) { QueuedState = actions[0]; actions.RemoveAt(0); se.AddList(populate(QueuedState)); se.Add(Events.EasyEvent(1, null, null, () => QueuedState = 0)); }
+                    if (!started) { started = true; se.Persistent = true; se.Start(); }
 
                 }
             };
 
             float fightStartLayerSwitch = 0;
 
-            E.RenderScript = delegate () {
-                if (!Configs.MODE_BULLETHELL)
+            E.RenderScript = delegate (SpriteBatch _sb) {
+                if (activated)
                 {
-                    float inversex = E.flipx ? -1 : 1;
+                    float inversex = flipx ? -1 : 1;
 
                 }
             };
@@ -778,6 +786,7 @@ namespace NowherePatrol {
 
             bool activated = true;
             bool started = false;
+            bool flipx = false;
 
             E.ishazard = true;
 
@@ -814,6 +823,10 @@ namespace NowherePatrol {
             Global.AddScript("giant_knifecircle", "", EntityScripts.BULLETSCRIPTDIR + "$.bum");
 
             Global.AddScript("tower_rayarts", "", EntityScripts.BULLETSCRIPTDIR + "$.bum");
+            // The fight itself runs in jp: Init builds MURKY on E (parts, pattern table, update,
+            // render and phase hooks). The older setup below is not reached.
+            new jp().Init(E);
+            return;
 
             // The as casts give null if the named entity is not a Rope. The phase 2 code calls
             // detie on both without a check.
@@ -859,7 +872,7 @@ namespace NowherePatrol {
             SceneEventHandler se = new SceneEventHandler();
             Func<int, SceneEvent[]> populate = (int Q) => {
                 return new SceneEvent[] { 
-                    new SceneEvent(null,delegate () { })
+                    Events.EasyEvent(1, delegate () { })
                 };
             };
             int QueuedState = 0;
@@ -877,15 +890,15 @@ namespace NowherePatrol {
                     w.visible = false;
                 };
 
-                w.alpha = 0;
+                w.visible = false;
 
                 w.OLDHP = w.MAXHP = w.HP = Q;
 
                 w.interuptable = true;
 
-                w.UpdateScript = delegate () {
-                    w.moveTowardsPosition(m.Position, 5);
-                    w.justdamaged = m.justdamaged;
+                w.UpdateScript = delegate (Entity _e) {
+                    w.Position = FP.approach(w.Position, m.Position, 5);
+                    w.blink = (m as Enemy).blink;
                 };
             };
 
@@ -932,66 +945,62 @@ namespace NowherePatrol {
             };
 
             bool updatehp = true;
+            bool isattacking = false;
 
             E.PhaseChange = delegate () { 
             };
 
             // FuncProxy[0] is a static slot, so this replaces any hook set earlier for every
-            // bullet. Each call checks every ScriptFoe and allocates two colliders per foe, then
-            // moves the bullet by the CloseEdge result on overlap.
+            // bullet. Each call checks every ScriptFoe and, on overlap, pushes the bullet out of
+            // the foe's box along the shorter overlap.
             Bullet.FuncProxy[0] = delegate (Bullet bull) {
-                foreach (ScriptFoe foe in Scene.world.All<ScriptFoe>()) {
-                    SolidRectCollider solid = new SolidRectCollider(foe.level.x + foe.x, foe.level.y + foe.y, foe.levelWidth, foe.levelHeight);
-                    IntersectCollider collider = new IntersectCollider(solid, new RectIntersectShape(bull.ScreenBounds.X, bull.ScreenBounds.Y, bull.ScreenBounds.Right, bull.ScreenBounds.Bottom));
-                    if (collider.CheckV()) {
-                        bull.x = ScriptFoe.CloseEdge(bull.ScreenBounds, foe.ScreenBounds).x + bull.x;
-                        bull.y = ScriptFoe.CloseEdge(bull.ScreenBounds, foe.ScreenBounds).y + bull.y;
+                foreach (ScriptFoe foe in FP.world._update.OfType<ScriptFoe>().ToList()) {
+                    Rectangle solid = new Rectangle((int)foe.x, (int)foe.y, foe.levelWidth, foe.levelHeight);
+                    Rectangle bounds = new Rectangle((int)bull.x, (int)bull.y, Math.Max(1, bull.width), Math.Max(1, bull.height));
+                    if (solid.Intersects(bounds)) {
+                        Rectangle o = Rectangle.Intersect(solid, bounds);
+                        if (o.Width < o.Height) bull.x += bull.x < foe.cX ? -o.Width : o.Width;
+                        else bull.y += bull.y < foe.cY ? -o.Height : o.Height;
                     }
                 }
             };
 
             E.DMGMODIFIER = 1f;
 
-            E.UpdateScript = delegate () {
-                if (!Configs.MODE_BULLETHELL)
+            E.UpdateScript = delegate (Entity _e) {
+                if (activated)
                 {
 
-                    ActionSequence(ref actions);
-                    se.Run();
+                    // One queued action at a time: its events go to se, then QueuedState frees the queue.
+                    if (actions.Count > 0 && QueuedState == 0) { QueuedState = actions[0]; actions.RemoveAt(0); se.AddList(populate(QueuedState)); se.Add(Events.EasyEvent(1, null, null, () => QueuedState = 0)); }
+                    if (!started) { started = true; se.Persistent = true; se.Start(); }
 
                     // The fight logic pauses entirely while INMENU is set.
-                    if (!vars.L("INMENU")) {
+                    if (!Scene.PAUSE) {
                         // This tests the local Phase declared at the top of GIANT, not E.Phase,
                         // which is the value the HP checks below assign.
                         if (Phase == 2) {
                             // Once every weak point reports justdamaged 2, all of them are set
                             // back to 1 together.
-                            if (weakness.All(n => n.justdamaged == 2)) {
+                            if (weakness.All(n => n.INDEX.Z == 2)) {
                                 for (int i = 0; i < weakness.Count; ++i) {
-                                    weakness[i].justdamaged = 1;
+                                    weakness[i].INDEX.Z = 1;
                                 }
                             }
 
-                            DrawAt(weakness[1].Position, delegate () {
-                                while (frame < 3 - 1) {
-                                    WRepeat();
-                                    if (frame % 2 == 0) {
-                                        RadialShot(12, x => x, x => x, 0, "worm_shot", E);
-                                    }
-                                    WNext();
-                                }
-                            });
+                            // A ring of worm_shot from the second weak point.
+                            FP.world.add(new Bullet(weakness[1].x, weakness[1].y, null, "worm_shot") { PARENT = E });
 
-                            weakness[0].visible = weakness[1].HP > 0 && (E.LastBulletHit == Bullet.GetBullet("six") || E.justdamaged == 1);
-                            weakness[0].mask = Polygon.Square(weakness[0].visible ? weaksize : 0);
-                            weakness[weakness.Count - 1].mask = Polygon.Square((weakness[weakness.Count - 1].justdamaged == 1) ? weaksize : 0);
-                            weakness[weakness.Count - 1].alpha = (weakness[weakness.Count - 1].justdamaged == 1) ? 1 : 0;
-                            E.isattacking = weakness.All(n => n.justdamaged != 2);
+                            weakness[0].visible = weakness[1].HP > 0 && ((E.b != null && E.b.btype == 6) || E.INDEX.Z == 1);
+                            weakness[0].mask = Polygon.Square(weakness[0].visible ? weaksize : 0, weakness[0].visible ? weaksize : 0);
+                            weakness[weakness.Count - 1].mask = Polygon.Square((weakness[weakness.Count - 1].INDEX.Z == 1) ? weaksize : 0, (weakness[weakness.Count - 1].INDEX.Z == 1) ? weaksize : 0);
+                            weakness[weakness.Count - 1].alpha = (weakness[weakness.Count - 1].INDEX.Z == 1) ? 1 : 0;
+                            isattacking = weakness.All(n => n.INDEX.Z != 2);
 
                             // OLDHP is updated at the end, so this block runs once per HP change.
                             if (E.OLDHP != E.HP) {
                                 foreach (ScriptFoe hm in weakness)
-                                    hm.OLDHP = hm.OLDHP == 1 ? RandPool.item(Script.Pools).weightedlottery() : hm.OLDHP;
+                                    hm.OLDHP = hm.OLDHP == 1 ? weakhp : hm.OLDHP;
 
                                 E.OLDHP = E.HP;
                             }
@@ -1001,22 +1010,22 @@ namespace NowherePatrol {
                             foreach (ScriptFoe mb in weakness) {
                                 if (mb.HP <= 0) {
                                     if (mb.label != "seven") {
-                                        mb.HP = RandPool.item(Script.Pools).weightedlottery();
+                                        mb.HP = weakhp;
                                     } else {
                                         mb.destroy();
                                     }
                                 }
                             }
-                            if (E.justdamaged == 1 && E.LastBulletHit != Bullet.GetBullet("six")) {
+                            if (E.INDEX.Z == 1 && !(E.b != null && E.b.btype == 6)) {
                                 E.HP -= 1;
                             }
-                            if (E.HP <= 0 && E.justdamaged != 2) {
+                            if (E.HP <= 0 && E.INDEX.Z != 2) {
                                 E.Phase += 1;
                             }
                         }
 
                         if (updatehp) {
-                            foreach (ScriptFoe n in E.GetLinks()) {
+                            foreach (ScriptFoe n in weakness) {
                                 E.HP += n.HP;
                                 n.destroy();
                             }
@@ -1031,59 +1040,50 @@ namespace NowherePatrol {
                             // frame.
                             if (E.HP == E.MAXHP / 2 || E.HP == 0) {
                                 if (E.HP == 0) {
-                                    // The order matters. Pool entries at or below the current HP
-                                    // are re-rolled first, then the pool is emptied, then replaced
-                                    // by Copy.
-                                    RandPool.item(Script.Pools).pool.When(n => n.Value <= E.HP, n => n.SetValue(RandPool.item(Script.Pools).weightedlottery()));
-                                    RandPool.item(Script.Pools).pool.Clear();
-                                    RandPool.item(Script.Pools).pool = RandPool.item(Script.Pools).Copy;
+                                    // The weak points start over at full HP.
+                                    weakness.ForEach(n => n.HP = weakhp);
                                 }
 
                                 E.Phase = E.HP == E.MAXHP / 2 ? 1 : 2;
                                 if (E.Phase == 2) {
-                                    E.QueueState(4);
+                                    actions.Add(4);
 
                                     // SetCoords uses the position just zeroed. With levelWidth 64
                                     // the x becomes 0 - 32 + 16 = -16.
                                     E.x = 0;
                                     E.y = 0;
                                     E.stepmask = 0;
-                                    E._E.mask = Polygon.Square(E.levelWidth, E.levelHeight);
-                                    E._E.SetCoords((int)(E.x - (E.levelWidth / 2) + (32 / 2)), (int)(E.y - (E.levelHeight / 2) + (32 / 2)));
+                                    E.mask = Polygon.Square(E.levelWidth, E.levelHeight);
+                                    E.x = (int)(E.x - (E.levelWidth / 2) + (32 / 2)); E.y = (int)(E.y - (E.levelHeight / 2) + (32 / 2));
 
                                     // Both ropes are released and their ball and end entities are
                                     // dropped 500 units. The balls are looked up by name.
-                                    lefty.detie();
-                                    righty.detie();
+                                    FP.world.remove(lefty);
+                                    FP.world.remove(righty);
 
                                     FP.GetEntity("leftball").y += 500;
                                     FP.GetEntity("rightball").y += 500;
 
-                                    lefty.GetEntity(true).moveBy(0, 500);
-                                    righty.GetEntity(true).moveBy(0, 500);
-
-                                    E.seekDestination = true;
-                                    E.destinationX = 0;
-                                    E.destinationY = 0;
                                 }
                             }
 
-                            E.isattacking = false;
+                            isattacking = false;
                         }
 
                         Vector2 motion = Vector2.Zero;
 
                         if (LeftHand != null) {
-                            StraightLine(motion, Points.Left.Position, LeftHand, 4, LeftHand.Layer, E);
-                            // A hand whose drawn Y is at or below the body's on-screen Y gets
-                            // E.Layer. Otherwise it gets E.Layer - 1.
-                            LeftHand.Layer = Math.Floor(LeftHand.DrawPosition.Y) >= Math.Floor((E.ScreenPosition - Scene.Camera.Position).Y) ? (E.Layer) : (E.Layer - 1);
+                            // The hand moves in a straight line, 4 a frame, to its point left of the body.
+                            LeftHand.Position = FP.approach(LeftHand.Position, E.Position + new Vector2(-E.levelWidth, 0) + motion, 4);
+                            // A hand whose Y is at or below the body's Y gets E.layer. Otherwise it
+                            // gets E.layer - 1.
+                            LeftHand.layer = Math.Floor(LeftHand.y) >= Math.Floor(E.y) ? (E.layer) : (E.layer - 1);
                             LeftHand.visible = E.visible;
                         }
 
                         if (RightHand != null) {
-                            StraightLine(motion, Points.Right.Position, RightHand, 4, RightHand.Layer, E);
-                            RightHand.Layer = Math.Floor(RightHand.DrawPosition.Y) >= Math.Floor((E.ScreenPosition - Scene.Camera.Position).Y) ? (E.Layer) : (E.Layer - 1);
+                            RightHand.Position = FP.approach(RightHand.Position, E.Position + new Vector2(E.levelWidth, 0) + motion, 4);
+                            RightHand.layer = Math.Floor(RightHand.y) >= Math.Floor(E.y) ? (E.layer) : (E.layer - 1);
                             RightHand.visible = E.visible;
                         }
                     }
@@ -1122,13 +1122,14 @@ namespace NowherePatrol {
             clothbit.origin.X = clothbit.width;
 
             Vector2 facelook = Vector2.Zero;
+            float armalpha = 0;
 
             float la = 0, ra = 0;
 
-            E.RenderScript = delegate () {
-                if (!Configs.MODE_BULLETHELL)
+            E.RenderScript = delegate (SpriteBatch _sb) {
+                if (activated)
                 {
-                    float inversex = E.flipx ? -1 : 1;
+                    float inversex = flipx ? -1 : 1;
 
                     head.color = Color.White;
 
@@ -1137,13 +1138,13 @@ namespace NowherePatrol {
                     // If any link is labeled "seven", the head lifts by (MAXHP - HP) / 36;
                     // otherwise it lifts by 9. Math.Round uses banker's rounding, so 6 / 36 gives
                     // 0.
-                    head.Draw(Scene.batch, E.x, E.y - (float)Math.Round(E.GetLinks().Count(n => n.label == "seven") > 0 ? ((float)(E.MAXHP - E.HP) / 36) : 9));
+                    head.x = E.x; head.y = E.y - (float)Math.Round(weakness.Count(n => n.label == "seven") > 0 ? ((float)(E.MAXHP - E.HP) / 36) : 9); head.render(_sb);
 
-                    bodyhalf.color = Scene.colorBlack;
+                    bodyhalf.color = Color.Black;
 
                     bodyhalf.Scale = 2;
 
-                    bodyhalf.Draw(Scene.batch, new Vector2((float)Math.Floor(E.x + E.mask.hotspot.X - E.mask.origin.X), E.y));
+                    { Vector2 at = new Vector2((float)Math.Floor(E.x), E.y); bodyhalf.x = at.X; bodyhalf.y = at.Y; bodyhalf.render(_sb); }
 
                     face.scale = 2;
 
@@ -1151,25 +1152,25 @@ namespace NowherePatrol {
                     // while a is null.
                     facelook = Vector2.Lerp(facelook, a == null ? E.Position : a.Position, 0.05f);
 
-                    face.xRot = (float)(Math.Atan2(facelook.Y - E.Y, facelook.X - E.X));
-                    face.yRot = (float)Math.Atan2(facelook.X - E.X, (-(int)(E.x - Scene.player.x) + (E.levelWidth / 2)));
+                    face.Rotation.X = (float)(Math.Atan2(facelook.Y - E.y, facelook.X - E.x));
+                    face.Rotation.Y = (float)Math.Atan2(facelook.X - E.x, (-(int)(E.x - Scene.player.x) + (E.levelWidth / 2)));
 
-                    face.position = E.Position.zed(14);
+                    face.x = E.x; face.y = E.y;
 
                     List<ScriptFoe> fake = new List<ScriptFoe>() { headent };
 
                     foreach (ScriptFoe wm in fake) {
                         if (wm.label != "seven") {
-                            arm.alpha = Scene.TransitionAlpha(arm.alpha, wm.justdamaged == 1 ? 1 : 0, 0.05f);
+                            armalpha = FP.approach(armalpha, wm.INDEX.Z == 1 ? 1 : 0, 0.05f); arm.color = Color.White * armalpha;
                         } else if (wm.HP <= 0) {
                             wm.destroy();
                         }
                     }
 
-                    clothbit.color = Scene.colorBlack;
+                    clothbit.color = Color.Black;
 
-                    float x = (float)Math.Floor(E.x + E.mask.hotspot.X - E.mask.origin.X);
-                    float y = (float)Math.Floor(E.y + E.mask.hotspot.Y - E.mask.origin.Y);
+                    float x = (float)Math.Floor(E.x);
+                    float y = (float)Math.Floor(E.y);
 
                     // When hotspot equals origin, E.x 10.6 floors to 10, and the angle is 0.6 * 2
                     // = 1.2 degrees.
@@ -1178,7 +1179,7 @@ namespace NowherePatrol {
                     clothbit.Scale = 2;
 
                     // The offsets add up to y + 5.
-                    clothbit.Draw(Scene.batch, x - 4, y - 4 - 7 + 16);
+                    clothbit.x = x - 4; clothbit.y = y - 4 - 7 + 16; clothbit.render(_sb);
                 }
             };
         }

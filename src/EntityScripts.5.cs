@@ -34,7 +34,7 @@ namespace NowherePatrol
 
 
 
-			ScriptFoe P=Scene.player;
+			Player P=Scene.player;
 
 			E.stepmask = CollideType.ground;
 
@@ -91,6 +91,10 @@ namespace NowherePatrol
 			Global.AddScript("finale_part1", "", BULLETSCRIPTDIR + "$.bum");
 			Global.AddScript("finale_part2", "", BULLETSCRIPTDIR + "$.bum");
 			Global.AddScript("finale_part3", "", BULLETSCRIPTDIR + "$.bum");
+			// The fight itself runs in Boss_FoeArbiter_P1: Init builds the finale MURKY on E (parts, pattern table, update,
+			// render and phase hooks). The older setup below is not reached.
+			new Boss_FoeArbiter_P1().Init(E);
+			return;
 
 			var chargecircle = new Image(Game1.Request<Texture2D>("graphics/effect/fx1"), new Microsoft.Xna.Framework.Rectangle(0*64,3*64, 64,64));
 			chargecircle.centerOrigin();
@@ -132,14 +136,14 @@ namespace NowherePatrol
 			ScriptFoe target = null;
 
 			int QueuedState = 0;//[phase to run after a delay]
+			float[] datastore = new float[4];
 
 			//SCRIPTING
 			SceneEventHandler se=new SceneEventHandler();
-			var populate=(Func<int, SceneEvent[]>)ScriptedSequence;
+			Boss_FoeArbiter_P1 boss = new Boss_FoeArbiter_P1();
+			var populate=(Func<int, SceneEvent[]>)boss.Populate;
 			List<int> actions=new List<int>();
 
-			var slave=(Action<int, int, Entity>)SlaveAction;
-			var slaveAGAIN=(Action<int, int, Entity>)SlaveActionAGAIN;
 
 			int se_cooldowntime = 300;
 			int se_preattack = 1;
@@ -198,28 +202,28 @@ namespace NowherePatrol
 			//:smol
 			var bodymodel = new ModelGraphic(Game1.Request<Model>("graphics/entity/mob/murkybody"), Game1.Request<Texture2D>("graphics/entity/mob/cmtexture"));
 
-			E.UpdateScript = delegate()
+			E.UpdateScript = delegate (Entity _e)
 			{
 				if(Phase<4)//SCATTER/DISAPPEAR
 				{
 					// yt grows with the phase number. In phase 0 it is 0, so ydif does not decay
 					// and xdif does not grow until the phase advances.
-					yt=1.5f*Phase*FP.ESIN90;
-					xt+=Global.ELTIME;
+					yt=1.5f*Phase*1f;
+					xt+=World.Elapsed;
 
 					// This is a frame-rate scaled exponential decay of ydif toward 0. A larger yt
 					// makes it fall faster.
-					ydif -= ydif * 0.404791275f * Global.ETIME*yt*0.9f;
-					xdif+=Global.ELTIME*6*yt;
+					ydif -= ydif * 0.404791275f * World.Elapsed*yt*0.9f;
+					xdif+=World.Elapsed*6*yt;
 
-					if(Global.ELTIME>0.05f)
-						Debug.DevOutput(bt+" "+xt+" "+xdif+" "+ydif+" "+Global.ELTIME);
+					if(World.Elapsed>0.05f)
+						Console.WriteLine(bt+" "+xt+" "+xdif+" "+ydif+" "+World.Elapsed);
 
 					// Phase 0 asks for a phase change straight away, so phase 1 begins on the next
 					// pass.
 					if(Phase==0)
 					{
-						E.StartPhaseChange();
+						E.PhaseChange();
 					}
 					else if(Phase==1)//DIVE SCREEN
 					{
@@ -227,7 +231,7 @@ namespace NowherePatrol
            
             // Phase 1 ends only once the boss is 20 units past the left edge and in the top 30% of
             // the level.
-            if(E.x<=-ddx && E.y<= Scene.levelheight * 0.3f)
+            if(E.x<=-ddx && E.y<= FP.world.bounds.Height * 0.3f)
 						{
 							Phase=2;
 							// The step mask goes back to its default value for the rest of the
@@ -242,7 +246,7 @@ namespace NowherePatrol
 					{
 						if(bt<10)
 						{
-							bt+=Global.ELTIME;
+							bt+=World.Elapsed;
 							ydif = 0;//REQUIRES YDIF ISN'T PERMANENTLY AFFECTED BY THE PHASE1 MOVEMENT
 						}
 						else
@@ -269,12 +273,12 @@ namespace NowherePatrol
 							// st runs from 0 to 1 over 0.6 seconds. At bt=0.3, st is 0.5, and from
 							// there on the image is hidden.
 							float st=bt/0.6f;
-							xt=st*(0.1f*FP.ESIN270+FP.ESIN270+0.1f*FP.ESIN270 - prevx)+prevx;
-							xdif=st*(10*FP.ESIN0-prevy)+prevy;
+							xt=st*(0.1f*(-1f)+(-1f)+0.1f*(-1f) - prevx)+prevx;
+							xdif=st*(10*0f-prevy)+prevy;
 							if(st>0.5f)
 								E.img.visible=false;
 							else
-								maskbreak=1*FP.ESIN0*st*-10;
+								maskbreak=1*0f*st*-10;
 
 							ydif = 0;//requires that this divert is equal
 						}
@@ -287,15 +291,15 @@ namespace NowherePatrol
 							bt=0;
 						}
 
-						bt+=Global.ELTIME;
+						bt+=World.Elapsed;
 					}
 				}
 				else if(Phase==4)//PIANO
 				{
 					int n=5;
-					// The ease-in length comes from TauConvert(5). The render pass repeats the
+					// The ease-in takes 5 seconds. The render pass repeats the
 					// same curve, and the two must match or the piano and the boss drift apart.
-					var t1=FP.sinLerp(0, FP.ESIN90, (bt/TauConvert(n)));
+					var t1=FP.lerp(0, 1f, Easing.sineInOut(FP.clamp(bt/n, 0, 1)));
 
 					E.x=t1*Game1.WIDTH/2-E.levelWidth/2; //SPEED IN
 
@@ -314,16 +318,16 @@ namespace NowherePatrol
 
 					// datastore[0] is not cleared in this branch. Once it passes 1, a burst spawns
 					// on every update.
-					datastore[0]+=Global.ELTIME;
+					datastore[0]+=World.Elapsed;
 					if(datastore[0]>1)
 					{
-						CORRUPTMURKY_SPAWNBURST(E);
+						FP.world.add(new Bullet(E.x + ShotPoint.X, E.y + ShotPoint.Y, null, "finale_sparklebomb"));
 					}
 
 					ShotPoint.X=-Game1.WIDTH * 0.11f;
 					ShotPoint.Y=Game1.HEIGHT * 0.72f;
 
-					if(bt>=TauConvert(2))
+					if(bt>=2)
 					{
 						Phase=6;
 					}
@@ -335,17 +339,17 @@ namespace NowherePatrol
 
 					//:SPIN
 
-					datastore[0]+=Global.ELTIME;
+					datastore[0]+=World.Elapsed;
 					if(datastore[0]>0.08f)
 					{
-						Scene.Emit.play(FX.SmokeAnim, ShotPoint.X+Game1.WIDTH*0.1f,ShotPoint.Y+Game1.HEIGHT*0.5f, 0);
-						Scene.Emit.play(FX.Angular, ShotPoint.X+Game1.WIDTH*0.1f,ShotPoint.Y+Game1.HEIGHT*0.5f, 1.5f, 90+30*FP.ESIN180, 30);
+						Scene.Emit.play(FX.Smoke, FP.array(ShotPoint.X+Game1.WIDTH*0.1f,ShotPoint.Y+Game1.HEIGHT*0.5f, 0f, 0f, 30f), FX.SmokeAnim);
+						Scene.Emit.play(FX.Angular, FP.array(ShotPoint.X+Game1.WIDTH*0.1f,ShotPoint.Y+Game1.HEIGHT*0.5f, 1.5f, 90+30*0f, 30f), FX.SmokeAnim);
 					}
 
 					// The spin offset points at the player. Its size scales with t.
-					var dt=E.angleToPlayer();
-					E.ydif=t*4*FP.ESIN0*FP.Sin(dt);
-					E.xdif=t*7*FP.ESIN0*FP.Cos(dt);
+					var dt=FP.angle(E.cX, E.cY, Scene.player.cX, Scene.player.cY);
+					ydif=t*4*0f*(float)Math.Sin(dt*Math.PI/180);
+					xdif=t*7*0f*(float)Math.Cos(dt*Math.PI/180);
 				}
 			};
 
@@ -368,21 +372,21 @@ namespace NowherePatrol
 
 			E.img.visible=false;
 
-			E.RenderScript=delegate()
+			E.RenderScript=delegate (SpriteBatch _sb)
 			{
 				if(Phase<4)
 				{
 					// The body model is drawn only until the mask break passes halfway.
 					if(maskbreak<=0.5f)
 					{
-						bodymodel.angle=t*FP.TAU*2;
+						bodymodel.Rotation.Z=t*FP.TAU*2;
 
-						bodymodel.Render(E.x, E.y);
+						bodymodel.x=E.x; bodymodel.y=E.y; bodymodel.render(_sb);
 					}
 
 					// t blends the drawn position from the entity's corner toward its centre. At
 					// t=0 it sits at (E.x, E.y).
-					var pos=Vector2.Lerp(new Vector2(E.x, E.y), new Vector2(E.halfX, E.halfY), t);
+					var pos=Vector2.Lerp(new Vector2(E.x, E.y), new Vector2(E.cX, E.cY), t);
 					pos.X+=xdif; //CHARACTERIZES PARTICLE ESCAPE
 					pos.Y+=ydif;
 
@@ -390,47 +394,39 @@ namespace NowherePatrol
 
 					var pp=pos-new Vector2(body.origin.X,body.origin.Y) + size/2;
 
-					mask.Render(pp.X + xt, pp.Y);
+					mask.x=pp.X + xt; mask.y=pp.Y; mask.render(_sb);
 				}
 				else if(Phase==4)
 				{
 					//:piano
-					var t1=FP.sinLerp(0, FP.ESIN90, (bt/TauConvert(5)));//LERP PIANO INTO THE GAMEPLAY AREA.
+					var t1=FP.lerp(0, 1f, Easing.sineInOut(FP.clamp(bt/5, 0, 1)));//LERP PIANO INTO THE GAMEPLAY AREA.
 
 					// Stored before the camera moves, so the recentre below uses the old camera
 					// position.
-					var xx=E.x-Scene.camera.X;
+					var xx=E.x-Game1.cam.UnCentered.X;
 
 					ShotPoint.X=-Game1.WIDTH * 0.05f;
 					ShotPoint.Y=Game1.HEIGHT * 0.8f;
-					Scene.camera.X=xx-Game1.WIDTH/2;
 
-					// Phases 4 and 5 halt the game and hide the scene image. Phase 6 undoes both,
-					// so any new phase between them must keep this pairing.
-					Game1.halt=1;
-					Game1.sceneImg.camera.AddCamOffset(ShotPoint);
-					Game1.sceneImg.visible=false;
+					// Phases 4 and 5 shake the screen and phase 6 stops it, so any new phase between
+					// them must keep this pairing.
+					Scene.DoShake=new Vector3(1, 1, 2);
 
-					wing.Render(E.spritex-Game1.WIDTH*0.125f, E.spritey);
+					wing.x=E.x-Game1.WIDTH*0.125f; wing.y=E.y; wing.render(_sb);
 
 					E.img.color=new Color(Microsoft.Xna.Framework.Color.White, 1-t1);
 
-					mouth.angleVector=Vector2.Lerp(mouth.angleVector, new Vector2(0, 1), 0.8f);
-					mouth.RenderFromEntity(E);
+					mouth.angle=FP.lerp(mouth.angle, (float)Math.PI / 2, 0.8f);
+					mouth.x=E.cX; mouth.y=E.cY; mouth.render(_sb);
 				}
 				else if(Phase==5)
 				{
-					Game1.halt=1;
-					Game1.sceneImg.camera.AddCamOffsetReference(ShotPoint);
-					Game1.sceneImg.visible=false;
+					Scene.DoShake=new Vector3(1, 1, 2);
 				}
 				else if(Phase==6)
 				{
-					// This restores the halt, the camera follow and the scene visibility that
-					// phases 4 and 5 changed.
-					Game1.halt=0;
-					Game1.sceneImg.camera.CloseCamFollow();
-					Game1.sceneImg.visible=true;
+					// This stops the shake that phases 4 and 5 started.
+					Scene.DoShake=Vector3.Zero;
 				}
 			};
 		}
@@ -453,7 +449,7 @@ namespace NowherePatrol
 
 
 
-			ScriptFoe P=Scene.player;
+			Player P=Scene.player;
 
 			E.stepmask = CollideType.ground;
 
@@ -535,10 +531,11 @@ namespace NowherePatrol
 			Vector2 campos=Vector2.Zero;
 
 			int QueuedState = 0;//[phase to run after a delay]
+			float[] datastore = new float[4];
 
 			//SCRIPTING
 			SceneEventHandler se=new SceneEventHandler();
-			var populate=(Func<int, SceneEvent[]>)ScriptedSequence;
+			var populate=(Func<int, SceneEvent[]>)null;
 			List<int> actions=new List<int>();
 
       // Two hits destroy this boss.
@@ -553,8 +550,8 @@ namespace NowherePatrol
 
 	    E.destroyeffect = delegate
 			{
-		    // The bar is 368 wide and centred, so it starts at WIDTH/2 minus 184. yy ends up at
-		    // 48.
+		    // The bar is 368 wide and centred on the view, so it starts at WIDTH/2 minus 184. yy
+		    // ends up at 48.
 		    var w=400-32;
 		    var h=32;
 		    var xx=Game1.WIDTH/2-w/2;
@@ -568,80 +565,77 @@ namespace NowherePatrol
 
 		    // Each step queues the next from inside its own alarm, so the pieces appear in order.
 		    // The delays are 0.23 s, then 0.16 s, then 0.14 s for each remaining step.
-		    E.queueAlarm(delegate()
+		    Alarm.add(delegate()
 		    {
 		      var rt=(Entity)null;
-		      Scene.Add(rt=new InvisibleDecorationZone(xx,yy,w,h));
-		      rt.image=new Rectanglegraphic(w,h+16,Color.Red);
+		      FP.world.add(rt=new Entity(xx, yy));
+		      rt.RenderScript=T=>Primitives2D.FillRectangle(T,rt.Position+Game1.cam.UnCentered,new Vector2(w,h+16),Color.Red);
 
-		      E.queueAlarm(delegate()
+		      Alarm.add(delegate()
 		      {
 		        var rt2=(Entity)null;
-		        Scene.Add(rt2=new InvisibleDecorationZone(xx,yy+8,w,h+8));
-		        rt2.image=new Rectanglegraphic(w,h,Color.Red);
+		        FP.world.add(rt2=new Entity(xx, yy+8));
+		        rt2.RenderScript=T=>Primitives2D.FillRectangle(T,rt2.Position+Game1.cam.UnCentered,new Vector2(w,h),Color.Red);
 
 		        var jgt=(Entity)null;
-		        Scene.Add(jgt=new InvisibleDecorationZone(xx,yy+4,24,h+4));
-		        ((Rectanglegraphic)(jgt.image)).centerOrigin();
+		        FP.world.add(jgt=new Entity(xx,yy+4));
+		        jgt.RenderScript=T=>Primitives2D.FillRectangle(T,jgt.Position+Game1.cam.UnCentered-new Vector2(12,(h+4)/2),new Vector2(24,h+4),Color.Red);
 		        jgt.visible=true;
-		        jgt.queueTween(delegate()
+		        Alarm.add(delegate()
 		            {
 		            jgt.visible=false;
-		            }, QuantumTween.QuantumEase.Linear, 0.2f);
-		        jgt.angle=45;
+		            }, 0.2f);
 
-		        E.queueAlarm(delegate()
+		        Alarm.add(delegate()
 		        {
 			        var rt3=(Entity)null;
-			        Scene.Add(rt3=new InvisibleDecorationZone(xx,yy+4,w-32,h+4));
-			        rt3.image=new Rectanglegraphic(w-32,h,Color.Red);
-			        E.queueAlarm(delegate()
+			        FP.world.add(rt3=new Entity(xx, yy+4));
+			        rt3.RenderScript=T=>Primitives2D.FillRectangle(T,rt3.Position+Game1.cam.UnCentered,new Vector2(w-32,h),Color.Red);
+			        Alarm.add(delegate()
 			        {
 			          //SLICE INTO IT
 			          //make small red centre (this is a good color choice, it represents (very bad) hp :UI)
 			          var gdp=(Entity)null;
 			          // The cast truncates yy-0.2 to 47, one unit above the other bars.
-			          Scene.Add(gdp=new InvisibleDecorationZone(xx,(int)(yy-0.2f),w,h));
-			          gdp.image=new Rectanglegraphic(w,h,Color.DarkRed);
-			          ((Rectanglegraphic)(gdp.image)).scaleY=0.2f;
+			          FP.world.add(gdp=new Entity(xx,(int)(yy-0.2f)));
+			          gdp.RenderScript=T=>Primitives2D.FillRectangle(T,gdp.Position+Game1.cam.UnCentered,new Vector2(w,h*0.2f),Color.DarkRed);
 
-			          E.queueAlarm(delegate()
+			          Alarm.add(delegate()
 			          {
 				          var rt5=(Entity)null;
-				          Scene.Add(rt5=new InvisibleDecorationZone(xx,yy+4,w-96,h+4));
-				          rt5.image=new Rectanglegraphic(w-96,h,Color.Red);
+				          FP.world.add(rt5=new Entity(xx, yy+4));
+				          rt5.RenderScript=T=>Primitives2D.FillRectangle(T,rt5.Position+Game1.cam.UnCentered,new Vector2(w-96,h),Color.Red);
 
-				          E.queueAlarm(delegate()
+				          Alarm.add(delegate()
 				          {
 					          var rt6=(Entity)null;
-					          Scene.Add(rt6=new InvisibleDecorationZone(xx,yy+4,w-124,h+4));
-					          rt6.image=new Rectanglegraphic(w-124,h,Color.Red);
+					          FP.world.add(rt6=new Entity(xx, yy+4));
+					          rt6.RenderScript=T=>Primitives2D.FillRectangle(T,rt6.Position+Game1.cam.UnCentered,new Vector2(w-124,h),Color.Red);
 
-					          E.queueAlarm(delegate()
+					          Alarm.add(delegate()
 					          {
 						          var rt7=(Entity)null;
-						          Scene.Add(rt7=new InvisibleDecorationZone(xx,yy+4,w-156,h+4));
-						          rt7.image=new Rectanglegraphic(w-156,h,Color.Red);
+						          FP.world.add(rt7=new Entity(xx, yy+4));
+						          rt7.RenderScript=T=>Primitives2D.FillRectangle(T,rt7.Position+Game1.cam.UnCentered,new Vector2(w-156,h),Color.Red);
 
-						          E.queueAlarm(delegate()
+						          Alarm.add(delegate()
 						          {
 						            var rtw=(Entity)null;
-						            Scene.Add(rtw=new InvisibleDecorationZone(xx,yy,w,h));
-						            rtw.image=new Rectanglegraphic(w,h,Color.Red);
+						            FP.world.add(rtw=new Entity(xx, yy));
+						            rtw.RenderScript=T=>Primitives2D.FillRectangle(T,rtw.Position+Game1.cam.UnCentered,new Vector2(w,h),Color.Red);
 
 						            var jg=(Entity)null;
-						            Scene.Add(jg=new Entity(0,0,new Spritemap(Game1.Request<Texture2D>("graphics/effect/fx1"), new Rectangle(0,256, 64,64),64,64, delegate(Spritemap g)
+						            FP.world.add(jg=new Entity(0,0,new Spritemap(Game1.Request<Texture2D>("graphics/effect/fx1"), new Rectangle(0,256, 64,64),64,64, delegate()
 						            {
 						              //ANIMATION END
-						            }), "decoration"));
-						              ((Spritemap)jg.image).centerOrigin();
-						              ((Spritemap)jg.image)["shatter"].frame=0;
-						              ((Spritemap)jg.image).SetFrame("shatter");
-						              jg.angle=45;
+						            })){label="decoration"});
+						              ((Spritemap)jg.graphic).centerOrigin();
+						              ((Spritemap)jg.graphic).frame=0;
+						              ((Spritemap)jg.graphic).angle=45;
 						              // The shatter effect is centred on the dark red strip added
 						              // earlier in the chain.
-						              jg.centerX=gdp.centerX;
-						              jg.centerY=gdp.centerY;
+						              jg.x=Game1.cam.UnCentered.X+gdp.x+w/2;
+						              jg.y=Game1.cam.UnCentered.Y+gdp.y+h*0.1f;
 						        }, 0.14f);
 						      }, 0.14f);
 						    }, 0.14f);
@@ -748,7 +742,7 @@ namespace NowherePatrol
 
 			Entity glow=FP.GetEntity("glow") as TileContainer;
 
-			E.UpdateScript=delegate()
+			E.UpdateScript=delegate (Entity _e)
 			{
 			};
 
@@ -772,14 +766,15 @@ namespace NowherePatrol
 			var ders=head.origin;
 
 			foot.centerOrigin();
+			// The part offsets below are source pixels times 4, so the parts are drawn at 4x.
+			body.scale=head.scale=wing.scale=ear.scale=foot.scale=4f;
 
 			E.img.visible=false;
 
-			E.RenderScript=delegate()
+			E.RenderScript=delegate (SpriteBatch _sb)
 			{
 				// Sprites are drawn at 4x, so every offset below is in source pixels times 4.
-				var pos=new Vector2(E.spritex, E.spritey) * 4f; 
-				Scene.camera.ToInputPosition(ref pos); 
+				var pos=new Vector2((E.x/4f), (E.y/4f)) * 4f; 
 
 				var hder=new Vector2(head.origin.X * 4, head.origin.Y * 4);
 
@@ -794,16 +789,15 @@ namespace NowherePatrol
 
 					wing.origin.X = 32;
 
-					pos=new Vector2(E.spritex, E.spritey) * 4f; 
+					pos=new Vector2((E.x/4f), (E.y/4f)) * 4f; 
 					// Subtracting spritey*4 cancels the Y term, and adding spritex*4 doubles X.
 					// With spritex 10 this gives (80, 0) before the camera transform.
-					pos.Y-=E.spritey*4;
-					pos.X+=E.spritex*4;
-					Scene.camera.ToInputPosition(ref pos); 
+					pos.Y-=(E.y/4f)*4;
+					pos.X+=(E.x/4f)*4;
 
 					var der2=new Vector2(body.origin.X * 4, body.origin.Y * 4);
 
-					Game1.Render(E.image, new Vector2(pos.X - der2.X, pos.Y - (der2.Y - 8 * 4)), new Vector2(4,4), 0, null);
+					body.x=pos.X - der2.X; body.y=pos.Y - (der2.Y - 8 * 4); body.render(_sb);
 				}
 
 				head.origin.X = 12;
@@ -815,10 +809,9 @@ namespace NowherePatrol
 				body.origin.X = 32;
 				body.origin.Y = 32;
 
-				pos=new Vector2(E.spritex, E.spritey) * 4f; 
-				pos.Y-=E.spritey*4;
-				pos.X+=E.spritex*4;
-				Scene.camera.ToInputPosition(ref pos); 
+				pos=new Vector2((E.x/4f), (E.y/4f)) * 4f; 
+				pos.Y-=(E.y/4f)*4;
+				pos.X+=(E.x/4f)*4;
 
 				hder=new Vector2(head.origin.X * 4, head.origin.Y * 4);
 
@@ -826,7 +819,7 @@ namespace NowherePatrol
 				{
 					var der2=new Vector2(body.origin.X * 4, body.origin.Y * 4);
 
-					Game1.Render(E.image, new Vector2(pos.X - der2.X, pos.Y - (der2.Y - 8 * 4)), new Vector2(4,4), 0, null);
+					body.x=pos.X - der2.X; body.y=pos.Y - (der2.Y - 8 * 4); body.render(_sb);
 				}
 
 
@@ -834,17 +827,17 @@ namespace NowherePatrol
 				pos.X-=hder.X;
 				pos.Y-=hder.Y;
 
-				foot.Render(pos.X, pos.Y);
-				wing.Render(pos.X + 4 * 4, pos.Y + 8 * 4);
-				ear.Render(pos.X + 7 * 4, pos.Y + 7 * 4);
+				foot.x=pos.X; foot.y=pos.Y; foot.render(_sb);
+				wing.x=pos.X + 4 * 4; wing.y=pos.Y + 8 * 4; wing.render(_sb);
+				ear.x=pos.X + 7 * 4; ear.y=pos.Y + 7 * 4; ear.render(_sb);
 
 				// The second foot sits 28 source pixels to the right of the first, which is 112
 				// screen units.
-				foot.Render(pos.X + 28 * 4, pos.Y);
-				wing.Render(pos.X + 4 * 4, pos.Y + 8 * 4);
-				ear.Render(pos.X + 23 * 4, pos.Y + 7 * 4);
+				foot.x=pos.X + 28 * 4; foot.y=pos.Y; foot.render(_sb);
+				wing.x=pos.X + 4 * 4; wing.y=pos.Y + 8 * 4; wing.render(_sb);
+				ear.x=pos.X + 23 * 4; ear.y=pos.Y + 7 * 4; ear.render(_sb);
 
-				head.Render(pos.X, pos.Y);
+				head.x=pos.X; head.y=pos.Y; head.render(_sb);
 			};
 		}
 
@@ -865,7 +858,7 @@ namespace NowherePatrol
 
 
 
-			ScriptFoe P=Scene.player;
+			Player P=Scene.player;
 
 			E.stepmask = CollideType.ground;
 
@@ -908,6 +901,10 @@ namespace NowherePatrol
 			Global.AddScript("handlord_swipe", "", BULLETSCRIPTDIR + "$.bum");
 			Global.AddScript("handlord_swipefast", "", BULLETSCRIPTDIR + "$.bum");
 			Global.AddScript("tower_rayarts", "", BULLETSCRIPTDIR + "$.bum");
+			// The fight itself runs in Boss: Init builds THE HANDLER on E (parts, pattern table, update,
+			// render and phase hooks). The older setup below is not reached.
+			new Boss().Init(E);
+			return;
 
 			//:charge
 			var chargecircle = new Image(Game1.Request<Texture2D>("graphics/effect/fx1"), new Microsoft.Xna.Framework.Rectangle(0*64,3*64, 64,64));
@@ -959,22 +956,24 @@ namespace NowherePatrol
 
 			//SCRIPTING
 			SceneEventHandler se=new SceneEventHandler();
-			var populate=(Func<int, SceneEvent[]>)ScriptedSequence;
+			Boss boss = new Boss();
+			var populate=(Func<int, SceneEvent[]>)boss.Populate;
 			List<int> actions=new List<int>();
 
 			var gencan=(Func<int, float, float, Entity>)(delegate(int i, float x, float y)
 			{
-				var arm_cannon=new ScriptFoe(x, y, 16, 16, "mechcannon", delegate(Entity _) {}, UnhollowedScene.ALL);
+				var arm_cannon=new ScriptFoe(x, y){levelWidth=16, levelHeight=16, label=ScriptFoe.MANUAL};
 				// The mask covers only the top-left 8x8 quarter of the 16x16 cannon.
-				arm_cannon.mask = new Polygon((int)16, (int)16, new Vector2[]{ new Vector2(0, 0), new Vector2(16/2, 0),new Vector2(16/2, 16/2),new Vector2(0, 16/2) });
+				arm_cannon.mask = new Polygon(new Vector2[]{ new Vector2(0, 0), new Vector2(16/2, 0),new Vector2(16/2, 16/2),new Vector2(0, 16/2) });
 				arm_cannon.stepmask=CollideType.level;
 
 				// Each cannon takes the next 16-pixel cell along the atlas row: x 16 for i=0, x 32
 				// for i=1.
 				var imag=new Image(Game1.Request<Texture2D>("graphics/entity/mob/boss_atlas"), new Microsoft.Xna.Framework.Rectangle(16+i*16, 208, 16, 16));
-				imag.originStyle=Image.OriginStyle.CENTER;
+				imag.centerOrigin();
 				imag.x-=8;imag.y-=8;
-				arm_cannon.image=imag;
+				arm_cannon.img=imag;
+				arm_cannon.graphic=imag;
 
 
 				arm_cannon.damagedscript=delegate(float dmg)
@@ -984,47 +983,43 @@ namespace NowherePatrol
 					cannons[i]=null;
                   
 					var flash=(Entity)null;
-					Scene.Add(flash=new Entity(0, 0, new Spritemap(Game1.Request<Texture2D>("graphics/effect/tree1"), new Microsoft.Xna.Framework.Rectangle(0*64, (i + 7)*64, 64*32, 64),64,64, delegate(Spritemap g)
+					FP.world.add(flash=new Entity(0, 0, new Spritemap(Game1.Request<Texture2D>("graphics/effect/tree1"), new Microsoft.Xna.Framework.Rectangle(0*64, (i + 7)*64, 64*32, 64),64,64, delegate()
 					{
-						((Spritemap)flash.image)["flash"].frame=0;
-						((Spritemap)flash.image).SetFrame("flash");
-					}), null));
-					flash.image.originStyle=Image.OriginStyle.BOTTOMLEFT;
-					flash.x=Scene.camera.x+arm_cannon.centerX-16/2 - 48/2;
-					flash.y=Scene.camera.y+arm_cannon.centerY-16/2 - 64+ 10;
+						((Spritemap)flash.graphic).frame=0;
+					})));
+					((Spritemap)flash.graphic).origin=new Vector2(0, 64);
+					flash.x=arm_cannon.cX-16/2 - 48/2;
+					flash.y=arm_cannon.cY-16/2 - 64+ 10;
 					flash.layer=-1;
 
 					var flash2=(Entity)null;
-					Scene.Add(flash2=new Entity(0, 0, new Spritemap(Game1.Request<Texture2D>("graphics/effect/tree1"), new Microsoft.Xna.Framework.Rectangle(0*64, (i + 9)*64, 64*12, 64),64,64, delegate(Spritemap g)
+					FP.world.add(flash2=new Entity(0, 0, new Spritemap(Game1.Request<Texture2D>("graphics/effect/tree1"), new Microsoft.Xna.Framework.Rectangle(0*64, (i + 9)*64, 64*12, 64),64,64, delegate()
 					{
-						((Spritemap)flash2.image)["flash"].frame=0;
-						((Spritemap)flash2.image).SetFrame("flash");
-					}), null));
-					flash2.image.originStyle=Image.OriginStyle.CENTERLEFT;
-					flash2.x=Scene.camera.x+arm_cannon.centerX-16/2 - 48/2;
-					flash2.y=Scene.camera.y+arm_cannon.centerY-16/2 -(32+ 10);
+						((Spritemap)flash2.graphic).frame=0;
+					})));
+					((Spritemap)flash2.graphic).origin=new Vector2(0, 32);
+					flash2.x=arm_cannon.cX-16/2 - 48/2;
+					flash2.y=arm_cannon.cY-16/2 -(32+ 10);
 					flash2.layer=-1;
 
 					// The flashes lean -60 degrees for cannon 0 and +60 degrees for cannon 1.
-					flash2.angle=-(60 - 120*i);
+					((Spritemap)flash2.graphic).angle=-(60 - 120*i);
 
-					flash.angle=flash2.angle;
+					((Spritemap)flash.graphic).angle=((Spritemap)flash2.graphic).angle;
 
 
-					// This needs E.image to be a Spritemap with frames "hidden0" and "hidden1".
-					E.image = ((Spritemap)E.image) ["hidden" + i.ToString()];
-					E.image.visible=false;
-					E.PlayAnim(E.still, null, true);
+					// The broken cannon is hidden.
+					imag.visible=false;
 
 					// Both flash entities remove themselves 0.7 s after the hit.
-					flash.queueAlarm(delegate()
+					Alarm.add(delegate()
 					{
-						flash.Disappear();
+						FP.world.remove(flash);
 					}, 0.7f);
 
-					flash2.queueAlarm(delegate()
+					Alarm.add(delegate()
 					{
-						flash2.Disappear();
+						FP.world.remove(flash2);
 					}, 0.7f);
 				};
 
@@ -1081,7 +1076,7 @@ namespace NowherePatrol
 
 			float maskbreak=0;
 
-		  E.UpdateScript=delegate()
+		  E.UpdateScript=delegate (Entity _e)
 		  {
 			};
 
@@ -1098,17 +1093,17 @@ namespace NowherePatrol
 
 			E.img.visible=false;
 
-			E.RenderScript=delegate()
+			E.RenderScript=delegate (SpriteBatch _sb)
 			{
-				body.RenderFromEntity(E);
+				body.x=E.cX; body.y=E.cY; body.render(_sb);
 
 				// The iris orbits the eye centre at radius 12, following t.
-				var xx=FP.Cos(t)*12;
-				var yy=FP.Sin(t)*12;
+				var xx=(float)Math.Cos(t)*12;
+				var yy=(float)Math.Sin(t)*12;
 
 				// The iris is drawn before the eye, so the eye image lies on top of it.
-				iris.RenderFromEntity(E, xx, yy);
-				eye.RenderFromEntity(E);
+				iris.x=E.cX+xx; iris.y=E.cY+yy; iris.render(_sb);
+				eye.x=E.cX; eye.y=E.cY; eye.render(_sb);
 			};
 		}
 	}

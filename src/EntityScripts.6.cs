@@ -20,7 +20,7 @@ namespace NowherePatrol {
         public static Image TOP = new Image(Game1.Request<Texture2D>("graphics/entity/mob/minion_atlas"), new Rectangle(24, 70, 34, 34));
         public static Image BOTTOM = new Image(Game1.Request<Texture2D>("graphics/entity/mob/minion_atlas"), new Rectangle(24, 105, 34, 18));
         public static Spritemap WING = new Spritemap(Game1.Request<Texture2D>("graphics/entity/mob/minion_atlas"), new Rectangle(0, 0, 128, 32), 32, 32);
-        private sealed class RiftState {
+        internal sealed class RiftState {
             public Animation brief;
             public Image rift;
             public float basex = 0;
@@ -55,7 +55,7 @@ namespace NowherePatrol {
         private static float bridgedelta = -1;
         private static Vector3 BridgeSine = Vector3.Zero;
         private static bool pawndeath = false;
-        private sealed class RiftSegment {
+        internal sealed class RiftSegment {
             public RiftState state;
             public int _i;
             public void Spawn() {

@@ -18,23 +18,23 @@ namespace NowherePatrol
         public static void Drowsy(ScriptFoe E)
         {
             float t = 0;
-            Player p = World.CurrentScene.player;
+            Player p = Scene.player;
             bool doemit1 = true, doemit2 = true, doemit3 = true;
-            SceneEventHandler se = World.SceneEventHandler;
+            SceneEventHandler se = new SceneEventHandler();
 
-            Spritemap img = new Spritemap(FP.Packer.Scripts["img_drowsy"], 32, 32);
-            Spritemap drowsy = new Spritemap(FP.Packer.Scripts["img_drowsy_msk.sprites"], 32, 32);
+            Spritemap img = new Spritemap(Game1.Request<Texture2D>("img_drowsy"), 32, 32);
+            Spritemap drowsy = new Spritemap(Game1.Request<Texture2D>("img_drowsy_msk.sprites"), 32, 32);
             drowsy.add("normal", new int[] { 0 });
             drowsy.play("normal");
             drowsy.alpha = 0f;
             drowsy.visible = false;
             bool rendermurky = false;
 
-            Image body = new Image(FP.Packer.Scripts["img_DROWSYPATROL_body"]);
-            Spritemap mask = new Spritemap(FP.Packer.Scripts["img_DROWSYPATROL_mask"], 32, 32);
-            Image wing = new Image(FP.Packer.Scripts["img_DROWSYPATROL_wing"]);
-            Image mouth = new Image(FP.Packer.Scripts["img_DROWSYPATROL_mouth"]);
-            ModelGraphic bodymodel = new ModelGraphic("img_DROWSYPATROL_model");
+            Image body = new Image(Game1.Request<Texture2D>("img_DROWSYPATROL_body"));
+            Spritemap mask = new Spritemap(Game1.Request<Texture2D>("img_DROWSYPATROL_mask"), 32, 32);
+            Image wing = new Image(Game1.Request<Texture2D>("img_DROWSYPATROL_wing"));
+            Image mouth = new Image(Game1.Request<Texture2D>("img_DROWSYPATROL_mouth"));
+            ModelGraphic bodymodel = new ModelGraphic(Game1.Request<Model>("img_DROWSYPATROL_model"));
 
             var xdif = 0f;
             var ydif = 0f;
@@ -42,7 +42,7 @@ namespace NowherePatrol
             var prevy = 0f;
             var xt = 0f;
             var yt = 0f;
-            var spotlight = new Image(Global.lightTex);
+            var spotlight = new Image(Game1.Request<Texture2D>("graphics/effect/radialgradient"));
             var pausecheck = 0;
 
             Entity campos = FP.GetEntity("CameraPanel");
@@ -55,7 +55,7 @@ namespace NowherePatrol
 
             // Per-frame update. It runs the unpause check, wing sway timers, particles, camera and
             // player facing.
-            E.avt += delegate(Entity __E) {
+            E.UpdateScripts.Add(delegate(Entity __E) {
                 badend = Global.Mode == NowherePatrol.Entities.GameMode.LevelSelect ? Level.temp[Global.CurrentLevelIndex].GetRank(Global.CurrentLevelIndex) < 5f / 11 : Level.BadEnd();
                 if(pausecheck > 0) pausecheck--;
                 // While paused, the handler is released only when no entity in the update list has
@@ -116,7 +116,7 @@ namespace NowherePatrol
                 // The camera is always clamped horizontally between one screen width past the
                 // CameraPanel entity and that entity's levelWidth, so it never shows outside the
                 // panel span.
-                Game1.cam.Pos = FP.clamp(Game1.cam.Pos, campos.Position + new Vector2(Game1.WIDTH, 0), campos.Position + new Vector2(campos.levelWidth, 0));
+                Game1.cam.Pos = Vector2.Clamp(Game1.cam.Pos, campos.Position + new Vector2(Game1.WIDTH, 0), campos.Position + new Vector2(campos.levelWidth, 0));
 
                 Player.direction.X = FP.sign(E.x - p.x);
 
@@ -153,12 +153,12 @@ namespace NowherePatrol
                 {
                     Scene.BackEmit.play(FX.Slash, FP.array(p.x, p.y), FX.StrangeMatterAnim);
                 }
-            };
+            });
 
             // The pause is set before the timed actions and the call are registered. The update
             // delegate above is what releases it again.
             se.SetPause(true);
-            se.SetTimedActions(new object[] {
+            TimedActions(se, new object[] {
                 1f,
 
                 new Action(() => {
@@ -175,37 +175,34 @@ namespace NowherePatrol
                     // lower part has 2 rows, 32 px apart, starting at y = 32.
                     if(!badend)
                     {
-                        var metal = World.Packer.Scripts["metal_movingplatform"].CopyAreaBorder(0, 0, 64, 7);
-                        var metal2 = World.Packer.Scripts["metal_movingplatform"].CopyAreaBorder(0, 0, 64, 32);
+                        var metal = Game1.Request<Texture2D>("metal_movingplatform");
 
                         for (int i = 0; i < 4; i++)
                             for (int j = 0; j < 32/4 + 1; j++)
-                                FP.world.add(new Platform(-64 + i*64, -32 + j*4, metal));
+                                FP.world.add(new Entity(-64 + i*64, -32 + j*4, new Image(metal, new Rectangle(0, 0, 64, 7))) { type = CollideType.level, width = 64, height = 7 });
                         
                         for (int i = 0; i < 4; i++)
                             for (int j = 0; j < (32/32) + 1; j++)
-                                FP.world.add(new Platform(-64 + i*64, 32 + j*32, metal2).SetScript((Platform _S) => _S.e.color = Global.ColorScheme3));
+                                FP.world.add(new Entity(-64 + i*64, 32 + j*32, new Image(metal, new Rectangle(0, 0, 64, 32))) { type = CollideType.level, width = 64, height = 32 });
                     }
                 })
             });
 
-            E.se = se;
             // On completion, unpauses the handler and clears the level-ending flags and the
             // current button.
-            se.SetCall(delegate() {
+            se.Add(Events.EasyEvent(1, delegate() {
                 se.SetPause(false);
-                Global.MAXTIME = 0;
                 Global.LEVELENDING = false;
                 Button.Current = null;
-            });
+            }));
 
             spotlight.blend = PSBlendState.Multiply;
-            spotlight.color.A = 32f.ToByte();
+            spotlight.color.A = (byte)32;
             spotlight.scaleY = (30 * 8) / 128f;
 
             // The body parts are drawn around E shifted by -32 and then shifted back, so E's
             // position ends each render unchanged.
-            E._render += (SpriteBatch T) => {
+            E.RenderScripts.Add((SpriteBatch T) => {
                 float r = 32;
                 rendermurky = false;
 
@@ -299,26 +296,27 @@ namespace NowherePatrol
                 // and toward the player otherwise.
                 spotlight.x = FP.lerp(spotlight.x, drowsy.visible ? drowsy.x : p.x, 0.2f);
                 spotlight.render(T);
-            };
+            });
 
             #region Free Level End
-            // On death, all scripts are stripped and life is set to -1. A new script then counts
+            // On death, all scripts are stripped and HP is set to -1. A new entity then counts
             // ticks and marks E for removal at tick 180.
-            E.SetDeath(delegate() {
-                var ew = new Script();
-                E.RemoveAllScripts();
-                E.life = -1;
+            E.destroyscript = (delegate() {
+                var ew = new Entity();
+                E.UpdateScripts.Clear();
+                E.RenderScripts.Clear();
+                E.HP = -1;
 
                 var stt = 0f;
 
-                ew.avt = delegate(Entity ___E)
+                ew.UpdateAction = delegate()
                 {
                     stt++;
 
                     // The sprite is rebuilt on every tick of the death script.
-                    E.e = new Spritemap(FP.Packer.Scripts["img_enemies.sprites"], 32, 32);
-                    (E.e as Spritemap).add("murky1", new int[] {0});
-                    (E.e as Spritemap).play("murky1");
+                    E.graphic = new Spritemap(Game1.Request<Texture2D>("img_enemies.sprites"), 32, 32);
+                    (E.graphic as Spritemap).add("murky1", new int[] {0});
+                    (E.graphic as Spritemap).play("murky1");
 
                     if(stt == 180)
                     {
@@ -330,14 +328,9 @@ namespace NowherePatrol
                     if(E.x < 0 - E.width && !(stt >= 180 || badend)) ew.destroy();
                 };
 
-                E._render += delegate(SpriteBatch T) {
-                    E.render(T);
-                };
+                E.UpdateScript = null;
 
-                E.avt = delegate(Entity __E) {
-                };
-
-                World.CurrentScene.Add(ew);
+                FP.world.add(ew);
             });
             #endregion
         }
@@ -401,8 +394,8 @@ namespace NowherePatrol
         /// </summary>
         public static void Murky(ScriptFoe E)
         {
-            var se = World.SceneEventHandler;
-            var p = World.CurrentScene.player;
+            var se = new SceneEventHandler();
+            var p = Scene.player;
             var t = 0f;
             var _t = 0f;
             var spawnpos = Vector2.Zero;
@@ -427,7 +420,7 @@ namespace NowherePatrol
 
             cam.collidable = false;
 
-            se.SetTimedActions(new object[] {
+            TimedActions(se, new object[] {
                 1f,
                 new Action(() => {
                     Player.spawned = true;
@@ -503,10 +496,10 @@ namespace NowherePatrol
                 58f
             });
 
-            se.SetCall(delegate() {
-            });
+            se.Add(Events.EasyEvent(1, delegate() {
+            }));
             
-            E.avt += delegate(Entity __E) {
+            E.UpdateScripts.Add(delegate(Entity __E) {
                 if(tt >= 0)
                 {
                     tt++;
@@ -537,7 +530,7 @@ namespace NowherePatrol
                 {
                     Scene.Emit.play(FX.Slash, FP.array(p.x, p.y), FX.StrangeMatterAnim);
                 }
-            };
+            });
         }
 
         /// <summary>
@@ -550,7 +543,7 @@ namespace NowherePatrol
             float tsign = 1;
             int dir = -1;
 
-            E.avt += delegate(Entity __E)
+            E.UpdateScripts.Add(delegate(Entity __E)
             {
                 deltat += tsign * World.Elapsed;
                 // deltat bounces between 0 and 1. It can overshoot by one frame's Elapsed before
@@ -564,7 +557,7 @@ namespace NowherePatrol
                 E.y = E.startY + FP.lerp(-8f, 8f, Easing.circInOut(deltat));
 
                 if(E.x < FP.GetEntity("CAM").x - E.width && dir == -1 || E.x > FP.GetEntity("CAM").x + FP.width && dir == 1) dir *= -1;
-            };
+            });
         }
 
         /// <summary>
@@ -603,7 +596,7 @@ namespace NowherePatrol
         public static void BulletwaveCollisionMithi(ScriptFoe E, float inc = 1, float hp = 5, float multiplier = 1, bool remove = true)
         {
             var bt = 0f;
-            var falltest = FX.FlashRepeat;
+            var falltest = FX.Shrink;
             int firstamnt = 15;
             float firstamntdist = 0.125f;
             
@@ -646,7 +639,7 @@ namespace NowherePatrol
                                 Scene.Emit.play(FX.AngleTwist, FP.array(x, y + rh, gg, hh, fs, fs + 90, 60), FX.SmokeMediumAnim);
                             }
                             
-                            Sound.impactheavy.Pitch = -FP.r*0.25f;
+                            Sound.impactheavy.Pitch = -FP.random*0.25f;
                             Sound.impactheavy.Play();
 
                             E.blink = 15;
@@ -657,7 +650,7 @@ namespace NowherePatrol
                 }
             , 0.33f);
 
-            E._avt = () => {
+            E.UpdateScripts.Add(_ => {
                 // bt reaches 1 after firstamnt * firstamntdist = 1.875 seconds of elapsed time.
                 // The puff interval shrinks from 15 ticks at bt = 0 to 5 ticks at bt = 1.
                 bt += World.Elapsed / (60f * (firstamnt * firstamntdist)/60f);
@@ -678,7 +671,7 @@ namespace NowherePatrol
                         Scene.Emit.play(FX.Shrink, FP.array<float>(x+rw, y+rh, 2, angle + 45 * i, 60), FX.SmokeMediumAnim, true);
                     }
                 }
-            };
+            });
 
             Alarm.@add(() => {
                 Alarm.@add(() => Game1.TimeScale = 1, 1f);
@@ -700,8 +693,8 @@ namespace NowherePatrol
 
                     for(int i = 0; i < secamnt; i++)
                     {
-                        var randxo = FP.randrange((float)(E.levelWidth / 4), false);
-                        var randyo = FP.randrange((float)(E.levelHeight / 4), false);
+                        var randxo = FP.randrange((uint)(E.levelWidth / 4), false);
+                        var randyo = FP.randrange((uint)(E.levelHeight / 4), false);
                         var _i = i;
 
                         Alarm.@add(delegate(){
@@ -772,7 +765,7 @@ namespace NowherePatrol
                                 Scene.Emit.play(FX.AngleTwist, FP.array(E.x + E.levelWidth/2, E.y + rh, gg, hh, fs, fs + 90, 60), FX.SmokeMediumAnim);
                             }
                             
-                            Sound.impactheavy.Pitch = -FP.r*0.25f;
+                            Sound.impactheavy.Pitch = -FP.random*0.25f;
                             Sound.impactheavy.Play();
 
                             E.blink = 15;
@@ -785,7 +778,7 @@ namespace NowherePatrol
 
             Alarm.@add(() => Game1.TimeScale = 1, 1.33f);
 
-            E._avt = () => {
+            E.UpdateScripts.Add(_ => {
                 bt += World.Elapsed / (60f * (firstamnt * firstamntdist)/60f);
                 _bt++;
                 
@@ -805,7 +798,7 @@ namespace NowherePatrol
                         Scene.Emit.play(FX.Shrink, FP.array<float>(cx + rw, cy + rh, 2, angle + 45 * i, 60), FX.SmokeMediumAnim, true);
                     }
                 }
-            };
+            });
         }
     }
 }

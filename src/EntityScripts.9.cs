@@ -14,12 +14,14 @@ namespace NowherePatrol
     /// </summary>
     public partial class EntityScripts : Script
     {
+        private sealed partial class DieScope
+        {
         /// <summary>
         /// Runs when the closing circle finishes on a hit: restores time scale a frame later,
         /// flashes white, fires a ring of sixteen shrink bursts and, past a multiplier of 1,
         /// staggered falling bursts around the entity.
         /// </summary>
-        void EndCircleIn_Yes()
+        public void EndCircleIn_Yes()
         {
             Alarm.add(new Action(delegate() { Game1.TimeScale = 1f; }), 1);
             Global.WhiteFlash = new Vector2(1f, 0.02f);
@@ -49,8 +51,8 @@ namespace NowherePatrol
                     var I = ij;
                     var state2 = new
                     {
-                        randxo = FP.randrange((float)(M.levelWidth / 4), false),
-                        randyo = FP.randrange((float)(M.levelHeight / 4), false),
+                        randxo = FP.randrange((uint)(M.levelWidth / 4), false),
+                        randyo = FP.randrange((uint)(M.levelHeight / 4), false),
                         _i = I
                     };
                     Alarm.add(new Action(() =>
@@ -74,7 +76,7 @@ namespace NowherePatrol
         /// Ends the circle without the burst; the entity is destroyed only when remove is set, and
         /// canRemove is set first so destroy can take it away.
         /// </summary>
-        void EndCircleIn_No()
+        public void EndCircleIn_No()
         {
             Game1.TimeScale = 1f;
             if(remove)
@@ -83,6 +85,7 @@ namespace NowherePatrol
                 E.destroy();
             }
 
+        }
         }
     }
 }

@@ -237,8 +237,8 @@ namespace NowherePatrol
 
             public SceneEvent[] Populate(int toreturn)
             {
-                gt gr = new gt();
-                gr.bkj = this;
+                PianoAction gr = new PianoAction();
+                gr.owner = this;
                 SceneEvent[] events = null;
                 gr.movefactor = 3;
                 gr.flags = toreturn;
@@ -249,83 +249,83 @@ namespace NowherePatrol
                 switch (toreturn)
                 {
                     case 1048576://outswing STANDARD
-                        gv outswing = new gv();
+                        CenterMove outswing = new CenterMove();
                         outswing.blq = gr;
                         outswing.blr = this;
                         outswing.waiter = 0;
                         events = FP.array<SceneEvent>(
-                            EasyEvent(180, gr.bkk, outswing.bls, gr.bkl),
-                            EasyEvent(60, gr.bkm, gr.bkn, null),
-                            EasyEvent(1, null, null, gr.bko)
+                            EasyEvent(180, gr.StartRecenter, outswing.MoveToCenter, gr.NextPhase),
+                            EasyEvent(60, gr.ResetTimer, gr.AdvanceTimer, null),
+                            EasyEvent(1, null, null, gr.ExposeWeakness)
                             );
                         break;
                     case 512://swing in STANDARD
                         events = FP.array<SceneEvent>(
-                            EasyEvent(1, null, null, gr.bkp)
+                            EasyEvent(1, null, null, gr.ShieldWeaknessByFlag)
                             );
                         break;
                     case 64:
-                        gw rise = new gw();
-                        rise.blt = gr;
-                        rise.blu = this;
+                        SlamScope rise = new SlamScope();
+                        rise.events = gr;
+                        rise.boss = this;
                         rise.oldy = 0f;
                         rise.roof = 0f;
                         events = FP.array<SceneEvent>(
-                            EasyEvent(60, rise.blv, rise.blw, () => { }),
+                            EasyEvent(60, rise.Begin, rise.Drop, () => { }),
                             Events.Wait(60),
-                            EasyEvent(15, gr.bkq, rise.blx, gr.bkr),
+                            EasyEvent(15, gr.ResetCrashTimer, rise.Slam, gr.Crash),
                             Events.Wait(60),
-                            EasyEvent(60, gr.bks, rise.bly, gr.bkt)
+                            EasyEvent(60, gr.ResetChargeTimer, rise.Recover, gr.SlowWalk)
                             );
                         break;
                     case 32://spin STANDARD
                         events = FP.array<SceneEvent>(
-                            EasyEvent(hasflag(gr.flags, 16384) ? 120 : 60, gr.bku, gr.bkv, gr.bkw)
+                            EasyEvent(hasflag(gr.flags, 16384) ? 120 : 60, gr.StartCharge, gr.ConvertCharge, gr.FireShot)
                             );
                         break;
                     case 16://rush STANDARD
                         events = FP.array<SceneEvent>(
-                            EasyEvent(1, gr.bky, null, gr.bkx)
+                            EasyEvent(1, gr.BeginMove, null, gr.SpawnAttack)
                             );
                         break;
                     case 128://skid around STANDARD
                         events = FP.array<SceneEvent>(
-                            EasyEvent(60, gr.bkz, gr.bla, gr.blb)
+                            EasyEvent(60, gr.BeginReturn, gr.ReturnToCenter, gr.EndReturn)
                             );
                         break;
                     case 8:
                         events = FP.array<SceneEvent>(
-                            EasyEvent(60 * gr.movefactor, gr.blc, gr.bld, gr.ble)
+                            EasyEvent(60 * gr.movefactor, gr.BeginMoveLeft, gr.MoveLeft, gr.SnapLeft)
                             );
                         break;
                     case 7:
                         events = FP.array<SceneEvent>(
-                            EasyEvent(60 * gr.movefactor, gr.blf, gr.blg, gr.blh)
+                            EasyEvent(60 * gr.movefactor, gr.BeginMoveCenter, gr.MoveCenter, gr.SnapCenter)
                             );
                         break;
                     case 6:
                         events = FP.array<SceneEvent>(
-                            EasyEvent(60 * gr.movefactor, gr.bli, gr.blj, gr.blk)
+                            EasyEvent(60 * gr.movefactor, gr.BeginMoveRight, gr.MoveRight, gr.SnapRight)
                             );
                         break;
                     case 1:
-                        gx up = new gx();
-                        up.blz = gr;
-                        up.bma = this;
+                        ZigScope up = new ZigScope();
+                        up.events = gr;
+                        up.boss = this;
                         // Each step moves the target height by 8, bounded between 0 and -24.
                         up.nextY = FP.clamp(desiredY - 8f, 0f, -24f);
                         events = FP.array<SceneEvent>(
-                            EasyEvent(15, gr.bll, up.bmb, null)
+                            EasyEvent(15, gr.BeginVerticalMove, up.Step, null)
                             );
                         break;
                     case 2:
-                        gy down = new gy();
-                        down.bmc = gr;
-                        down.bmd = this;
+                        ZagScope down = new ZagScope();
+                        down.events = gr;
+                        down.boss = this;
                         // Mirror of the upward step, with the same 8-unit step and bounds.
                         down.nextY = FP.clamp(desiredY + 8f, 0f, -24f);
                         events = FP.array<SceneEvent>(
-                            EasyEvent(15, gr.blm, down.bme, null)
+                            EasyEvent(15, gr.BeginVerticalReturn, down.Step, null)
                             );
                         break;
                     case 3:
@@ -412,8 +412,8 @@ namespace NowherePatrol
                             maxits++;
                         }
                     }
-                    (bul.mask as Polygon).angle = FP.LerpAngle(plang, (this.E.x - prevx) * this.chargemax * -0.017453292f, 0.1f);
-                    (bul.mask as Polygon).angle = FP.approach(plang, (this.E.x - prevx) * this.chargemax * -0.017453292f, 1f);
+                    (bul.mask as Polygon).angle = FP.LerpAngle(plang, (this.E.x - prevx) * chargemax * -0.017453292f, 0.1f);
+                    (bul.mask as Polygon).angle = FP.approach(plang, (this.E.x - prevx) * chargemax * -0.017453292f, 1f);
                     // With no rider, the tilt and offset decay toward zero at 10% a frame.
                     maxrotate = FP.lerp(maxrotate, 0, 0.1f);
                     platdist = FP.lerp(platdist, 0, 0.1f);
@@ -478,17 +478,17 @@ namespace NowherePatrol
             /// </summary>
             public void CastWeak(float hp, int size, Entity _W)
             {
-                gz weak = new gz();
-                weak.bmf = this;
+                InitScope weak = new InitScope();
+                weak.boss = this;
                 weak.W = _W as ScriptFoe;
                 weak.W.HP = weak.W.MAXHP = hp;
                 weak.W.ishazard = false;
                 weak.W.type = CollideType.hazard;
-                weak.W.damagedscript = weak.bmg;
+                weak.W.damagedscript = weak.Damaged;
                 // Layer -4 sets where the weak point draws in the layer order.
                 weak.W.layer = -4;
-                weak.W.UpdateScript = weak.bmh;
-                weak.W.RenderScript = weak.bmi;
+                weak.W.UpdateScript = weak.Update;
+                weak.W.RenderScript = weak.Render;
             }
 
             public void Die()

@@ -46,7 +46,7 @@ namespace NowherePatrol
 
 			// Character slot 1's main attack is bound to StellarDial at frame 14; this needs
 			// Characters to hold at least two entries when the script starts.
-			Entities.Global.Characters[1].Main.use = StellarDial;
+			Entities.Global.Characters[1].Main.use = a => StellarDial(a);
 			Entities.Global.Characters[1].Main.frame = 14;
 		}
 
@@ -104,7 +104,7 @@ namespace NowherePatrol
 			int D = (int)Entities.Global.MP;
 			Entities.Global.MP = 0;
 			brief.frame = 1;
-			var bc = new Entities.Bullet(brief, x + 2 - Entities.Bullet.ambientspeed * 8, y - 2, brieffunction);
+			var bc = new Entities.Bullet(brief, x + 2 - Entities.Bullet.ambientspeed * 8, y - 2, delegate (Entities.Bullet b) { });
 			FP.world.add(bc);
 
 			Alarm.add(new Action(() => { }), 1);
@@ -118,49 +118,36 @@ namespace NowherePatrol
 
 				Action spawn = () =>
 				{
-					SceneEvent initial = new SceneEvent(true, delegate()
+					SceneEvent initial = Events.EasyEvent(1, delegate()
 					{
-						Scene.entities.add(new Entities.Bullet(rift, x, y, delegate(Entities.Bullet b)
+						FP.world.add(new Entities.Bullet(x, y, rift, delegate(Entities.Bullet b)
 						{
-							b.vector.addEntityList(new string[]
-							{
-						"PLAYER"
-							});
-							b.move(_i++ * 0.05f, rift, basex, finalx, size, staticx);
-							return true;
-						}, 0, 0));
-					}, true);
+							// The rift opens from basex toward finalx × finaly, faster for later
+							// bullets.
+							rift.scaleX = FP.approach(rift.scaleX, finalx, _i++ * 0.05f * size);
+							rift.scaleY = FP.approach(rift.scaleY, finaly, 0.05f * size);
+						}));
+					});
 
-					SceneEvent setup = new SceneEvent(true, delegate()
+					SceneEvent setup = Events.EasyEvent(1, delegate()
 					{
-						var particle_type = Particle("round_particle", new float[]
-						{
-				239/255f,
-				132/255f,
-				74/255f
-						});
 						var p = Scene.player;
 						float partx = p.x + p.originX;
 						float party = p.y - 2 + p.halfHeight;
-						Scene.particles.addEmitter(new Action<float>(delegate(float dt)
-						{
-							Scene.particles.emit(particle_type.particle, 1, partx, party);
-							ang += (float)Math.PI * 2 * dt;
-						}), 0.5f / (size * 30 * 12), 0, -3);
-					}, false);
+						Scene.Emit.play(FX.Shrink, FP.array(partx, party, 1f, ang * 180 / (float)Math.PI, 30f), FX.TinyFlashAnim, true);
+						ang += (float)Math.PI * 2 * World.Elapsed;
+					});
 
-					Scene.SceneEvents.addList(new SceneEvent[]
+					RunEvents(new SceneEvent[]
 					{
 				initial,
-				new SceneEvent(true, delegate()
+				Events.EasyEvent(1, delegate()
 				{
-					Scene.SceneEvents.addList(new SceneEvent[]
+					RunEvents(new SceneEvent[]
 					{
-						new SceneEvent(30, 2 + (_i * 0.05f - 0.4f), 0.05f / 2, delegate(float dt)
-						{
-						}, Types.Sine, default(Action), default(Action))
+						Events.Wait(30)
 					});
-				}, false),
+				}),
 						setup
 				});
 				};
@@ -241,7 +228,6 @@ namespace NowherePatrol
 		public static void MARCHER(Entity _E)
 		{			var E = (Entities.ScriptFoe)_E;
 			E.MAXHP = E.OLDHP = E.HP = .033f;
-			addmotion(E, 2.25f);
 			// A nonzero levelAngle from the level is used once as the starting direction and then
 			// cleared to 0.
 			float dir = E.levelAngle == 0 ? FP.sign(Scene.player.x - E.x) : E.levelAngle;
@@ -255,22 +241,21 @@ namespace NowherePatrol
 			float spawned = 1;
 			int die = 0;
 			bool dead = false;
-			Particle a = null;
+			SmokeTrail a = null;
 			E.debugDraw = false;
 			bool fire = false;
 			E.HorizontalCollideScript = delegate() {
 				dir = -dir;
 				// The reversed speed is applied at once so the walker does not stay pressed into
 				// the wall for another frame.
-				E.move(dir * 2.25f, E.vy);
+				E.spd.X = dir * 2.25f;
 			};
 			E.destroyscript = delegate() {
 				if (a != null)
 				{
-					Scene.particles.removeEmitter(a.emitter);
-					Scene.particles.particles.Remove(a);
+					FP.world.remove(a);
 				}
-				Scene.particles.emit(SmokeMedium, 1, E.x, E.y - SmokeMedium.height / 2);
+				Scene.Emit.play(FX.Angular, FP.array(E.x, E.y - 8, 0.5f, 90f, 30f), FX.SmokeMediumAnim, true);
 			};
 			float xdif = 0, ydif = 0, prevx = 0, prevy = 0, xt = 0, yt = 0;
 			E.UpdateScript = delegate(Entity _e) {
@@ -286,53 +271,45 @@ namespace NowherePatrol
 						// Start flashing
 						die = 1;
 						bool on = e.img.visible;
-						FP.alarm(30, delegate() { on = !on; e.img.visible = on; });
+						Alarm.add(delegate() { on = !on; e.img.visible = on; }, 30 / 60f);
 					}
 					else
 					{
 						// emit soot
-						if (FP.alarm(3))
+						if ((Scene.t % (3) == 0))
 						{
 							var v = E.Position;
 							v.X += E.width / 2;
-							Scene.particles.emit(SmokeMedium, 1, v.X, v.Y);
+							Scene.Emit.play(FX.Angular, FP.array(v.X, v.Y, 0.5f, 90f, 30f), FX.SmokeMediumAnim, true);
 						}
 						// fire
-						if (FP.alarm(15))
+						if ((Scene.t % (15) == 0))
 						{
 							// fire is never reset, so once it is set, a bullet is added on every
 							// update from then on.
 							fire = true;
 						}
-						allow_flipping(E);
+						E.img.scaleX = Scene.player.x > E.x ? -1 : 1;
 					}
 
 					// Shoot
 					if (fire)
 					{
-						Scene.entities.add(new Entities.Bullet(alt, E.x, E.y, delegate(Entities.Bullet b) {
-							b.vector.entityList.Add(new Entities.Player());
-							b.move(5);
-							return true;
-						}, 0, 0, 0, 0, 0));
+						FP.world.add(new Entities.Bullet(E.x, E.y, alt, delegate(Entities.Bullet b) {
+							b.spd = FP.Direction(FP.angle(b.x, b.y, p.x, p.y), 5);
+						}));
 					}
 
-					// Spook Wave
-					if (E.spook && FP.distance(p.x, e.y, e.halfWidth, (p.y - 2) + p.halfHeight) <= 40)
+					// Spook Wave: the player coming within 40 units makes the walker vanish in smoke.
+					if (FP.distance(p.x, e.y, e.halfWidth, (p.y - 2) + p.halfHeight) <= 40)
 					{
-						var s = new Entities.SpookSuck(e.circle.centerX, e.circle.centerY, -5);
-						s.y -= s.height / 2;
-						s.target = e;
-						s.PRIORITY = e.required;
-						Scene.entities.add(s);
-						e.sound("spooked").play();
+						Sound.plink.Play();
 
 						if (a != null)
 						{
-							Scene.particles.RemoveEmitter(a.emitter);
-							Scene.particles.particles.Remove(a);
+							FP.world.remove(a);
 						}
-						Scene.particles.emit(SmokeMedium, 1, E.x, E.y - SmokeMedium.height / 2);
+						Scene.Emit.play(FX.Angular, FP.array(E.x, E.y - 8, 0.5f, 90f, 30f), FX.SmokeMediumAnim, true);
 						e.destroy();
 					}
 
@@ -344,7 +321,7 @@ namespace NowherePatrol
 					if (die++ > 30)
 					{
 						dead = true;
-						e.sound("die", E.x, E.y).play();
+						Sound.explodetiny.Play();
 						e.destroyscript();
 						e.destroy();
 					}
@@ -358,8 +335,7 @@ namespace NowherePatrol
 					e.img.visible = true;
 					if (a != null)
 					{
-						Scene.particles.RemoveEmitter(a.emitter);
-						Scene.particles.particles.Remove(a);
+						FP.world.remove(a);
 					}
 					return;
 				}
@@ -386,8 +362,8 @@ namespace NowherePatrol
 						}
 						else
 						{
-							a = new Particle(SmokeMediumAnim);
-							Scene.particles.AddEmitter(a);
+							a = new SmokeTrail();
+							FP.world.add(a);
 
 							a.emits = false;
 							a.direction = -90;
@@ -402,15 +378,15 @@ namespace NowherePatrol
 							a.emits = true;
 						else if (a == null)
 						{
-							a = new Particle(SmokeMediumAnim);
-							Scene.particles.AddEmitter(a);
+							a = new SmokeTrail();
+							FP.world.add(a);
 
 							a.emits = true;
 							a.direction = -90;
 							a.directionRange = 30;
 							a.originZ = -10;
 						}
-						float angf = FP.angle(xt, yt);
+						float angf = FP.angle(0, 0, xt, yt);
 						// dif is the travel angle offset by -30 degrees; the three bands pick
 						// which side of the motion the smoke trails from.
 						float dif = Math.Abs((angf - 90 + 60) % 360);
@@ -422,7 +398,7 @@ namespace NowherePatrol
 						else
 							a.direction = angf + 60;
 						float ang = FP.angle(E.Position.X, E.Position.Y, a.origin.X, a.origin.X);
-						a.origin = FP.add(a.origin, FP.direction(ang, FP.distance(E.Position.X, E.Position.Y, a.origin.X, a.origin.Y) / 175));
+						a.origin = Vector2.Add(a.origin, FP.Direction(ang, FP.distance(E.Position.X, E.Position.Y, a.origin.X, a.origin.Y) / 175));
 						// The origin snaps back to just above the foe once it drifts more than 6
 						// units away, which keeps the trail attached during fast moves.
 						if (FP.distance(a.origin.X, a.origin.Y, E.Position.X, E.Position.Y) > 6)
@@ -450,13 +426,34 @@ namespace NowherePatrol
 
 			E.RenderScript = delegate(SpriteBatch SB) {
 				var pos = E.Position;
-				float i = E.layer + E.Parent.layer;
+				float i = E.layer;
 				// All three parts draw 0.0001 in front of the entity layer so they sort above the
 				// hidden base image.
-				Game1.DrawImage(EYE, pos.X, pos.Y, i - 0.0001f);
-				Game1.DrawImage(TOP, pos.X, pos.Y, i - 0.0001f);
-				Game1.DrawImage(BOTTOM, pos.X, pos.Y, i - 0.0001f);
+				EYE.x = pos.X; EYE.y = pos.Y; EYE.render(SB);
+				TOP.x = pos.X; TOP.y = pos.Y; TOP.render(SB);
+				BOTTOM.x = pos.X; BOTTOM.y = pos.Y; BOTTOM.render(SB);
 			};
+			// The foe itself runs in CrawlerState (this tree's version of this script): it gets these locals and drives the hooks.
+			var foe = new CrawlerState();
+			foe.E = E;
+			foe.dir = dir;
+			foe.jump = jump;
+			foe.jumpdelay = jumpdelay;
+			foe.p = p;
+			foe.spawned = spawned;
+			foe.die = die;
+			foe.dead = dead;
+			foe.fire = fire;
+			foe.xdif = xdif;
+			foe.ydif = ydif;
+			foe.prevx = prevx;
+			foe.prevy = prevy;
+			foe.xt = xt;
+			foe.yt = yt;
+			E.HorizontalCollideScript = foe.Turn;
+			E.destroyscript = foe.OnDeath;
+			E.UpdateScript = foe.Update;
+			E.RenderScript = foe.Render;
 		}
 
 
@@ -469,7 +466,6 @@ namespace NowherePatrol
 		public static void STAKE(Entity _E)
 		{			var E = (Entities.ScriptFoe)_E;
 			E.MAXHP = E.OLDHP = E.HP = .04f;
-			addmotion(E, 0);
 			float dir = FP.sign(Scene.player.x - E.x);
 			float jump = 0, jumpdelay = 0;
 			var p = Scene.player;
@@ -480,7 +476,7 @@ namespace NowherePatrol
 			float spawned = 1;
 			int die = 0;
 			bool dead = false;
-			Particle a = null;
+			SmokeTrail a = null;
 			E.debugDraw = false;
 			bool fire = false;
 			float timer = 300;
@@ -491,23 +487,22 @@ namespace NowherePatrol
 
 				// The sprite points along its velocity; it is offset by pi so it faces the way it
 				// travels.
-				img.angle = (float)Math.PI - FP.angle(E.spd.X / 2, E.spd.Y / 2);
+				img.angle = (float)Math.PI - FP.angle(0, 0, E.spd.X / 2, E.spd.Y / 2);
 				var pos = E.Position;
 				pos.X += E.halfWidth;
 				pos.Y += E.halfHeight;
 				// drift falls from 3000 to 0 as the timer runs out, so the spiral offset shrinks
 				// to zero when the stake becomes visible.
 				var drift = Math.Max(timer, 0) * 10;
-				pos = FP.add(pos, new Vector2((1 + FP.lerp(-.25f,.25f,Math.Sin((3 * drift) / 40f))) * drift * (float)Math.Cos(drift / 40), (1 - FP.lerp(.25f, -.25f, Math.Sin((3 * drift) / 40f))) * drift * (float)Math.Sin(drift / 40)));
+				pos = Vector2.Add(pos, new Vector2((1 + FP.lerp(-.25f,.25f,(float)Math.Sin((3 * drift) / 40f))) * drift * (float)Math.Cos(drift / 40), (1 - FP.lerp(.25f, -.25f, (float)Math.Sin((3 * drift) / 40f))) * drift * (float)(float)Math.Sin(drift / 40)));
 				img.visible = E.img.visible = timer <= 0;
-				Game1.DrawImage(img, pos, E.layer);
+				img.x = pos.X; img.y = pos.Y; img.render(sb);
 				
 			};
 			E.destroyscript = delegate () {
 				if (a != null)
 				{
-					Scene.particles.removeEmitter(a.emitter);
-					Scene.particles.particles.Remove(a);
+					FP.world.remove(a);
 				}
 			};
 			Vector2 spawnvector = Vector2.Zero;
@@ -519,13 +514,13 @@ namespace NowherePatrol
 					// On the first update only, the heading is fixed toward the player's centre;
 					// later updates just step by it without aiming again.
 					if (timer == 300)
-						spawnvector = FP.direction(E.angleTo(Scene.player.circle.centerX, Scene.player.circle.centerY, 50), .3f);
+						spawnvector = FP.Direction(FP.angle(E.cX, E.cY, Scene.player.cX, Scene.player.cY), .3f);
 					else
 					E.Position += spawnvector;
 					// The poof fires once, when the timer first drops below zero.
 					if (--timer < 0)
 					{
-						e.sound("remove").play();
+						Sound.bulletdeath.Play();
 						EntityScripts.SmallPoof(E.x, E.y);
 					}
 
@@ -539,11 +534,11 @@ namespace NowherePatrol
 						// Start flashing
 						die = 1;
 						bool on = e.img.visible;
-						FP.alarm(30, delegate() { on = !on; e.img.visible = on; });
+						Alarm.add(delegate() { on = !on; e.img.visible = on; }, 30 / 60f);
 					}
 					else
 					{
-						allow_flipping(E);
+						E.img.scaleX = Scene.player.x > E.x ? -1 : 1;
 					}
 
 				}
@@ -554,7 +549,7 @@ namespace NowherePatrol
 					if (die++ > 30)
 					{
 						dead = true;
-						e.sound("die", E.x, E.y).play();
+						Sound.explodetiny.Play();
 						e.destroyscript();
 						e.destroy();
 					}
@@ -566,6 +561,22 @@ namespace NowherePatrol
 
 
 			};
+			// The foe itself runs in BurrowState (this tree's version of this script): it gets these locals and drives the hooks.
+			var foe = new BurrowState();
+			foe.E = E;
+			foe.jump = jump;
+			foe.jumpdelay = jumpdelay;
+			foe.p = p;
+			foe.spawned = spawned;
+			foe.die = die;
+			foe.dead = dead;
+			foe.fire = fire;
+			foe.timer = timer;
+			foe.img = img;
+			foe.spawnvector = spawnvector;
+			E.destroyscript = foe.OnDeath;
+			E.UpdateScript = foe.Update;
+			E.RenderScript = foe.Render;
 		}
 
 		#endregion
@@ -575,8 +586,8 @@ namespace NowherePatrol
 		/* "missile" */
 		public static void MISSILE(Entity _E)
 		{			var E = (Entities.ScriptFoe)_E;
+			var img = E.img;
 			E.MAXHP = E.OLDHP = E.HP = .04f;
-			addmotion(E, 0);
 			float dir = FP.sign(Scene.player.x - E.x);
 			float jump = 0, jumpdelay = 0;
 			var p = Scene.player;
@@ -587,7 +598,7 @@ namespace NowherePatrol
 			float spawned = 1;
 			int die = 0;
 			bool dead = false;
-			Particle a = null;
+			SmokeTrail a = null;
 			E.debugDraw = false;
 			bool fire = false;
 			E.spd = FP.Direction(E.levelAngle, 3);
@@ -599,13 +610,13 @@ namespace NowherePatrol
 			E.VerticalCollideScript = delegate () {
 				// Hitting a floor or ceiling triggers the missile bullet set and kills vertical
 				// speed.
-				BULLETSET_MISSILE();
+				FP.world.add(new Entities.Bullet(E.x, E.y, null, "mob_" + E.label));
 				E.spd.Y = 0;
 			};
 			E.destroyscript = delegate () {
 				for (int i = 0; i < 4; ++i)
 				{
-					Scene.particles.emit(MissileParticles.particle, 1, E.x, E.y - E.halfHeight);
+					Scene.Emit.play(FX.Angular, FP.array(E.x, E.y - E.halfHeight, 2f, FP.rand(360), 30f), FX.SmokeMediumAnim, true);
 				}
 			};
 			float xdif = 0, ydif = 0, prevx = 0, prevy = 0, xt = 0, yt = 0;
@@ -620,11 +631,11 @@ namespace NowherePatrol
 						// Start flashing
 						die = 1;
 						bool on = e.img.visible;
-						FP.alarm(30, delegate () { on = !on; e.img.visible = on; });
+						Alarm.add(delegate () { on = !on; e.img.visible = on; }, 30 / 60f);
 					}
 					else
 					{
-						allow_flipping(E);
+						E.img.scaleX = Scene.player.x > E.x ? -1 : 1;
 					}
 
 					img.scaleX = E.spd.X > .15f ? -1 : 1;
@@ -634,7 +645,7 @@ namespace NowherePatrol
 					E.spd.X = FP.lerp(E.spd.X, dir * 2f, drift * .1f);
 					E.spd.Y = FP.lerp(E.spd.Y, 0, 1 * .1f);
 
-					img.angle = FP.lerp(-6 * (float)Math.PI / 180, 6 * (float)Math.PI / 180, Math.Sin(((drift += .025f) * E.spd.X * 2.88f) / 2f));
+					img.angle = FP.lerp(-6 * (float)Math.PI / 180, 6 * (float)Math.PI / 180, (float)Math.Sin(((drift += .025f) * E.spd.X * 2.88f) / 2f));
 					// The direction flips whenever it points away from the player, so the missile
 					// keeps turning back toward the player.
 					if (dir > 0 == E.x < p.x)
@@ -647,7 +658,7 @@ namespace NowherePatrol
 					if (die++ > 30)
 					{
 						dead = true;
-						e.sound("die", E.x, E.y).play();
+						Sound.explodetiny.Play();
 						e.destroyscript();
 						e.destroy();
 					}
@@ -671,25 +682,48 @@ namespace NowherePatrol
 
 				var pos = E.Position;
 				pos.Y += E.halfHeight;
-				float i = E.layer + E.Parent.layer;
+				float i = E.layer;
 				// emit
-				if (FP.alarm(7))
+				if ((Scene.t % (7) == 0))
 				{
-					GunFire(pos.X + 3, pos.Y - 7, -img.angle);
+					Scene.Emit.play(FX.Angular, FP.array(pos.X + 3, pos.Y - 7, 0f, -img.angle, 15f), FX.FlashAnim, true);
 				}
 				// The body is drawn twice with the angle negated between draws, then restored, so
 				// the two halves tilt as a mirrored pair.
 				img.angle = -img.angle;
-				Game1.DrawImage(img, pos.X + 1, pos.Y - 1, i - 0.0001f);
-				Game1.DrawImage(wing, pos.X , pos.Y - 1, i - 0.0002f, wing.angle + angle);
-				Game1.DrawImage(wing, pos.X , pos.Y - 1, i - 0.0003f, -wing.angle + angle);
+				img.x = pos.X + 1; img.y = pos.Y - 1; img.render(sb);
+				float wa = wing.angle; wing.x = pos.X; wing.y = pos.Y - 1; wing.angle = wa + angle; wing.render(sb);
+				wing.angle = -wa + angle; wing.render(sb); wing.angle = wa;
 				float f = img.angle;
 				img.angle = -img.angle;
-				Game1.DrawImage(img, pos.X - 1, pos.Y - 1, i - 0.0004f);
+				img.x = pos.X - 1; img.y = pos.Y - 1; img.render(sb);
 				img.angle = -img.angle;
 				// Wings spin at two turns per second.
-				angle += (float)Math.PI * 2 * 2f * FP.timeInSeconds;
+				angle += (float)Math.PI * 2 * 2f * World.Elapsed;
 			};
+			// The foe itself runs in DriftState (this tree's version of this script): it gets these locals and drives the hooks.
+			var foe = new DriftState();
+			foe.E = E;
+			foe.jump = jump;
+			foe.jumpdelay = jumpdelay;
+			foe.p = p;
+			foe.spawned = spawned;
+			foe.die = die;
+			foe.dead = dead;
+			foe.fire = fire;
+			foe.drift = drift;
+			foe.xdif = xdif;
+			foe.ydif = ydif;
+			foe.prevx = prevx;
+			foe.prevy = prevy;
+			foe.xt = xt;
+			foe.yt = yt;
+			foe.angle = angle;
+			foe.wing = WING;
+			E.VerticalCollideScript = foe.Bounce;
+			E.destroyscript = foe.OnDeath;
+			E.UpdateScript = foe.Update;
+			E.RenderScript = foe.Render;
 		}
 
 		#endregion
@@ -699,8 +733,8 @@ namespace NowherePatrol
 		/* "balloon" */
 		public static void BALLOON(Entity _E)
 		{			var E = (Entities.ScriptFoe)_E;
+			var img = E.img;
 			E.MAXHP = E.OLDHP = E.HP = .025f;
-			addmotion(E, 0);
 			float dir = FP.sign(Scene.player.x - E.x);
 			float jump = 0, jumpdelay = 0;
 			var p = Scene.player;
@@ -711,7 +745,7 @@ namespace NowherePatrol
 			float spawned = 1;
 			int die = 0;
 			bool dead = false;
-			Particle a = null;
+			SmokeTrail a = null;
 			E.debugDraw = false;
 			bool fire = false;
 			// locked means the balloon follows the camera centre instead of the player.
@@ -724,7 +758,7 @@ namespace NowherePatrol
 			E.destroyscript = delegate () {
 				for (int i = 0; i < 4; ++i)
 				{
-					Scene.particles.emit(MissileParticles.particle, 1, E.x, E.y - E.halfHeight);
+					Scene.Emit.play(FX.Angular, FP.array(E.x, E.y - E.halfHeight, 2f, FP.rand(360), 30f), FX.SmokeMediumAnim, true);
 				}
 			};
 			float xdif = 0, ydif = 0, prevx = 0, prevy = 0, xt = 0, yt = 0;
@@ -738,25 +772,25 @@ namespace NowherePatrol
 
 				// Off-screen balloons skip the whole update, so their lifetime countdown pauses
 				// too.
-				if (OPTIMIZE.CULL(e.Position, new Rectangle(0, 0, 24, 24 * 2)))
+				if (!e.onCamera(48))
 					return;
 
 				var x = E.Position.X;
 				var y = E.Position.Y;
 
 				// lerp position
-				var dist = FP.distance(x, y, locked ? Scene.cam.lastViewPosition.X + Scene.cam.width / 2 : Scene.player.Position.X, locked ? Scene.cam.lastViewPosition.Y + Scene.cam.height / 2 : Scene.player.Position.Y - Scene.player.height / 2);
+				var dist = FP.distance(x, y, locked ? Game1.cam.UnCentered.X + Game1.WIDTH / 2 : Scene.player.Position.X, locked ? Game1.cam.UnCentered.Y + Game1.HEIGHT / 2 : Scene.player.Position.Y - Scene.player.height / 2);
 				// When the player is more than 120 units away, an unlocked balloon heads for the
 				// camera centre instead of the player.
-				var goat = FP.angle(x, y, locked ? Scene.cam.lastViewPosition.X + Scene.cam.width / 2 : (dist > 120 ? Scene.cam.lastViewPosition.X + Scene.cam.width / 2 : Scene.player.Position.X), locked ? Scene.cam.lastViewPosition.Y + Scene.cam.height / 2 : (dist > 120 ? Scene.cam.lastViewPosition.Y + Scene.cam.height / 2 : Scene.player.Position.Y - Scene.player.height / 2));
+				var goat = FP.angle(x, y, locked ? Game1.cam.UnCentered.X + Game1.WIDTH / 2 : (dist > 120 ? Game1.cam.UnCentered.X + Game1.WIDTH / 2 : Scene.player.Position.X), locked ? Game1.cam.UnCentered.Y + Game1.HEIGHT / 2 : (dist > 120 ? Game1.cam.UnCentered.Y + Game1.HEIGHT / 2 : Scene.player.Position.Y - Scene.player.height / 2));
 				goat = (float)Math.PI - goat;
 				// Speed is 3 within 120 units and grows in step with distance beyond that. For
 				// example, at 240 units it is 6, but a locked balloon within 30 units slows toward
 				// 3.
-				var gspd = FP.direction(goat, 3 * FP.Lerp(1, Math.Max((dist / 120), 1), FP.Clamp(locked ? dist / 30 : 1)));
+				var gspd = FP.Direction(goat, 3 * FP.lerp(1, Math.Max((dist / 120), 1), FP.clamp(locked ? dist / 30 : 1, 0, 1)));
 
-				e.spd = FP.Approach(e.spd, gspd, (!locked ? drift * 2  : drift) * .1f);
-				img.angle = FP.lerp(-6 * (float)Math.PI / 180, 6 * (float)Math.PI / 180, Math.Sin(((drift += .025f) * e.spd.Magnitude * 3.47f) / 2f));
+				e.spd = FP.approach(e.spd, gspd, (!locked ? drift * 2  : drift) * .1f);
+				img.angle = FP.lerp(-6 * (float)Math.PI / 180, 6 * (float)Math.PI / 180, (float)Math.Sin(((drift += .025f) * e.spd.Length() * 3.47f) / 2f));
 				// kill?
 				if (die == 0)
 				{
@@ -765,11 +799,11 @@ namespace NowherePatrol
 						// Start flashing
 						die = 1;
 						bool on = e.img.visible;
-						FP.alarm(30, delegate () { on = !on; e.img.visible = on; });
+						Alarm.add(delegate () { on = !on; e.img.visible = on; }, 30 / 60f);
 					}
 					else
 					{
-						allow_flipping(E);
+						E.img.scaleX = Scene.player.x > E.x ? -1 : 1;
 					}
 
 					t = (t + 1) % 360;
@@ -785,7 +819,7 @@ namespace NowherePatrol
 					if (die++ > 30)
 					{
 						dead = true;
-						e.sound("die", E.x, E.y).play();
+						Sound.explodetiny.Play();
 						e.destroyscript();
 						e.destroy();
 					}
@@ -794,7 +828,7 @@ namespace NowherePatrol
 				if(--die < 0)
 				{
 					EntityScripts.SmallPoof(E.x, E.y);
-					E.sound("remove").play();
+					Sound.bulletdeath.Play();
 					E.destroyscript();
 					E.destroy();
 				}
@@ -808,6 +842,7 @@ namespace NowherePatrol
 			Engine.graphics.Image wing = WING;
 
 			float angle = 0;
+			Vector2 last = Vector2.Zero;
 			E.RenderScript = delegate (SpriteBatch sb) {
 				
 
@@ -817,42 +852,65 @@ namespace NowherePatrol
 				var pos = E.Position;
 				// last carries the drawn offset from frame to frame, so the sprite trails its real
 				// position and settles to zero once the difference is under 0.015.
-				if (E.last != pos)
+				if (last != pos)
 				{
-					pos += E.last;
-					E.last = E.Position - pos;
-					if (Math.Abs(E.last.X) < .015f)
-						E.last.X = 0;
-					if (Math.Abs(E.last.Y) < .015f)
-						E.last.Y = 0;
+					pos += last;
+					last = E.Position - pos;
+					if (Math.Abs(last.X) < .015f)
+						last.X = 0;
+					if (Math.Abs(last.Y) < .015f)
+						last.Y = 0;
 				}
 				else
 				{
-					E.last = Vector2.Zero;
+					last = Vector2.Zero;
 				}
 				pos.Y += E.halfHeight;
-				float i = E.layer + E.Parent.layer;
+				float i = E.layer;
 				// emit
-				if (FP.alarm(7))
+				if ((Scene.t % (7) == 0))
 				{
 					// Every 600 ticks a shot follows the body tilt; otherwise it aims at the
 					// player, or at the camera centre when locked.
-					float exact = FP.alarm(60 * 10) ? -img.angle : E.angleTo(Scene.player.Position.X, Scene.player.Position.Y - 6);
+					float exact = (Scene.t % (60 * 10) == 0) ? -img.angle : FP.angle(E.cX, E.cY, Scene.player.Position.X, Scene.player.Position.Y - 6);
 					if (locked)
-						exact = E.angleTo(Scene.cam.lastViewPosition.X + Scene.cam.width / 2, Scene.cam.lastViewPosition.Y + Scene.cam.height / 2);
-					GunFire(pos.X + 3, pos.Y - 7, -exact);
+						exact = FP.angle(E.cX, E.cY, Game1.cam.UnCentered.X + Game1.WIDTH / 2, Game1.cam.UnCentered.Y + Game1.HEIGHT / 2);
+					Scene.Emit.play(FX.Angular, FP.array(pos.X + 3, pos.Y - 7, 0f, -exact, 15f), FX.FlashAnim, true);
 				}
 				img.angle = -img.angle;
 				
-				Game1.DrawImage(img, pos.X + 1, pos.Y - 1, i - 0.0001f);
-				Game1.DrawImage(wing, pos.X, pos.Y - 1, i - 0.0002f, wing.angle + angle);
-				Game1.DrawImage(wing, pos.X, pos.Y - 1, i - 0.0003f, -wing.angle + angle);
+				img.x = pos.X + 1; img.y = pos.Y - 1; img.render(sb);
+				float wa = wing.angle; wing.x = pos.X; wing.y = pos.Y - 1; wing.angle = wa + angle; wing.render(sb);
+				wing.angle = -wa + angle; wing.render(sb); wing.angle = wa;
 				float f = img.angle;
 				img.angle = -img.angle;
-				Game1.DrawImage(img, pos.X - 1, pos.Y - 1, i - 0.0004f);
+				img.x = pos.X - 1; img.y = pos.Y - 1; img.render(sb);
 				img.angle = -img.angle;
-				angle += (float)Math.PI * 2 * 2 * FP.timeInSeconds;
+				angle += (float)Math.PI * 2 * 2 * World.Elapsed;
 			};
+			// The foe itself runs in LockState (this tree's version of this script): it gets these locals and drives the hooks.
+			var foe = new LockState();
+			foe.E = E;
+			foe.jump = jump;
+			foe.jumpdelay = jumpdelay;
+			foe.p = p;
+			foe.spawned = spawned;
+			foe.die = die;
+			foe.dead = dead;
+			foe.fire = fire;
+			foe.locked = locked;
+			foe.t = t;
+			foe.xdif = xdif;
+			foe.ydif = ydif;
+			foe.prevx = prevx;
+			foe.prevy = prevy;
+			foe.xt = xt;
+			foe.yt = yt;
+			foe.angle = angle;
+			foe.wing = WING;
+			E.destroyscript = foe.OnDeath;
+			E.UpdateScript = foe.Update;
+			E.RenderScript = foe.Render;
 		}
 
 		#endregion
@@ -863,7 +921,6 @@ namespace NowherePatrol
 		public static void PIANOLASER(Entity _E)
 		{			var E = (Entities.ScriptFoe)_E;
 			E.MAXHP = E.OLDHP = E.HP = .06f;
-			addmotion(E, 0);
 			float dir = FP.sign(Scene.player.x - E.x);
 			float jump = 0, jumpdelay = 0;
 			var p = Scene.player;
@@ -872,14 +929,14 @@ namespace NowherePatrol
 			E.layer = -3;
 			E.interuptable = true;
 			float spawned = 1;
-			Particle a = null;
+			SmokeTrail a = null;
 			E.visible = false;
 			E.img.visible = false;
 			E.IGNOREBULLETS = true;
 			Entities.Global.AddScript("piano_floorring", "", BULLETSCRIPTDIR + "piano_floorring.bum", true);
 			E.UpdateScript = delegate (Entity _e) {
 				var e = (Entities.ScriptFoe)_e;
-				allow_flipping(E);
+				E.img.scaleX = Scene.player.x > E.x ? -1 : 1;
 			};
 
 		}
@@ -906,7 +963,7 @@ namespace NowherePatrol
 			E.originX = (int)E.halfWidth;
 			E.originY = (int)E.halfHeight;
 			float spawned = 1;
-			Particle a = null;
+			SmokeTrail a = null;
 			bool dead = false;
 			int die = 0;
 			E.layer = -10;
@@ -914,7 +971,7 @@ namespace NowherePatrol
 			E.debugDraw = false;
 			bool fire = false;
 			E.destroyscript = delegate () {
-				Scene.particles.emit(SmokeMedium, 1, E.x, E.y - SmokeMedium.height / 2);
+				Scene.Emit.play(FX.Angular, FP.array(E.x, E.y - 8, 0.5f, 90f, 30f), FX.SmokeMediumAnim, true);
 			};
 
 			// A random phase, passed into the alarm after being tripled, keeps magnets from firing
@@ -931,31 +988,27 @@ namespace NowherePatrol
 						// Start flashing
 						die = 99;
 						bool on = e.img.visible;
-						FP.alarm(30, delegate () { on = !on; e.img.visible = on; });
+						Alarm.add(delegate () { on = !on; e.img.visible = on; }, 30 / 60f);
 					}
 					else
 					{
 
 						// shoot
-						if (FP.alarm(60 * 10, offset * 3))
+						if ((Scene.t + offset * 3) % (60 * 10) == 0)
 						{
-							Scene.entities.add(new Entities.Bullet(Game1.arrows, E.x, E.y, delegate(Entities.Bullet B)
+							FP.world.add(new Entities.Bullet(E.x, E.y, null, delegate(Entities.Bullet B)
 							{
-								B.vector.entityList.Add(new Entities.Player());
-								B.move(2f, atkranges.GetValue("PlayerPerfect"));
-								var mbul = (Entities.MagnetArrow)B;
-								mbul.origin = new Vector2(1, 5);
-								return true;
+								B.spd = FP.Direction(FP.angle(B.x, B.y, p.x, p.y), 2f);
 							}));
 						}
 						// Smoke
-						if (FP.alarm(3))
+						if ((Scene.t % (3) == 0))
 						{
 							var v = E.Position;
-							Scene.particles.emit(SmokeMedium, 1, v.X, v.Y);
+							Scene.Emit.play(FX.Angular, FP.array(v.X, v.Y, 0.5f, 90f, 30f), FX.SmokeMediumAnim, true);
 						}
 						// fire
-						if (FP.alarm(15))
+						if ((Scene.t % (15) == 0))
 						{
 							fire = true;
 						}
@@ -967,9 +1020,9 @@ namespace NowherePatrol
 				// die
 				else if(die != -1)
 				{
-					BULLETSET_MAGNET(RL);
+					FP.world.add(new Entities.Bullet(E.x, E.y, null, "mob_" + E.label));
 					e.HP = 0;
-					e.sound("die", E.x, E.y).play();
+					Sound.explodetiny.Play();
 
 					die = -1;
 				}
@@ -984,7 +1037,7 @@ namespace NowherePatrol
 				// unless the entity is already destroyed.
 				if (E.collideWith(p, E.x, E.y))
 				{
-					p.hit();
+					p.getHit(E);
 				}
 
 			};
@@ -992,34 +1045,35 @@ namespace NowherePatrol
 			Engine.graphics.Image wing = WING;
 			float angle = 0;
 
+			Vector2 last = Vector2.Zero;
 			E.RenderScript = delegate (SpriteBatch sb) {
 
 				if (dead)
 					return;
 
 				var pos = E.Position;
-				if (E.last != pos)
+				if (last != pos)
 				{
-					pos += E.last;
-					E.last = E.Position - pos;
-					if (Math.Abs(E.last.X) < .015f)
-						E.last.X = 0;
-					if (Math.Abs(E.last.Y) < .015f)
-						E.last.Y = 0;
+					pos += last;
+					last = E.Position - pos;
+					if (Math.Abs(last.X) < .015f)
+						last.X = 0;
+					if (Math.Abs(last.Y) < .015f)
+						last.Y = 0;
 				}
 				else
 				{
-					E.last = Vector2.Zero;
+					last = Vector2.Zero;
 				}
 				pos.Y += E.halfHeight;
-				float i = E.layer + E.Parent.layer;
+				float i = E.layer;
 
 
-				E.img.angle += (float)(Math.PI * 4) * FP.timeInSeconds;
-				float dist = FP.distance(Scene.cam.view.X + Scene.cam.width / 2, Scene.cam.view.Y + Scene.cam.height / 2, pos.X, pos.Y);
+				E.img.angle += (float)(Math.PI * 4) * World.Elapsed;
+				float dist = FP.distance(Game1.cam.UnCentered.X + Game1.WIDTH / 2, Game1.cam.UnCentered.Y + Game1.HEIGHT / 2, pos.X, pos.Y);
 				// Scale grows linearly with distance from the camera centre, reaching 1 at 360
 				// units.
-				Game1.DrawImage(E.img, pos, i - 0.0001f, FP.angle(Scene.cam.view.X + Scene.cam.width / 2, Scene.cam.view.Y + Scene.cam.height / 2, pos.X, pos.Y), dist / 360, dist / 360);
+				E.img.x = pos.X; E.img.y = pos.Y; E.img.angle = FP.angle(Game1.cam.UnCentered.X + Game1.WIDTH / 2, Game1.cam.UnCentered.Y + Game1.HEIGHT / 2, pos.X, pos.Y); E.img.scaleX = dist / 360; E.img.scaleY = dist / 360; E.img.render(sb);
 
 			};
 		}
@@ -1100,7 +1154,7 @@ namespace NowherePatrol
 			Entities.Global.RenderHUD = false;
 			var spawnpos = E.Position;
 			float particlet = 0;
-			var campos = (Entities.Cam)FP.GetEntity("CAM");
+			var campos = (Entities.CameraLock)FP.GetEntity("CAM");
 
 			Game1.cam.state = CameraState.Free;
 			// Start 64 units lower; StartPosition is moved too so anything resetting to it uses
@@ -1131,6 +1185,7 @@ namespace NowherePatrol
 			mouth.centerOrigin();
 
 			var bodymodel = new Engine.graphics.ModelGraphic(Game1.Request<Model>("graphics/entity/mob/murkybody"), Game1.Request<Texture2D>("graphics/entity/mob/cmtexture"));
+			Vector2 spin = Vector2.Zero;
 			float xdif = 0, ydif = 0, prevx = 0, prevy = 0, xt = 0, yt = 0;
 			var spotlight = new Engine.graphics.Image(Game1.Request<Texture2D>("graphics/scene/background_testsheet"), new Rectangle(640, 540, (64 * 2), (64 * 2)));
 			spotlight.visible = false;
@@ -1166,9 +1221,8 @@ namespace NowherePatrol
 				}),
 				Events.Wait(60),
 				Events.EasyEvent(1, null, null, delegate() {
-					campos.F = k2.Position;
-					Game1.cam.F = campos.F;
-					Game1.cam.state = CameraState.Focus_On_Point;
+					p.SecondCenter = true;
+					Entities.Player.SecondCameraPos = k2.Position;
 				}),
 				Events.Wait(10),
 				Events.EasyEvent(1, null, null, delegate() {
@@ -1176,9 +1230,9 @@ namespace NowherePatrol
 				}),
 				Events.Wait(10),
 				Events.EasyEvent(60, null, () => {
-					campos.shakeAmount = 1;
+					Scene.DoShake = new Vector3(1, 1, 2);
 				}, () => {
-					campos.shake = false;
+					Scene.DoShake = Vector3.Zero;
 				}),
 				Events.Wait(60),
 				Events.EasyEvent(1, null, null, delegate() {
@@ -1189,24 +1243,20 @@ namespace NowherePatrol
 
 				}, () => {
 					pausecheck = 0;
-					p.state = PlayerState.Normal;
+					p.state = Entities.Act.idle;
 				}, () => {
-					campos.F = p.Position;
-					Game1.cam.F = campos.F;
-					Game1.cam.state = CameraState.Focus_On_Player;
+					p.SecondCenter = false;
 				}),
 				Events.EasyEvent(60, delegate ()
 				{
 					se.Persistent = true;
 					Entities.Global.RenderHUD = true;
-					p.state = atkstates.ChargeMode;
+					p.state = Entities.Act.attack;
 				}, delegate () {
-					Game1.cam.target = p;
-					campos.F = p.Position;
+					p.SecondCenter = false;
 					Game1.cam.state = CameraState.Free;
-					Game1.cam.snap = true;
 
-					var speed = (25 * 3 / 400f) * FP.timeInMilliseconds;
+					var speed = (25 * 3 / 400f) * (World.Elapsed * 1000);
 				}),
 				Events.EasyEvent(60, delegate ()
 				{
@@ -1235,7 +1285,7 @@ namespace NowherePatrol
 				{
 				}, delegate ()
 				{
-					campos.shake = false;
+					Scene.DoShake = Vector3.Zero;
 				}, delegate()
 				{
 				}),
@@ -1249,42 +1299,18 @@ namespace NowherePatrol
 			{
 				Action lerpcampos = () =>
 				{
-					campos.Hard = false;
-					if (FP.distance(campos.F.X, p.Position.X, campos.F.Y, p.Position.Y - 4) > .1f)
-					{
-						FP.focus(campos.F, p.Position.X, p.Position.Y - 4, .1f);
-					}
-					else
-					{
-						campos.F = p.Position;
-					}
-					campos.F.Y -= 4;
+					// The camera's second focus eases toward a point 4 above the player.
+					Entities.Player.SecondCameraPos = FP.lerp(Entities.Player.SecondCameraPos, p.Position - new Vector2(0, 4), .1f);
 				};
 
 				img.centerOrigin();
 				if (doemit1)
 				{
-					Scene.particles.emit(new _particletype()
-					{
-						type = PARTICLETYPES.ROUND,
-						color = Color.White,
-						layer = -7,
-						particleLife = 1,
-						R = 256,
-						scale = new Point(24)
-					}, 1, k2.x, k2.y);
+					Scene.Emit.play(FX.Shrink, FP.array(k2.x, k2.y, 0f, 0f, 60f), FX.FlashRepeatAnim, true);
 				}
 				if (doemit2)
 				{
-					Scene.particles.emit(new _particletype()
-					{
-						type = PARTICLETYPES.ROUND,
-						color = Color.White,
-						layer = -7,
-						particleLife = 1,
-						R = 256,
-						scale = new Point(24)
-					}, 1, k1.x, k1.y);
+					Scene.Emit.play(FX.Shrink, FP.array(k1.x, k1.y, 0f, 0f, 60f), FX.FlashRepeatAnim, true);
 				}
 				if (doemit3)
 				{
@@ -1294,41 +1320,33 @@ namespace NowherePatrol
 					{
 						if (index % 2 == 0)
 						{
-							Scene.particles.emit(new _particletype()
-							{
-								type = PARTICLETYPES.ROUND,
-								color = Color.White,
-								layer = -7,
-								particleLife = 1,
-								R = 256,
-								scale = new Point(24)
-							}, 1, k1.Pathline.nodes[index / 30].X - k1.Pathline.nodes[(index - 60) / 30].X < 0 ? k1.right : k1.left, k1.Pathline.nodes[index / 30].Y);
+							Scene.Emit.play(FX.Shrink, FP.array(k1.Pathline.nodes[index / 30].X - k1.Pathline.nodes[(index - 60) / 30].X < 0 ? k1.x + k1.width : k1.x, k1.Pathline.nodes[index / 30].Y, 0f, 0f, 60f), FX.FlashRepeatAnim, true);
 						}
 					}
 				}
 
 
-				E.spd.Zero();
-				var qpos = p.apparent.X + (p.faceleft ? p.halfWidth + 2 : -p.halfWidth - 2);
-				var hspd = FP.Distance(E.x, qpos) * 2;
+				E.spd = Vector2.Zero;
+				var qpos = p.Position.X + (Entities.Player.direction.X < 0 ? p.halfWidth + 2 : -p.halfWidth - 2);
+				var hspd = Math.Abs(E.x - qpos) * 2;
 				// pausecheck 1 holds the player and pins the figure at its spawn point while its
 				// colour pulses in opposition to the player's.
 				if (pausecheck == 1)
 				{
-					p.state = PlayerState.Lock;
-					Game1.disableControls = true;
+					p.state = Entities.Act.idle;
+					Entities.Global.ENABLE = ControlState.disabled;
 					E.Position = spawnpos;
-					if (FP.alarm(2))
+					if ((Scene.t % (2) == 0))
 						_t++;
-					var surip = Math.Abs(Math.Sin(_t / 10f));
-					img.color = new Color((Color.White * (float)FP.Lerp((float)-surip, (float)surip, 1 / 2f)).ToVector4() + Color.Black.ToVector4());
+					var surip = Math.Abs((float)Math.Sin(_t / 10f));
+					img.color = new Color((Color.White * (float)FP.lerp((float)-surip, (float)surip, 1 / 2f)).ToVector4() + Color.Black.ToVector4());
 					p.img.color = new Color(Color.White.ToVector4() - img.color.ToVector4());
 
-					if (controls.debounce("left").IntervalPatched("enter"))
+					if (Input.check(Controls.left))
 					{
-						E.y -= spawnpos.Y * FP.timeInSeconds;
+						E.y -= spawnpos.Y * World.Elapsed;
 
-						if (Scene.viewport.Top + E.y < FP.entity.y)
+						if (E.y < Game1.cam.UnCentered.Y)
 							pausecheck = 2;
 					}
 
@@ -1340,17 +1358,17 @@ namespace NowherePatrol
 				{
 					lerpcampos();
 
-					var dt = (p.apparent.X - E.x - 8) / (p.apparent.X - k2.x);
+					var dt = (p.Position.X - E.x - 8) / (p.Position.X - k2.x);
 
-					if (E.y > p.apparent.Y + 4)
-						E.y -= 60 * FP.timeInSeconds;
+					if (E.y > p.Position.Y + 4)
+						E.y -= 60 * World.Elapsed;
 
-					E.x = FP.lerp(E.x, qpos, 2 * FP.timeInSeconds);
+					E.x = FP.lerp(E.x, qpos, 2 * World.Elapsed);
 					p.img.color = Color.Black;
 					drowsy.color.A = 128;
-					mouth.scaleX = (float)FP.lerp(mouth.scaleX, 1, 2 * FP.timeInSeconds);
+					mouth.scaleX = (float)FP.lerp(mouth.scaleX, 1, 2 * World.Elapsed);
 					mouth.color.A = 255;
-					wing.angle = (float)FP.lerp(wing.angle, Math.PI / 180 * 45, 5 * FP.timeInSeconds);
+					wing.angle = (float)FP.lerp(wing.angle, (float)(Math.PI / 180 * 45), 5 * World.Elapsed);
 					body.color.A = 255;
 					mask.color.A = 0;
 				}
@@ -1358,81 +1376,80 @@ namespace NowherePatrol
 				{
 					lerpcampos();
 
-					img.angle += (float)(Math.PI / 180 * 180) * FP.timeInSeconds;
+					img.angle += (float)(Math.PI / 180 * 180) * World.Elapsed;
 
-					if (p.faceleft ? E.x > qpos : E.x < qpos)
+					if (Entities.Player.direction.X < 0 ? E.x > qpos : E.x < qpos)
 					{
-						E.x = FP.lerp(E.x, k2.x, 5 * FP.timeInSeconds);
-						E.y = FP.lerp(E.y, p.apparent.Y + 4, 5 * FP.timeInSeconds);
-						pos = FP.lerp(pos, Vector2.Zero, 30 * FP.timeInSeconds);
-						img.angle = FP.lerp(img.angle, 0, 30 * FP.timeInSeconds);
-						bodymodel.spin = FP.lerp(bodymodel.spin, Vector2.Zero, 30 * FP.timeInSeconds);
-						mouth.angle = FP.lerp(mouth.angle, 0, 30 * FP.timeInSeconds);
-						mouth.scaleX = (float)FP.lerp(mouth.scaleX, 0, 30 * FP.timeInSeconds);
-						mouth.color.A = (byte)FP.Lerp(255, 0, 30 * FP.timeInSeconds);
+						E.x = FP.lerp(E.x, k2.x, 5 * World.Elapsed);
+						E.y = FP.lerp(E.y, p.Position.Y + 4, 5 * World.Elapsed);
+						pos = FP.lerp(pos, Vector2.Zero, 30 * World.Elapsed);
+						img.angle = FP.lerp(img.angle, 0, 30 * World.Elapsed);
+						spin = FP.lerp(spin, Vector2.Zero, 30 * World.Elapsed);
+						mouth.angle = FP.lerp(mouth.angle, 0, 30 * World.Elapsed);
+						mouth.scaleX = (float)FP.lerp(mouth.scaleX, 0, 30 * World.Elapsed);
+						mouth.color.A = (byte)FP.lerp(255, 0, 30 * World.Elapsed);
 					}
 					else
 					{
 						E.x = qpos;
-						bodymodel.spin.X = MathHelper.Clamp(bodymodel.spin.X + hspd * FP.timeInSeconds, (float)-Math.PI / 8, (float)Math.PI / 8);
-						bodymodel.update(img.angle);
-						pos = FP.lerp(pos, new Vector2(0, 2), 20 * FP.timeInSeconds);
+						spin.X = MathHelper.Clamp(spin.X + hspd * World.Elapsed, (float)-Math.PI / 8, (float)Math.PI / 8);
+						bodymodel.Rotation = new Vector3(spin.Y, spin.X, img.angle);
+						pos = FP.lerp(pos, new Vector2(0, 2), 20 * World.Elapsed);
 						mouth.angle = (float)Math.PI / 8;
-						mouth.scaleX = (float)FP.lerp(mouth.scaleX, 0, 30 * FP.timeInSeconds);
-						mouth.color.A = (byte)FP.Lerp(255, 0, 30 * FP.timeInSeconds);
+						mouth.scaleX = (float)FP.lerp(mouth.scaleX, 0, 30 * World.Elapsed);
+						mouth.color.A = (byte)FP.lerp(255, 0, 30 * World.Elapsed);
 					}
 				}
 				else if (E.x > p.Position.X - (p.width * 2))
 				{
 					img.angle = (float)Math.PI / 180 * 180;
-					E.y = FP.lerp(E.y, p.Position.Y, 5 * FP.timeInSeconds);
-					E.x += hspd * FP.timeInSeconds;
-					pos = FP.lerp(pos, FP.focus(pos, new Vector2(0, -2), hspd * 1f * FP.timeInSeconds), hspd * .2f * FP.timeInSeconds);
-					bodymodel.angle = 0;
-					bodymodel.spin = Vector2.Zero;
+					E.y = FP.lerp(E.y, p.Position.Y, 5 * World.Elapsed);
+					E.x += hspd * World.Elapsed;
+					pos = FP.lerp(pos, FP.approach(pos, new Vector2(0, -2), hspd * 1f * World.Elapsed), hspd * .2f * World.Elapsed);
+					bodymodel.Rotation.Z = 0;
+					spin = Vector2.Zero;
 					mouth.angle = 0;
 					mouth.scaleX = mouth.scaleY = 0;
 				}
 				else
 				{
-					if (E.x > p.apparent.X + 12)
+					if (E.x > p.Position.X + 12)
 					{
 						_t = 0;
 					}
-					else if (E.x < p.apparent.X - 12)
+					else if (E.x < p.Position.X - 12)
 					{
 						_t += 2;
 					}
 					else if (_t++ > 500)
 					{
-						p.state = atkstates.ChargeMode;
+						p.state = Entities.Act.attack;
 						Game1.cam.state = CameraState.Free;
-						campos.true_focus = p.Position;
-						var spea = Scene.particles.particles;
+						Entities.Player.SecondCameraPos = p.Position;
 						for (int i = 0; i < 5; ++i)
-							spea.Add(new Particle(ChargeParticle.animation));
+							Scene.Emit.play(FX.Charge, FP.array(p.x, p.y, 1f, 72f * i, 30f), FX.TinyFlashAnim, true);
 					}
-					var surip = Math.Abs(Math.Sin(_t / 120f));
+					var surip = Math.Abs((float)Math.Sin(_t / 120f));
 					// The bad end tilts the top of the mouth, and the good end tilts the bottom,
 					// by up to pi/8.
 					var top = badend ? -(float)(surip * (Math.PI / 8)) : 0;
 					var bottom = !badend ? -(float)(surip * (Math.PI / 8)) : 0;
-					mouth.scaleX = mouth.scaleY = FP.Lerp(mouth.scaleX, 1, 2 * FP.timeInSeconds);
-					mouth.color.A = (byte)FP.Lerp(mouth.color.A, 255, 20 * FP.timeInSeconds);
-					if (E.collideWith(p, E.x, E.y - 2) && p.state != atkstates.ChargeMode)
+					mouth.scaleX = mouth.scaleY = FP.lerp(mouth.scaleX, 1, 2 * World.Elapsed);
+					mouth.color.A = (byte)FP.lerp(mouth.color.A, 255, 20 * World.Elapsed);
+					if (E.collideWith(p, E.x, E.y - 2) && p.state != Entities.Act.attack)
 					{
-						p.hit();
+						p.getHit(E);
 					}
 				}
 				// Once the figure leaves the left edge of the view, the spotlight starts sweeping
 				// and keeps going, since vt rarely lands back on exactly 0.
-				if (E.x < campos.F.X - Scene.viewport.Width / 2 - 16 || vt != 0)
+				if (E.x < Game1.cam.UnCentered.X - 16 || vt != 0)
 				{
-					vt = (vt + 90 * FP.timeInSeconds) % 360;
+					vt = (vt + 90 * World.Elapsed) % 360;
 					spotlight.visible = true;
-					var x = campos.F.X - Scene.viewport.Width / 2 - 8 + 180 / 2 * (float)Math.Sin(vt / 180 * Math.PI);
+					var x = Game1.cam.UnCentered.X - 8 + 180 / 2 * (float)(float)Math.Sin(vt / 180 * Math.PI);
 					var y = p.Position.Y - 2 - 60 / 2 * (float)Math.Cos(vt / 180 * Math.PI);
-					spotlight.angle = -FP.Angle(x, y, campos.F.X + -Scene.viewport.Width / 2 - 8, campos.F.Y + -Scene.viewport.Height / 2);
+					spotlight.angle = -FP.angle(x, y, Game1.cam.UnCentered.X - 8, Game1.cam.UnCentered.Y);
 					spotlight.x = x;
 					spotlight.y = y;
 				}
@@ -1447,7 +1464,7 @@ namespace NowherePatrol
 				xt += xdif;
 				yt += ydif;
 
-				var angle = FP.Angle(xt, yt);
+				var angle = FP.angle(0, 0, xt, yt);
 
 				if (xt == 0 && yt == 0)
 				{
@@ -1456,7 +1473,7 @@ namespace NowherePatrol
 				else
 				{
 					float up = E.Position.Y - img.width / 2;
-					bodymodel.spin = FP.direction(FP.Angle(0, 0, xdif, ydif), 0.1f);
+					spin = FP.Direction(FP.angle(0, 0, xdif, ydif), 0.1f);
 
 					xt = 0;
 					yt = 0;
@@ -1466,17 +1483,8 @@ namespace NowherePatrol
 			E.RenderScript = delegate (SpriteBatch SB)
 			{
 
-				Game1.State.doToShader((base_shader.Shader _bloom) =>
-				{
-					var argh = Game1.Shader.Background.Passes["TriLerp"];
-					argh.Parameters["triangleLevel"].SetValue(10);
-					Game1.Shader.Background.EffectParameters["triangleLevel"].SetValue(10);
-					argh.Apply();
-					Game1.DrawWipeImage(spotlight, campos.F.X, campos.F.Y, spotlight.layer + .10f, spotlight.angle, 1, 1);
-					Game1.Shader.Background.Passes["Override"].Apply();
-					Game1.DrawWipeImage(Game1.Request<Texture2D>("graphics/entity/particles"), new Rectangle(32, 0, 32, 32), new Vector2(spotlight.x, spotlight.y), new Vector2(pos.X * 2, 0), Game1.Display.Center, (int)pos.Sum(), spotlight.layer + .15f, 0, true, 2);
-					triangleLevel = 1;
-				});
+				// The spotlight is placed by the update.
+				spotlight.render(SB);
 
 
 				if (rendermurky)
@@ -1484,13 +1492,13 @@ namespace NowherePatrol
 					// While the spotlight sweeps, parts draw relative to the spotlight's layer so
 					// they sort with it; the small steps keep wing, body, mouth and wing in a
 					// fixed order.
-					Game1.DrawImage(wing, E.x, E.y - 4 + pos.Y * 1.5f, vt == 0 ? E.layer + .01f : spotlight.layer + .1f, 0, img.scaleX, 1);
-					Game1.DrawImage(wing, E.x, E.y - 4 + pos.Y * 1.5f, vt == 0 ? E.layer + .03f : spotlight.layer + .3f, 0, -img.scaleX, 1);
+					wing.x = E.x; wing.y = E.y - 4 + pos.Y * 1.5f; wing.angle = 0; wing.scaleX = img.scaleX; wing.scaleY = 1; wing.render(SB);
+					wing.x = E.x; wing.y = E.y - 4 + pos.Y * 1.5f; wing.angle = 0; wing.scaleX = -img.scaleX; wing.scaleY = 1; wing.render(SB);
 
-					Game1.DrawModelCenter(bodymodel, E.x, E.y - 4 + pos.Y, vt == 0 ? E.layer + .02f : spotlight.layer + .2f, img.angle, .5f);
+					bodymodel.x = E.x; bodymodel.y = E.y - 4 + pos.Y; bodymodel.Rotation.Z = img.angle; bodymodel.scale = .5f; bodymodel.render(SB);
 				}
-				Game1.DrawImage(mouth, E.x, E.y - 4 + pos.Y * 1.5f, vt == 0 ? E.layer : spotlight.layer + .15f);
-				Game1.DrawImage(drowsy, new Rectangle(512, 0, 0, 0), E.x - (int)pos.X, E.y - 128 - (int)pos.Y, vt == 0 ? E.layer + .04f : spotlight.layer + .4f);
+				mouth.x = E.x; mouth.y = E.y - 4 + pos.Y * 1.5f; mouth.render(SB);
+				drowsy.x = E.x - (int)pos.X; drowsy.y = E.y - 128 - (int)pos.Y; drowsy.render(SB);
 			};
 
 		}

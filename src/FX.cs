@@ -64,6 +64,11 @@ namespace NowherePatrol
         public static Engine.graphics.Particle BulletSpark;
         public static Engine.graphics.Animation BulletSparkAnim;
 
+        //Frame: drifts like Smoke (4 properties); FrameAnim: eases out like Angular (5 properties)
+        public static Engine.graphics.Particle Frame;
+        public static Engine.graphics.Particle FrameAnim;
+        public static Engine.graphics.Animation Glowing;
+
         //Charge Particle
         public static Engine.graphics.Particle Charge;
         public static Engine.graphics.Animation ChargeAnim;
@@ -308,6 +313,10 @@ namespace NowherePatrol
 
             Angular = new Engine.graphics.Particle(angularUpdate);
 
+            Frame = new Engine.graphics.Particle(smokeUpdate);
+
+            FrameAnim = new Engine.graphics.Particle(angularUpdate);
+
             Shrink = new Engine.graphics.Particle(shrinkUpdate);
 
             ReverseShrink = new Engine.graphics.Particle(reverseShrinkUpdate);
@@ -478,6 +487,10 @@ namespace NowherePatrol
                     -1
                 }), 30f, new Rectangle(64, 192, 32, 64), 32, 32, true, null, -1);
 
+
+            // A steady two-cell glow on the flash cells, looping.
+            Glowing = new Engine.graphics.Animation(Global.EffectSheet1, Engine.FP.array<int>(new int[] { 0, 1 }),
+                30f, new Rectangle(64, 192, 32, 64), 32, 32, true, null, -1);
 
             TinyFlashAnim = new Engine.graphics.Animation(Global.EffectSheet1, Engine.FP.array<int>(new int[]
                 {

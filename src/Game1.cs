@@ -30,12 +30,12 @@ namespace NowherePatrol
         /// </summary>
         public bool[] exclude;
 
-        public ShaderArg(string name, Effect effect, Func<Effect, object> function, bool[] exclude = null)
+        public ShaderArg(string name, Effect effect, Func<Effect, object> function, params bool[] exclude)
         {
             this.name = name;
             this.effect = effect;
             this.function = function;
-            this.exclude = exclude;
+            this.exclude = exclude != null && exclude.Length == 0 ? null : exclude;
         }
 
         public ShaderArg(Effect effect, Func<Effect, object> function, bool[] exclude = null)
@@ -245,7 +245,7 @@ namespace NowherePatrol
         {
             try
             {
-                SoundEffect.InitializeSoundEffect();
+                SoundEffect.Initialize();
             }catch
             {
                 Console.WriteLine("NO AUDIO DEVICE DETECTED!");
@@ -568,7 +568,7 @@ namespace NowherePatrol
                     try
                     {
                         everyother = 60 * 3;
-                        SoundEffect.InitializeSoundEffect();
+                        SoundEffect.Initialize();
                         UseAudio = true;
                         Sound.InitializeSound();
                         MusicSound.RunSong();

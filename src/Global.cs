@@ -42,7 +42,7 @@ namespace NowherePatrol
 
     public enum CameraState 
     {
-        Default, Free, Cutscene
+        Default, Free, Cutscene, FreeLocked
     };
 
 

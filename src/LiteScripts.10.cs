@@ -19,9 +19,9 @@ namespace NowherePatrol
     {
         private sealed partial class an
         {
-            internal sealed partial class bp
+            internal sealed partial class BadgeMenu
             {
-                public void akk(SpriteBatch T)
+                public void Render(SpriteBatch T)
                 {
                     // Skips past badges whose check is false. Stops at 7, so an index of 7 or more
                     // draws nothing at all and no later frame touches the badge arrays.
@@ -99,7 +99,7 @@ namespace NowherePatrol
             /// A fading message popup. It fades in while open, and once close is set it fades out
             /// and then takes itself down.
             /// </summary>
-            internal sealed class bq
+            internal sealed class NotifMenu
             {
                 public LiteScripts.an akl;
 
@@ -107,18 +107,18 @@ namespace NowherePatrol
                 public float tt;
                 public string msg;
 
-                public bq()
+                public NotifMenu()
                 {
                 }
                 /// <summary>
-                /// Only marks the popup for closing. The actual removal waits in akn until the
+                /// Only marks the popup for closing. The actual removal waits in Update until the
                 /// fade-out has reached zero.
                 /// </summary>
-                public void akm(Ent.Button b)
+                public void Confirm(Ent.Button b)
                 {
                     this.close = true;
                 }
-                public void akn(Ent.Button b)
+                public void Update(Ent.Button b)
                 {
                     // Removal is blocked until tt has dropped to 0 or below, so the popup is never
                     // removed mid-fade.
@@ -142,10 +142,10 @@ namespace NowherePatrol
                         }
                     }
                 }
-                public void ako(SpriteBatch T)
+                public void Render(SpriteBatch T)
                 {
                     // Fade-in is clamped at 1. Fade-out is not clamped, so tt goes negative after
-                    // closing, which is what lets akn see tt <= 0.
+                    // closing, which is what lets Update see tt <= 0.
                     if (!this.close)
                     {
                         if (this.tt >= 1f)
@@ -177,23 +177,23 @@ namespace NowherePatrol
                 }
             }
 
-            internal sealed class bv
+            internal sealed class WinMenu
             {
                 public LiteScripts.an akp;
 
                 public Ent.Button main;
 
-                public bv()
+                public WinMenu()
                 {
                 }
-                public void akq(SpriteBatch T)
+                public void Render(SpriteBatch T)
                 {
                     float x = Game1.cam.UnCentered.X;
                     float y = Game1.cam.UnCentered.Y;
                     // This is a fixed 320×64 box at the screen's left edge, centred vertically,
                     // and it does not scale with WIDTH.
                     Primitives2D.FillRectangle(T, new Vector2(x, y + (float)Game1.HALFHEIGHT - 32f), new Vector2(320f, 64f), new Color(Color.Black, 0.8f));
-                    this.akp.menutext.text = ((Ent.Global.Mode == GameMode.normal) ? "Retry for higher rank?" : "Once more?");
+                    this.akp.menutext.text = ((Ent.Global.Mode == Ent.GameMode.LevelSelect) ? "Retry for higher rank?" : "Once more?");
                     this.akp.menutext.x = x + (float)(Game1.WIDTH / 2);
                     this.akp.menutext.y = y + (float)(Game1.HEIGHT / 2) - 24f;
                     this.akp.menutext.render(T);

@@ -162,7 +162,6 @@ namespace NowherePatrol
 						// tiny BOSSHP keeps a boss-style health state active until aoe zeroes it.
 						Global.MPGainer = 0f;
 						Global.BOSSHP = 0.001f;
-						cf.se.Start();
 						// Controls stay unlocked so the player can fight. Proceed only fires when
 						// aoe sets proceed (star spawned) or swaps in the timed gate once the star
 						// is collected.

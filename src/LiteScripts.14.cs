@@ -12,29 +12,14 @@ namespace NowherePatrol
     public partial class LiteScripts : Script
     {
         //Introbar Script
-        public static void Intro_RegularBar0(NowherePatrol.Engine.World w = null)
+        private sealed partial class cz
         {
-            // Reset to false by both the start and draw actions; when set, the next draw hides the
-            // level and score text, zeroes the alphas and restarts the scene.
-            bool initshit = false;
-            float RectAlpha = 0f, SubTitleAlpha = 0f, LevelAlpha = 0f, NextAlpha = 0f;
-            float subtitlepos = 0f;
-            float t = 0;
-            float seconds = 3.0f, maxsec = seconds;
-            Image warningstrip0 = null, warningstrip1 = null;
-            SceneEventHandler se = null;
-            // Arguments are a start action, a per-frame draw action and a cleanup action; the
-            // handler is labelled and tagged "cleanup" before being added to the world.
-            se = new SceneEventHandler(new RepeatableAction(() =>
+            // Draws the stage banner. When initshit is set, the next draw hides the level and
+            // score text and zeroes the alphas before the opening sequence shows them.
+                public void aqj(SpriteBatch T)
                 {
-                    Global.LevelText.color.A = 0;
-                    Global.ScoreText.color.A = 0;
-
-                    initshit = false;
-
-                }),
-                new Action<SpriteBatch>((T) =>
-                {
+                    // Nothing shows until a stage asks for its banner (Proxy(0)).
+                    if (se == null) return;
                     var cam = Game1.cam.UnCentered;
                     if (initshit)
                     {
@@ -43,7 +28,6 @@ namespace NowherePatrol
                         Global.ScoreText.color.A = 0;
                         RectAlpha = LevelAlpha = SubTitleAlpha = 0f;
 
-                        se.Start();
 
                     }
                     var SubTitle = Global.ScoreText;
@@ -144,37 +128,31 @@ namespace NowherePatrol
                     // pixels, and subtitlepos adds a further offset.
                     SubTitle.y = Title.y + Title.height - SubTitle.height/2 + 2f + subtitlepos;
                     SubTitle.render(T);
-                })
-                ,
-                new RepeatableActionParam((object o) =>
-                    {
-                        var ado = (SceneEventHandler)o;
-                    })).addLabel("cleanup").addTagNextFrame("cleanup");
+                }
 
 
-            w.add(se);
         }
 
         //End script
-        public static void End_0(NowherePatrol.Engine.World w = null)
+        private sealed partial class db
         {
             // Frames left to count down; it reaches 0 once, is pushed to -1 when results are
             // committed, and is never decremented again after that.
-            int tally = 60;
-            var e = new LiteEntity();
-            bool initshit = false, skip = false, nextlevel = false, donextlevel = false, canskip = false, finalproc = false;
-            bool confirmed = false, lastupdate = false, specialend = false, started = false;
-            float LevelAlpha = 0, SubTitleAlpha = 0, ResultAlpha = 0, RectAlpha = 0,
+            public int tally = 60;
+            public LiteEntity e;
+            public bool initshit = false, skip = false, nextlevel = false, donextlevel = false, canskip = false, finalproc = false;
+            public bool confirmed = false, lastupdate = false, specialend = false, started = false;
+            public float LevelAlpha = 0, SubTitleAlpha = 0, ResultAlpha = 0, RectAlpha = 0,
                 t = 0,
                 _t = 0,
                 startx, starty;
-            LBRecord lb = null;
+            public LBRecord lb;
 
             // ScorePositions and medaly hold per-row slide offsets; the skip branch zeroes
             // ScorePositions[0..4] and medaly[0..3].
-            float[] ScorePositions = new float[6];
-            float[] medaly = new float[4];
-            string[] ScoreTexts = new[] {
+            public float[] ScorePositions = new float[6];
+            public float[] medaly = new float[4];
+            public string[] ScoreTexts = new[] {
                 "TIME",
                 "TOTAL",
                 "",
@@ -185,31 +163,16 @@ namespace NowherePatrol
             };
             // Indices 1 and 3 are overwritten with a trailing "!" once the leaderboard choice is
             // confirmed.
-            string[] ScoreValues = new string[] {
+            public string[] ScoreValues = new string[] {
                 LevelRecord.TimeString(Global.Current.Time),
                 "",
                 "SCORE",
                 Global.addZero(9, Global.Current.Score),
-                Global.FullComboTime.ToString("F1") + "s"
+                ""
             };
-            bool drawscores = false;
-            SceneEventHandler se = null;
-            se = new SceneEventHandler(
-                new RepeatableAction(() =>
-                {
-     
-                    Global.LevelText.color.A = 255;
-                    Global.ScoreText.color.A = 255;
-
-                    ResultAlpha = RectAlpha = SubTitleAlpha = LevelAlpha = 1f;
-                    drawscores = true;
-                    initshit = false;
-                    // Starting the scene shows everything at full alpha and sets skip, which
-                    // blocks the skip branch below.
-                    skip = true;
-
-                }),
-                new RepeatableActionParam((object o) =>
+            public bool drawscores = false;
+            public SceneEventHandler se;
+            public void ara(object o)
                     {
                         // Fade-out used after the final boss: each alpha is eased toward 0 by
                         // factor t, and the entity is removed once t reaches 1.
@@ -394,8 +357,7 @@ namespace NowherePatrol
                             // Disables player input while the results screen is shown.
                             Global.ENABLE = ControlState.disabled;
                         }
-                    }));
-            w.add(se);
+            }
         }
     }
 }

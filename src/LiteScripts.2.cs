@@ -34,10 +34,7 @@ namespace NowherePatrol
             // Update is empty, so the text is static and only drawn.
             E.Update = (o) => { };
 
-            E.Render = (T) =>
-           {
-               ren.Render(E);
-           };
+            E.Render = new ch { ren = ren }.apf;
         }
 
         public static void DEMOEND(Entity _E)
@@ -55,12 +52,10 @@ namespace NowherePatrol
             ren.alignment = Align.center;
             ren.maxLineWidth = 300;
 
-            E.Update = (o) => { };
+            var state = new ci { ren = ren };
+            E.Update = state.apg;
 
-            E.Render = (T) =>
-            {
-                ren.Render(E);
-            };
+            E.Render = state.aph;
         }
 
         public static void PLAYERONLY(Entity _E)
@@ -127,7 +122,7 @@ namespace NowherePatrol
 
             float baseamount = 0;
 
-            var graphic   = new Entities.GraphicEntity(null, position: -13);
+            var graphic   = new Entities.GraphicEntity(null, layer: -13);
             
             ModelGraphic cylinder = new ModelGraphic(Game1.Request<Microsoft.Xna.Framework.Graphics.Model>("graphics/scene/cylinderbg"), Game1.Request<Texture2D>("graphics/scene/glitterspace"));
 
@@ -137,6 +132,7 @@ namespace NowherePatrol
 
             bool spawned = false;
 
+#if OTHER_ENGINE_API // written against another engine API; the closure below is this tree's version
             E.Update = (o) =>
             {
                 if (!spawned)
@@ -145,6 +141,7 @@ namespace NowherePatrol
                 }
 
             };
+#endif
 
             E.layer = 2;
 
@@ -159,6 +156,7 @@ namespace NowherePatrol
 
             Texture2D tex = Game1.Request<Texture2D>("graphics/scene/diamonds");
 
+#if OTHER_ENGINE_API // written against another engine API; the closure below is this tree's version
             graphic.RenderScript = (e) =>
             {
 
@@ -184,6 +182,12 @@ namespace NowherePatrol
                 // world instead of moving with the view.
                 cylinder.Render(new Vector3(E.x, E.y, 0), new Microsoft.Xna.Framework.Matrix(), position - new Vector3(FP.camera.Position.X, FP.camera.Position.Y, 0), 0, Vector2.Zero, Vector2.One);
             };
+#endif
+            var state = new cl { baseamount = baseamount, cylinder = cylinder, effectt = effectt, baset = baset, spawned = spawned, cam = cam, bs = bs, tex = tex };
+            E.Update = state.apk;
+            graphic.RenderScript = state.apl;
+            FP.world.add(graphic);
+            E.Render = state.apm;
 
         }
 
@@ -208,9 +212,11 @@ namespace NowherePatrol
             float effectt = 0;
             float baset = 0;
 
+#if OTHER_ENGINE_API // written against another engine API; the closure below is this tree's version
             E.Update = (o) =>
             {
             };
+#endif
 
             E.layer = -8;
 
@@ -226,6 +232,7 @@ namespace NowherePatrol
             // afterwards does not change it.
             bool murky = Entities.Global.CharacterIndex == 2 && Scene.LevelRoomName != "menus";
 
+#if OTHER_ENGINE_API // written against another engine API; the closure below is this tree's version
             E.Render = (T) =>
             {
                 // The effect is applied only while the cylinder draws, then cleared so later layer
@@ -242,6 +249,10 @@ namespace NowherePatrol
                 // and any other value the third.
                 Texture2D currentMap = E.vars[0] == 0 ? bg1 : (E.vars[2] == 0 ? bg2 : bg3);
             };
+#endif
+            var state = new cm { E = E, baseamount = baseamount, cylinder = cylinder, bg1 = bg1, bg2 = bg2, bg3 = bg3, effectt = effectt, baset = baset, bs = bs, murky = murky };
+            E.Update = state.apn;
+            E.Render = state.apo;
 
         }
 
@@ -250,7 +261,7 @@ namespace NowherePatrol
             // The effect is static and shared by every script that uses it. It is built on the
             // first SHADER only and reused afterwards.
             if(effect == null)
-                effect = Game1.initializeEffect(Game1.basicEffect);
+                effect = Game1.initializeEffect(Game1.basicEffect, null);
 
             var E = (Entities.LiteEntity)_E;
             E.type = CollideType.reactor;
@@ -419,6 +430,7 @@ namespace NowherePatrol
             }
 
             bool soundplayed = false;
+#if OTHER_ENGINE_API // written against another engine API; the closure below is this tree's version
             E.Update = (o) =>
             {
                 // levelPos is divided by the level length (tile size times block count), so the
@@ -432,6 +444,7 @@ namespace NowherePatrol
                 }
 
             };
+#endif
 
             E.debugDraw = false;
 
@@ -443,15 +456,23 @@ namespace NowherePatrol
             face.centerOrigin();
 
             // Position -1 sets the draw order of this graphic relative to the level.
-            Entities.GraphicEntity graphic = new Entities.GraphicEntity(null, position: -1);
+            Entities.GraphicEntity graphic = new Entities.GraphicEntity(null, layer: -1);
 
             float y = 0;
             float _y = 0;
+
+            var state = new cr {
+                E = E, p = p, x = x, t0 = t0, t = t, t1 = t1, t2 = t2, t3 = t3, retract = retract, img = img,
+                doorframe = doorframe, door = door, doormask = doormask, frontchoice = frontchoice, backchoice = backchoice,
+                cam = cam, started = started, soundplayed = soundplayed, face = face, y = y, _y = _y
+            };
+            E.Update = state.aps;
 
             // The door-and-portrait graphic exists only for character 0. Only then is it added to
             // the world.
             if(Entities.Global.CharacterIndex == 0)
             {
+#if OTHER_ENGINE_API // written against another engine API; the closure below is this tree's version
                 graphic.RenderScript = (e) =>
                 {
                     // The door pieces slide along the facing direction by t2 widths. The mask
@@ -466,10 +487,13 @@ namespace NowherePatrol
                     // door as it opens.
                     img.Render(new Vector2(x - t2 * (48 + img.Width / 2), y));
                 };
+#endif
+                graphic.RenderScript = state.apt;
 
                 FP.world.add(graphic);
             }
 
+#if OTHER_ENGINE_API // written against another engine API; the closure below is this tree's version
             E.Render = (T) =>
             {
                 float mult = 3;
@@ -529,6 +553,8 @@ namespace NowherePatrol
 
                 Game1.DEBUGLAYER.Effect = null;
             };
+#endif
+            E.Render = state.apu;
 
         }
 
@@ -569,9 +595,11 @@ namespace NowherePatrol
             float effectt = 0;
             float baset = 0;
 
+#if OTHER_ENGINE_API // written against another engine API; the closure below is this tree's version
             E.Update = (o) =>
             {
             };
+#endif
 
             E.layer = 2;
 
@@ -582,6 +610,7 @@ namespace NowherePatrol
 
             var cam = FP.GetEntity("CAM");
 
+#if OTHER_ENGINE_API // written against another engine API; the closure below is this tree's version
             E.Render = (T) =>
             {
                 // The cylinder is retextured from the camera frame every draw, so it always shows
@@ -591,6 +620,10 @@ namespace NowherePatrol
                 cylinder.texture = currentMap;
                 cylinder.Render(new Vector3(E.x, E.y, 0), new Microsoft.Xna.Framework.Matrix(), position - new Vector3(FP.camera.Position.X, FP.camera.Position.Y, 0), 0, Vector2.Zero, Vector2.One);
             };
+#endif
+            var state = new cu { charge = charge, baseamount = baseamount, cylinder = cylinder, p = p, effectt = effectt, baset = baset, cam = cam };
+            E.Update = state.apx;
+            E.Render = state.apy;
 
         }
 
@@ -630,9 +663,11 @@ namespace NowherePatrol
             float effectt = 0;
             float baset = 0;
 
+#if OTHER_ENGINE_API // written against another engine API; the closure below is this tree's version
             E.Update = (o) =>
             {
             };
+#endif
 
             E.layer = 2;
 
@@ -643,6 +678,7 @@ namespace NowherePatrol
 
             var cam = FP.GetEntity("CAM");
 
+#if OTHER_ENGINE_API // written against another engine API; the closure below is this tree's version
             E.Render = (T) =>
             {
                 RenderTarget2D currentMap = FP.ForegroundTexture(cam.Graphic as Engine.graphics.Texture);
@@ -650,6 +686,10 @@ namespace NowherePatrol
                 cylinder.texture = currentMap;
                 cylinder.Render(new Vector3(E.x, E.y, 0), new Microsoft.Xna.Framework.Matrix(), position - new Vector3(FP.camera.Position.X, FP.camera.Position.Y, 0), 0, Vector2.Zero, Vector2.One);
             };
+#endif
+            var state = new cv { charge = charge, baseamount = baseamount, cylinder = cylinder, p = p, effectt = effectt, baset = baset, cam = cam };
+            E.Update = state.apz;
+            E.Render = state.aqa;
 
         }
 
@@ -667,9 +707,11 @@ namespace NowherePatrol
             float effectt = 0;
             float baset = 0;
 
+#if OTHER_ENGINE_API // written against another engine API; the closure below is this tree's version
             E.Update = (o) =>
             {
             };
+#endif
 
             E.layer = -13;
 
@@ -682,6 +724,7 @@ namespace NowherePatrol
             // later camera moves vertically.
             float starty = Game1.cam.UnCentered.Y+65;
 
+#if OTHER_ENGINE_API // written against another engine API; the closure below is this tree's version
             E.Render = (T) =>
             {
                 // The texture is taken from the current tile's graphic rather than the camera
@@ -692,6 +735,10 @@ namespace NowherePatrol
 
                 cylinder.Render(new Vector3(E.x, E.y, 0), position - new Vector3(FP.camera.Position.X, FP.camera.Position.Y, 0), new Vector2(0, starty - cylinder.Height / 2), Vector2.One);
             };
+#endif
+            var state = new cx { baseamount = baseamount, cylinder = cylinder, effectt = effectt, baset = baset, starty = starty };
+            E.Update = state.aqd;
+            E.Render = state.aqe;
 
         }
     }

@@ -68,8 +68,8 @@ namespace NowherePatrol {
 
         public static LiteEntity ScriptedTest() {
             LiteEntity whatsit = new LiteEntity();
-            // initshit marks whether the schedule has been built; it is set on the first Update,
-            // not at construction, so that levelID is read only after the entity has been placed.
+            // initshit is set when a banner is requested (Proxy(0)); the banner's first draw clears
+            // it after hiding the texts.
             bool initshit = false;
             bool dropPlayer = true;
 
@@ -95,6 +95,7 @@ namespace NowherePatrol {
             #endregion set vars
 
             #region set up
+#if OTHER_ENGINE_API // the schedule, proxy and render below are written against another engine API
             // Proxy returns this node's levelID, and the final scheduled step hands that value to
             // Scene.s.Add.
             whatsit.Proxy = (object E)=> {
@@ -270,6 +271,18 @@ namespace NowherePatrol {
                 warningstrip0.threshold = 1;
                 warningstrip0.Render(T);
             };
+#endif
+            // The banner closure: Proxy(0) shows the stage banner, Proxy(1) ends the level.
+            cz state = new cz {
+                initshit = initshit, dropPlayer = dropPlayer, se = se, warningstrip0 = warningstrip0,
+                warningstrip1 = warningstrip1, playerY = playerY, p = p, LevelAlpha = LevelAlpha,
+                SubTitleAlpha = SubTitleAlpha, RectAlpha = RectAlpha, StartAlpha = StartAlpha, NextAlpha = NextAlpha,
+                subtitlepos = subtitlepos, t = t, wt = wt, seconds = seconds, maxsec = maxsec
+            };
+            warningstrip0.shader = warningstrip1.shader = Global.AngRipple;
+            whatsit.Proxy = state.aqh;
+            whatsit.Update = state.aqi;
+            whatsit.Render = state.aqj;
             #endregion set up
 
             return whatsit;
@@ -362,6 +375,7 @@ namespace NowherePatrol {
             LBRecord final = LBRecord.Empty();
             #endregion
 
+#if OTHER_ENGINE_API // the update and render below are written against another engine API
             e.Update = (object E_) => {
                 LiteEntity E = E_ as LiteEntity;
                 medaly[0] = Engine.math.Damp(medaly[0], (float)Global.LevelList[Level.currentdex].ranks[0], 3, 1f / 60f);
@@ -776,6 +790,19 @@ namespace NowherePatrol {
                 }
                 cutscene_draw(T);
             };
+#endif
+            // The results closure: db draws the results and writes the records, its update runs
+            // the confirm, badge, win and overwrite menus.
+            db state = new db {
+                e = e, tally = tally, initshit = initshit, skip = skip, nextlevel = nextlevel, donextlevel = donextlevel,
+                canskip = canskip, finalproc = finalproc, LevelAlpha = LevelAlpha, SubTitleAlpha = SubTitleAlpha,
+                ResultAlpha = ResultAlpha, RectAlpha = RectAlpha, ScorePositions = ScorePositions, ScoreTexts = ScoreTexts,
+                ScoreValues = ScoreValues, drawscores = drawscores, t = t, _t = _t, startx = startx, starty = starty, se = se,
+                lastupdate = lastupdate, bg = bg, confirmed = confirmed, medaly = medaly, ranks = ranks,
+                specialend = specialend, started = started, cheev = cheev, lb = lb, final = final
+            };
+            e.Update = state.ara;
+            e.Render = state.arb;
 
             return e;
         }

@@ -10,7 +10,7 @@ namespace NowherePatrol
 {
 	public partial class LiteScripts : Script
 	{
-		private sealed partial class LevelSelectMenu
+		private sealed partial class PanelsState
 		{
 			public void DrawSelection(SpriteBatch T)
 			{
@@ -172,7 +172,7 @@ namespace NowherePatrol
 				}
 				else
 				{
-					// Any t of 6 or more ends the flip. LevelSelectEntry sets t to 100 so a fresh
+					// Any t of 6 or more ends the flip. PanelButtonState sets t to 100 so a fresh
 					// level shows the card flat at once.
 					CARD.scaleX = 1f;
 				}
@@ -241,7 +241,7 @@ namespace NowherePatrol
 				{
 					selectslot += (int)dir.X;
 					// FP.mod wraps the slot, so moving left from 0 lands on 1.
-					selectslot = FP.mod(selectslot, 2f);
+					selectslot = FP.mod(selectslot, 2);
 				}
 				else
 				{
@@ -278,9 +278,9 @@ namespace NowherePatrol
 			}
 		}
 
-		private sealed class LevelSelectEntry
+		private sealed class PanelButtonState
 		{
-			public LevelSelectMenu menu;
+			public PanelsState menu;
 			public int index;
 
 			public void Select(Button b)
@@ -318,7 +318,7 @@ namespace NowherePatrol
 			}
 		}
 
-		private sealed class ProceedMenu
+		private sealed class ProceedState
 		{
 			public float ct;
 			public Button proceed;
@@ -449,7 +449,7 @@ namespace NowherePatrol
 			}
 		}
 
-		private sealed class WeaponSelectMenu
+		private sealed class WeaponsState
 		{
 			public float ct;
 			public int amount;
@@ -536,9 +536,9 @@ namespace NowherePatrol
 			}
 		}
 
-		private sealed class WeaponSelectEntry
+		private sealed class WeaponButtonState
 		{
-			public WeaponSelectMenu menu;
+			public WeaponsState menu;
 			public int index;
 
 			public void Select(Button b)
@@ -549,7 +549,7 @@ namespace NowherePatrol
 			}
 		}
 
-		private sealed class MessagePopup
+		private sealed class NotifState
 		{
 			public Button gameover;
 			public bool close;
@@ -612,7 +612,7 @@ namespace NowherePatrol
 			}
 		}
 
-		private sealed partial class LeaderboardPopup
+		private sealed partial class LeaderboardState
 		{
 			public Button main;
 			public bool close;
@@ -697,7 +697,7 @@ namespace NowherePatrol
 					{
 						selectedboard += (int)d.X;
 						// The boards wrap through 0..3, so moving left from 0 gives global time.
-						selectedboard = FP.mod(selectedboard, 4f);
+						selectedboard = FP.mod(selectedboard, 4);
 						setboard();
 					}
 					else

@@ -188,7 +188,7 @@ namespace NowherePatrol{
             }
         }
 
-        private sealed partial class MenuState{
+        private sealed partial class an{
             public LiteEntity E;
             public SpriteText menutext;
             public SpriteText bigtext;

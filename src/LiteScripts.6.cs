@@ -10,7 +10,7 @@ namespace NowherePatrol
 {
     public partial class LiteScripts : Script
     {
-        private sealed partial class MenuProxy
+        private sealed partial class an
         {
             /// <summary>
             /// Builds the root Button for the requested menu state and makes it Button.Current.
@@ -35,6 +35,8 @@ namespace NowherePatrol
                     Camera.RestrainCameraToLevelBoundary = true;
                 switch (state)
                 {
+                    // splash is the first MenuIndex; reaching the menus with it shows the title.
+                    case MenuState.splash:
                     case MenuState.start:
                         {
                             StartMenu start = new StartMenu();
@@ -167,7 +169,7 @@ namespace NowherePatrol
                         {
                             #region rebindmenu
                             ControlsMenu controls = new ControlsMenu();
-                            controls.owner = this;
+                            controls.aho = this;
                             // The camera restraint and position are stored on the menu object
                             // before the camera is moved at the end of this case.
                             controls.oldrestrain = Camera.RestrainCameraToLevelBoundary;
@@ -401,7 +403,7 @@ namespace NowherePatrol
                             sound.button = new Button(0, 0, "sound",
                                 (b) => Global.SoundVolume = FP.approach(Global.SoundVolume, 1, 0.01f),
                                 (b) => Global.SoundVolume = FP.approach(Global.SoundVolume, 0, 0.01f));
-                            sound.button.value = Global.MusicVolume;
+                            sound.button.value = Global.SoundVolume;
                             sound.button.Render = sound.Render;
                             sound.button.Parent = options.main.children[3];
                             options.main.children[3].children = new List<Button>() { sound.button };
@@ -420,7 +422,7 @@ namespace NowherePatrol
 
                             options._t = 0;
                             options.main.Select = options.Select;
-                            options.main.update = options.Update;
+                            options.main.update = options.Repeat;
                             options.main.Render = options.Render;
                             Button.Current = options.main;
                             #endregion
@@ -430,7 +432,7 @@ namespace NowherePatrol
                         {
                             #region levelselect
                             LevelSelectMenu levelSelect = new LevelSelectMenu();
-                            levelSelect.owner = this;
+                            levelSelect.aiu = this;
                             // Skip is turned off every time level select opens. Only the win
                             // prompt's retry turns it back on.
                             Global.enableskip = false;
@@ -443,8 +445,8 @@ namespace NowherePatrol
                                 0,
                                 0,
                                 "level select",
-                                levelSelect.Confirm,
-                                levelSelect.Cancel,
+                                levelSelect.confirm,
+                                levelSelect.back,
                                 GeneratePanels().ToList());
                             levelSelect.main.selected = Global.CurrentLevelIndex;
                             foreach (Button b in levelSelect.main.children)
@@ -459,8 +461,8 @@ namespace NowherePatrol
                             levelSelect._t = 0;
                             levelSelect.LB = null;
                             int wait = 60;
-                            levelSelect.main.update = levelSelect.Update;
-                            levelSelect.main.Select = levelSelect.Select;
+                            levelSelect.main.update = levelSelect.focus;
+                            levelSelect.main.Select = levelSelect.selector;
                             // levels is one more than the current index, so the next panel is
                             // shown as reachable and beatlevels counts the ones before it.
                             levelSelect.levels = Global.CurrentLevelIndex + 1;
@@ -470,11 +472,11 @@ namespace NowherePatrol
                             if (levelSelect.M)
                             {
                                 EnduranceIntro intro = new EnduranceIntro();
-                                intro.menu = levelSelect;
+                                intro.levelSelect = levelSelect;
                                 intro.owner = this;
-                                intro.timer = 0;
+                                intro.mt = 0;
                                 levelSelect.main.selected = Global.CurrentLevelIndex;
-                                intro.sceneEvents = new SceneEventHandler();
+                                intro.se = new SceneEventHandler();
                                 #region intro
                                 // The tutorial prompt appears once per mode-select visit.
                                 // TutorialDone is set here straight away, and mode select clears
@@ -482,8 +484,8 @@ namespace NowherePatrol
                                 if (!Global.TutorialDone)
                                 {
                                     TutorialPrompt tutorial = new TutorialPrompt();
-                                    tutorial.intro = intro;
-                                    tutorial.menu = levelSelect;
+                                    tutorial.slide = intro;
+                                    tutorial.levelSelect = levelSelect;
                                     tutorial.owner = this;
                                     // The intro waits 45 steps instead of 60 when the prompt is
                                     // shown.
@@ -494,8 +496,8 @@ namespace NowherePatrol
                                         0,
                                         0,
                                         "Tutorial?",
-                                        tutorial.Confirm,
-                                        tutorial.Cancel,
+                                        tutorial.Accept,
+                                        tutorial.Decline,
                                         FP.array(
                                             new Button(
                                                 0,
@@ -511,7 +513,7 @@ namespace NowherePatrol
                                                 0,
                                                 0,
                                                 "No",
-                                                tutorial.Decline
+                                                tutorial.Close
                                                 )
                                             )
                                         );
@@ -521,19 +523,19 @@ namespace NowherePatrol
                                     // Host and Current already point at level select, so the
                                     // prompt can be stacked over it.
                                     Button.Host = Button.Current = levelSelect.main;
-                                    Alarm.add(tutorial.Open, 0.001f);
+                                    Alarm.add(tutorial.Focus, 0.001f);
                                 }
-                                else intro.sceneEvents.Start();
+                                else intro.se.Start();
                                 #endregion
                                 #region outro
                                 // Total length is wait + 150 steps. For example, 60 + 15 + 15 + 15
                                 // + 30 + 15 + 30 + 30 = 210 without the tutorial.
-                                intro.sceneEvents.AddList(FP.array(
+                                intro.se.AddList(FP.array(
                                     Events.Wait(wait),
                                     Events.EasyEvent(15, levelSelect.IntroStart, null, null, false),
                                     Events.Wait(15),
                                     Events.EasyEvent(15, levelSelect.IntroPan, null, null, false),
-                                    Events.EasyEvent(30, null, intro.Move, null, false),
+                                    Events.EasyEvent(30, null, intro.Update, null, false),
                                     Events.EasyEvent(15, null, null, levelSelect.IntroEnd, false),
                                     Events.Wait(30),
                                     Events.EasyEvent(30, null, null, () =>
@@ -547,7 +549,7 @@ namespace NowherePatrol
                                     ));
                                 #endregion
                             }
-                            levelSelect.main.Render = levelSelect.Render;
+                            levelSelect.main.Render = levelSelect.RenderLevelSelect;
                             #endregion
                         }
                         break;
@@ -570,14 +572,14 @@ namespace NowherePatrol
                             for (int i = 0; i < (Global.MurkyUnlock ? 3 : 2); i++)
                             {
                                 CharButton character = new CharButton();
-                                character.menu = charSelect;
+                                character.playerSelect = charSelect;
                                 character.owner = this;
-                                character._i = i;
+                                character.index = i;
                                 Button butt = new Button(
                                     0,
                                     0,
                                     "char",
-                                    character.Confirm,
+                                    character.Choose,
                                     (b) =>
                                     {
                                     });
@@ -663,7 +665,7 @@ namespace NowherePatrol
                                      Game1.WIDTH / 2,
                                      0,
                                      modeSelect.levelselectlocked ? "?" : "Level Select",
-                                     modeSelect.LevelSelect),
+                                     modeSelect.OpenLevelSelect),
                                 new Button(
                                     Game1.WIDTH / 2,
                                     0,
@@ -792,7 +794,7 @@ namespace NowherePatrol
                             // and dequeues it.
                             Global.Notifs.Enqueue("C+ ranks or higher are required on\\at least 3 levels to proceed!\\nUse level select to practice.");
 
-                            menu.update = gameOver.Update;
+                            menu.update = gameOver.CheckNotifs;
                             menu.Render = gameOver.Render;
                             Button.Current = menu;
                             #endregion
@@ -1019,7 +1021,7 @@ namespace NowherePatrol
                         {
                             #region badger
                             BadgeMenu badge = new BadgeMenu();
-                            badge.owner = this;
+                            badge.akh = this;
                             Level level = Global.Current;
                             LBRecord ach = Global.CheevCheck;
                             badge.badgeindex = 0;
@@ -1056,9 +1058,9 @@ namespace NowherePatrol
                              0,
                              0,
                              "badge",
-                             badge.Confirm, null);
+                             badge.NextBadge, null);
                             badge.tt = 0;
-                            menu.update = badge.Update;
+                            menu.update = badge.CloseBadges;
                             menu.Render = badge.Render;
                             menutext.color = Microsoft.Xna.Framework.Color.White;
                             Button.Current = menu;
@@ -1068,7 +1070,7 @@ namespace NowherePatrol
                     case MenuState.notif:
                         {
                             NotifMenu notif = new NotifMenu();
-                            notif.owner = this;
+                            notif.akl = this;
                             notif.close = false;
                             Button butt = new Button(
                              0,
@@ -1096,7 +1098,7 @@ namespace NowherePatrol
                         {
                             #region win
                             WinMenu win = new WinMenu();
-                            win.owner = this;
+                            win.akp = this;
                             win.main = new Button(
                                 0,
                                 0,

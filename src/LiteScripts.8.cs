@@ -14,7 +14,7 @@ namespace NowherePatrol
     {
         private sealed partial class an
         {
-            internal sealed partial class aq
+            internal sealed partial class ControlsMenu
             {
                 public void Render(SpriteBatch T)
                 {
@@ -267,7 +267,7 @@ namespace NowherePatrol
                 }
             }
 
-            internal sealed class PaletteLabel
+            internal sealed class PaletteSelector
             {
                 public PaletteMenu menu;
                 public an owner;
@@ -407,7 +407,7 @@ namespace NowherePatrol
                 }
             }
 
-            internal sealed class ValueLabel
+            internal sealed class ScaleSetting
             {
                 public OptionsMenu menu;
                 public an owner;
@@ -430,7 +430,7 @@ namespace NowherePatrol
                 }
             }
 
-            internal sealed class WindowModeLabel
+            internal sealed class ScreenSetting
             {
                 public OptionsMenu menu;
                 public an owner;
@@ -451,7 +451,7 @@ namespace NowherePatrol
                 }
             }
 
-            internal sealed class MusicVolumeLabel
+            internal sealed class MusicSetting
             {
                 public OptionsMenu menu;
                 public an owner;
@@ -473,7 +473,7 @@ namespace NowherePatrol
                 }
             }
 
-            internal sealed class SoundVolumeLabel
+            internal sealed class SoundSetting
             {
                 public OptionsMenu menu;
                 public an owner;
@@ -494,7 +494,7 @@ namespace NowherePatrol
                 }
             }
 
-            internal sealed class SaveSettingLabel
+            internal sealed class LeaderboardSetting
             {
                 public OptionsMenu menu;
                 public an owner;
@@ -516,7 +516,7 @@ namespace NowherePatrol
                 }
             }
 
-            internal sealed partial class ba
+            internal sealed partial class LevelSelectMenu
             {
                 public an aiu;
                 public bool M;
@@ -628,7 +628,7 @@ namespace NowherePatrol
                     return main.selected;
                 }
 
-                public void kr()
+                public void IntroStart()
                 {
                     // Each call adds half, so two calls together add one to beatlevels.
                     beatlevels += 0.5f;
@@ -636,14 +636,14 @@ namespace NowherePatrol
                     Sound.impactheavy.Play();
                 }
 
-                public void khc()
+                public void IntroPan()
                 {
                     beatlevels += 0.5f;
                     Scene.DoShake = new Vector3(3, 3, 15);
                     Sound.impactheavy.Play();
                 }
 
-                public void ckr()
+                public void IntroEnd()
                 {
                     // At level index 11 the selection does not advance.
                     main.selected += CurrentLevelIndex == 11 ? 0 : 1;

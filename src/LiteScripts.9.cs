@@ -12,7 +12,7 @@ namespace NowherePatrol
     {
 		private sealed partial class an
 		{
-			internal sealed partial class ba
+			internal sealed partial class LevelSelectMenu
 			{
 				public void RenderLevelSelect(SpriteBatch T)
 				{
@@ -128,7 +128,7 @@ namespace NowherePatrol
 					Panel.x = level.x + 160f - 126f - 3f;
 					// Outside check mode each panel starts 320 * (i + 1) * offset below its slot.
 					// With offset 1, panel 0 sits 320 px lower and panel 11 sits 3840 px lower. As
-					// LevelSlide drives offset to 0 they arrive in a stagger.
+					// EnduranceIntro drives offset to 0 they arrive in a stagger.
 					Panel.y = level.y + (current ? 0f : !M ? 320 * (i + 1) * offset : 0f);
 					if (sel == level)
 					{
@@ -186,9 +186,10 @@ namespace NowherePatrol
 				}
 			}
 
-			internal sealed class LevelSlide
+			internal sealed class EnduranceIntro
 			{
-				public ba levelSelect;
+				public an owner;
+				public LevelSelectMenu levelSelect;
 				public float mt;
 				public SceneEventHandler se;
 
@@ -196,15 +197,15 @@ namespace NowherePatrol
 				{
 					// mt advances at a rate scaled by c(30). quintOut then moves offset from 1 to
 					// 0.
-					mt += World.Elapsed * EntityScripts.c(30f);
+					mt += World.Elapsed * LiteScripts.c(30f);
 					levelSelect.offset = FP.lerp(1f, 0f, Easing.quintOut(mt));
 				}
 			}
 
 			internal sealed class TutorialPrompt
 			{
-				public LevelSlide slide;
-				public ba levelSelect;
+				public EnduranceIntro slide;
+				public LevelSelectMenu levelSelect;
 				public an owner;
 				public float tt;
 				public Button tutask;
@@ -267,7 +268,7 @@ namespace NowherePatrol
 				public void Focus() => Button.Focus(tutask);
 			}
 
-			internal sealed class PlayerSelect
+			internal sealed class CharSelectMenu
 			{
 				public an owner;
 				public Button main;
@@ -335,9 +336,10 @@ namespace NowherePatrol
 				}
 			}
 
-			internal sealed class CharacterChoice
+			internal sealed class CharButton
 			{
-				public PlayerSelect playerSelect;
+				public an owner;
+				public CharSelectMenu playerSelect;
 				public int index;
 
 				public void Choose(Button b)
@@ -352,7 +354,7 @@ namespace NowherePatrol
 				}
 			}
 
-			internal sealed class TitleMenu
+			internal sealed class ModeSelectMenu
 			{
 				public an owner;
 				public bool levelselectlocked;
@@ -392,7 +394,7 @@ namespace NowherePatrol
 				}
 			}
 
-			internal sealed class SimpleMenu
+			internal sealed class MainMenu
 			{
 				public an owner;
 				public Button main;
@@ -419,7 +421,7 @@ namespace NowherePatrol
 				}
 			}
 
-			internal sealed class GameOverScreen
+			internal sealed class GameOverMenu
 			{
 				public an owner;
 				public string time;
@@ -485,7 +487,7 @@ namespace NowherePatrol
 				}
 			}
 
-			internal sealed class RetryPrompt
+			internal sealed class ContinueMenu
 			{
 				public an owner;
 				public Button gameover;
@@ -517,7 +519,7 @@ namespace NowherePatrol
 				}
 			}
 
-			internal sealed class SubmitRecordPrompt
+			internal sealed class OverwriteMenu
 			{
 				public an owner;
 				public Button gameover;
@@ -553,7 +555,7 @@ namespace NowherePatrol
 				}
 			}
 
-			internal sealed class QuitPrompt
+			internal sealed class ExitMenu
 			{
 				public an owner;
 				public Button gameover;
@@ -584,7 +586,7 @@ namespace NowherePatrol
 				}
 			}
 
-			internal sealed partial class bp
+			internal sealed partial class BadgeMenu
 			{
 				public an akh;
 				public int badgeindex;

@@ -76,8 +76,40 @@ namespace NowherePatrol
 
         public   LiteScripts()
         {
-
-
+            // The menu art is loaded once, when Scene.begin first creates the scripts.
+            selector = new Image(Game1.Request<Texture2D>("graphics/ui/selector"));
+            LOGO = new Image(Game1.Request<Texture2D>("graphics/ui/logo"));
+            titletop = new Image(Game1.Request<Texture2D>("graphics/ui/titletop"));
+            titlebot = new Image(Game1.Request<Texture2D>("graphics/ui/titlebot"));
+            TITLESCREEN = new Image(Game1.Request<Texture2D>("graphics/ui/titlescreen"));
+            slash = new Image(Game1.Request<Texture2D>("graphics/ui/slash"));
+            rainbowstrip = new Image(Game1.Request<Texture2D>("graphics/ui/rainbowstrip"));
+            readystrip = new Image(Game1.Request<Texture2D>("graphics/ui/readystrip"));
+            leaderboardBG = new Image(Game1.Request<Texture2D>("graphics/ui/leaderboardbg"));
+            Panel = new Image(Game1.Request<Texture2D>("graphics/ui/panels"));
+            selecttex = Game1.Request<Texture2D>("graphics/ui/selectstrip");
+            checktex = Game1.Request<Texture2D>("graphics/ui/checkstrip");
+            selectstrip = new Image(selecttex);
+            // Frame sizes follow the frames the menus draw: badges 0-23, CARD 0-7 (4 = locked
+            // offset), WARD 0-8, charicons 0-9 (3 + weapon), KEY and minicheevo 0-1.
+            badges = new Spritemap(Game1.Request<Texture2D>("graphics/ui/badges"), 24, 24);
+            CARD = new Spritemap(Game1.Request<Texture2D>("graphics/ui/card"), 80, 112);
+            WARD = new Spritemap(Game1.Request<Texture2D>("graphics/ui/ward"), 64, 96);
+            PLAYERSPRITE = new Spritemap(Game1.Request<Texture2D>("graphics/ui/playersprite"), 64, 64);
+            KEY = new Spritemap(Game1.Request<Texture2D>("graphics/ui/key"), 16, 16);
+            deadplayer = new Spritemap(Game1.Request<Texture2D>("graphics/ui/deadplayer"), 64, 64);
+            charicons = new Spritemap(Game1.Request<Texture2D>("graphics/ui/charicons"), 16, 16);
+            minicheevo = new Spritemap(Game1.Request<Texture2D>("graphics/ui/minicheevo"), 8, 8);
+            // GeneratePanels fills one rectangle per level panel.
+            CRects = new Rectangle[12];
+            // Per character: name, special, mode; the proceed strip shows rows 1 and 2.
+            WeaponInfo = new string[Global.Characters.Length, 3];
+            for (int i = 0; i < Global.Characters.Length; i++)
+            {
+                WeaponInfo[i, 0] = Global.Characters[i].Name;
+                WeaponInfo[i, 1] = Global.Characters[i].Sub.name;
+                WeaponInfo[i, 2] = Global.Characters[i].Mode;
+            }
         }
 
 
@@ -139,7 +171,7 @@ namespace NowherePatrol
         public static void renderselected(Microsoft.Xna.Framework.Graphics.SpriteBatch T, Button B, Vector2 Offset)
         {
             if (B == null) return;
-            var tt = Scene.globalt;
+            float tt = Scene.globalt;
             // Triangle wave of period 40 in globalt, running 1 to 0 to 1 before easing. globalt 0
             // gives 1, 10 gives 0.5, 20 gives 0.
             tt *= 0.05f;
@@ -164,7 +196,7 @@ namespace NowherePatrol
         /// </summary>
         public static void renderselected(Microsoft.Xna.Framework.Graphics.SpriteBatch T, Rectangle B, Vector2 Offset)
         {
-            var tt = Scene.globalt;
+            float tt = Scene.globalt;
             tt *= 0.05f;
 
 
@@ -180,7 +212,7 @@ namespace NowherePatrol
         public static void selectionarrows(Microsoft.Xna.Framework.Graphics.SpriteBatch T, Button B, Vector2 Offset, bool vertical = false)
         {
             if (B == null) return;
-            var tt = Scene.globalt;
+            float tt = Scene.globalt;
             tt *= 0.05f;
 
 
@@ -286,8 +318,8 @@ namespace NowherePatrol
             state.C = Global.LevelList[0];
 
             state.L.update = (Button b) => { };
-            state.L.Render = state.RenderLevelSelected;
-            state.L.Select = state.SelectLevel;
+            state.L.Render = state.DrawSelection;
+            state.L.Select = state.MoveSelection;
 
             var panels = new Button[12];
             // Four values per panel go into one Rectangle (x, y, width, height), so this list must
@@ -302,7 +334,7 @@ namespace NowherePatrol
             for (int i = 0; i < 12; i++)
             {
                 var panel = new PanelButtonState();
-                panel.panels = state;
+                panel.menu = state;
                 int four = i * 4;
                 int two = i * 2;
 
@@ -310,7 +342,7 @@ namespace NowherePatrol
                 CRects[i] = new Rectangle(parse(rects[four]), parse(rects[four + 1]), parse(rects[four + 2]), parse(rects[four + 3]));
                 panel.index = i;
 
-                var button = new Button(parse(positions[two]), parse(positions[two + 1]), i.ToString(), panel.OnPressed);
+                var button = new Button(parse(positions[two]), parse(positions[two + 1]), i.ToString(), panel.Select);
                 button.UDLR = new Vector4(parse(links[four]), parse(links[four + 1]), parse(links[four + 2]), parse(links[four + 3]));
                 button.value = i;
                 button.width = CRects[i].Width;
@@ -361,15 +393,15 @@ namespace NowherePatrol
             // The SpriteText is shared with the caller, so its alignment changes for them too.
             state.menutext.alignment = Align.right;
             state.ct = -1f;
-            state.proceed = new Button(0, 0, "proceed", state.OnProceed, (Button b) =>
+            state.proceed = new Button(0, 0, "proceed", state.Confirm, (Button b) =>
             {
                 Button.GoBack(b);
                 b.Parent.children.Remove(b);
             });
             state.pt = 0f;
-            state.proceed.OnLeave = state.OnLeave;
-            state.proceed.Select = state.Select;
-            state.proceed.Render = state.Render;
+            state.proceed.OnLeave = state.Reset;
+            state.proceed.Select = state.Navigate;
+            state.proceed.Render = state.Draw;
             readystrip.centerOrigin();
             return state.proceed;
         }
@@ -387,9 +419,9 @@ namespace NowherePatrol
             for (int i = 0; i < state.amount; i++)
             {
                 var weapon = new WeaponButtonState();
-                weapon.weapons = state;
+                weapon.menu = state;
                 weapon.index = i;
-                var button = new Button(0, 0, "char", weapon.OnPressed, (Button b) => { });
+                var button = new Button(0, 0, "char", weapon.Select, (Button b) => { });
                 button.value = i;
                 buttons.Add(button);
             }
@@ -418,10 +450,10 @@ namespace NowherePatrol
             state.offset = 0f;
             state.scroll = state.amount == 4 ? 128 : 102;
             state.t = 0f;
-            state.proceed.selectedchanged = state.OnSelectedChanged;
-            state.proceed.update = state.Update;
+            state.proceed.selectedchanged = state.ResetTimer;
+            state.proceed.update = state.Tick;
             WARD.scaleX = 1f;
-            state.proceed.Render = state.Render;
+            state.proceed.Render = state.Draw;
             readystrip.centerOrigin();
             return state.proceed;
         }
@@ -481,14 +513,14 @@ namespace NowherePatrol
             state.menutext = menutext;
             state.gameover = null;
             state.close = false;
-            state.gameover = new Button(0, 0, "notif", state.OnPressed, (Action<Button>)null);
+            state.gameover = new Button(0, 0, "notif", state.Close, (Action<Button>)null);
             state.tt = 0f;
-            state.gameover.update = state.Update;
-            state.gameover.Select = state.Select;
+            state.gameover.update = state.Step;
+            state.gameover.Select = state.Navigate;
             // An explicit message leaves the queue untouched. An empty one dequeues the next
             // notification, or stays empty if none is queued.
             state.msg = s == "" ? (Global.Notifs != null && Global.Notifs.Count > 0 ? Global.Notifs.Dequeue() : s) : s;
-            state.gameover.Render = state.Render;
+            state.gameover.Render = state.Draw;
             state.menutext.color = Color.White;
             return state.gameover;
         }
@@ -505,25 +537,25 @@ namespace NowherePatrol
             state.sort = -1;
             state.label = "";
             state.setboard = state.SetBoard;
-            state.main = new Button(0, 0, "leaderboards", state.OnPressed, state.OnBack, FP.array<Button>(new Button[]
+            state.main = new Button(0, 0, "leaderboards", state.ConfirmGlobal, state.Close, FP.array<Button>(new Button[]
             {
                 new Button(0, 0, "Type", (Button b) => { }),
-                new Button(0, 0, "Sort", state.OnSort)
+                new Button(0, 0, "Sort", state.ClearRecords)
             }));
             state.tt = 0f;
             state.main.value = state.level;
-            state.main.update = state.Update;
-            state.main.Select = state.Select;
-            state.main.OnLeave = state.OnLeave;
-            state.main.OnActive = state.OnActive;
-            state.main.Render = state.Render;
+            state.main.update = state.Step;
+            state.main.Select = state.Navigate;
+            state.main.OnLeave = state.Refresh;
+            state.main.OnActive = state.Open;
+            state.main.Render = state.DrawLeaderboard;
             state.menutext.color = Color.White;
             return state.main;
         }
 
         public static void MENU(Entity _E)
         {
-            var state = new MenuState();
+            var state = new an();
             // Loaded once and then reused across menu openings.
             if (lockedtex == null) lockedtex = Game1.Request<Texture2D>("graphics/ui/lockedtex");
             titletop.origin.X = titlebot.origin.X = 240f;
@@ -547,10 +579,10 @@ namespace NowherePatrol
             state.E.Update = state.Update;
             state.E.layer = Game1.@global.layer;
             state.worldmapbg = new Image(Game1.Request<Texture2D>("graphics/ui/worldmapbackground"), null);
-            state.mainmenubg = state.RenderMainMenuBackground;
+            state.mainmenubg = state.DrawMainMenu;
             Button.Confirmed = false;
 
-            state.E.Proxy = state.Proxy;
+            state.E.Proxy = state.ShowMenu;
             state.E.Proxy.Invoke(Global.MenuIndex);
             // Read after Proxy runs, so Host is whatever Button.Current the proxy left.
             Button.Host = Button.Current;

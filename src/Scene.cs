@@ -736,7 +736,10 @@ namespace NowherePatrol
 
                 if (doCompile)
                 {
-
+                    // The script manager starts with the first room and compiles Scripts/ once;
+                    // later rooms only ask whether scripts are loaded.
+                    if (sm == null) sm = new ScriptManager();
+                    ScriptManager.LOADED();
                     doCompile = false;
                 }
 

@@ -70,11 +70,15 @@ stages = {
                          ent('LiteEntity', 240, 48, 16, 16, 'MPLATFORM', path=[(240, 48), (480, 48)])], screens=2),
 }
 
+# The intro/ending driver (LiteScripts.bx) pans the CameraLock CAM and moves the room's tile layers (bg[3], alias "mid").
+backdrop = ''.join(layer(a, [(0, 0, 0, 0, 320, 180)]) for a in ('back', 'sky', 'mid', 'front'))
+scenery = lambda label: [ent('LiteEntity', 0, 0, 320, 180, label), ent('CameraLock', 0, 0, 320, 180, 'CAM', {'Lock X': 'True', 'Lock Y': 'True'})]
+
 tut_lay, tut_ter = floor(640)
 rooms = {  # name: (width, height, document)
-    'cutscenes': (1, 1, room([ent('LiteEntity', 0, 0, 320, 180, 'intro')])),
+    'cutscenes': (1, 1, room(scenery('intro'), backdrop)),
     'menus':     (1, 1, room([ent('LiteEntity', 0, 0, 320, 180, 'menu')], '', layer('bg', [(0, 0, 0, 0, 320, 180)]))),
-    'credits':   (1, 1, room([ent('LiteEntity', 0, 0, 320, 180, 'credits')])),
+    'credits':   (1, 1, room(scenery('credits'), backdrop)),
     'tutorial':  (2, 1, room([ent('Player', 32, 96, 32, 32), ent('LiteEntity', 0, 0, 640, 180, 'tutorial')], tut_lay, '', tut_ter)),
 }
 rooms.update({name: (w, 1, doc) for name, (w, doc) in stages.items()})

@@ -47,6 +47,7 @@ namespace NowherePatrol.Engine
 
         /// <summary>Bottom edge of the hitbox.</summary>
         public float bottom { get { return y - originY + height; } }
+        public float right { get { return x - originX + width; } }
 
         public Vector2 Size
         {

@@ -23,7 +23,8 @@ namespace NowherePatrol.Engine
 		{
 			this.action = action;
 			watcher = new FileSystemWatcher();
-			watcher.Path = Environment.CurrentDirectory + @"\Scripts\";
+			// The folder is made if missing, since the watcher refuses a path that does not exist.
+			watcher.Path = Directory.CreateDirectory(Environment.CurrentDirectory + "/Scripts/").FullName;
 			
 			watcher.Filter = "*.cs";
 			watcher.NotifyFilter = NotifyFilters.FileName

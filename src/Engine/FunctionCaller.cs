@@ -33,7 +33,11 @@ namespace NowherePatrol.Engine
         item = 4096,
         reactor = 8192,
         playeronly = 16384,
-        bullethazard = 32768
+        bullethazard = 32768,
+        breakable = 65536,
+        bullet = 131072,
+        special = 262144,
+        block = level
     }
 
     public enum SongName

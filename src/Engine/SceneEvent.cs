@@ -194,6 +194,12 @@ namespace NowherePatrol.Engine
 
         public SceneEvent() { }
 
+        public SceneEvent(Action start, Action update)
+        {
+            Start = start;
+            Update = update;
+        }
+
         /// <summary>
         /// Runs once, on the event's first update, by moving it out of Idle.
         /// </summary>

@@ -41,7 +41,7 @@ namespace NowherePatrol.Engine
 		public static Boolean LOADED() {
 			if (!initialize) {
 				initialize = true;
-				Files(Environment.CurrentDirectory + @"\Scripts\");
+				Files(Environment.CurrentDirectory + "/Scripts/");
 			}
 
 			return Scripts.Count > 0;

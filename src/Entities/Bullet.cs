@@ -8,11 +8,6 @@ using Microsoft.Xna.Framework.Input;
 using NowherePatrol.Engine;
 using NowherePatrol.Engine.masks;
 using NowherePatrol.Engine.graphics;
-using NowherePatrol.Scenes;
-using NowherePatrol.Engine.Network;
-using NowherePatrol.Engine.Templates;
-using NowherePatrol.Shaders;
-using NowherePatrol.Engine.utils;
 
 namespace NowherePatrol.Entities
 {
@@ -949,15 +944,15 @@ namespace NowherePatrol.Entities
                 {
                     if (btype == 10 || btype == 3)
                     {
-                        this.laserEnd.x = this.x;
-                        this.laserEnd.y = this.y;
+                        laserEnd.x = this.x;
+                        laserEnd.y = this.y;
                         laserEnd.scale = handle_scaleY * 0.95f + FP.choose(0.1f, 0.25f, 0.05f);
                         laserEnd.shader = ((Scene.t + index) % 3 == 0) ? Enemy.flash : null;
                         laserEnd.render(spritebatch);
                         // The far cap sits handle_scaleX pixels along the angle, matching the beam
                         // length.
-                        this.laserEnd.x = x + (float)Math.Cos(angle * -0.017453292f) * handle_scaleX;
-                        this.laserEnd.y = y + (float)Math.Sin(angle * -0.017453292f) * handle_scaleX;
+                        laserEnd.x = x + (float)Math.Cos(angle * -0.017453292f) * handle_scaleX;
+                        laserEnd.y = y + (float)Math.Sin(angle * -0.017453292f) * handle_scaleX;
                         laserEnd.scale = handle_scaleY * 0.75f + FP.choose(0.1f, 0.05f);
                         laserEnd.render(spritebatch);
                     }
@@ -1015,6 +1010,7 @@ namespace NowherePatrol.Entities
         /// </summary>
         public override void update()
         {
+            previous = Position;
             if (bounced > 0)
                 bounced--;
 

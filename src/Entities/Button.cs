@@ -47,6 +47,11 @@ namespace NowherePatrol.Entities
         {
 
         }
+        public Button(Action<Entities.Button> confirm)
+            :this(0,0,"",confirm,null)
+        {
+
+        }
         #endregion
         #region Varibles
 
@@ -98,6 +103,18 @@ namespace NowherePatrol.Entities
         public System.Action OnLeave = null;
         public Func<Vector2, int> Select = null;
         public Action<SpriteBatch> Render = null;
+        /// <summary>
+        /// The cancel action under the name the menus use.
+        /// </summary>
+        public System.Action<Button> back { get { return cancel; } set { cancel = value; } }
+        /// <summary>
+        /// Chains a draw after the ones already set.
+        /// </summary>
+        public void AddRender(Action<SpriteBatch> r) { Render += r; }
+        /// <summary>
+        /// Chains a per-frame step after the ones already set.
+        /// </summary>
+        public void AddUpdate(System.Action<Button> u) { update += u; }
         public List<Button> children = null;
         public int selected = 0;
         public Vector2 Position;

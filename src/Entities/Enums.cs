@@ -12,7 +12,7 @@ namespace NowherePatrol.Entities
 
     public enum GameMode
     {
-        Endurance, LevelSelect
+        Endurance, LevelSelect, normal
     };
     
     public enum MenuState

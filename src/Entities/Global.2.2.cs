@@ -18,7 +18,7 @@ namespace NowherePatrol.Entities
     public static void SpawnHorizontalBullets(float x, float y, float angle, float speed, int amount
             , bool stoppedbullet)
         {
-            List<Entity> l = scene.getTag(TAG.ENEMY);
+            List<Entity> l = FP.world._update.FindAll(e => e is Enemy);
             Vector2 aim = Player.direction;
             Vector2 track = Vector2.Zero;
             Bullet[] bullet = new Bullet[amount];
@@ -35,12 +35,12 @@ namespace NowherePatrol.Entities
                 float oldspeed = speed;
                 float percentage = 1f;
                 float otherAngle = angle * FP.d2r;
-                float dcos = Global.Cos(otherAngle);
-                float dsin = Global.Sin(otherAngle);
+                float dcos = (float)Math.Cos(otherAngle);
+                float dsin = (float)Math.Sin(otherAngle);
                 bool stuck = false;
                 int vanishing = 0;
                 float spinmagnitude = 1f;
-                int of = FP.randrange(10);
+                int of = FP.rand(10);
 
                 bullet[i] = new Bullet(x, y, null, 1, 4, false);
                 bullet[i].angle = otherAngle;

@@ -591,7 +591,7 @@ namespace NowherePatrol.Entities
             base_brief.centerOrigin();
             base_circle.centerOrigin();
             base_circle.scale = .8f;
-            InkCast u = new InkCast();
+            EntityScripts.RiftState u = new EntityScripts.RiftState();
             u.rift = new Image(items_other.texture, new Rectangle(112, 64, 48, 48));
             u.basex = .1f;
             u.finalx = 1.7f;
@@ -618,15 +618,15 @@ namespace NowherePatrol.Entities
             u.size = FP.clamp(MP + 1, 0, 3) / 5f;
             u.finalx = 0.25f + 1.45f * u.size;
             u.finaly = 0.75f + 3.00f * u.size;
-            u.level = MP;
+            u.D = MP;
             MP = 0;
             Sound.uselaser.Play();
             int i2;
             for (i2 = 0; i2 < 72; i2++)
             {
-                InkShard k = new InkShard();
-                k.data = u;
-                k.index = i2;
+                EntityScripts.RiftSegment k = new EntityScripts.RiftSegment();
+                k.state = u;
+                k._i = i2;
                 Alarm.add(k.Spawn, .005f * i2 / 3f);
             }
         }

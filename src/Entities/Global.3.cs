@@ -84,7 +84,8 @@ namespace NowherePatrol.Entities
                 // The tick amount scales with the MP captured before the drain, for example 4
                 // points gives 40.
                 int tickamount = (10) * i;
-                Bullet b = new Bullet(Scene.player.x, Scene.player.y, i1, ClockUpdate);
+                ClockItem k = new ClockItem { focus = focus, TimeStopT = TimeStopT, GrayT = GrayT, i = i1, hand = hand, face = face, t = t, tickamount = tickamount };
+                Bullet b = new Bullet(Scene.player.x, Scene.player.y, i1, k.Update);
 
                 // The flash is played at the clock's centre, taken once at spawn time.
                 float m1 = b.cX, m2 = b.cY;
@@ -97,7 +98,7 @@ namespace NowherePatrol.Entities
                 face.scale = 0;
                 _t = 0; ts = 0;
 
-                b.RenderScript = ClockRender;
+                b.RenderScript = k.Render; k.bullet = b;
                 b.addGraphic(hand);
                 b.setHitbox(32, 32);
                 b.layer = Scene.player.layer;
@@ -109,14 +110,14 @@ namespace NowherePatrol.Entities
                 // CLOCK is assigned as the clock is added to the world. The re-entry branch above
                 // depends on this reference until the time stop ends.
                 FP.world.add(CLOCK = b);
-				ShaderArg s = new ShaderArg("timestop", Game1.Request<Effect>("graphics/shader/Ripple"), RippleParameters, false, true, false);
+				ShaderArg s = new ShaderArg("timestop", Game1.Request<Effect>("graphics/shader/Ripple"), k.ApplyShader, false, true, false);
 				// The player's layer is excluded so the ripple shader distorts the world but not
 				// the player.
 				World.exclude = Scene.player.layer;
-				Game1.Shader.Add(s);
+				Game1.Shader.Add(k.s = s);
                 // The alarm handle is kept in c so a later cast can extend the same timer instead
                 // of stacking a new one.
-                c = Alarm.addFromFrames(TimeStopEnd, (TimeStopDuration));
+                c = Alarm.addFromFrames(k.Reset, (TimeStopDuration));
             }
         }
 
@@ -202,6 +203,7 @@ namespace NowherePatrol.Entities
 
                 Hammer = new Bullet(null, posx, posy, delegate(Bullet b)
                 {
+                    b.visible = true;
                     // Following mode: the hammer acts as a shield while the player is not hurt,
                     // and turns back into an attack on layer 20 while the player is hurt.
                     if(followplayer && b.type == CollideType.attack)
@@ -224,8 +226,8 @@ namespace NowherePatrol.Entities
                         FP.EllipsePoint(ellipseAngle, 24, 24, p.x, p.y, out finalx, out finaly);
                         // The catch-up step doubles each frame: 2, 4, 8 and so on. It resets to 1
                         // once the hammer has moved 2 pixels or less since the last frame.
-                        FP.approach(ref b.x, p.x, xdif *= 2);
-                        FP.approach(ref b.y, p.y, xdif *= 2);
+                        b.x = FP.approach(b.x, p.x, xdif *= 2);
+                        b.y = FP.approach(b.y, p.y, xdif *= 2);
 
                         if (FP.distanceSquared(prevfinx, prevfiny, b.x, b.y) <= 4) xdif = 1;
 
@@ -238,8 +240,8 @@ namespace NowherePatrol.Entities
 						// further toward the player's position.
 						if (FP.distanceSquared(b.x, b.y, p.x, p.y) < 256)
 						{
-							FP.approach(ref finaly, p.y, 1);
-							FP.approach(ref finalx, p.x, 1);
+							finaly = FP.approach(finaly, p.y, 1);
+							finalx = FP.approach(finalx, p.x, 1);
 						}
 
 						b.x = FP.lerp(b.x, finalx, stickfactor);
@@ -255,7 +257,7 @@ namespace NowherePatrol.Entities
                             Vector2 vel = Vector2.Normalize(new Vector2(b.cV.X, b.cV.Y));
                             if (phasethrough)
                             {
-                                b.setHitboxTo(new Rectangle(0, 0, 0, 0).ToPolygon());
+                                b.setHitboxTo(Polygon.Square(0, 0));
                             }
                             // A stuck hammer is pinned relative to stuckent instead of moving.
                             if (stuck)
@@ -331,7 +333,7 @@ namespace NowherePatrol.Entities
                                 if (b.angle == 0) b.xscale = width;
                             }
                         }
-                        FP.approach(ref spin, 0, Time.Delta * 6);
+                        spin = FP.approach(spin, 0, World.Elapsed * 6);
                     }
                 });
                 	// One handler serves both axes. It sticks a free hammer on its first wall
@@ -384,7 +386,7 @@ namespace NowherePatrol.Entities
                         }
                     };
 
-                Hammer.RenderScript = HammerRender;
+                Hammer.RenderScript = T => { img.x = Hammer.x; img.y = Hammer.y; img.angle = Hammer.angle; img.render(T); };
 
                 // A hovering throw gets 25 HP instead of 200. The damage is derived from HP: 200 *
                 // 0.00005 = 0.01.
@@ -401,7 +403,7 @@ namespace NowherePatrol.Entities
                 Hammer.type = CollideType.attack | CollideType.shield;
                 Hammer.priority = 5 + FP.rand(10);
 
-                // The hammer is hidden at spawn. HammerRender is expected to draw it.
+                // The hammer is hidden at spawn. The render script draws img once the update shows it.
                 Hammer.visible = false;
                 FP.world.add(Hammer);
 				float amnt =  dir.X == 0 ? 1 : dir.X;
@@ -489,6 +491,7 @@ namespace NowherePatrol.Entities
                 bool stoppedbullet = false;
                 if (Scene.timeStop) stoppedbullet = true;
 
+                SuperEntity archieve = null, stuckent = null; Vector2 greenstick = Vector2.Zero; Random randomstate = null; float velocitySquared, velocityX, velocityY, counting = 0, alpha = 1, defAlpha = 1; bool denyRender = false;
                 Bullet b = null;
                 // vanishing states: 0 is just spawned, 1 is flying as a shield, 2 is fading out as
                 // an attack after a block hit or after the counter passes 7.
@@ -501,15 +504,15 @@ namespace NowherePatrol.Entities
                     else if(!stuck && vanishing == 2)
                     {
                         b.visible = false;
-						b.setHitboxTo(new Rectangle(0, 0, 0, 0).ToPolygon());
-                        FP.approach(ref b.alpha, 0, .1f);
+						b.setHitboxTo(Polygon.Square(0, 0));
+                        alpha = FP.approach(alpha, 0, .1f); if (alpha == 0) b.destroy();
                     }
                     if(vanishing == 1)
 					{
                     if(dir.Y == 0)
                     {
-						b.speed += dcos * Time.Delta * speed;
-						b.speed += dsin * Time.Delta * speed;
+						b.xspeed += dcos * World.Elapsed * speed;
+						b.yspeed += dsin * World.Elapsed * speed;
 					}
 					else 
 					{
@@ -517,21 +520,21 @@ namespace NowherePatrol.Entities
 						float goTowards = (float)System.Math.Atan2((p.y - b.y), (p.x - b.x));
 						
 						
-						FP.approachAngle(ref ang, goTowards, .01f * Time.Delta * speed);
+						FP.approachAngle(ref ang, goTowards, .01f * World.Elapsed * speed);
 						}
 						dcos = (float)Math.Cos(ang); dsin = (float)Math.Sin(ang);
 						
-						b.speed += dcos * Time.Delta * speed*0.01f;
-						b.speed += dsin * Time.Delta * speed*0.01f;
+						b.xspeed += dcos * World.Elapsed * speed*0.01f;
+						b.yspeed += dsin * World.Elapsed * speed*0.01f;
 						spinmagnitude = 0.5f;
 					}
 					}
-                    FP.approach(ref spawn, 0, .1f);
+                    spawn = FP.approach(spawn, 0, .1f);
 
                     // A hit on a block, or a destroyed archieve, switches the screw to an attack
                     // and starts it fading. If the screw is attached, the stuck entity is pushed
                     // along the screw's velocity, scaled by damage.
-                    if (b.collideTypes(CollideType.block, b.x, b.y) || archieve.destroyed)
+                    if (b.collideTypes(CollideType.block, b.x, b.y) || (archieve != null && archieve.destroyed))
                     {
                         b.type = CollideType.attack;
 						vanishing = 2;
@@ -555,15 +558,15 @@ namespace NowherePatrol.Entities
 							stuckent.spd.Y += (-b.yspeed - velocityY) * multiply * b.DMG;
 						}
                     }
-                    spinmagnitude -= (Time.Delta / 60) * 10;
+                    spinmagnitude -= (World.Elapsed / 60) * 10;
                     if(spinmagnitude < 0.05f) spinmagnitude = 0.05f;
 
                     if(vanishing == 2)
                     {
-                        FP.approach(ref spinmagnitude, 0, 15f); 
+                        spinmagnitude = FP.approach(spinmagnitude, 0, 15f); 
                         if(stoppedbullet) spinmagnitude = 0;
                     }
-					counting += Time.Delta;
+					counting += World.Elapsed;
 					if(counting > 7f) {
 						vanishing = 2;
 					}
@@ -580,12 +583,12 @@ namespace NowherePatrol.Entities
 						else {
 							b.layer = 3;
 							RainParticle = FX.FrameAnim;
-							b.render(Scene.player.layer);
+							b.layer = Scene.player.layer;
 
 						}
 						DesEmit.play(RainParticle, FP.array<float>(b.x + FP.randrange(2), b.y + FP.randrange(2), 7, 
 							(1 + -(float)Math.Atan2((b.yspeed * 4 - 8 * dir.Y / 2 - p.spd.Y / 2) != 0 && dir.Y == 0 ? -1: (b.yspeed * 4 - 8  * dir.Y/ 2 - p.spd.Y / 2), -(b.xspeed * 4 - 8 * dir.X/ 2 - p.spd.X / 2))) * -57.29578f, 120), FX.MedFlashAnim, true);
-						Sound.basshit.Play();
+						Sound.impactheavy.Play();
 					}
                 });
 
@@ -621,11 +624,11 @@ namespace NowherePatrol.Entities
                     b.angle = (float)Math.Atan2(dir.Y, dir.X);
                     b.addGraphic(spinimg);
                     int of = FP.choose(0, 1);
-                    b.RenderScript = delegate(Entity e)
-                    {
-                        if(e.collideTypes(new Solid(), e.x, e.y) || stuck || vanishing == 2)
+                    b.RenderScript = delegate(SpriteBatch T)
+                    { Bullet e = b; spinimg.color = Color.White * alpha; if (denyRender) b.visible = false;
+                        if(e.collideTypes(CollideType.block, e.x, e.y) || stuck || vanishing == 2)
                         {
-                            if(vanishing == 2) {if(b.alpha == 1) b.alpha = 0;}
+                            if(vanishing == 2) {if(alpha == 1) alpha = 0;}
                             else {spinimg.angle = ((0.01745329f * 4));}
                         }
                         else
@@ -638,37 +641,37 @@ namespace NowherePatrol.Entities
                         // has not moved is hidden and its hitbox removed.
                         if ((b.x != spinimg.x && b.y != spinimg.y) || Scene.timeStop)
                         {
-                            if (b.defAlpha == 1)
+                            if (defAlpha == 1)
                             {
-                                if (vanishing == 2) b.xscale -= .4f * (Scene.mTime * .5f);
+                                if (vanishing == 2) b.xscale -= .4f * (Game1.dtfix * .5f);
                                 else
                                 {
-                                    b.xscale += .4f * (Scene.mTime * .5f);
+                                    b.xscale += .4f * (Game1.dtfix * .5f);
                                 }
 
                                 if (b.xscale > 1 && vanishing != 2) b.xscale = 1;
                                 if (b.xscale < 0 && vanishing == 2) b.xscale = 0;
 
-                                b.defAlpha = 0;
+                                defAlpha = 0;
 
-                                if (vanishing == 2) b.denyRender = true;
+                                if (vanishing == 2) denyRender = true;
                             }
                             else {
                             if (vanishing == 2) 
                             {
-                                FP.approach(ref b.alpha, 0, 2.5f);
-                                if (b.alpha == 0) b.denyRender = true;
+                                alpha = FP.approach(alpha, 0, 2.5f);
+                                if (alpha == 0) denyRender = true;
                             }
-                            else FP.approach(ref b.alpha, 1, 3.5f);
+                            else alpha = FP.approach(alpha, 1, 3.5f);
                             }
                         }
-                        else if (!(b.x != spinimg.x && b.y != spinimg.y) && b.alpha == 0)
+                        else if (!(b.x != spinimg.x && b.y != spinimg.y) && alpha == 0)
                         {
                             b.visible = false;
-							b.setHitboxTo(new Rectangle(0, 0, 0, 0).ToPolygon());
-                            return false;
+							b.setHitboxTo(Polygon.Square(0, 0));
+                            return;
                         }
-                        return true;
+                        return;
                     };
                 FP.world.add(b);
             }
@@ -705,7 +708,7 @@ namespace NowherePatrol.Entities
             {
                 shieldlive++;
 
-                Entity p = Scene.player;
+                Player p = Scene.player;
                 // The shields are spaced evenly around the player: 0, 120 and 240 degrees.
                 int r = (360 / retino) * i;
                 int w = items_other.texture.Width, h = items_other.texture.Height;
@@ -727,20 +730,20 @@ namespace NowherePatrol.Entities
                 
                 float radius = 32;
                 float speed = 10;
-                bool locked = true;
+                bool locked = true, stop = true;
                 
                 Bullet b = null;
                 b = new Bullet(p.x, p.y, null, delegate(Bullet self)
                 {
                     if(!locked)
                     {
-                        if(img is TrailGraphicEntity)  (img as TrailGraphicEntity).getLastDrawPoint(b.xscale);
+                        // (TrailGraphicEntity keeps no last draw point to read here.)
                     }
                     
                     if(locked) {
                     speed = 10;
                     radius = 32;
-                    img.flip = p.flip;
+                    // img.flip = p.flip; (neither TrailGraphicEntity nor Player keeps a flip flag)
                     }
                     
                     // Orbit position: the angle advances by speed every scene tick from the
@@ -806,25 +809,25 @@ namespace NowherePatrol.Entities
 						img.angle = (float)(_dir == -1 ? 180 * 0.0174533f : 0);
 						img.angle += (float)(width * 0.0174533f);
 						bb.addGraphic(img);
-						bb.RenderScript += delegate(Entity e)
+						bb.RenderScript += delegate(SpriteBatch T)
 						{
 							img.centerOrigin();
-							if(bb.property){ bb.destroyed = true; return true;};
+							if(bb.property){ bb.destroyed = true; return;};
 							bb.width = 32 - 8;
 							bb.height = 32 - 8;
-							if((bb as Bullet).collideWith(bb, bb.x, bb.y))
+							if(bb.collide(CollideType.hazard, bb.x, bb.y) != null)
 							{
-							foreach(Entity enti in bb.collisions)
-							if(enti is Entity && !(enti is Wall))
+							foreach(Entity enti in new[] { bb.collide(CollideType.hazard, bb.x, bb.y) })
+							if(enti is Enemy && !(enti as Enemy).IGNOREBULLETS)
 							{
-								// An enemy that is already hurt stops the scan, so each shot
-								// damages an enemy at most once per hurt window of 24 frames.
-								if((enti as Entity).hurt != 0) return true;
-								(enti as Entity).hit(0.005f, bb);
-								(enti as Entity).hurt = 24;
+								// A shot that hit in the last 24 frames stops the scan, so each shot
+								// damages at most once per hurt window of 24 frames.
+								if(bb.priority > 0) { bb.priority--; return; }
+								bb.DMG = 0.005f; (enti as Enemy).GetHit(bb);
+								bb.priority = 24;
 							}
 							}
-							return true;
+							return;
 						};
 						bb.HP = 10;
 						FP.world.add(bb);
@@ -889,7 +892,7 @@ namespace NowherePatrol.Entities
                 width += 20 * (int)Player.direction.X;
                 int ind = i + mode;
                 
-                Image img = new Animation(items_other, new []{0}, 1, new Rectangle(160, 168, 16, 16), 16, 16, false);
+                Animation img = new Animation(items_other, new []{0}, 1, new Rectangle(160, 168, 16, 16), 16, 16, false);
                    img.centerOrigin();
                 float spawn = 1;
                 float speed = (32);
@@ -926,6 +929,7 @@ namespace NowherePatrol.Entities
 
                 bool stoppedbullet = Scene.timeStop;
 
+                float counting = 0, alpha = 1, defAlpha = 1; bool denyRender = false;
                 Bullet b = null;
                 b = new Bullet(null, p.x, p.y - FP.randrange(4, true), delegate(Bullet self)
                 {
@@ -936,15 +940,15 @@ namespace NowherePatrol.Entities
                     else if(!stuck && vanishing == 2)
                     {
                         b.visible = false;
-						b.setHitboxTo(new Rectangle(0, 0, 0, 0).ToPolygon());
-                        FP.approach(ref b.alpha, 0, .1f);
+						b.setHitboxTo(Polygon.Square(0, 0));
+                        alpha = FP.approach(alpha, 0, .1f); if (alpha == 0) b.destroy();
                     }
                     if(vanishing == 1)
 					{
                     if(dir.Y == 0)
                     {
-						b.speed += dcos * Time.Delta * speed;
-						b.speed += dsin * Time.Delta * speed;
+						b.xspeed += dcos * World.Elapsed * speed;
+						b.yspeed += dsin * World.Elapsed * speed;
 					}
 					else 
 					{
@@ -952,16 +956,16 @@ namespace NowherePatrol.Entities
 						float goTowards = (float)System.Math.Atan2((p.y - b.y), (p.x - b.x));
 						
 						
-						FP.approachAngle(ref ang, goTowards, .01f * Time.Delta * speed);
+						FP.approachAngle(ref ang, goTowards, .01f * World.Elapsed * speed);
 						}
 						dcos = (float)Math.Cos(ang); dsin = (float)Math.Sin(ang);
 						
-						b.speed += dcos * Time.Delta * speed*0.01f;
-						b.speed += dsin * Time.Delta * speed*0.01f;
+						b.xspeed += dcos * World.Elapsed * speed*0.01f;
+						b.yspeed += dsin * World.Elapsed * speed*0.01f;
 						spinmagnitude = 0.5f;
 					}
 					}
-                    FP.approach(ref spawn, 0, .1f);
+                    spawn = FP.approach(spawn, 0, .1f);
 
                     // On a block hit the star is moved forward until it is inside the block, then
                     // pushed 24 more steps along its velocity. The wall sound and flash play only
@@ -971,7 +975,7 @@ namespace NowherePatrol.Entities
                         if (!stuck)
                         {
 							vanishing = 2;
-                            Sound.hittingwall.Play();
+                            Sound.impactsoft.Play();
                             Scene.BackEmit.play(FX.Frame, FP.array<float>(b.x - (b.xspeed * 6), b.y - (b.yspeed * 6), 12,
                                 90), FX.Glowing, true);
                         }
@@ -988,15 +992,15 @@ namespace NowherePatrol.Entities
                         b.x += b.xspeed* 24;
 						b.y += b.yspeed* 24;
                     }
-                    spinmagnitude -= (Time.Delta / 60) * 10;
+                    spinmagnitude -= (World.Elapsed / 60) * 10;
                     if(spinmagnitude < 0.05f) spinmagnitude = 0.05f;
 
                     if(vanishing == 2)
                     {
-                        FP.approach(ref spinmagnitude, 0, 15f); 
+                        spinmagnitude = FP.approach(spinmagnitude, 0, 15f); 
                         if(stoppedbullet) spinmagnitude = 0;
                     }
-					counting += Time.Delta;
+					counting += World.Elapsed;
 					if(counting > 7f) {
 						vanishing = 2;
 					}
@@ -1020,11 +1024,11 @@ namespace NowherePatrol.Entities
                     b.addGraphic(spinimg);
                     int of = FP.choose(0, 1);
                     img.color = FP.choose(Color.HotPink, Color.White, Color.Cyan);
-                    b.RenderScript = delegate(Entity e)
-                    {
-                        if(e.collideTypes(new Solid(), e.x, e.y) || stuck || vanishing == 2)
+                    b.RenderScript = delegate(SpriteBatch T)
+                    { Bullet e = b; spinimg.color = Color.White * alpha; if (denyRender) b.visible = false;
+                        if(e.collideTypes(CollideType.block, e.x, e.y) || stuck || vanishing == 2)
                         {
-                            if(vanishing == 2) {if(b.alpha == 1) b.alpha = 0;}
+                            if(vanishing == 2) {if(alpha == 1) alpha = 0;}
                             else {spinimg.angle = ((0.01745329f * 4));}
                         }
                         else
@@ -1034,37 +1038,37 @@ namespace NowherePatrol.Entities
                         if (b.xscale == 0) b.xscale = b.cV.X == 0 ? .25f : -.25f;
                         if ((b.x != spinimg.x && b.y != spinimg.y || Scene.timeStop))
                         {
-                            if (b.defAlpha == 1)
+                            if (defAlpha == 1)
                             {
-                                if (vanishing == 2) b.xscale -= .4f * (Scene.mTime * .5f);
+                                if (vanishing == 2) b.xscale -= .4f * (Game1.dtfix * .5f);
                                 else
                                 {
-                                    b.xscale += .4f * (Scene.mTime * .5f);
+                                    b.xscale += .4f * (Game1.dtfix * .5f);
                                 }
 
                                 if (b.xscale > 1 && vanishing != 2) b.xscale = 1;
                                 if (b.xscale < 0 && vanishing == 2) b.xscale = 0;
 
-                                b.defAlpha = 0;
+                                defAlpha = 0;
 
-                                if (vanishing == 2) b.denyRender = true;
+                                if (vanishing == 2) denyRender = true;
                             }
                             else {
                             if (vanishing == 2) 
                             {
-                                FP.approach(ref b.alpha, 0, 2.5f);
-                                if (b.alpha == 0) b.denyRender = true;
+                                alpha = FP.approach(alpha, 0, 2.5f);
+                                if (alpha == 0) denyRender = true;
                             }
-                            else FP.approach(ref b.alpha, 1, 3.5f);
+                            else alpha = FP.approach(alpha, 1, 3.5f);
                             }
                         }
-                        else if (!(b.x != spinimg.x && b.y != spinimg.y) && b.alpha == 0)
+                        else if (!(b.x != spinimg.x && b.y != spinimg.y) && alpha == 0)
                         {
                             b.visible = false;
-							b.setHitboxTo(new Rectangle(0, 0, 0, 0).ToPolygon());
-                            return false;
+							b.setHitboxTo(Polygon.Square(0, 0));
+                            return;
                         }
-                        return true;
+                        return;
                     };
                 FP.world.add(b);
             }

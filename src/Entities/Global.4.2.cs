@@ -17,10 +17,10 @@ namespace NowherePatrol.Entities
     public static void SpawnSineBullet(float x, float y, float angle, float speed, float dir, int amount
             , bool stoppedbullet)
         {
-            Image spinimg = new Image(Game1.theAssets.Spritesheet_0, Rectangles.HitPuff[15], 0.5f);
+            Image spinimg = (Image)Image.createRect(5, 3, Color.White);
             spinimg.layer = -1;
 
-            Animation img = new Animation(scene, "Patterns_96X64", 1, 0, 0);
+            Animation img = new Animation("Patterns_96X64", 1, 0, 0);
             img.scale = 0.5f;
             img.angle = angle * FP.d2r;
             img.origin = new Vector2(20, 20);
@@ -38,7 +38,7 @@ namespace NowherePatrol.Entities
             bool fall = false;
             int vanishing = 0;
             float spinmagnitude = 1f;
-            int of = FP.randrange(10);
+            int of = FP.rand(10);
 
             // The spawn point is shifted by dcos*(64*dir+1). For dir 1 that is x + 65·cos 9°,
             // about x + 64.2.
@@ -106,7 +106,7 @@ namespace NowherePatrol.Entities
                     {
                         if (b.other is BreakableBlock)
                         {
-                            if (!(b.other as BreakableBlock).blocktype.Equals(BlockType.Glass))
+                            if (!(b.other as BreakableBlock).blocktype.Equals(BreakableBlock.Solid))
                                 (b.other as BreakableBlock).gethit(b);
                         }
 

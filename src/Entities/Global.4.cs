@@ -21,7 +21,7 @@ namespace NowherePatrol.Entities {
 				star(stuff);
 				return;
 			}
-			var outer = new og();
+			var outer = new ShardCount();
 			Sound.playershoot.Play();
 			outer.amount = (int)stuff[0];
 			int diff = (int)stuff[1];
@@ -51,8 +51,8 @@ namespace NowherePatrol.Entities {
 
 			int offsetangle = 0;
 			for (int i = outer.amount; i-- > 0; ) {
-				var a = new oh();
-				a.csy = outer;
+				var a = new Shard();
+				a.count = outer;
 				int q = i + diff;
 				// With one pass this is 20 times the facing sign, so +20 or -20 degrees.
 				offsetangle += 20 * (int)Player.direction.X;
@@ -108,7 +108,7 @@ namespace NowherePatrol.Entities {
 				a.spinmagnitude = .05f;
 				if (dir.Y == 1) ydir = 0;
 				// With q = 0 the shot spawns at y - ydir, plus a random jitter from randrange(3).
-				var bullet = new Bullet(null, player.x, player.y - ydir + q % 5 * ydir + FP.randrange(3, false), new Bullet.Action(a.csz));
+				var bullet = new Bullet(null, player.x, player.y - ydir + q % 5 * ydir + FP.randrange(3, false), new Bullet.Action(a.Update));
 				a.spinimg.x = bullet.x;
 				a.spinimg.y = bullet.y;
 				bullet.HP = .2f;
@@ -121,7 +121,7 @@ namespace NowherePatrol.Entities {
 				bullet.angle = (float)Math.Atan2(dir.Y, dir.X);
 				bullet.addGraphic(a.spinimg);
 				a.of = FP.choose(0, 1);
-				bullet.RenderScript = new RENDER(a.cta);
+				bullet.RenderScript = new RENDER(a.Render);
 				FP.world.add(bullet);
 			}
 		}
@@ -197,7 +197,7 @@ namespace NowherePatrol.Entities {
 			g.dial.DMG = .0005f;
 			g.dial.priority = 5 + FP.rand(5);
 			g.dial.spd = Vector2.Zero;
-			g.dial.ignorejumpthrough = true;
+			g.dial.ignore = CollideType.jumpthrough;
 			g.dial.interruptmax = 7;
 			g.cam = Game1.cam;
 			g.dial.horizontalCollide = g.ctf;
@@ -230,7 +230,7 @@ namespace NowherePatrol.Entities {
 				star(stuff);
 				return;
 			}
-			var outer = new ok();
+			var outer = new ShardCount();
 			Sound.playershoot.Play();
 			outer.amount = (int)stuff[0];
 			int diff = (int)stuff[1];
@@ -253,8 +253,8 @@ namespace NowherePatrol.Entities {
 
 			int offsetangle = 0;
 			for (int i = outer.amount; i-- > 0; ) {
-				var a = new ol();
-				a.cti = outer;
+				var a = new Shard();
+				a.count = outer;
 				int q = i + diff;
 				offsetangle += 20 * (int)Player.direction.X;
 				a.img = new Animation(items_other, FP.array(0), 1, new Rectangle(208, 112, 48, 48), 48, 24);
@@ -297,7 +297,7 @@ namespace NowherePatrol.Entities {
 				a.spinmagnitude = .05f;
 				if (dir.Y == 1) ydir = 0;
 				a.stoppedbullet = Scene.timeStop;
-				var bullet = new Bullet(null, player.x, player.y - ydir + q % 5 * ydir + FP.randrange(3, false), new Bullet.Action(a.ctj));
+				var bullet = new Bullet(null, player.x, player.y - ydir + q % 5 * ydir + FP.randrange(3, false), new Bullet.Action(a.Update));
 				a.spinimg.x = bullet.x;
 				a.spinimg.y = bullet.y;
 				bullet.HP = .2f;
@@ -308,7 +308,7 @@ namespace NowherePatrol.Entities {
 				bullet.angle = (float)Math.Atan2(dir.Y, dir.X);
 				bullet.addGraphic(a.spinimg);
 				a.of = FP.choose(0, 1);
-				bullet.RenderScript = new RENDER(a.ctk);
+				bullet.RenderScript = new RENDER(a.Render);
                 FP.world.add(bullet);
 			}
 		}
@@ -316,7 +316,7 @@ namespace NowherePatrol.Entities {
 		public static void trackbullet(float[] stuff) {
 			// Hovering fires nothing here, not even a star.
 			if (Scene.player.hover) return;
-			var outer = new oo();
+			var outer = new Ctx();
             // Candidate targets are foes that accept bullets, nearest to the player first.
             var foes = FP.world._update.Where(t => t is ScriptFoe && !(t as ScriptFoe).IGNOREBULLETS).OrderBy(t => t.Center.Distance(Scene.player.Center));
             var list = foes.ToList();
@@ -347,8 +347,8 @@ namespace NowherePatrol.Entities {
 			}
 			int offsetangle = 0;
 			for (int i = outer.amount; i-- > 0; ) {
-				var a = new op();
-				a.cto = outer;
+				var a = new Ctx();
+				a.ctx = outer;
 				int q = i + diff;
 				offsetangle += 20 * (int)Player.direction.X;
 				a.img = new Animation(items_other, FP.array(0, 1), 1, new Rectangle(208, 112, 48, 48), 48, 24);
@@ -393,7 +393,7 @@ namespace NowherePatrol.Entities {
 
 				if (dir.Y == 1) ydir = 0;
 				a.stoppedbullet = Scene.timeStop;
-				var bullet = new Bullet(null, player.x, player.y - ydir + q % 5 * ydir + FP.randrange(3, false), new Bullet.Action(a.ctp));
+				var bullet = new Bullet(null, player.x, player.y - ydir + q % 5 * ydir + FP.randrange(3, false), new Bullet.Action(a.trackStep));
 				a.spinimg.x = bullet.x;
 				a.spinimg.y = bullet.y;
 				bullet.HP = .2f;
@@ -406,7 +406,7 @@ namespace NowherePatrol.Entities {
 				bullet.angle = angle;
 				bullet.addGraphic(a.spinimg);
 				a.of = FP.choose(0, 1);
-				bullet.RenderScript = new RENDER(a.ctq);
+				bullet.RenderScript = new RENDER(a.trackRender);
                 FP.world.add(bullet);
 			}
 		}

@@ -8,15 +8,9 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
 
 using NowherePatrol;
-using NowherePatrol.Engine.System;
 using NowherePatrol.Engine;
 using NowherePatrol.Engine.graphics;
-using NowherePatrol.Engine.graphics.atlas;
-using NowherePatrol.Engine.imported;
-using NowherePatrol.Engine.imported.Physics;
 using NowherePatrol.Engine.masks;
-using NowherePatrol.Engine.motion;
-using NowherePatrol.Engine.obj;
 
 namespace NowherePatrol.Entities
 {
@@ -70,27 +64,10 @@ namespace NowherePatrol.Entities
 
         public static ControlState ENABLE = ControlState.enabled;
 
-        public enum ControlState
-        {
-            disabled,
-            enabled
-        }
-
         public static MenuState MenuIndex = MenuState.splash;
         #endregion
         #region //gameplay settings
         public static GameMode Mode = GameMode.Endurance;
-
-        public enum GameMode
-        {
-            WorldQuestNoCombo,
-            WorldQuest,
-            OneLifeNoCombo,
-            OneLife,
-            trialNoCombo,
-            trial,
-            Endurance
-        }
 
         public static Difficulty difficulty = Difficulty.hard;
         public static int MAXMP = 3;
@@ -113,6 +90,7 @@ namespace NowherePatrol.Entities
         public static Unlocks unlocknotifs = Unlocks.NONE;
         public static bool LostCombo = false;
         public static bool Bonused = false;
+        public static float Bonus = 0;
         public static int[] ITEMS = new int[2];
         public static List<Item> FOOD = new List<Item>();
         #endregion
@@ -348,7 +326,7 @@ namespace NowherePatrol.Entities
             // player position. The facing offset below is still added.
             if (stuff.Length == 5) { X = stuff[3]; Y = stuff[4]; }
             X += 8 * Player.direction.X;
-            Ctx ctx = new Ctx()
+            Dial ctx = new Dial()
             {
                 dir = setdirection(true),
                 img = new Animation(items_other, new int[] { 0, 1, 2, 3, 4, 5, 6, 7, 8 }, 1, new Rectangle(80, 216, 32, 32), 32, 32)
@@ -384,7 +362,7 @@ namespace NowherePatrol.Entities
             ctx.dial.priority = 10 + FP.rand(10);
             ctx.dial.spd = ctx.defaultspeed;
             ctx.dial.interruptmax = 10;
-            ctx.dial.ignorejumpthrough = true;
+            ctx.dial.ignore = CollideType.jumpthrough;
 
             ctx.dial.horizontalCollide = new FP.Callback(ctx.onWallHit);
             // Duplication is on only during time stop. Any call passing three or more values turns

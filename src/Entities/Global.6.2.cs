@@ -35,10 +35,10 @@ namespace NowherePatrol.Entities
                 bool stuck = false;
                 bool fall = false;
                 int vanishing = 0;
-                float dcos = Global.Cos(otherAngle);
-                float dsin = Global.Sin(otherAngle);
+                float dcos = (float)Math.Cos(otherAngle);
+                float dsin = (float)Math.Sin(otherAngle);
                 float spinmagnitude = 1f;
-                int of = FP.randrange(10);
+                int of = FP.rand(10);
 
                 vert[i] = new Bullet(x, y, null, 1, 0, false);
                 vert[i].angle = otherAngle;
@@ -97,7 +97,7 @@ namespace NowherePatrol.Entities
                         {
                             if (b.other is BreakableBlock)
                             {
-                                if ((b.other as BreakableBlock).blocktype != BlockType.Glass)
+                                if ((b.other as BreakableBlock).blocktype != BreakableBlock.Solid)
                                     (b.other as BreakableBlock).gethit(b);
                             }
                             spawn = -4;

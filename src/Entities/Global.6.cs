@@ -87,7 +87,7 @@ namespace NowherePatrol.Entities
         /// <summary>
         /// A pickup that drifts to a stop and gives one HP when the player touches it.
         /// </summary>
-        private sealed class HealthPickup
+        private sealed class PotionDrop
         {
             public Image image;
             public float speed;
@@ -114,7 +114,7 @@ namespace NowherePatrol.Entities
         /// Circles the player at radius 32, one degree per frame. It moves at most 3 units per
         /// frame, so it eases into orbit rather than snapping.
         /// </summary>
-        private sealed class Orbiter
+        private sealed class ShieldOrb
         {
             public Player p;
             public Image image;
@@ -484,7 +484,7 @@ namespace NowherePatrol.Entities
         {
             public ShardCount count;
             public int i;
-            public Image img;
+            public Animation img;
             public float spawn;
             public float speed;
             public float otherAngle;

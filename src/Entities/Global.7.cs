@@ -39,15 +39,15 @@ namespace NowherePatrol.Entities
 
                 // The heading is read once here, so later turns of the player do not steer bullets
                 // already fired.
-                float otherAngle = Player.direction.AngleValue();
+                float otherAngle = (float)Math.Atan2(Player.direction.Y, Player.direction.X);
 
-                float dcos = Cos(otherAngle);
-                float dsin = Sin(otherAngle);
+                float dcos = (float)Math.Cos(otherAngle);
+                float dsin = (float)Math.Sin(otherAngle);
                 bool stuck = false;
                 bool fall = false;
                 int vanishing = 0;
                 float spinmagnitude = 1f;
-                int of = FP.randrange(10);
+                int of = FP.rand(10);
 
                 dial[i].SetEvent(b =>
                 {
@@ -103,7 +103,7 @@ namespace NowherePatrol.Entities
                         {
                             if (b.other is BreakableBlock)
                             {
-                                if ((b.other as BreakableBlock).blocktype != BlockType.Glass)
+                                if ((b.other as BreakableBlock).blocktype != BreakableBlock.Solid)
                                     (b.other as BreakableBlock).gethit(b);
                             }
                             spawn = -4;

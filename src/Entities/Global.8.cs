@@ -17,7 +17,7 @@ namespace NowherePatrol.Entities
     public static Bullet SpawnVertShooter(float x, float y, float angle, float speed, float dir, int amount
         , bool stoppedbullet)
     {
-        Animation img = Game1.theAssets.SpriteMap_0x72.CreateAnimation(3, "start_W", "end_W");
+        Animation img = new Animation("Patterns_96X64", 3, 0, 0);
         Bullet vert = new Bullet(x, y, null, 0, 0, false)
         {
             angle = angle * FP.d2r,
@@ -37,15 +37,15 @@ namespace NowherePatrol.Entities
         img.origin = new Vector2(20, 20);
         img.shader = Enemy.flash;
         // The launch velocity is opposite to dir: with angle 0, dir 1 and speed 6, spd.X is -6.
-        vert.spd.X = speed * Global.Cos(vert.angle) * -dir;
-        vert.spd.Y = speed * Global.Sin(vert.angle) * -dir;
+        vert.spd.X = speed * (float)Math.Cos(vert.angle) * -dir;
+        vert.spd.Y = speed * (float)Math.Sin(vert.angle) * -dir;
 
         // spawn starts at 0, so the first update already takes it below zero and the release
         // branch runs from then on.
         float spawn = 0;
         float otherAngle = vert.angle;
-        float dcos = Global.Cos(otherAngle);
-        float dsin = Global.Sin(otherAngle);
+        float dcos = (float)Math.Cos(otherAngle);
+        float dsin = (float)Math.Sin(otherAngle);
         bool stuck = false;
         bool fall = false;
         int vanishing = 0;
@@ -55,7 +55,7 @@ namespace NowherePatrol.Entities
         vert.horizontalCollide = vert.verticalCollide = delegate()
         {
         };
-        int of = FP.randrange(10);
+        int of = FP.rand(10);
         vert.SetEvent(b =>
         {
             img.angle = b.angle;
@@ -105,7 +105,7 @@ namespace NowherePatrol.Entities
                 {
                     if (b.other is BreakableBlock)
                     {
-                        if ((b.other as BreakableBlock).blocktype != BlockType.Glass)
+                        if ((b.other as BreakableBlock).blocktype != BreakableBlock.Solid)
                             (b.other as BreakableBlock).gethit(b);
                     }
                     spawn = -4;
@@ -157,7 +157,7 @@ namespace NowherePatrol.Entities
             img.y = vert.y;
             img.render(T);
         });
-        vert.scene.add(spinimg);
+        vert.addGraphic(spinimg);
         return vert;
     }
     }

@@ -12,13 +12,13 @@ namespace NowherePatrol.Entities
 {
     public partial class Global : Entity
     {
-        private sealed partial class ov
+        private sealed partial class Ctx
         {
             /// <summary>
             /// Runs once per frame for a bullet that first drifts backward, then slows and turns
             /// toward otherAngle, and later becomes able to hit and break blocks.
             /// </summary>
-            public void addCur(Bullet b){
+            public void trackStep(Bullet b){
                 img.x = b.x;
                 img.y = b.y;
                 // Ratio of the current speed to the starting speed, from 1 at launch down toward 0
@@ -103,7 +103,7 @@ namespace NowherePatrol.Entities
                 if (stoppedbullet) b.interruptmax = 3;
                 b.DMG = stoppedbullet ? 1/1000f : 0.0005f;
             }
-            public void render(SpriteBatch T){
+            public void trackRender(SpriteBatch T){
                 // Flashes on one frame in ten, and the offset 'of' shifts which frame that is.
                 img.shader = (Scene.t + of) % 10 == 0 ? Enemy.flash : null;
                 img.render(T);
@@ -128,7 +128,7 @@ namespace NowherePatrol.Entities
             public Bullet dial;
             public bool duplicate = false;
 
-            public void addCur(Bullet b)
+            public void sprayStep(Bullet b)
             {
                 // Holding up or down tilts the disc by 90 or 270 degrees. The result is converted
                 // to radians and mirrored by the facing direction.
@@ -167,7 +167,7 @@ namespace NowherePatrol.Entities
             /// <summary>
             /// Hit on a wall: only the horizontal direction is reversed, and no counters change.
             /// </summary>
-            public void Hit()
+            public void onWallHit()
             {
                 img.visible = false;
                 if (!Sound.slash.Playing) { Sound.slash.Volume = Sound.VOLUMEVERYLOW; Sound.slash.Play(); }
@@ -178,7 +178,7 @@ namespace NowherePatrol.Entities
             /// <summary>
             /// Hit on the floor or ceiling: reverses vertical speed and weakens the next bounce.
             /// </summary>
-            public void hit()
+            public void onFloorHit()
             {
                 img.visible = false;
                 if (!Sound.slash.Playing) { Sound.slash.Volume = Sound.VOLUMEVERYLOW; Sound.slash.Play(); }
@@ -188,7 +188,7 @@ namespace NowherePatrol.Entities
                 bounce *= 0.75f;
                 bouncecount--;
                 // Splits at most once, because the flag is cleared before spray runs.
-                if(duplicate){duplicate = false;Global.spray(0, 0, -1, dial.x, dial.y);}
+                if(duplicate){duplicate = false;Global.spray(FP.array<float>(0, 0, -1, dial.x, dial.y));}
                 // Only the first bounce does this: the disc skips forward, or back when bounceback
                 // is set, at 3 times its speed, or 6 times when dir.Y is -1.
                 if (!didskip)
@@ -209,7 +209,7 @@ namespace NowherePatrol.Entities
                 Scene.Emit.play(FX.HitPuff, FP.array(dial.x + FP.randrange(8), dial.y + FP.randrange(8)), FX.HitPuffAnim);
                 Scene.Emit.play(FX.Slash, FP.array(dial.x + FP.randrange(8), dial.y + FP.randrange(8)), FX.SlashAnim);
             }
-            public void render(SpriteBatch T)
+            public void sprayRender(SpriteBatch T)
             {
                 // Faces the direction of travel. The position is copied after drawing, so the
                 // image lags the bullet by one frame.

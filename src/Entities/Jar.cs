@@ -11,7 +11,7 @@ namespace NowherePatrol.Entities {
     public class Jar : Enemy {
         protected Image img;
         public Jar(float x, float y) : base(x, y, 900) {
-            img = new Image(Game1.Request<Microsoft.Xna.Framework.Graphics.Texture2D>(Game1.graphics + "entity/mob/mob_sheet_1"), new Rectangle(0, 32, 64, 64));
+            img = new Image(Game1.Request<Microsoft.Xna.Framework.Graphics.Texture2D>("graphics/entity/mob/mob_sheet_1"), new Rectangle(0, 32, 64, 64));
             graphic = img;
             img.x = x;
             img.y = y;

@@ -35,14 +35,14 @@ namespace NowherePatrol.Entities
         {
             get
             {
-                return EntityScripts.hasflag((int)cheevos, (int)Cheevo.TimeAttack);
+                return EntityScripts.hasflag((int)cheevos, (int)Cheevo.Time);
             }
         }
         public bool CheevoScore
         {
             get
             {
-                return EntityScripts.hasflag((int)cheevos, (int)Cheevo.ScoreAttack);
+                return EntityScripts.hasflag((int)cheevos, (int)Cheevo.Score);
             }
         }
         public float GetRank(int level)

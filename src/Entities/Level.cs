@@ -40,14 +40,14 @@ namespace NowherePatrol.Entities
         {
             get
             {
-                return EntityScripts.hasflag(Cheevos, (int)Cheevo.TimeAttack);
+                return EntityScripts.hasflag(Cheevos, (int)Cheevo.Time);
             }
         }
         public bool CheevoScore
         {
             get
             {
-                return EntityScripts.hasflag(Cheevos, (int)Cheevo.ScoreAttack);
+                return EntityScripts.hasflag(Cheevos, (int)Cheevo.Score);
             }
         }
         public int AbsTime
@@ -193,14 +193,14 @@ namespace NowherePatrol.Entities
         {
             get
             {
-                return EntityScripts.hasflag((int)this.Cheevo, (int)Cheevo.TimeAttack);
+                return EntityScripts.hasflag((int)this.Cheevo, (int)Cheevo.Time);
             }
         }
         public bool CheevoScore
         {
             get
             {
-                return EntityScripts.hasflag((int)this.Cheevo, (int)Cheevo.ScoreAttack);
+                return EntityScripts.hasflag((int)this.Cheevo, (int)Cheevo.Score);
             }
         }
         public bool CheevoBonusAll
@@ -231,7 +231,7 @@ namespace NowherePatrol.Entities
             {
                 int i = 3;
                 while (i-- > 0)
-                    if (!EntityScripts.hasflag((int)Cheevos[i], (int)Cheevo.TimeAttack))
+                    if (!EntityScripts.hasflag((int)Cheevos[i], (int)Cheevo.Time))
                         return false;
                 return true;
             }
@@ -242,7 +242,7 @@ namespace NowherePatrol.Entities
             {
                 int i = 3;
                 while (i-- > 0)
-                    if (!EntityScripts.hasflag((int)Cheevos[i], (int)Cheevo.ScoreAttack))
+                    if (!EntityScripts.hasflag((int)Cheevos[i], (int)Cheevo.Score))
                         return false;
                 return true;
             }

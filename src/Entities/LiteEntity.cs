@@ -32,6 +32,10 @@ namespace NowherePatrol.Entities
         public float[] vars = new float[1];
 
         public bool INITIALIZED = false;
+        /// <summary>
+        /// Marks an entity that outlives room resets (Scene.Reset keeps it out of removeAll).
+        /// </summary>
+        public bool Persistent = false;
 
         public LiteEntity() : base()
         {

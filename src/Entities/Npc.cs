@@ -28,7 +28,7 @@ namespace NowherePatrol.Entities
         {
             this.layer = -3;
             this.mask = Polygon.Square(16, 16);
-            this.image = new Spritemap(Game1.Request<Texture2D>(Game1.graphics + "entity/npc"), 16, 16, null);
+            this.image = new Spritemap(Game1.Request<Texture2D>("graphics/entity/npc"), 16, 16, null);
             type = NowherePatrol.Engine.CollideType.none;
             debugDraw = false;
         }
@@ -136,7 +136,7 @@ namespace NowherePatrol.Entities
         {
             initialize(npc);
             
-            npc.image = new Spritemap(Game1.Request<Texture2D>(Game1.graphics + "entity/npc"), new Rectangle(0, 128, 128, 64), 64, 64, null);
+            npc.image = new Spritemap(Game1.Request<Texture2D>("graphics/entity/npc"), new Rectangle(0, 128, 128, 64), 64, 64, null);
             npc.image.centerOrigin();
             npc.image.center00();
             npc.image.origin.Y = 48;
@@ -151,7 +151,7 @@ namespace NowherePatrol.Entities
         {
             initialize(npc);
 
-            npc.image = new Spritemap(Game1.Request<Texture2D>(Game1.graphics + "entity/npc"), new Rectangle(0, 192, 128, 64), 64, 64, null);
+            npc.image = new Spritemap(Game1.Request<Texture2D>("graphics/entity/npc"), new Rectangle(0, 192, 128, 64), 64, 64, null);
             npc.image.centerOrigin();
             npc.image.center00();
             npc.image.origin.Y = 48;
@@ -166,7 +166,7 @@ namespace NowherePatrol.Entities
         public static void NPC_JAR(Npc npc)
         {
             initialize(npc);
-            npc.image = new Spritemap(Game1.Request<Texture2D>(Game1.graphics + "entity/mob/mob_sheet_1"), new Rectangle(0, 32, 64, 64), 64, 64, null);
+            npc.image = new Spritemap(Game1.Request<Texture2D>("graphics/entity/mob/mob_sheet_1"), new Rectangle(0, 32, 64, 64), 64, 64, null);
             npc.mask = Polygon.Square(32, 32, 0, 12);
             npc.image.centerOrigin();
             npc.image.center00();
@@ -220,7 +220,7 @@ namespace NowherePatrol.Entities
         {
             initialize(npc);
 
-            npc.image = new Spritemap(Game1.Request<Texture2D>(Game1.graphics + "entity/npc"), new Rectangle(0, 64, 128, 64), 64, 64, null);
+            npc.image = new Spritemap(Game1.Request<Texture2D>("graphics/entity/npc"), new Rectangle(0, 64, 128, 64), 64, 64, null);
             npc.mask = Polygon.Square(32, 32);
             npc.image.centerOrigin();
             npc.image.center00();

@@ -289,7 +289,9 @@ namespace NowherePatrol.Entities
                 // The star orbits at a fixed 32-pixel horizontal radius; the vertical radius
                 // swings between 32 and 48 because of the slower cosine term, so the orbit
                 // flattens and stretches over time before easing in at rate 4.
-                FP.anchorTo(ref knifestar.Position, (Position + new Vector2((float)((float)Math.Cos(t * am) * 32), (float)((float)Math.Sin(t * am) * Math.Max(32, (float)Math.Cos(t * am * 0.2f) * 48)))) - new Vector2(4, 6), 4f);
+                Vector2 starpos = knifestar.Position;
+                FP.anchorTo(ref starpos, (Position + new Vector2((float)((float)Math.Cos(t * am) * 32), (float)((float)Math.Sin(t * am) * Math.Max(32, (float)Math.Cos(t * am * 0.2f) * 48)))) - new Vector2(4, 6), 4f);
+                knifestar.Position = starpos;
             }
             img.effect = direction.X == 1 ? SpriteEffects.None : SpriteEffects.FlipHorizontally;
 

@@ -30,9 +30,31 @@ namespace NowherePatrol.Entities {
         public int directionX = 1;
         public int delay = 10;
         bool newmask = true;
+        public bool offset = true;
+        public int Phase = 0;
+        public int? QueuedState = null;
+        public int index = 0;
+        public float angle = 0;
+        /// <summary>
+        /// Position at the start of the last update, before this frame's step.
+        /// </summary>
+        public Vector2 prev;
+        /// <summary>
+        /// Set to take the foe out of the world on its next update.
+        /// </summary>
+        public bool removenextframe = false;
+        /// <summary>
+        /// While set, the foe skips its whole update and stays frozen.
+        /// </summary>
+        public bool PAUSE = false;
+        public bool alive { get { return HP > 0 && world != null; } }
+        public float alpha {
+            get { return img.color.A / 255f; }
+            set { img.color.A = (byte)MathHelper.Clamp(value * 255f, 0, 255); }
+        }
         public CollideType stepmask = CollideType.none;
         public ScriptFoe(float x, float y) : base(x, y, 100) {
-            img = new Image(Game1.Request<Texture2D>(Game1.graphics + "entity/mob/placeholder_chan"), new Rectangle(0, 0, 32, 32));
+            img = new Image(Game1.Request<Texture2D>("graphics/entity/mob/placeholder_chan"), new Rectangle(0, 0, 32, 32));
             graphic = img;
             offset = false;
             DEBUGDRAWOVERRIDE = false;
@@ -99,6 +121,13 @@ namespace NowherePatrol.Entities {
             base.destroy();
         }
         public override void update() {
+            if (removenextframe) {
+                FP.world.remove(this);
+                return;
+            }
+            if (PAUSE)
+                return;
+            prev = Position;
             if(!INITIALIZED && label != "event" && label != MANUAL && label != "") {
                 // "name$key" labels look up by key, then keep only the name. A missing initializer
                 // skips the whole update and retries next frame.

@@ -170,7 +170,7 @@ namespace NowherePatrol.Entities
                         {
                             end.Points = s.Points;
                             end.angle = s.angle;
-                            end.position = s.position;
+                            end.x = s.x; end.y = s.y;
                             s = end;
                         }
 

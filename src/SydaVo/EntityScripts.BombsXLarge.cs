@@ -2,18 +2,46 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Xna.Framework;
-using SydaVo.Engine;
-using SydaVo.Entities;
+using NowherePatrol.Engine;
+using NowherePatrol.Entities;
 using Microsoft.Xna.Framework.Graphics;
-using static SydaVo.Engine.FP;
-using static SydaVo.Entities.Global;
+using static NowherePatrol.Engine.FP;
+using static NowherePatrol.Entities.Global;
 
-namespace SydaVo
+namespace NowherePatrol
 {
     public partial class EntityScripts : Script
     {
         private sealed partial class jp
         {
+            // Passes of the wander move (action int.MinValue); the bonus round adds 3 a pass.
+            public float VanishTracker;
+
+            /// <summary>Progress of the running event of se, from 0 on its first update to 1 at its end.</summary>
+            SceneEvent countevent;
+            float counttime;
+            float count()
+            {
+                if (se.Current != countevent)
+                {
+                    countevent = se.Current;
+                    counttime = Math.Max(1, countevent.Time);
+                }
+                return 1 - FP.clamp(countevent.Time / counttime, 0, 1);
+            }
+
+            /// <summary>A hand floating in place bobs on a slow sine.</summary>
+            static void Sincount(ScriptFoe W)
+            {
+                W.spd.Y = (float)Math.Sin(Scene.t * 0.05f) * 0.5f;
+            }
+
+            /// <summary>A charged hand drops toward the floor.</summary>
+            static void Sink(ScriptFoe W)
+            {
+                W.spd.Y = FP.approach(W.spd.Y, 4, 0.25f);
+            }
+
             /// <summary>
             /// Builds the scene-event sequence for one action code; several bits may be set, but
             /// only one selects the sequence, and the original value stays in flags for the timing
@@ -26,6 +54,7 @@ namespace SydaVo
                 // this is null.
                 var leftorright = hasflag(toreturn, 2097152) ? (LeftHand.HP <= 0 ? RightHand : LeftHand) : (hasflag(toreturn, 4194304) ? (RightHand.HP <= 0 ? LeftHand : RightHand) : null);
                 var flags = toreturn;
+                var act = new BossAction { boss = this, flags = flags, leftorright = leftorright };
                 // The order of these checks is the priority when several selector bits are set:
                 // 2048 wins over 1073741824, which wins over 8192, then 33554432, 16384 and 65536.
                 // A code with none of them keeps its full value for the switch below.
@@ -76,9 +105,9 @@ namespace SydaVo
                                 // back to a middle position and the direction flipped. For
                                 // example, with WIDTH 640 and x 40, round(40/640) is 0, so x
                                 // becomes 320.
-                                if (E.x < 96 || E.x > WIDTH - 96)
+                                if (E.x < 96 || E.x > Game1.WIDTH - 96)
                                 {
-                                    E.x = FP.round(E.x / WIDTH) * WIDTH + WIDTH / 2;
+                                    E.x = (float)Math.Round(E.x / Game1.WIDTH) * Game1.WIDTH + Game1.WIDTH / 2;
                                     E.spd.X *= -1;
                                 }
                             },
@@ -97,10 +126,10 @@ namespace SydaVo
                                 {
                                     VanishTracker++;
                                 }
-                                // The shift by half of levelWidth makes scriptlibrary[79] work on
-                                // the centre x, then the result is converted back to the left
-                                // edge.
-                                E.x = scriptlibrary[79](E.x + E.levelWidth / 2, WIDTH - 47, 55f, WIDTH) - E.levelWidth / 2;
+                                // The shift by half of levelWidth makes the clamp work on the
+                                // centre x (kept within 55 to WIDTH - 47), then the result is
+                                // converted back to the left edge.
+                                E.x = FP.clamp(E.x + E.levelWidth / 2, 55f, Game1.WIDTH - 47) - E.levelWidth / 2;
                             })
                         };
                     case 0:
@@ -135,12 +164,12 @@ namespace SydaVo
                     case 65536:
                         return new SceneEvent[]
                         {
-                            Events.EasyEvent(1, () => { }, null, () => { })
+                            Events.EasyEvent(1, act.EmitSmoke, null, act.ClearTimer)
                         };
                     case 1073741824:
                         return new SceneEvent[]
                         {
-                            Events.EasyEvent(hasflag(flags, 16777216) ? 1 : 60, () => { }, null, () => { })
+                            Events.EasyEvent(hasflag(flags, 16777216) ? 1 : 60, act.StartCharge, null, act.Fire)
                         };
                     case 33554432:
                         {
@@ -157,7 +186,7 @@ namespace SydaVo
                                     // charge start so the lerps below run from those values toward
                                     // the final ones.
                                     bothstart= LeftHand.INDEX;
-                                    start = E.XY;
+                                    start = E.Position;
                                 },()=>
                                 {
 
@@ -174,7 +203,7 @@ namespace SydaVo
                                           // sin(i*PI) is 0 at both ends of the step and 1 in the
                                           // middle, so the hands pulse once toward the dimmer tint
                                           // and the end step resets them to Vector4.One.
-                                          return Vector4.Lerp(Vector4.One, new Vector4(0.75f,0.8f,0.8f,0.75f), sin(i * PI));
+                                          return Vector4.Lerp(Vector4.One, new Vector4(0.75f,0.8f,0.8f,0.75f), (float)Math.Sin(i * Math.PI));
                                       };
                                       LeftHand.INDEX = fluctuate(count());
                                       RightHand.INDEX = fluctuate(count());
@@ -182,11 +211,11 @@ namespace SydaVo
                                 Events.EasyEvent(60, null, null, delegate()
                                 {
                                     state = "bigexplosive";
-                                    PlaySound("bigexplosive");
-                                    PlaySound("supermob");
+                                    Sound.explodebig.Play();
+                                    Sound.bossshoot.Play();
                                     // The missile is spawned at ShotPoint as it stood when the
                                     // charge step ended.
-                                    SpawnMissile(0,"pattern:1",ShotPoint.X,ShotPoint.Y,CollideType.hazard);
+                                    SpawnMissile(ShotPoint.X, ShotPoint.Y, 0, "pattern:1");
                                 })
                             };
                         }
@@ -226,25 +255,26 @@ namespace SydaVo
 
                 };
                 W.INDEX.Y = 1;
-                W.UpdateScript = delegate ()
+                W.UpdateScript = delegate (Entity _)
                 {
                     if (W.HP > 0)
                     {
 
                         W.spd.X = 0;
-                        W.Sincount();
-                        if(game.player.HP > 0)
+                        Sincount(W);
+                        if(Global.HP > 0)
                         {
                             // The distance is measured from the player's centre x and bottom edge
                             // to the hazard's centre, in 32-unit tiles.
-                            if (W.HP > 0 && getdistance(game.player.CENTER.X, game.player.y + game.player.levelHeight,W.x + W.levelWidth/2,W.y+W.levelHeight/2)/32 <= 2)
+                            if (W.HP > 0 && FP.distance(Scene.player.Center.X, Scene.player.y + Scene.player.levelHeight,W.x + W.levelWidth/2,W.y+W.levelHeight/2)/32 <= 2)
                             {
-                                game.player.damaged(0.5f + Phase / 2f);
+                                W.DMG = 0.5f + Phase / 2f;
+                                Scene.player.getHit(W);
                                 W.HP = 0;
                                 W.visible = false;
                             }
                         }
-                    }else if(W.MAX == 192)
+                    }else if(W.MAXHP == 192)
                     {
                         W.visible = false;
                     }
@@ -271,7 +301,7 @@ namespace SydaVo
                 // _shotcharge is captured by the update closure and starts at 0. While it stays 0,
                 // the "< _shotcharge" check below can never pass.
                 float _shotcharge = 0f;
-                W.UpdateScript = delegate ()
+                W.UpdateScript = delegate (Entity _)
                 {
                  
                  switch(state)
@@ -279,25 +309,26 @@ namespace SydaVo
                         case "fluctuate":
                      
                             W.spd.X = 0;
-                            W.Sincount();
+                            Sincount(W);
              
                             break;
                         default:
                             if (_shotcharge <= 0)
                             {
                                 W.spd.X = 0;
-                                W.Sincount();
+                                Sincount(W);
                            
                             }else
                             {
-                                W.SENTRYDOWN();
+                                Sink(W);
                             }
                             break;
 
                     }
-                    if (W.HP > 0 && getdistance(game.player.CENTER.X, game.player.y, W.CENTER.X, game.player.y + game.player.levelHeight + 16) / 32 < _shotcharge)
+                    if (W.HP > 0 && FP.distance(Scene.player.Center.X, Scene.player.y, W.Center.X, Scene.player.y + Scene.player.levelHeight + 16) / 32 < _shotcharge)
                     {
-                        game.player.damaged(0.5f + Phase / 2f);
+                        W.DMG = 0.5f + Phase / 2f;
+                        Scene.player.getHit(W);
                         W.HP = 0;
                         visible = false;
                     }

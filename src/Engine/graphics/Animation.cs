@@ -77,6 +77,10 @@ namespace NowherePatrol.Engine.graphics
 		/// </summary>
 		public int loopAt;
 		public bool STATIC_DELTA = false;
+		/// <summary>
+		/// Whether PlayOwn advances the frames; cleared, the animation holds its current frame.
+		/// </summary>
+		public bool Animate = true;
 		private Spritemap _parent;
 
 		/// <summary>
@@ -136,6 +140,37 @@ namespace NowherePatrol.Engine.graphics
 		}
 
 		/// <summary>
+		/// An animation over a whole sheet loaded by name, whose cell size ends the name
+		/// ("Patterns_96X64": 96 by 64 cells). Every cell from (x, y) on is a frame, in order,
+		/// looped at frameRate.
+		/// </summary>
+		public Animation(string sheet, float frameRate, int x, int y) {
+			Texture2D tex = Game1.Request<Texture2D>(sheet);
+			string[] size = sheet.Substring(sheet.LastIndexOf('_') + 1).ToUpper().Split('X');
+			width = int.Parse(size[0]);
+			height = int.Parse(size[1]);
+			SheetOffset = new Rectangle(x, y, tex.Width - x, tex.Height - y);
+			frameCount = Math.Max(1, (SheetOffset.Width / width) * (SheetOffset.Height / height));
+			frames = new int[frameCount];
+			for (int i = 0; i < frameCount; i++)
+				frames[i] = i;
+			clip = new Rectangle(0, 0, width, height);
+			this.frameRate = frameRate;
+			loop = true;
+			_parent = new Spritemap(tex, width, height);
+			updatebuffer();
+		}
+
+		/// <summary>
+		/// Shows frame f (an index into frames) at once.
+		/// </summary>
+		public void updateframe(int f) {
+			_index = f;
+			frame = frames[f];
+			updatebuffer();
+		}
+
+		/// <summary>
 		/// Plays the animation.
 		/// </summary>
 		public void play(bool reset = false, bool reverse = false) {
@@ -176,7 +211,7 @@ namespace NowherePatrol.Engine.graphics
 			}
 		}
 		public void PlayOwn() {
-			if (!complete) {
+			if (!complete && Animate) {
 				// _timer counts frames due. For example, frameRate 12 with delta 1/60 adds 0.2 per
 				// call, so the frame advances every 5th call.
 				_timer += frameRate * delta * 1f;

@@ -90,6 +90,19 @@ namespace NowherePatrol.Engine.graphics
             }
         }
 
+        /// <summary>
+        /// A solid rectangle: a width x height texture filled with the colour.
+        /// </summary>
+        public static Image createRect(int width, int height, Color color)
+        {
+            Texture2D tex = new Texture2D(Game1.gd, width, height);
+            Color[] data = new Color[width * height];
+            for (int i = 0; i < data.Length; i++)
+                data[i] = color;
+            tex.SetData(data);
+            return new Image(tex);
+        }
+
         public void centerOrigin()
         {
             origin = new Vector2();

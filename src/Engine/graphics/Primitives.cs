@@ -1,15 +1,10 @@
-using System.Windows.Forms;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Input;
 
 using NowherePatrol;
-using NowherePatrol.Levels;
-using NowherePatrol.graphics;
 using NowherePatrol.Engine.graphics;
-using NowherePatrol.Engine.components;
-using NowherePatrol.CharacterAspects;
 
 using Poly2Tri;
 
