@@ -91,13 +91,11 @@ namespace NowherePatrol
         //Y X E R L D U L
         private byte[] serializeSeed()
         {
-            // The seed is stored big-endian in all four bytes, read back by fromBase256.
+            // The seed is stored big-endian in all four bytes (two's complement, so a negative
+            // seed too), read back by fromBase256.
             byte[] data = new byte[4];
-            int[] seed = inttobase(FP.randseed, 256);
-
-            int j = seed.Length, i = 0;
-            for (int k = 4 - seed.Length; k < 4; k++)
-                data[k] = (byte)seed[i++];
+            for (int k = 0; k < 4; k++)
+                data[k] = (byte)(FP.randseed >> (8 * (3 - k)));
             return data;
         }
         public static Dictionary<CKey, Keys> Controls = new Dictionary<CKey, Keys>();
@@ -106,6 +104,10 @@ namespace NowherePatrol
         public static Keys[] KeyData = new Keys[8];
         public static bool Record = false;
         public static bool Playing = false;
+        /// <summary>
+        /// The replay file, relative to the working directory (the output folder, like saves/).
+        /// </summary>
+        public static string FilePath = "replaytest.rep";
         //2bytes = 65 536 frames
         //3bytes = 16 777 216 frames
         //4bytes = 4 294 967 296 frames
@@ -114,14 +116,17 @@ namespace NowherePatrol
 
         public void update()
         {
-            //testing:
-            string file = "C:\\replaytest.rep";
+            string file = FilePath;
+            // The CKey names are the Controls binding names; the bindings are read when a
+            // recording or a playback starts.
+            if (F == null && (Record || Playing))
+                foreach (CKey c in Enum.GetValues(typeof(CKey))) if (c != CKey.None) Controls[c] = (Keys)typeof(NowherePatrol.Controls).GetProperty(c.ToString()).GetValue(null);
             if (Record)
             {
 
                 if (!System.IO.File.Exists(file))
                 {
-                    var f = System.IO.File.CreateText(@"C:\replaytest.rep");
+                    var f = System.IO.File.CreateText(file);
                     f.Close();
 
                 }
@@ -131,11 +136,13 @@ namespace NowherePatrol
                     System.IO.File.WriteAllText(file, String.Empty);
                     F = System.IO.File.OpenWrite(file);
                     F.Write(serializeSeed(), 0, 4);
+                    // The recording draws from the start of the seed's sequence, as playback does.
+                    FP._random = new System.Random(FP.randseed);
                 }
                 
-                // A record is written only when this frame's keyboard state differs from the last
-                // frame's.
-                if (Game1.Input != Game1.oldInput)
+                // A record is written on the first frame and then only when this frame's keyboard
+                // state differs from the last frame's.
+                if (frame == 0 || Game1.Input != Game1.oldInput)
                 {
                     byte[] data = serialize();
                     F.Write(data, 0, 4);
@@ -227,7 +234,7 @@ namespace NowherePatrol
         }
         /// <summary>
         /// Big-endian; e.g. {0, 0, 1, 44} gives 300. Four bytes with a top byte of 128 or more
-        /// overflow int.
+        /// wrap to a negative int, as a negative seed was written.
         /// </summary>
         public int fromBase256(byte[] b)
         {

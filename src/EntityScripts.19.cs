@@ -339,6 +339,7 @@ namespace NowherePatrol
                 // The fatal hit runs the death once (DieFunc clears canRemove).
                 if (E.HP <= 0 && E.canRemove)
                     Die();
+                SetBossHP(E.HP, 0, E.MAXHP);
                 E.collidable = activated;
 
                 // percent rises from 0 to 1 as HP falls; inversepercent is its mirror. Both divide

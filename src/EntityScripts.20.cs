@@ -489,6 +489,10 @@ namespace NowherePatrol
 
             public void Update(Entity _e)
             {
+                // The bridges get their labels on their own first update, which can come after
+                // Setup ran; they are looked up again until all are found.
+                if (bridges == null || bridges.Contains(null))
+                    Setup();
                 if (E.INDEX.W == 1f)
                 {
                     SetBossHP(E.HP, Phase, E.MAXHP);

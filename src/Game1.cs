@@ -149,6 +149,7 @@ namespace NowherePatrol
         }
 
         Alarm a = new Alarm();
+        Replay replay = new Replay();
         float ticker = 0f;
         /// <summary>
         /// Counts frames in which ApplyChanges is repeated after leaving fullscreen; 1 keeps it
@@ -502,6 +503,9 @@ namespace NowherePatrol
             Sound.Update();
             Input = Keyboard.GetState();
             GamePadInput = GamePad.GetState(PlayerIndex.One);
+            // Records this frame's control keys, or plays the recorded ones back in their place.
+            replay.update();
+            if (Replay.Playing) Input = new KeyboardState(Array.FindAll(Replay.KeyData, k => k != Keys.None));
             Matrix cameraTransform = Matrix.CreateTranslation(-cam.UnCentered.X, -cam.UnCentered.Y, 0);
             // Y is flipped, so the origin is top-left in logical pixels.
             Matrix orthographicprojection = Matrix.CreateOrthographicOffCenter(0, WIDTH, HEIGHT, 0, 0, 1000);

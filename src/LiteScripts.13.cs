@@ -833,6 +833,8 @@ namespace NowherePatrol
                     f.min = 0.05f;
                     f.max = 1f;
                     initshit = true;
+                    // A banner asked for again (a boss's Proxy(0) after the stage's own) starts over.
+                    se?.Stop();
                     se = new SceneEventHandler();
                     se.AddList(new SceneEvent[]
                     {
@@ -859,6 +861,10 @@ namespace NowherePatrol
 
             public void aqi(object o)
             {
+                // Each stage room opens with its banner on the first update, as ScriptedTest's other
+                // version starts its sequence by itself.
+                if (se == null && Scene.player != null && Scene.LevelRoomName == Global.Current.InitRoom)
+                    Global.TestEnt.Proxy.Invoke(0);
                 if (Input.pressed(Keys.NumPad0))
                 {
                     initshit = true;

@@ -546,8 +546,8 @@ namespace NowherePatrol
             state.main.value = state.level;
             state.main.update = state.Step;
             state.main.Select = state.Navigate;
-            state.main.OnLeave = state.Refresh;
-            state.main.OnActive = state.Open;
+            state.main.OnLeave = state.Open;
+            state.main.OnActive = state.Refresh;
             state.main.Render = state.DrawLeaderboard;
             state.menutext.color = Color.White;
             return state.main;

@@ -112,8 +112,6 @@ namespace NowherePatrol.Engine
 					
 					Assembly asbly = results.CompiledAssembly;
 
-					var oldScripts = Scripts.ContainsKey(path.Name) ? Scripts[path.Name] : new List<Script>();
-					
 					var newScripts = new List<Script>();
 					
 					asbly.GetTypes().Where(type => type.IsSubclassOf(typeof(Script))).ToList().ForEach(script => {
@@ -126,8 +124,10 @@ namespace NowherePatrol.Engine
 					                                                                                   });
 										
 					// Putting the swap off to an alarm runs Dispose and Start on the thread that
-					// updates alarms, not on the watcher's thread.
+					// updates alarms, not on the watcher's thread. The scripts to dispose are looked
+					// up at the swap, so two compiles of one file before a frame both swap in turn.
 					Alarm.addFromFrames(() => {
+					                   	var oldScripts = Scripts.ContainsKey(path.Name) ? Scripts[path.Name] : new List<Script>();
 					                   	oldScripts.ForEach(script => script.Dispose());
 					                   	newScripts.ForEach(script => script.Start());
 					                   	
