@@ -807,7 +807,7 @@ namespace NowherePatrol
             public float ret, ground;
 
             /// <summary>
-            /// Sets the knight up on E (the KNIGHT entry): its parts, the blade it holds, the event
+            /// Sets the knight up on E (the KNIGHT entry): its bullet scripts, its parts, the blade it holds, the event
             /// handler, and E's update, render and phase hooks. Three phases, one HP each.
             /// </summary>
             public void Init(ScriptFoe e)
@@ -829,6 +829,8 @@ namespace NowherePatrol
                 ground = FP.GetEntity("ground").y;
                 spawnalpha = 1f;
                 shield_state = "locked";
+                foreach (string s in new[] { "knight_shockwave", "knight_slash", "knight_spam", "knight_raytrack", "knight_rayquake" })
+                    Global.AddScript(s, "", BULLETSCRIPTDIR + s + ".bum", true);
 
                 Texture2D atlas = Game1.Request<Texture2D>("graphics/entity/mob/boss_atlas");
                 head = new Image(atlas, new Rectangle(0, 0, 64, 48));

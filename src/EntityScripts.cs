@@ -1023,6 +1023,10 @@ namespace NowherePatrol
 					FP.world.add(new Entities.Bullet(E.x, E.y, null, "mob_" + E.label));
 					e.HP = 0;
 					Sound.explodetiny.Play();
+					// With INDEX.W 1 (the tutorial's star foe) the parent LiteEntity is flagged
+					// through vars[0], as the magnet's closure (DrowsyState.OnDeath) does.
+					if (E.INDEX.W == 1)
+						(E.parent as Entities.LiteEntity).vars[0] = 1;
 
 					die = -1;
 				}

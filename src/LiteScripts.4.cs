@@ -627,6 +627,9 @@ namespace NowherePatrol
 
 			public void SetBoard()
 			{
+				// The pop-up is reused across levels: the level comes from main.value, which the
+				// level select sets before it opens the pop-up (and so before this runs).
+				level = (int)main.value;
 				// Boards 0 and 1 sort the level's own local record list in place. sort == -1
 				// selects the other order.
 				if (selectedboard <= 1)

@@ -24,12 +24,13 @@ namespace NowherePatrol
         /// <summary>
         /// Room "cutscenes": the intro at the start of the game (and after backing out of the
         /// title), the story before a boss rush, and the ending with the credits once the last
-        /// entry of the level list is reached.
+        /// entry of the level list is reached or the finale ends badly (as Sound picks the
+        /// credits track for this room).
         /// </summary>
         public static void INTRO(Entity _E)
         {
             bool intro = Global.MenuIndex == Entities.MenuState.splash;
-            StartCutscene((LiteEntity)_E, intro, !intro && Global.CurrentLevelIndex == Global.LevelList.Length - 1);
+            StartCutscene((LiteEntity)_E, intro, !intro && Global.CurrentLevelIndex != 0 && (Global.CurrentLevelIndex == Global.LevelList.Length - 1 || Level.BadEnd()));
         }
 
         /// <summary>

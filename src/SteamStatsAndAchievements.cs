@@ -601,11 +601,11 @@ namespace NowherePatrol
             if (uploadqueue.Count == 0)
                 return;
 
-            LBRecord record = uploadqueue.Dequeue();
+            // A record queued while another is sending stays queued until that one is done.
             if (uploadstate == 0)
             {
                 uploadstate = 1;
-                current = record;
+                current = uploadqueue.Dequeue();
                 // Kept for OnLeaderboardScoreUploaded, which finds the score board of this same
                 // level.
                 Global.CurrentLBIndex = current.level;

@@ -16,6 +16,9 @@ namespace NowherePatrol.Tests
     public sealed class GameFixture : IDisposable
     {
         public readonly Game1 Game;
+        /// <summary>What the start reached before any test ran: the first room and its entities' labels and scripts.</summary>
+        public readonly string FirstRoom;
+        public readonly List<(string label, string script)> FirstRoomEntities = new List<(string, string)>();
         static readonly FieldInfo keys = typeof(Keyboard).GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static);
 
         public GameFixture()
@@ -25,6 +28,12 @@ namespace NowherePatrol.Tests
             Game1.Writelogs = true;
             Game = new Game1();
             Game.RunOneFrame();
+            // Game time is per frame (Game1.delta), so the frames need not wait for the clock; one update a frame
+            // also keeps a late frame from running two.
+            Game.IsFixedTimeStep = false;
+            Frames(30);
+            FirstRoom = Scene.LevelRoomName;
+            foreach (var e in Game1.scene._update) FirstRoomEntities.Add((e.label, e.typelabel));
         }
 
         public void Frames(int n)

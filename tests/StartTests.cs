@@ -15,11 +15,9 @@ namespace NowherePatrol.Tests
         [Fact]
         public void TheProgramStartsInRoomCutscenesAndRunsItsIntro()
         {
-            game.Frames(30);
             Assert.Same(Game1.scene, FP.world);
-            var intro = Game1.scene._update.OfType<LiteEntity>().FirstOrDefault(e => e.label == "intro");
-            Assert.NotNull(intro);
-            Assert.Equal("intro", intro.typelabel);
+            Assert.Equal("cutscenes", game.FirstRoom);
+            Assert.Contains(("intro", "intro"), game.FirstRoomEntities);
         }
     }
 }

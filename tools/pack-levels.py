@@ -25,9 +25,10 @@ def layer(alias, objs):  # objs: (x, y, clipX, clipY, clipW, clipH) into tileset
 def room(entities, layers_before='', layers_after='', terrain=''):
     return f'<room>\n{layers_before}  <entity>\n{"".join(entities)}  </entity>\n{terrain}{layers_after}</room>'
 
-def floor(w):  # ground strip across the room: tile layer + solid terrain
+def floor(w, extra=''):  # ground strip across the room and a wall just past each side (the player can't walk out): tile layer + solid terrain
     return (layer('floor', [(x, 144, 0, 0, 320, 36) for x in range(0, w, 320)]),
-            f'  <terrain>\n    <ground x="0" y="144" points="0,0 {w},0 {w},36 0,36" type="Ground"/>\n  </terrain>\n')
+            f'  <terrain>\n    <ground x="0" y="144" points="0,0 {w},0 {w},36 0,36" type="Ground"/>\n'
+            + ''.join(f'    <ground x="{x}" y="-180" points="0,0 16,0 16,360 0,360" type="Ground"/>\n' for x in (-16, w)) + extra + '  </terrain>\n')
 
 def rope(label, x, y):  # Rope reads Tearable, Stiffness and a path of >= 2 nodes (src/Entities/Verlet.cs)
     return ent('Rope', x, y, 16, 48, label, {'Tearable': 'False', 'Stiffness': '100'}, [(x, y), (x, y + 24), (x, y + 48)])
@@ -47,21 +48,22 @@ sides = [mark('left', 16, 112, 16, 32), mark('right', 288, 112, 16, 32), mark('s
 walls = [mark('wall_left', 0, 0, 16, 144), mark('wall_right', 304, 0, 16, 144)]
 
 # room name: (width in screens, document); names = Global.LevelList InitRoom values (src/Entities/Global.5.cs). Boss = ScriptFoe
-# labelled with its registered initializer (KNIGHT, PAWN: none registered yet); markers = the labels its script and closure look up.
+# labelled with its registered initializer; markers = the labels its script and closure look up.
 stages = {
     'miniboss 1': stage(foe('KNIGHT', 224, 80), sides + [mark('midpoint', 152, 112, 16, 32)]),   # KNIFEHOOF
     'boss 1':     stage(foe('PILLAR', 232, 48, 48, 96), sides[:2]),                                # GIGA ROOK
     'miniboss 2': stage(foe('KETTLE', 224, 80), [ent('CameraLock', 0, 0, 320, 180, 'CENTER', {'Lock X': 'True', 'Lock Y': 'True'})]),  # KETTLEKLOPS
     'boss 2':     stage(foe('PAWN', 224, 80), sides),                                                 # FURNACE MIMIC
     'miniboss 3': stage(foe('FLYER', 224, 32),                                                        # HOVER HORN
-                        [rope('clapper', 256, 40), mark('center', 152, 82), ent('ScriptFoe', 0, 0, 8, 8, 'HANDLER')]  # read as ScriptFoe
-                        + [mark(str(i), 40 + 48 * i, 144) for i in range(6)],
+                        [rope('clapper', 256, 40), mark('center', 152, 82), ent('ScriptFoe', 0, 0, 8, 8, 'HANDLER$BRIDGEHANDLER')]
+                        + [ent('ScriptFoe', 40 + 48 * i, 128, 54, 16, f'{i}$BRIDGE') for i in range(6)],  # bridges the flyer's death hands over to
                         extra_layers=layer('glow', [(144, 56, 0, 0, 32, 32)])),
     'boss 3':     stage(foe('BELL', 112, 16, 96, 96), [rope('lefty', 96, 0), rope('righty', 224, 0)] + walls),  # FAIRY BELL
     'boss 4':     stage(foe('DRUM', 112, 16, 96, 96), walls),                                         # MIRROR CREEP
     'boss 5':     stage(foe('GIANT', 128, 32),                                                        # MURKY
                         [rope('lefty', 96, 0), rope('righty', 224, 0), mark('leftball', 88, 48), mark('rightball', 216, 48),
-                         mark('0', 160, 144)]),
+                         mark('0', 160, 144),   # k1/k2: where the PREMURKY cut-in MURKY's death spawns leads the player
+                         mark('k2', 200, 112), ent('LiteEntity', 240, 112, 16, 16, 'k1', path=[(240, 112), (160, 112), (80, 112)])]),
     'boss ex1':   stage(foe('WORM', 224, 64)),                                                        # HOT DOG
     'boss ex3':   stage(foe('HANDLORD', 224, 48)),                                                    # THE HANDLER
     'boss 6':     stage(foe('PREMURKY', 240, 48, 32, 32) + foe('CORRUPTMURKY', 528, 48),             # finale: cut-in, then the fight
@@ -74,12 +76,16 @@ stages = {
 backdrop = ''.join(layer(a, [(0, 0, 0, 0, 320, 180)]) for a in ('back', 'sky', 'mid', 'front'))
 scenery = lambda label: [ent('LiteEntity', 0, 0, 320, 180, label), ent('CameraLock', 0, 0, 320, 180, 'CAM', {'Lock X': 'True', 'Lock Y': 'True'})]
 
-tut_lay, tut_ter = floor(640)
+# The tutorial's second screen: a one-way platform (Down+Jump drops through it) and an Npc whose text property is its dialogue.
+tut_lay, tut_ter = floor(640, '    <ground x="384" y="112" points="0,0 96,0 96,8 0,8" type="Jump Through"/>\n')
+npc_text = ('$humphrey&#10;NAME=Humphrey:&quot;Hoo! Training, are we?&quot;,&quot;Jump reads on, up and down pick.&quot;=ready,notyet&#10;'
+            '-ready=&quot;I am ready&quot;&#10;&quot;Then off you go!&quot;&#10;-notyet=&quot;Not yet&quot;&#10;&quot;Take your time.&quot;')
 rooms = {  # name: (width, height, document)
     'cutscenes': (1, 1, room(scenery('intro'), backdrop)),
     'menus':     (1, 1, room([ent('LiteEntity', 0, 0, 320, 180, 'menu')], '', layer('bg', [(0, 0, 0, 0, 320, 180)]))),
     'credits':   (1, 1, room(scenery('credits'), backdrop)),
-    'tutorial':  (2, 1, room([ent('Player', 32, 96, 32, 32), ent('LiteEntity', 0, 0, 640, 180, 'tutorial')], tut_lay, '', tut_ter)),
+    'tutorial':  (2, 1, room([ent('Player', 32, 96, 32, 32), ent('LiteEntity', 0, 0, 640, 180, 'tutorial'),
+                                   ent('Npc', 560, 128, 16, 16, '', {'text': npc_text})], tut_lay, '', tut_ter)),
 }
 rooms.update({name: (w, 1, doc) for name, (w, doc) in stages.items()})
 

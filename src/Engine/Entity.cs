@@ -396,15 +396,15 @@ namespace NowherePatrol.Engine
         /// <summary>
         /// Finds, in the world (live and pending), the entities whose parentID is one of this
         /// entity's childIDs (its children) and the entity that lists this entity's parentID among
-        /// its childIDs (its parent).
+        /// its childIDs (its parent). Links made in code (CreateLink, no IDs) are kept.
         /// </summary>
         public void PopulateFamily()
         {
             World w = world ?? FP.world;
             if (w == null) return;
             List<Entity> all = w._update.Concat(w._add).Distinct().ToList();
-            children = all.Where(e => e != this && e.parentID != "" && childIDs.Contains(e.parentID)).ToList();
-            parent = parentID == "" ? null : all.FirstOrDefault(e => e != this && e.childIDs.Contains(parentID));
+            if (childIDs.Count > 0) children = all.Where(e => e != this && e.parentID != "" && childIDs.Contains(e.parentID)).ToList();
+            if (parentID != "") parent = all.FirstOrDefault(e => e != this && e.childIDs.Contains(parentID));
         }
 
         public static void CreateLink(Entity parent, IEnumerable<Entity> children)

@@ -49,9 +49,11 @@ namespace NowherePatrol.Engine
 					lastRead = lastWriteTime;
 					
 					// Events are turned off during a reload and turned back on 30 frames later
-					// (half a second), even when the event is skipped.
+					// (half a second), even when the event is skipped. The reload waits those 30
+					// frames too, so a save made of several writes (truncate, then write) is
+					// compiled once it is whole.
 					watcher.EnableRaisingEvents = false;
-					action(e.FullPath);
+					Alarm.addFromFrames(() => action(e.FullPath), 30);
 					Console.WriteLine(e.FullPath + "\n" + e.ChangeType);
 				}
 				else return;

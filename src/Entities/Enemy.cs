@@ -76,6 +76,7 @@ namespace NowherePatrol.Entities
         public Enemy(float x, float y, float hp) : base(x, y)
         {
             HP = MAXHP = hp;
+            type = CollideType.hazard;
         }
 
         /// <summary>

@@ -214,8 +214,8 @@ namespace NowherePatrol
                                     Sound.explodebig.Play();
                                     Sound.bossshoot.Play();
                                     // The missile is spawned at ShotPoint as it stood when the
-                                    // charge step ended.
-                                    SpawnMissile(ShotPoint.X, ShotPoint.Y, 0, "pattern:1");
+                                    // charge step ended; it bursts with mob_explode.
+                                    SpawnMissile(ShotPoint.X, ShotPoint.Y, 0, "explode");
                                 })
                             };
                         }
@@ -342,7 +342,8 @@ namespace NowherePatrol
             }
             /// <summary>
             /// Death handler. se.Clear stops all queued events, and the hands and weak point are
-            /// removed only after the death animation delay of t/70.
+            /// removed only after the death animation delay of t/70, when the PREMURKY cut-in
+            /// starts; the level ends (results) at the end of the death sequence.
             /// </summary>
             public void cdj()
             {
@@ -363,6 +364,7 @@ namespace NowherePatrol
                     e.levelHeight = 48;
                     world.add(e);
                 }, t / 70f);
+                Alarm.add(() => Global.TestEnt.Proxy(1), t / 60f);
                 
             }
             public void cdk()

@@ -162,7 +162,7 @@ namespace NowherePatrol.Engine.graphics
             SetUpIndexes();
 
 
-            indexBuffer = new IndexBuffer(Game1.gd, typeof(ushort), indices16Bit.Length, BufferUsage.WriteOnly);
+            indexBuffer = new IndexBuffer(Game1.gd, IndexElementSize.SixteenBits, indices16Bit.Length, BufferUsage.WriteOnly);
             indexBuffer.SetData(indices16Bit);
         }
         void SetUpIndexes()

@@ -12,7 +12,10 @@ namespace NowherePatrol.Engine.masks
     /// </summary>
     public class Circle : Hitbox
     {
-        public int radius;
+        private int _radius;
+
+        /// <summary>Setting it resizes the parent's box around the same centre.</summary>
+        public int radius { get { return _radius; } set { _radius = value; if (list != null) list.update(); else if (parent != null) update(); } }
 
         public Circle(int radius, int x = 0, int y = 0) : base(radius * 2, radius * 2, x + radius, y + radius)
         {

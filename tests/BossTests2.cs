@@ -1,0 +1,93 @@
+using System.Collections.Generic;
+using System.Linq;
+using NowherePatrol;
+using NowherePatrol.Engine;
+using NowherePatrol.Entities;
+using Xunit;
+
+namespace NowherePatrol.Tests
+{
+    [Collection("game")]
+    public class BossTests2
+    {
+        readonly GameFixture game;
+        public BossTests2(GameFixture game) { this.game = game; }
+
+        /// <summary>
+        /// HOVER HORN: the flyer takes a shot and moves its phase on; its death hands the stage to the bridge
+        /// handler (HANDLER, INDEX.W 1), whose death ends the level.
+        /// </summary>
+        [Fact]
+        public void HoverHornTakesShotsChangesPhaseAndHandsOverToTheBridgeThatEndsTheLevel()
+        {
+            try
+            {
+                var boss = Fight.Enter(game, "miniboss 3", "FLYER");
+                Fight.Entrance(game, boss);
+                Fight.Shoot(game, boss, 120);
+                int phase = Fight.Phase(boss);
+                boss.HP = boss.OLDHP - 1;
+                Assert.True(game.Until(() => Fight.Phase(boss) == phase + 1, 10), "the flyer stayed in phase " + phase);
+                Global.currenthits = 1;
+                boss.HP = 0;
+                var handler = FP.world._update.OfType<ScriptFoe>().First(e => e.label == "HANDLER");
+                Assert.True(game.Until(() => { Global.HP = 100; return handler.INDEX.W == 1f; }, 400), "the flyer's death never woke the bridge handler");
+                Fight.Kill(game, handler);
+            }
+            finally { Fight.Leave(game); }
+        }
+
+        /// <summary>FAIRY BELL: open to shots once its hands hold the ropes (layer -1); phases of one HP (IfDead); death ends the level.</summary>
+        [Fact]
+        public void FairyBellTakesShotsChangesPhaseAndEndsTheLevel()
+        {
+            try
+            {
+                var boss = Fight.Enter(game, "boss 3", "BELL");
+                Fight.Entrance(game, boss);
+                Fight.Shoot(game, boss, 600);
+                int phase = Fight.Phase(boss);
+                boss.HP = boss.OLDHP - 1;
+                Assert.True(game.Until(() => Fight.Phase(boss) == phase + 1, 10), "the bell stayed in phase " + phase);
+                Fight.Kill(game, boss);
+            }
+            finally { Fight.Leave(game); }
+        }
+
+        /// <summary>
+        /// MIRROR CREEP: the body ignores shots; its orbiting weak points take them and pass the damage on. A weak
+        /// point whose share is spent breaks off; the drum's death ends the level.
+        /// </summary>
+        [Fact]
+        public void MirrorCreepTakesShotsOnItsWeakPointsLosesThemAndEndsTheLevel()
+        {
+            try
+            {
+                var boss = Fight.Enter(game, "boss 4", "DRUM");
+                var weak = (List<ScriptFoe>)Fight.Field(boss, "weakness");
+                Fight.Shoot(game, boss, 120, weak[0]);
+                weak[0].HP = 0;
+                Assert.True(game.Until(() => weak[0].world == null, 10), "a spent weak point stayed");
+                Fight.Kill(game, boss);
+            }
+            finally { Fight.Leave(game); }
+        }
+
+        /// <summary>MURKY: the head weak point passes its damage to the giant; phases of one HP (cdk, from the wander of phase 0); death ends the level.</summary>
+        [Fact]
+        public void MurkyTakesShotsOnItsHeadChangesPhaseAndEndsTheLevel()
+        {
+            try
+            {
+                var boss = Fight.Enter(game, "boss 5", "GIANT");
+                var weak = (List<ScriptFoe>)Fight.Field(boss, "weakness");
+                Fight.Shoot(game, boss, 120, weak[0]);
+                int phase = Fight.Phase(boss);
+                boss.HP = boss.OLDHP - 1;
+                Assert.True(game.Until(() => Fight.Phase(boss) == phase + 1, 10), "MURKY stayed in phase " + phase);
+                Fight.Kill(game, boss);
+            }
+            finally { Fight.Leave(game); }
+        }
+    }
+}
