@@ -1292,6 +1292,11 @@ namespace NowherePatrol
 					Scene.DoShake = Vector3.Zero;
 				}, delegate()
 				{
+					// The cut-in ends: the figure gives way to the finale MURKY (as Murky's chase in
+					// EntityScripts.8 hands over) and the player gets the controls back.
+					FP.world.remove(E);
+					FP.world.add(new Entities.ScriptFoe(E.x - E.levelWidth / 2, E.y - E.levelHeight / 2) { label = "CORRUPTMURKY", levelWidth = 64, levelHeight = 64 });
+					Entities.Global.ENABLE = ControlState.enabled;
 				}),
 			});
 			se.Start();

@@ -120,6 +120,9 @@ namespace NowherePatrol
                     Global.AngRipple.Parameters["time"].SetValue(Scene.t*-0.1f);
                     warningstrip1.render(T);
 
+                    // GET READY! sits between the stripes, over the black band, with the subtitle under it.
+                    Title.render(T);
+
                     SubTitle.text = "-" + Global.Current.SubTitle + "-";
                     SubTitle.color = Color.White;
                     SubTitle.color.A = (byte)FP.lerp(0f,255f,SubTitleAlpha);

@@ -25,7 +25,10 @@ def layer(alias, objs):  # objs: (x, y, clipX, clipY, clipW, clipH) into tileset
 def room(entities, layers_before='', layers_after='', terrain=''):
     return f'<room>\n{layers_before}  <entity>\n{"".join(entities)}  </entity>\n{terrain}{layers_after}</room>'
 
-def floor(w, extra=''):  # ground strip across the room and a wall just past each side (the player can't walk out): tile layer + solid terrain
+def floor(w, extra='', scroll=False):  # ground strip across the room and a wall just past each side (the player can't walk out): tile layer + solid terrain
+    if scroll:  # a scrolling stage: one ground a screen, which the moving CameraLock wraps ahead of itself; no walls
+        return (layer('floor', [(x, 144, 0, 0, 320, 36) for x in range(0, w, 320)]),
+                '  <terrain>\n' + ''.join(f'    <ground x="{x}" y="144" points="0,0 320,0 320,36 0,36" type="Ground"/>\n' for x in range(0, w, 320)) + extra + '  </terrain>\n')
     return (layer('floor', [(x, 144, 0, 0, 320, 36) for x in range(0, w, 320)]),
             f'  <terrain>\n    <ground x="0" y="144" points="0,0 {w},0 {w},36 0,36" type="Ground"/>\n'
             + ''.join(f'    <ground x="{x}" y="-180" points="0,0 16,0 16,360 0,360" type="Ground"/>\n' for x in (-16, w)) + extra + '  </terrain>\n')
@@ -35,11 +38,13 @@ def rope(label, x, y):  # Rope reads Tearable, Stiffness and a path of >= 2 node
 
 def mark(label, x, y, w=16, h=16): return ent('LiteEntity', x, y, w, h, label)
 
-def stage(bosses, markers=(), screens=1, extra_layers=''):
-    """Player, CameraLock CAM over the whole room, ground marker + terrain, the boss script's markers, the boss(es)."""
+def stage(bosses, markers=(), screens=1, extra_layers='', scroll=None):
+    """Player, CameraLock CAM over the whole room, ground marker + terrain, the boss script's markers, the boss(es).
+    scroll (extra CAM properties): a scrolling stage, two screens, whose CAM of one screen moves with CameraLock loop
+    Level (set by the 'Loop' property or by the boss) and wraps the grounds (one a screen) ahead of itself."""
     w = screens * 320
-    lay, ter = floor(w)
-    ents = [ent('Player', 48, 96, 32, 32), ent('CameraLock', 0, 0, w, 180, 'CAM', {'Lock X': 'True', 'Lock Y': 'True'}),
+    lay, ter = floor(w, scroll=scroll is not None)
+    ents = [ent('Player', 48, 96, 32, 32), ent('CameraLock', 0, 0, w if scroll is None else 320, 180, 'CAM', {'Lock X': 'True', 'Lock Y': 'True', **(scroll or {})}),
             mark('ground', 0, 144, w, 36)] + list(markers) + list(bosses)
     return screens, room(ents, lay + extra_layers, '', ter)
 
@@ -58,15 +63,16 @@ stages = {
                         [rope('clapper', 256, 40), mark('center', 152, 82), ent('ScriptFoe', 0, 0, 8, 8, 'HANDLER$BRIDGEHANDLER')]
                         + [ent('ScriptFoe', 40 + 48 * i, 128, 54, 16, f'{i}$BRIDGE') for i in range(6)],  # bridges the flyer's death hands over to
                         extra_layers=layer('glow', [(144, 56, 0, 0, 32, 32)])),
-    'boss 3':     stage(foe('BELL', 112, 16, 96, 96), [rope('lefty', 96, 0), rope('righty', 224, 0)] + walls),  # FAIRY BELL
-    'boss 4':     stage(foe('DRUM', 112, 16, 96, 96), walls),                                         # MIRROR CREEP
+    'boss 3':     stage(foe('BELL', 112, 16, 96, 96), [rope('lefty', 96, 0), rope('righty', 224, 0)] + walls,  # FAIRY BELL
+                        screens=2, scroll={}),                                                      # (BellBoss starts the loop)
+    'boss 4':     stage(foe('DRUM', 112, 16, 96, 96), walls, screens=2, scroll={'Loop': 'Level'}),    # MIRROR CREEP
     'boss 5':     stage(foe('GIANT', 128, 32),                                                        # MURKY
                         [rope('lefty', 96, 0), rope('righty', 224, 0), mark('leftball', 88, 48), mark('rightball', 216, 48),
                          mark('0', 160, 144),   # k1/k2: where the PREMURKY cut-in MURKY's death spawns leads the player
                          mark('k2', 200, 112), ent('LiteEntity', 240, 112, 16, 16, 'k1', path=[(240, 112), (160, 112), (80, 112)])]),
     'boss ex1':   stage(foe('WORM', 224, 64)),                                                        # HOT DOG
     'boss ex3':   stage(foe('HANDLORD', 224, 48)),                                                    # THE HANDLER
-    'boss 6':     stage(foe('PREMURKY', 240, 48, 32, 32) + foe('CORRUPTMURKY', 528, 48),             # finale: cut-in, then the fight
+    'boss 6':     stage(foe('PREMURKY', 240, 48, 32, 32),             # finale: the cut-in, whose end brings CORRUPTMURKY
                         [mark('k2', 200, 112), ent('LiteEntity', 240, 112, 16, 16, 'k1', path=[(240, 112), (400, 112), (560, 112)]),
                          mark('MURKY_MID', 480, 112), mark('LEVELEND_R', 600, 112),
                          ent('LiteEntity', 240, 48, 16, 16, 'MPLATFORM', path=[(240, 48), (480, 48)])], screens=2),

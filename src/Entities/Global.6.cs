@@ -567,7 +567,14 @@ namespace NowherePatrol.Entities
                     img.visible = false;
                 }
                 img.visible = true;
-                b.collide(CollideType.hazard, b.x, b.y);
+                // A shard hurts the foe it overlaps, once every interruptmax frames (interrupted
+                // counts down in Bullet.update).
+                Enemy e = b.collide(CollideType.hazard, b.x, b.y) as Enemy;
+                if (e != null && !e.IGNOREBULLETS && b.interrupted <= 0)
+                {
+                    e.GetHit(b);
+                    b.interrupted = b.interruptmax;
+                }
             }
 
             public void Hit()

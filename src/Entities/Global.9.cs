@@ -100,6 +100,10 @@ namespace NowherePatrol.Entities
                 img.visible = true;
                 // Standing in a hazard while interruptible drains HP by 0.015 per frame.
                 if (b.touch(CollideType.hazard, b.x, b.y) && b.interrupt) b.HP = FP.approach(b.HP, 0, 0.015f);
+                // Once it deals attack collision it hurts the foe it overlaps, once every
+                // interruptmax frames (interrupted counts down in Bullet.update).
+                Enemy e = b.type == CollideType.attack ? b.collide(CollideType.hazard, b.x, b.y) as Enemy : null;
+                if (e != null && !e.IGNOREBULLETS && b.interrupted <= 0) { e.GetHit(b); b.interrupted = b.interruptmax; }
                 if (stoppedbullet) b.interruptmax = 3;
                 b.DMG = stoppedbullet ? 1/1000f : 0.0005f;
             }

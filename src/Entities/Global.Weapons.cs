@@ -212,6 +212,14 @@ namespace NowherePatrol.Entities
                 // Each bounce squashes the sprite, which then springs back.
                 bouncescale = FP.lerp(bouncescale, 1, 0.2f);
                 b.DMG = 0.0005f * dmgscale;
+                // It hurts the foe it overlaps, once every interruptmax frames (interrupted counts
+                // down in Bullet.update).
+                Enemy e = b.collide(CollideType.hazard, b.x, b.y) as Enemy;
+                if (e != null && !e.IGNOREBULLETS && b.interrupted <= 0)
+                {
+                    e.GetHit(b);
+                    b.interrupted = b.interruptmax;
+                }
                 b.priority--;
             }
 
