@@ -239,6 +239,9 @@ namespace NowherePatrol
                         var dd = dir;
                         var shotangle = 0f;
                         var flagged = inversepercent;
+                        // The windup and the shot are KnightAttack's steps (.12); the flags pick
+                        // the bullet (2048 knight_spam, 4096 knight_raytrack, else knight_slash).
+                        var slash = new KnightAttack { Owner = this, flags = flags };
 
                         add = FP.array(
                             Events.EasyEvent(15, () =>
@@ -275,15 +278,9 @@ namespace NowherePatrol
                             )
                             ,
                             Events.EasyEvent(60 +
-                                (hasflag(flags, 2048) ? 160 : (hasflag(flags, 4096) ? 120 : 0)), () =>
-                            {
-                            }, () =>
-                            {
-                            })
+                                (hasflag(flags, 2048) ? 160 : (hasflag(flags, 4096) ? 120 : 0)), slash.SlashWindupReset, slash.SlashWindupStep)
                             ,
-                            Events.EasyEvent(1, () =>
-                            {
-                            })
+                            Events.EasyEvent(1, slash.FireSlash)
                         );
                         break;
 

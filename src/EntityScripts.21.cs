@@ -398,9 +398,12 @@ namespace NowherePatrol
                         {
                             switch (Phase)
                             {
-                                // Only phase 0 refills the queue; other phases rely on actions
-                                // added elsewhere.
+                                // Phase 0 is the entrance; phases 1 to 3 loop their own list of
+                                // moves (0x400 | target bits), dashes and charged shots.
                                 case 0: actions.Add(0x100000); break;
+                                case 1: actions.AddRange(new[] { 0x400 | 0x8, 0x400000, 1, 0x400 | 0x200, 0x400000, 2, 0x400 | 0x80, 0x400000, 1 }); break;
+                                case 2: actions.AddRange(new[] { 0x800000, 2, 0x400 | 0x8 | 0x2000, 0x400000, 0x400000, 1 }); break;
+                                case 3: actions.AddRange(new[] { 0x800000, 0x400000, 2, 0x800000, 0x400 | 0x8 | 0x4000, 0x400000, 0x400000, 0x400000, 2 }); break;
                             }
                         }
                     }

@@ -12,7 +12,8 @@ namespace NowherePatrol {
 
         public static void KETTLE(Entity _E) {
             ScriptFoe E = (ScriptFoe)_E;
-            int Phase = 1;
+            // ChargerBoss opens in phase 0 with its entrance, which moves it on to phase 1.
+            int Phase = 0;
 
             // Compares the player with the boss's horizontal middle (x plus half the level width),
             // so dir is the sign of which side the player stands on.

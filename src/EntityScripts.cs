@@ -970,8 +970,15 @@ namespace NowherePatrol
 			E.img.centerOrigin();
 			E.debugDraw = false;
 			bool fire = false;
+			// The magnet sees its own death (flash, then the burst below) before the foe's removal at
+			// no HP takes it.
+			E.canRemove = false;
 			E.destroyscript = delegate () {
 				Scene.Emit.play(FX.Angular, FP.array(E.x, E.y - 8, 0.5f, 90f, 30f), FX.SmokeMediumAnim, true);
+				// With INDEX.W 1 (the tutorial's star foe) the parent LiteEntity is flagged
+				// through vars[0], as the magnet's closure (DrowsyState.OnDeath) does.
+				if (E.INDEX.W == 1)
+					(E.parent as Entities.LiteEntity).vars[0] = 1;
 			};
 
 			// A random phase, passed into the alarm after being tripled, keeps magnets from firing
@@ -1023,12 +1030,9 @@ namespace NowherePatrol
 					FP.world.add(new Entities.Bullet(E.x, E.y, null, "mob_" + E.label));
 					e.HP = 0;
 					Sound.explodetiny.Play();
-					// With INDEX.W 1 (the tutorial's star foe) the parent LiteEntity is flagged
-					// through vars[0], as the magnet's closure (DrowsyState.OnDeath) does.
-					if (E.INDEX.W == 1)
-						(E.parent as Entities.LiteEntity).vars[0] = 1;
 
 					die = -1;
+					e.canRemove = true;
 				}
 
 				if (e.destroyed)

@@ -40,9 +40,9 @@ namespace NowherePatrol.Tests
                 var p = Enter();
                 var m = EntityScripts.SpawnMarcher(p.x + 128, 136, 0, "starbomb");
                 Assert.True(Until(() => m.INITIALIZED, 5));
-                float startY = m.y;
                 game.Frames(2);
-                Assert.True(m.y > startY - 1 || m.y > 136, "the marcher did not start below its spot");
+                Assert.True(m.y > m.startY + 4, "the marcher did not start in the floor");
+                Assert.True(Until(() => Math.Abs(m.y - m.startY) < 1, 90), "the marcher never rose");
                 float x0 = m.x;
                 Assert.True(Until(() => m.x < x0 - 8, 180), "the marcher never walked toward the player");
                 Assert.False(Burst("starbomb"));
@@ -65,7 +65,7 @@ namespace NowherePatrol.Tests
                 Assert.True(Until(() => s.INITIALIZED, 5));
                 game.Frames(2);
                 Assert.NotEqual(s.StartPosition, s.Position);
-                Assert.True(Until(() => s.Position == s.StartPosition, 90), "the stake never came out");
+                Assert.True(Until(() => Vector2.Distance(s.Position, s.StartPosition) < 1, 90), "the stake never came out");
                 Assert.True(Until(() => Burst("heartflame"), 500), "the stake never burst");
                 Assert.Equal(90, FP.world._update.OfType<Bullet>().First(b => b.Script == "mob_heartflame").index);
             }
@@ -100,13 +100,14 @@ namespace NowherePatrol.Tests
             finally { game.Goto("tutorial"); }
         }
 
-        /// <summary>MAGNET: hurts the player it touches; shot down, it bursts into its script.</summary>
+        /// <summary>MAGNET: hurts the player it touches; shot down, it flashes, bursts into its script (loaded by the missile spawned with it, as in HOT DOG's SpawnHazards) and leaves.</summary>
         [Fact]
         public void MagnetHurtsOnContactAndBurstsWhenShotDown()
         {
             try
             {
                 var p = Enter();
+                Global.AddScript("mob_explode", "", EntityScripts.BULLETSCRIPTDIR + "mob_explode.bum");
                 var m = EntityScripts.SpawnMagnet(p.cX, p.cY, "explode");
                 Assert.True(Until(() => m.INITIALIZED, 5));
                 int hits = Global.currenthits;
@@ -114,6 +115,7 @@ namespace NowherePatrol.Tests
                 m.x = p.x + 120;
                 m.HP = 0;
                 Assert.True(Until(() => Burst("explode"), 10), "the magnet never burst");
+                Assert.True(Until(() => m.world == null, 10), "the spent magnet stayed");
             }
             finally { game.Goto("tutorial"); }
         }

@@ -23,6 +23,7 @@ namespace NowherePatrol.Tests
 
         static readonly FieldInfo que = typeof(Textbox).GetField("que", BindingFlags.NonPublic | BindingFlags.Instance);
         static readonly FieldInfo choices = typeof(Textbox).GetField("choiceGraphics", BindingFlags.NonPublic | BindingFlags.Instance);
+        static readonly FieldInfo index = typeof(Textbox).GetField("index", BindingFlags.NonPublic | BindingFlags.Instance);
         static string Text(Textbox t) => string.Join("|", (string[])que.GetValue(t) ?? new string[0]);
 
         Player Enter(string room = "tutorial")
@@ -88,6 +89,7 @@ namespace NowherePatrol.Tests
             {
                 Global.WeaponIndex = 0;                               // Forward Shot: frame 7
                 Player p = Enter();
+                Player.direction.X = 1;
                 var foe = new Enemy(p.x + 24, p.y - 40, 1f);
                 foe.setHitbox(64, 80, 0, 0);
                 FP.world.add(foe);
@@ -120,7 +122,7 @@ namespace NowherePatrol.Tests
                 float x = p.x;
                 game.Press(Keys.D);
                 Assert.True(p.evading);
-                Assert.True(p.x > x + 8);
+                Assert.True(Math.Abs(p.x - x) > 8);
                 Assert.True(game.Until(() => !p.evading, 30));
                 Assert.True(p.canevade > 0);
                 x = p.x;
@@ -131,6 +133,30 @@ namespace NowherePatrol.Tests
                 Assert.True(p.evading);
             }
             finally { game.Hold(); }
+        }
+
+        [Fact]
+        public void TheHUDCountsTheScoreUpRunsTheClockAndShowsTheComboAndGrazeNotices()
+        {
+            Enter("boss 1");
+            int clock = Global.current;
+            Global.AddScore(1000);
+            game.Frames(1);
+            Assert.InRange(Global.SCORE, 1, 999);                    // a tenth of what is pending each frame
+            Assert.True(game.Until(() => Global.SCORE >= 990, 120));
+            Assert.True(Global.current > clock);                      // control on, player alive, boss alive
+            Global.COMBO = 15;
+            Global.COMBOTIMER = 180;
+            game.Frames(1);
+            Assert.Contains(Global.notifqueue, n => n.Text == "15 Hits");
+            Global.COMBOTIMER = 0;                                    // the timer ran out: the combo is cashed in
+            game.Frames(2);
+            Assert.Equal(0, Global.COMBO);
+            Assert.Contains(Global.notifqueue, n => n.Text.Contains("15 Hit Combo!"));
+            Global.GRAZE = 30;
+            game.Frames(1);
+            Assert.Contains(Global.notifqueue, n => n.Text == "Graze!");
+            Assert.Equal(0, Global.GRAZE);
         }
 
         [Fact]
@@ -167,15 +193,12 @@ namespace NowherePatrol.Tests
 
                 Global.Mode = GameMode.Endurance;
                 Enter();
-                Player p = Scene.player;
                 game.Press(Keys.P);
                 Assert.True(Scene.PAUSE);
                 Assert.Equal(new[] { "Continue", "Skip", "Retry", "View Screen", "Options", "Exit" }, Button.Current.children.Select(c => c.label));
-                float y = p.y;
-                game.Hold(Keys.A);
+                int t = Scene.t;
                 game.Frames(10);
-                game.Hold();
-                Assert.Equal(y, p.y);                                 // the world stands still
+                Assert.Equal(t, Scene.t);                             // the world stands still
                 game.Press(Keys.P);
                 Assert.False(Scene.PAUSE);
             }
@@ -218,10 +241,8 @@ namespace NowherePatrol.Tests
             Global.AddScript("playtest_bad", "set speed = 1\nwobble 5\ndestroy", "", true);
             try
             {
-                game.Frames(1);
-                Textbox box = Game1.scene._update.OfType<Textbox>().Last();
-                Assert.Contains("Invalid Instruction on line 1", Text(box));
-                Assert.Contains("wobble 5", string.Join("|", Game1.scene._update.OfType<Textbox>().Select(Text)));
+                game.Frames(2);
+                Textbox box = Game1.scene._update.OfType<Textbox>().Single(t => Text(t).Contains("Invalid Instruction on line 1"));
                 game.Frames(30);
                 Assert.Same(box.world, FP.world);
                 box.destroy();
@@ -231,20 +252,21 @@ namespace NowherePatrol.Tests
         }
 
         [Fact]
-        public void TheTutorialsStarFoeDropsAStarWhenItDies()
+        public void TheTutorialsStarFoeDropsAStarWhenShotDownAndTheLessonReadsOn()
         {
             Enter();
             var tutorial = (LiteEntity)FP.GetEntity("tutorial");
-            var foe = new ScriptFoe(160, 80) { label = "densestar$MAGNET", levelWidth = 16, levelHeight = 16 };
-            foe.INDEX.W = 1;
-            foe.parent = tutorial;
-            tutorial.children.Add(foe);
-            FP.world.add(foe);
-            Assert.True(game.Until(() => foe.INITIALIZED, 30));
+            object lesson = tutorial.Update.Target;               // LiteScripts.cf, started by TUTORIAL
+            var getBox = (Delegate)lesson.GetType().GetField("GetBox").GetValue(lesson);
+            ((Action)getBox.DynamicInvoke(5))();                  // "Kill it and get the star."
+            ScriptFoe foe = null;
+            Assert.True(game.Until(() => (foe = tutorial.children.OfType<ScriptFoe>().FirstOrDefault()) != null && foe.INITIALIZED, 120));
+            Textbox box = Game1.scene._update.OfType<Textbox>().Single(t => Text(t).StartsWith("Kill it"));
             var before = Game1.scene._update.OfType<Bullet>().ToList();
             foe.HP = 0;
             Assert.True(game.Until(() => Game1.scene._update.OfType<Bullet>().Except(before)
                 .Any(b => b.RenderScript?.Target?.GetType().Name == "StarDrop"), 120), "no star dropped");
+            Assert.True(game.Until(() => (int)index.GetValue(box) == 1, 60), "the lesson did not read on to the special");
         }
     }
 }

@@ -40,6 +40,8 @@ namespace NowherePatrol.Entities
         public override void added()
         {
             base.added();
+            // The lock covers its level rectangle: the player finds it by collision, bosses read its size.
+            setHitbox(levelWidth, levelHeight);
             LockX = bool.Parse(property["Lock X"]);
             LockY = bool.Parse(property["Lock Y"]);
             if (property.ContainsKey("Loop"))
