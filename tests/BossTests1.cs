@@ -18,6 +18,7 @@ namespace NowherePatrol.Tests
         /// <summary>Enters the room with the bounce shot as main weapon and waits for the boss's script to start.</summary>
         public static ScriptFoe Enter(GameFixture game, string room, string label)
         {
+            weapon = Global.WeaponIndex;
             Global.WeaponIndex = 5;
             Assert.True(game.Goto(room));
             ScriptFoe boss = null;
@@ -73,9 +74,13 @@ namespace NowherePatrol.Tests
                 boss.label + "'s death never ended the level");
         }
 
+        static int weapon;
+
+        /// <summary>Lets go of the keys, puts back the weapon and the time scale and leaves for "tutorial".</summary>
         public static void Leave(GameFixture game)
         {
             game.Hold();
+            Global.WeaponIndex = weapon;
             Game1.TimeScale = 1f;
             game.Goto("tutorial");
         }
@@ -91,13 +96,16 @@ namespace NowherePatrol.Tests
         /// The fight of a boss whose phases are one HP each (its PhaseChange hook runs on a change of one HP and
         /// sets HP = MAXHP - Phase): shot, one HP off moves the phase on at once, death ends the level.
         /// </summary>
-        void OneHpPhases(string room, string label, int open = 120)
+        void OneHpPhases(string room, string label, int fires = 0)
         {
             try
             {
                 var boss = Fight.Enter(game, room, label);
                 Fight.Entrance(game, boss);
-                Fight.Shoot(game, boss, open);
+                if (fires > 0)
+                    Assert.True(game.Until(() => { Global.HP = 100; return FP.world._update.OfType<Bullet>().Any(b => b.PARENT == boss && !b.remove); }, fires),
+                        label + " fired no bullet of its patterns");
+                Fight.Shoot(game, boss);
                 int phase = Fight.Phase(boss);
                 boss.HP = boss.OLDHP - 1;
                 Assert.True(game.Until(() => Fight.Phase(boss) == phase + 1, 10), label + " stayed in phase " + phase);
@@ -113,7 +121,7 @@ namespace NowherePatrol.Tests
         public void GigaRookTakesShotsChangesPhaseAndEndsTheLevel() => OneHpPhases("boss 1", "PILLAR");
 
         [Fact]
-        public void KettleklopsTakesShotsChangesPhaseAndEndsTheLevel() => OneHpPhases("miniboss 2", "KETTLE");
+        public void KettleklopsFiresTakesShotsChangesPhaseAndEndsTheLevel() => OneHpPhases("miniboss 2", "KETTLE", 240);
 
         /// <summary>The pawn's second phase starts at half HP, when it next picks an action on the ground.</summary>
         [Fact]
