@@ -1296,8 +1296,18 @@ namespace NowherePatrol
 					Scene.DoShake = Vector3.Zero;
 				}, delegate()
 				{
-					// The cut-in ends: the figure gives way to the finale MURKY (as Murky's chase in
-					// EntityScripts.8 hands over) and the player gets the controls back.
+					// The cut-in ends. After boss 5 (whose results fade out in the room) it leaves the
+					// stage as GanderState.End in EntityScripts.7 does: to level select (in Endurance
+					// on to the next stage), or on a bad end outside level select to the ending in
+					// "cutscenes". In the finale the figure gives way to the finale MURKY (as Murky's
+					// chase in EntityScripts.8 hands over) and the player gets the controls back.
+					if (Scene.LevelRoomName == "boss 5")
+					{
+						var ending = Entities.Global.Mode != GameMode.LevelSelect && Entities.Level.BadEnd();
+						Entities.Global.MenuIndex = ending ? Entities.MenuState.none : Entities.MenuState.levelselect;
+						Scene.GotoLevel(ending ? "cutscenes" : "menus");
+						return;
+					}
 					FP.world.remove(E);
 					FP.world.add(new Entities.ScriptFoe(E.x - E.levelWidth / 2, E.y - E.levelHeight / 2) { label = "CORRUPTMURKY", levelWidth = 64, levelHeight = 64 });
 					Entities.Global.ENABLE = ControlState.enabled;
@@ -1333,7 +1343,7 @@ namespace NowherePatrol
 					{
 						if (index % 2 == 0)
 						{
-							Scene.Emit.play(FX.Shrink, FP.array(k1.Pathline.nodes[index / 30].X - k1.Pathline.nodes[(index - 60) / 30].X < 0 ? k1.x + k1.width : k1.x, k1.Pathline.nodes[index / 30].Y, 0f, 0f, 60f), FX.FlashRepeatAnim, true);
+							Scene.Emit.play(FX.Shrink, FP.array(k1.Pathline.nodes[index / 60].X - k1.Pathline.nodes[(index - 60) / 60].X < 0 ? k1.x + k1.width : k1.x, k1.Pathline.nodes[index / 60].Y, 0f, 0f, 60f), FX.FlashRepeatAnim, true);
 						}
 					}
 				}

@@ -73,6 +73,25 @@ namespace NowherePatrol.Tests
             finally { Fight.Leave(game); }
         }
 
+        /// <summary>
+        /// A scrolling stage (MIRROR CREEP's CAM loops the level): past the first wrap of the ground the view's edges
+        /// still hold the player who stood still on the ground, and the camera keeps to the lock.
+        /// </summary>
+        [Fact]
+        public void AScrollingStageHoldsAStillPlayerOnTheGroundInTheView()
+        {
+            try
+            {
+                Fight.Enter(game, "boss 4", "DRUM");
+                var cam = (CameraLock)FP.GetEntity("CAM");
+                Player p = Scene.player;
+                Assert.True(game.Until(() => { Global.HP = 100; return cam.x > 400; }, 400), "the stage did not scroll");
+                Assert.True(p.onGround && p.x >= cam.x && p.x <= cam.x + cam.levelWidth, $"the player at {p.x},{p.y} left the view at {cam.x}");
+                Assert.InRange(Game1.cam.UnCentered.X, cam.x - 8, cam.x + 8);
+            }
+            finally { Fight.Leave(game); }
+        }
+
         /// <summary>MURKY: the head weak point passes its damage to the giant; phases of one HP (cdk, from the wander of phase 0); death ends the level.</summary>
         [Fact]
         public void MurkyTakesShotsOnItsHeadChangesPhaseAndEndsTheLevel()

@@ -113,6 +113,49 @@ namespace NowherePatrol.Tests
             finally { game.Hold(); Global.WeaponIndex = weapon; }
         }
 
+        /// <summary>Holds Shoot with weapon Items[index] next to a foe of HP 1 for the given frames; gives the foe.</summary>
+        Enemy ShootAtAFoe(int index, int frames, Action<int> eachFrame = null)
+        {
+            int weapon = Global.WeaponIndex;
+            try
+            {
+                Global.WeaponIndex = index;
+                Player p = Enter();
+                Player.direction.X = 1;
+                var foe = new Enemy(p.x + 24, p.y - 40, 1f);
+                foe.setHitbox(64, 80, 0, 0);
+                FP.world.add(foe);
+                game.Hold(Keys.S);
+                for (int i = 0; i < frames; i++) { game.Frames(1); eachFrame?.Invoke(i); }
+                return foe;
+            }
+            finally { game.Hold(); Global.WeaponIndex = weapon; }
+        }
+
+        [Fact]
+        public void TheSpreadShotsScrewsHurtAFoe()
+        {
+            Enemy foe = ShootAtAFoe(2, 30);
+            Assert.True(foe.HP < 1f, "the screws did not hurt the foe");
+        }
+
+        [Fact]
+        public void TheStargunsStarHurtsAFoeWhileItFlies()
+        {
+            Enemy foe = ShootAtAFoe(6, 30);
+            Assert.True(foe.HP < 1f, "the star did not hurt the foe");
+        }
+
+        [Fact]
+        public void TheBoomerangsHammerSwingsHurtsAFoeAndEndsSoTheNextThrowComes()
+        {
+            var hammers = new System.Collections.Generic.HashSet<Bullet>();
+            Enemy foe = ShootAtAFoe(4, 150, i => { if (Global.Hammer != null) hammers.Add(Global.Hammer); });
+            Assert.True(foe.HP < 1f, "the hammer did not hurt the foe");
+            Assert.True(hammers.Count >= 2, "no second throw: " + hammers.Count);
+            Assert.All(hammers.Take(hammers.Count - 1), h => Assert.True(h.destroyed || h.world == null));
+        }
+
         [Fact]
         public void EvadeDashesAndIsRefusedUntilItsCooldownRunsOut()
         {

@@ -84,6 +84,9 @@ namespace NowherePatrol.Entities
                     Game1.scene.QuadTree.bounds = Game1.scene.bounds;
                     loopOffset += speed;
                     Position += speed;
+                    // The view's edges hold the player inside the lock: the wrapped ground lies
+                    // only under the view, and the camera keeps to the lock while the player touches it.
+                    if (LockX && Scene.player != null) Scene.player.x = FP.clamp(Scene.player.x, x + Scene.player.halfWidth, x + levelWidth - Scene.player.halfWidth);
                     Camera.RestrainCameraToLevelBoundary = false;
                     // The wrapped set is gathered once and reused; if the level has no Ground or
                     // TileContainer the query repeats every frame.

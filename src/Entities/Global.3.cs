@@ -158,7 +158,7 @@ namespace NowherePatrol.Entities
                 float xdif = 1, prevx = 1, prevy = 1;
 				float prevfinx = 0, prevfiny = 0;
 				
-				// In normal time the hammer orbits the player as a shield. In stopped time, or
+				// In normal time the hammer swings in an arc around the player. In stopped time, or
 				// while hovering, it flies free.
 				bool followplayer = !Scene.timeStop;
 
@@ -201,192 +201,15 @@ namespace NowherePatrol.Entities
 					, -((float)Math.Atan2(dir.Y != 0 ? -1 : dir.Y, -dir.X)) * -57.29578f - 15, 30), FX.MedFlashAnim, true);
 
 
-                Hammer = new Bullet(null, posx, posy, delegate(Bullet b)
-                {
-                    b.visible = true;
-                    // Following mode: the hammer acts as a shield while the player is not hurt,
-                    // and turns back into an attack on layer 20 while the player is hurt.
-                    if(followplayer && b.type == CollideType.attack)
-                    {
-                        if (p.hurt == 0) 
-                        {
-                            if (b.interrupt || p.hover) b.die(null);
-
-                            b.layer = 3;
-                            b.type = CollideType.shield;
-                        }
-                        else  
-                        {
-                            b.layer = 20;
-                            b.type = CollideType.attack;
-                        }
-                        b.xscale = width;
-                        b.angle = 0;
-
-                        FP.EllipsePoint(ellipseAngle, 24, 24, p.x, p.y, out finalx, out finaly);
-                        // The catch-up step doubles each frame: 2, 4, 8 and so on. It resets to 1
-                        // once the hammer has moved 2 pixels or less since the last frame.
-                        b.x = FP.approach(b.x, p.x, xdif *= 2);
-                        b.y = FP.approach(b.y, p.y, xdif *= 2);
-
-                        if (FP.distanceSquared(prevfinx, prevfiny, b.x, b.y) <= 4) xdif = 1;
-
-                        prevx = finalx; prevy = finaly;
-                        prevfinx = b.x; prevfiny = b.y;
-						
-						FP.approachAngle(ref ellipseAngle, 0, 6);
-
-						// Within 16 pixels of the player, the orbit target is pulled one unit
-						// further toward the player's position.
-						if (FP.distanceSquared(b.x, b.y, p.x, p.y) < 256)
-						{
-							finaly = FP.approach(finaly, p.y, 1);
-							finalx = FP.approach(finalx, p.x, 1);
-						}
-
-						b.x = FP.lerp(b.x, finalx, stickfactor);
-						b.y = FP.lerp(b.y, finaly, stickfactor);
-						
-                    }
-                    else
-                    {
-                        if (b.type == CollideType.attack)
-                        {
-                            // The velocity is normalized, so a hammer that is standing still gives
-                            // NaN components. The angle checks below then see no exact 0 or 1.
-                            Vector2 vel = Vector2.Normalize(new Vector2(b.cV.X, b.cV.Y));
-                            if (phasethrough)
-                            {
-                                b.setHitboxTo(Polygon.Square(0, 0));
-                            }
-                            // A stuck hammer is pinned relative to stuckent instead of moving.
-                            if (stuck)
-                            {
-                                if (stuckent != null)
-                                {
-                                    if (stuckent.destroyed)
-                                    {
-                                        b.x = stuckent.x + relative.X;
-                                        b.y = stuckent.y + relative.Y;
-                                    }
-                                    else b.x = p.x + relative.X * 2;
-                                }
-                            }
-                            else if(phasethrough) b.move(b.xspeed, b.yspeed);
-                            else b.move(dir.X, dir.Y);
-							if (!b.collideTypes(CollideType.block, b.x, b.y))
-                            {
-                                b.angle = (float)Math.Atan2(vel.Y, vel.X);
-                                spin = 0;
-                                b.priority = 4;
-                            }
-                            else
-                            {
-                                // Touching a block sticks the hammer. The angle is snapped to the
-                                // nearest of 0, 90 or 180 degrees based on the travel axis.
-                                stuck = true;
-                                if (vel.X == 0)
-                                {
-                                    if ((vel.Y == 1 && dir.Y == 1) && p.onGround) { b.priority = 5; }
-    
-                                    b.angle = (float)Math.Atan2(vel.Y, 0);
-    
-                                    if (Math.Abs(b.angle * 57.29578) > 15 && Math.Abs(b.angle * 57.29578) < 165)
-                                    {
-                                        spin = 0;
-                                        b.angle = 3.14159f * 0.5f;
-                                    }
-                                    else if (Math.Abs(b.angle * 57.29578) < 15)
-                                    {
-                                        b.angle = 0;
-                                        spin = 0;
-                                        if (b.xscale == 0) b.xscale = width;
-                                    }
-                                    else
-                                    {
-                                        b.angle = 3.14159f;
-                                        spin = 0;
-                                        if (b.xscale == 0) b.xscale = width;
-                                    }
-                                }
-                                else if (vel.Y == 0)
-                                {
-
-                                    if (Math.Abs(b.angle * 57.29578) > 20 && Math.Abs(b.angle * 57.29578) < 340)
-                                    {
-                                        spin = 0;
-                                        b.angle = 0;
-                                    }
-                                    else if (Math.Abs(b.angle * 57.29578) < 20)
-                                    {
-                                        b.angle = 0;
-                                        spin = 0;
-                                        if (b.xscale == 0) b.xscale = width;
-                                    }
-                                    else
-                                    {
-                                        b.angle = 3.14159f;
-                                        spin = 0;
-                                        if (b.xscale == 0) b.xscale = width;
-                                    }
-                                }
-                                if (b.angle == 0) b.xscale = width;
-                            }
-                        }
-                        spin = FP.approach(spin, 0, World.Elapsed * 6);
-                    }
-                });
-                	// One handler serves both axes. It sticks a free hammer on its first wall
-                	// contact and re-applies the shield or attack role.
-                	Hammer.horizontalCollide = Hammer.verticalCollide = delegate {
-                        if (!followplayer && !stuck)
-                        {
-							// A stuck entity that is destroyed and not solid is dropped, so the
-							// hammer stops following it.
-							if (stuckent != null && stuckent.destroyed && !stuckent.solid) stuckent = null;
-                            stuck = true;
-                        }
-
-                        Bullet b = Hammer;
-
-                        if (followplayer && p.hurt == 0)
-                        {
-                            if (b.interrupt || p.hover) b.die(null);
-
-                            b.layer = 3;
-                            b.type = CollideType.shield;
-                        }
-                        else
-                        {
-							
-                            if (stuckent != null) {
-								if (stuckent.destroyed) {
-									b.x = stuckent.x + relative.X;
-									b.y = stuckent.y + relative.Y;
-								} else b.x = p.x + relative.X * 2;
-							}
-							else {
-							if(!phasethrough) {
-							b.x = p.x + dmgmodifier * b.xspeed;
-							} else {
-								// The small constant keeps the squared speed from ever being
-								// exactly zero.
-								float velocitySquared = b.yspeed*b.yspeed + b.xspeed*b.xspeed + 0.00001f;
-								
-								float velocityX = -b.yspeed * velocitySquared;
-								float velocityY = b.xspeed * velocitySquared;
-								
-								b.x = p.x + dmgmodifier * (b.xspeed - velocityX);
-								b.y = p.y + dmgmodifier * (-b.yspeed - velocityY);
-							}
-							}
-							
-                            b.layer = 20;
-                            b.type = CollideType.attack;
-                        }
-                    };
-
-                Hammer.RenderScript = T => { img.x = Hammer.x; img.y = Hammer.y; img.angle = Hammer.angle; img.render(T); };
+                // The hammer's state lives in a HammerSwing: its Update swings it around the player
+                // (or flies it free), Stick pins it to what it touches, Render draws it.
+                HammerSwing k = new HammerSwing { dir = dir, _ldir = width, img = img, prevfinx = prevfinx, prevfiny = prevfiny, startx = startx, starty = starty,
+                    life = life, angle = angle, _t = t, d = d, p = p, prevx = prevx, prevy = prevy, xdif = xdif, followplayer = followplayer, stuck = stuck,
+                    stickfactor = stickfactor, phasethrough = phasethrough, spin = spin, ellipseAngle = ellipseAngle, finalx = finalx, finaly = finaly,
+                    dmgmodifier = dmgmodifier, stuckent = stuckent, relative = relative };
+                Hammer = k.bul = new Bullet(null, posx, posy, k.Update);
+                Hammer.horizontalCollide = Hammer.verticalCollide = k.Stick;
+                Hammer.RenderScript = k.Render;
 
                 // A hovering throw gets 25 HP instead of 200. The damage is derived from HP: 200 *
                 // 0.00005 = 0.01.
@@ -398,8 +221,7 @@ namespace NowherePatrol.Entities
                 Hammer.feed = !Scene.timeStop;
 
                 Hammer.mask = Polygon.Square(16, 16, -8, -8);
-                // The hammer starts as both attack and shield. The update delegate narrows this to
-                // a single type.
+                // The hammer is both attack and shield.
                 Hammer.type = CollideType.attack | CollideType.shield;
                 Hammer.priority = 5 + FP.rand(10);
 
@@ -408,6 +230,7 @@ namespace NowherePatrol.Entities
                 FP.world.add(Hammer);
 				float amnt =  dir.X == 0 ? 1 : dir.X;
 				amnt *= 3;
+				k.amnt = amnt;
             }
         }
 
@@ -571,6 +394,10 @@ namespace NowherePatrol.Entities
 						vanishing = 2;
 					}
 
+                    // It hurts the foe it overlaps, once every interruptmax frames (interrupted
+                    // counts down in Bullet.update).
+                    Enemy foe = b.collide(CollideType.hazard, b.x, b.y) as Enemy;
+                    if (foe != null && !foe.IGNOREBULLETS && b.interrupted <= 0) { foe.GetHit(b); b.interrupted = b.interruptmax; }
                     // When the screw is destroyed, a debris burst plays on the back emitter if one
                     // exists. Otherwise it plays on the front emitter with the animated frame.
                     if(b.destroyed) { 
@@ -619,7 +446,7 @@ namespace NowherePatrol.Entities
 					}
                     b.interruptmax = ind == 1 ? (ind == 0 ? 5 : 7) : 7;
 					if (Scene.t % 3 == 0 && ind == 1) b.feed = false;
-                    b.mask = null;
+                    b.mask = new Circle(8, -8, -8);
                     b.priority = Scene.timeStop ? add : 4;
                     b.angle = (float)Math.Atan2(dir.Y, dir.X);
                     b.addGraphic(spinimg);
@@ -1004,6 +831,10 @@ namespace NowherePatrol.Entities
 					if(counting > 7f) {
 						vanishing = 2;
 					}
+                    // It hurts the foe it overlaps, once every interruptmax frames (interrupted
+                    // counts down in Bullet.update).
+                    Enemy foe = b.collide(CollideType.hazard, b.x, b.y) as Enemy;
+                    if (foe != null && !foe.IGNOREBULLETS && b.interrupted <= 0) { foe.GetHit(b); b.interrupted = b.interruptmax; }
                     // The destroyed flag set above is cleared in the same frame, and the state
                     // goes back to 0, so the star is reused instead of removed.
                     if(b.destroyed) { b.destroyed = false; stuck = false; vanishing = 0;}
@@ -1017,7 +848,7 @@ namespace NowherePatrol.Entities
                     b.HP = .3f;
                     b.DMG = .004f;
                     b.interruptmax = Scene.timeStop ? 3 : 5;
-                    b.mask = null;
+                    b.mask = new Circle(8, -8, -8);
                     b.feed = !stoppedbullet;
                     b.priority = Scene.timeStop ? add : 4;
                     b.angle = (float)Math.Atan2(dir.Y, dir.X);

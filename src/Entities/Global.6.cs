@@ -433,6 +433,14 @@ namespace NowherePatrol.Entities
                 // A stuck hammer deals damage that grows with its HP. A free swing deals damage
                 // scaled by how long shoot was held.
                 b.DMG = stuck ? b.HP * 6e-05f : 0.00055f * dmgmodifier;
+                // It hurts the foe it overlaps, once every interruptmax frames (interrupted counts
+                // down in Bullet.update).
+                Enemy e = b.collide(CollideType.hazard, b.x, b.y) as Enemy;
+                if (e != null && !e.IGNOREBULLETS && b.interrupted <= 0)
+                {
+                    e.GetHit(b);
+                    b.interrupted = b.interruptmax;
+                }
             }
 
             /// <summary>

@@ -1,0 +1,51 @@
+using System.Linq;
+using Microsoft.Xna.Framework.Input;
+using NowherePatrol.Engine;
+using NowherePatrol.Entities;
+using Xunit;
+
+namespace NowherePatrol.Tests
+{
+    [Collection("game")]
+    public class Boss5WinTests
+    {
+        readonly GameFixture game;
+        public Boss5WinTests(GameFixture game) { this.game = game; }
+
+        /// <summary>Boss 5's win in Endurance: the results fade out in the room, the PREMURKY cut-in plays, and its end
+        /// leaves for level select, which goes on to the next stage (good end), or for the ending (bad end).</summary>
+        [Theory]
+        [InlineData(true, "boss ex1")]
+        [InlineData(false, "cutscenes")]
+        public void MurkysWinBridgesThroughTheCutInToTheNextStageOrTheEnding(bool good, string next)
+        {
+            var saved = (LBRecord[])Level.temp.Clone();
+            var mode = Global.Mode; var done = Global.TutorialDone;
+            try
+            {
+                Global.Mode = GameMode.Endurance; Global.TutorialDone = true; Global.CurrentLevelIndex = 8;
+                for (int i = 1; i < 9; i++)
+                    Level.temp[i] = good ? new LBRecord(i, 0, 0, 1, Global.LevelList[i].BestScore, Cheevo.NONE) : LBRecord.Empty();
+                var boss = Fight.Enter(game, "boss 5", "GIANT");
+                Fight.Kill(game, boss);
+                Assert.Contains(FP.world._update, e => e.label == "PREMURKY");
+                // Through the results and their menus (badge, then "no" on the leaderboard overwrite).
+                Assert.True(game.Until(() =>
+                {
+                    if (Scene.player != null) Global.HP = 100;
+                    if (Scene.t % 20 == 0 && Scene.LevelRoomName == "boss 5")
+                    {
+                        if (Button.Current != null && Button.Current.label == "overwrite") game.Press(Keys.Right);
+                        game.Press(Keys.A);
+                    }
+                    return Scene.LevelRoomName == next;
+                }, 2400), "boss 5's win never went on to " + next);
+            }
+            finally
+            {
+                Level.temp = saved; Global.Mode = mode; Global.TutorialDone = done;
+                Fight.Leave(game);
+            }
+        }
+    }
+}
