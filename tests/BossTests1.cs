@@ -117,6 +117,30 @@ namespace NowherePatrol.Tests
         [Fact]
         public void KnifehoofTakesShotsChangesPhaseAndEndsTheLevel() => OneHpPhases("miniboss 1", "KNIGHT");
 
+        /// <summary>A death through DieFunc ends the level once: one Proxy(1), one win, one record.</summary>
+        [Fact]
+        public void KnifehoofsDeathEndsTheLevelOnce()
+        {
+            try
+            {
+                Global.Mode = GameMode.LevelSelect;
+                Global.CurrentLevelIndex = 1;
+                var boss = Fight.Enter(game, "miniboss 1", "KNIGHT");
+                Fight.Entrance(game, boss);
+                Level level = Global.Current;
+                int records = level.Record.Count, wins = level.wins, ends = 0;
+                var proxy = Global.TestEnt.Proxy;
+                Global.TestEnt.Proxy = o => { if (Convert.ToInt32(o) == 1) ends++; return proxy(o); };
+                Fight.Kill(game, boss);
+                Assert.True(game.Until(() => { Global.HP = 100; return level.Record.Count > records; }, 1200));
+                game.Frames(60);
+                Assert.Equal(1, ends);
+                Assert.Equal(wins + 1, level.wins);
+                Assert.Equal(records + 1, level.Record.Count);
+            }
+            finally { Fight.Leave(game); }
+        }
+
         [Fact]
         public void GigaRookTakesShotsChangesPhaseAndEndsTheLevel() => OneHpPhases("boss 1", "PILLAR");
 

@@ -79,7 +79,8 @@ namespace NowherePatrol.Engine
             for (int i = 0; i < _update.Count; i++)
             {
                 Entity e = _update[i];
-                if (e.active) e.update();
+                // An entity that destroy() has queued to leave is not updated again.
+                if (e.active && !(e.destroyed && _remove.Contains(e))) e.update();
                 e.updateGraphics();
             }
         }
