@@ -601,6 +601,11 @@ namespace NowherePatrol
                     {
                     }, () =>
                     {
+                        E.visible = frontlayer.visible = blade.visible = blade.ishazard = true;
+                        E.IGNOREBULLETS = false;
+                        updatehp = true;
+                        grv = _grv;
+                        QueuedState = 0;
                     });
                     E.IGNOREBULLETS = true;
                     // The boss is revived with 1 HP and MAXHP is raised by one. This makes the HP

@@ -141,6 +141,25 @@ namespace NowherePatrol.Tests
             finally { Fight.Leave(game); }
         }
 
+        /// <summary>A no-hit kill plays the encore, which ends with the knight back and open to shots; its second kill ends the level.</summary>
+        [Fact]
+        public void KnifehoofsEncoreEndsAndItsSecondKillEndsTheLevel()
+        {
+            bool bonused = Global.Bonused;
+            try
+            {
+                var boss = Fight.Enter(game, "miniboss 1", "KNIGHT");
+                Fight.Entrance(game, boss);
+                Global.currenthits = 0;
+                Global.Bonused = false;
+                boss.HP = 0;
+                Assert.True(game.Until(() => { Global.HP = 100; return Global.Bonused; }, 30), "no encore");
+                Assert.True(game.Until(() => { Global.HP = 100; return boss.visible && !boss.IGNOREBULLETS; }, 900), "the encore never ended");
+                Fight.Kill(game, boss);
+            }
+            finally { Global.Bonused = bonused; Fight.Leave(game); }
+        }
+
         [Fact]
         public void GigaRookTakesShotsChangesPhaseAndEndsTheLevel() => OneHpPhases("boss 1", "PILLAR");
 
