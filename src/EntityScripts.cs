@@ -1301,11 +1301,19 @@ namespace NowherePatrol
 					// on to the next stage), or on a bad end outside level select to the ending in
 					// "cutscenes". In the finale the figure gives way to the finale MURKY (as Murky's
 					// chase in EntityScripts.8 hands over) and the player gets the controls back.
+					// There it waits for the results to close: a "no" to their prompts fades them out (a "yes"
+					// retries the stage, whose reset clears the alarms), so a late answer still leaves.
 					if (Scene.LevelRoomName == "boss 5")
 					{
-						var ending = Entities.Global.Mode != GameMode.LevelSelect && Entities.Level.BadEnd();
-						Entities.Global.MenuIndex = ending ? Entities.MenuState.none : Entities.MenuState.levelselect;
-						Scene.GotoLevel(ending ? "cutscenes" : "menus");
+						Action leave = null;
+						leave = delegate ()
+						{
+							if (FP.GetEntity("manualLEVELEND") != null) { Alarm.addFromFrames(leave, 1); return; }
+							var ending = Entities.Global.Mode != GameMode.LevelSelect && Entities.Level.BadEnd();
+							Entities.Global.MenuIndex = ending ? Entities.MenuState.none : Entities.MenuState.levelselect;
+							Scene.GotoLevel(ending ? "cutscenes" : "menus");
+						};
+						leave();
 						return;
 					}
 					FP.world.remove(E);

@@ -1,5 +1,6 @@
 using System.Linq;
 using Microsoft.Xna.Framework.Input;
+using NowherePatrol;
 using NowherePatrol.Engine;
 using NowherePatrol.Entities;
 using Xunit;
@@ -44,6 +45,35 @@ namespace NowherePatrol.Tests
             finally
             {
                 Level.temp = saved; Global.Mode = mode; Global.TutorialDone = done;
+                Fight.Leave(game);
+            }
+        }
+
+        /// <summary>In Level Select the win prompt answered "no" after the cut-in has ended still leaves for level select.</summary>
+        [Fact]
+        public void MurkysWinPromptAnsweredAfterTheCutInLeavesForLevelSelect()
+        {
+            var mode = Global.Mode; var send = Global.SaveSetting;
+            try
+            {
+                Global.Mode = GameMode.LevelSelect; Global.SaveSetting = Lbsend.No; Global.CurrentLevelIndex = 8;
+                var boss = Fight.Enter(game, "boss 5", "GIANT");
+                Fight.Kill(game, boss);
+                var cutin = FP.world._update.Where(e => e.label == "event").Select(e => e.UpdateAction.Target).OfType<SceneEventHandler>()
+                    .Where(h => h.Persistent).OrderBy(h => h.SceneLength).Last();
+                Assert.True(game.Until(() =>
+                {
+                    if (Scene.player != null) Global.HP = 100;
+                    if (Button.Current?.label != "win" && Scene.t % 20 == 0) game.Press(Keys.A);
+                    return cutin.SceneLength <= 0 && Button.Current?.label == "win";
+                }, 2400), "the cut-in and the win prompt never met");
+                game.Press(Keys.Right);
+                game.Press(Keys.A);
+                Assert.True(game.Until(() => Scene.LevelRoomName == "menus" && Button.Current?.label == "level select", 600));
+            }
+            finally
+            {
+                Global.Mode = mode; Global.SaveSetting = send;
                 Fight.Leave(game);
             }
         }

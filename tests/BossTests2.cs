@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using Microsoft.Xna.Framework.Input;
 using NowherePatrol;
 using NowherePatrol.Engine;
 using NowherePatrol.Entities;
@@ -88,6 +89,23 @@ namespace NowherePatrol.Tests
                 Assert.True(game.Until(() => { Global.HP = 100; return cam.x > 400; }, 400), "the stage did not scroll");
                 Assert.True(p.onGround && p.x >= cam.x && p.x <= cam.x + cam.levelWidth, $"the player at {p.x},{p.y} left the view at {cam.x}");
                 Assert.InRange(Game1.cam.UnCentered.X, cam.x - 8, cam.x + 8);
+            }
+            finally { Fight.Leave(game); }
+        }
+
+        /// <summary>MURKY's head, over its body, takes the forward shot fired up at it from the ground.</summary>
+        [Fact]
+        public void MurkysHeadTakesTheShotsFiredUpAtItFromTheGround()
+        {
+            try
+            {
+                var boss = Fight.Enter(game, "boss 5", "GIANT");
+                var head = ((List<ScriptFoe>)Fight.Field(boss, "weakness"))[0];
+                Global.Weapons[0] = Global.Items[0];
+                Assert.True(game.Until(() => { Global.HP = 100; return boss.collidable; }, 600), "MURKY never became open to shots");
+                float hp = boss.HP;
+                game.Hold(Keys.Up, Keys.S);
+                Assert.True(game.Until(() => { Global.HP = 100; Scene.player.x = head.cX; return boss.HP < hp; }, 300), "MURKY took no damage");
             }
             finally { Fight.Leave(game); }
         }

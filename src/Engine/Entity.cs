@@ -321,15 +321,22 @@ namespace NowherePatrol.Engine
             return w == null ? Enumerable.Empty<Entity>() : w._update;
         }
 
-        /// <summary>First collidable entity of the type (any of its flags) overlapping this one at (x, y).</summary>
+        /// <summary>
+        /// The collidable entity of the type (any of its flags) overlapping this one at (x, y) that joined the world
+        /// last: a part a boss adds over its body (a weak point, a hand) is found before the body.
+        /// </summary>
         public Entity collide(CollideType type, float x, float y, Entity exclude = null)
         {
             if (!collidable) return null;
             return at(x, y, () =>
             {
-                foreach (Entity e in candidates())
+                List<Entity> list = (world ?? FP.world)?._update;
+                for (int i = (list?.Count ?? 0) - 1; i >= 0; i--)
+                {
+                    Entity e = list[i];
                     if (e != this && e != exclude && e.collidable && matches(e, type) && overlaps(e))
                         return e;
+                }
                 return null;
             });
         }
