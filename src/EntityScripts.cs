@@ -1027,6 +1027,7 @@ namespace NowherePatrol
 				// die
 				else if(die != -1)
 				{
+					Entities.Global.AddScript("mob_" + E.label, "", BULLETSCRIPTDIR + "mob_" + E.label + ".bum");
 					FP.world.add(new Entities.Bullet(E.x, E.y, null, "mob_" + E.label));
 					e.HP = 0;
 					Sound.explodetiny.Play();
@@ -1041,9 +1042,9 @@ namespace NowherePatrol
 					return;
 				}
 
-				// Contact with the player hurts the player on every update where they overlap,
-				// unless the entity is already destroyed.
-				if (E.collideWith(p, E.x, E.y))
+				// Contact with the player hurts the player on every update where they overlap and the
+				// player can be hit, unless the entity is already destroyed.
+				if (E.collideWith(p, E.x, E.y) && p.cangethit)
 				{
 					p.getHit(E);
 				}
@@ -1467,7 +1468,7 @@ namespace NowherePatrol
 					var bottom = !badend ? -(float)(surip * (Math.PI / 8)) : 0;
 					mouth.scaleX = mouth.scaleY = FP.lerp(mouth.scaleX, 1, 2 * World.Elapsed);
 					mouth.color.A = (byte)FP.lerp(mouth.color.A, 255, 20 * World.Elapsed);
-					if (E.collideWith(p, E.x, E.y - 2) && p.state != Entities.Act.attack)
+					if (E.collideWith(p, E.x, E.y - 2) && p.state != Entities.Act.attack && p.cangethit)
 					{
 						p.getHit(E);
 					}

@@ -294,22 +294,61 @@ namespace NowherePatrol.Tests
             finally { Global.scripts.RemoveAll(s => s.name == "playtest_bad"); }
         }
 
-        [Fact]
-        public void TheTutorialsStarFoeDropsAStarWhenShotDownAndTheLessonReadsOn()
+        /// <summary>Enters the tutorial and starts its star lesson ("Kill it and get the star."); gives the star foe.</summary>
+        ScriptFoe StarFoe(out LiteEntity tutorial)
         {
             Enter();
-            var tutorial = (LiteEntity)FP.GetEntity("tutorial");
+            tutorial = (LiteEntity)FP.GetEntity("tutorial");
             object lesson = tutorial.Update.Target;               // LiteScripts.cf, started by TUTORIAL
             var getBox = (Delegate)lesson.GetType().GetField("GetBox").GetValue(lesson);
-            ((Action)getBox.DynamicInvoke(5))();                  // "Kill it and get the star."
+            ((Action)getBox.DynamicInvoke(5))();
             ScriptFoe foe = null;
-            Assert.True(game.Until(() => (foe = tutorial.children.OfType<ScriptFoe>().FirstOrDefault()) != null && foe.INITIALIZED, 120));
+            var children = tutorial.children;
+            Assert.True(game.Until(() => (foe = children.OfType<ScriptFoe>().FirstOrDefault()) != null && foe.INITIALIZED, 120));
+            return foe;
+        }
+
+        [Fact]
+        public void TheTutorialsStarFoeDropsAStarAndBurstsWhenShotDownAndTheLessonReadsOn()
+        {
+            ScriptFoe foe = StarFoe(out _);
             Textbox box = Game1.scene._update.OfType<Textbox>().Single(t => Text(t).StartsWith("Kill it"));
             var before = Game1.scene._update.OfType<Bullet>().ToList();
             foe.HP = 0;
             Assert.True(game.Until(() => Game1.scene._update.OfType<Bullet>().Except(before)
                 .Any(b => b.RenderScript?.Target?.GetType().Name == "StarDrop"), 120), "no star dropped");
+            Assert.True(Global.scripts.Any(s => s.name == "mob_densestar"), "its burst script is not loaded");
             Assert.True(game.Until(() => (int)index.GetValue(box) == 1, 60), "the lesson did not read on to the special");
+        }
+
+        /// <summary>Touching the star foe costs one hit: its contact waits out the player's grace time.</summary>
+        [Fact]
+        public void TouchingTheTutorialsStarFoeCostsOneHit()
+        {
+            ScriptFoe foe = StarFoe(out _);
+            Player p = Scene.player;
+            Global.HP = Global.MAXHP;
+            int hits = Global.currenthits;
+            for (int i = 0; i < 10; i++)
+            {
+                p.x = foe.x;
+                p.y = foe.y;
+                game.Frames(1);
+            }
+            Assert.Equal(hits + 1, Global.currenthits);
+        }
+
+        /// <summary>A stage's song loops: it still plays past its length (the placeholder tracks last 0.1 s).</summary>
+        [Fact]
+        public void AStagesSongStillPlaysAfterItsLength()
+        {
+            Enter("miniboss 1");
+            if (!Game1.UseAudio) return;
+            var song = MusicSound.CurrentSong;
+            Assert.Same(MusicSound.songs[1].sound, song);
+            System.Threading.Thread.Sleep(500);
+            game.Frames(2);
+            Assert.Equal(Microsoft.Xna.Framework.Audio.SoundState.Playing, song.State);
         }
     }
 }

@@ -35,8 +35,8 @@ namespace NowherePatrol.Engine
             // Volume is read only at play time; later volume changes do not reach a song already
             // playing.
             CurrentSong.Volume = Global.MusicVolume * Global.OVERLAYDAMPEN * Global.FADEVOLUME;
-            CurrentSong.Play();
             CurrentSong.IsLooped = s.Loop;
+            CurrentSong.Play();
         }
 
         public static void InitializeSound()
