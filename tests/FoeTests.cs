@@ -108,9 +108,9 @@ namespace NowherePatrol.Tests
             {
                 var p = Enter();
                 Global.AddScript("mob_explode", "", EntityScripts.BULLETSCRIPTDIR + "mob_explode.bum");
+                int hits = Global.currenthits;
                 var m = EntityScripts.SpawnMagnet(p.cX, p.cY, "explode");
                 Assert.True(Until(() => m.INITIALIZED, 5));
-                int hits = Global.currenthits;
                 Assert.True(game.Until(() => { m.x = p.x; m.y = p.y; return Global.currenthits > hits; }, 30), "the magnet never hurt the player");
                 m.x = p.x + 120;
                 m.HP = 0;
