@@ -1301,9 +1301,11 @@ namespace NowherePatrol
 					// stage as GanderState.End in EntityScripts.7 does: to level select (in Endurance
 					// on to the next stage), or on a bad end outside level select to the ending in
 					// "cutscenes". In the finale the figure gives way to the finale MURKY (as Murky's
-					// chase in EntityScripts.8 hands over) and the player gets the controls back.
-					// There it waits for the results to close: a "no" to their prompts fades them out (a "yes"
-					// retries the stage, whose reset clears the alarms), so a late answer still leaves.
+					// chase in EntityScripts.8 hands over) and the player gets the controls back. The
+					// INITFINALE trigger added with it turns hover on, as GanderState does in its cut-in
+					// (not from the room's start: a hovering player never lands from the jump above).
+					// After boss 5 it waits for the results to close: a "no" to their prompts fades them out
+					// (a "yes" retries the stage, whose reset clears the alarms), so a late answer still leaves.
 					if (Scene.LevelRoomName == "boss 5")
 					{
 						Action leave = null;
@@ -1319,6 +1321,7 @@ namespace NowherePatrol
 					}
 					FP.world.remove(E);
 					FP.world.add(new Entities.ScriptFoe(E.x - E.levelWidth / 2, E.y - E.levelHeight / 2) { label = "CORRUPTMURKY", levelWidth = 64, levelHeight = 64 });
+					FP.world.add(new Entities.LiteEntity { label = "INITFINALE", levelWidth = 320, levelHeight = 180 });
 					Entities.Global.ENABLE = ControlState.enabled;
 				}),
 			});

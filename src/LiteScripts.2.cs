@@ -79,10 +79,7 @@ namespace NowherePatrol
             E.type = CollideType.reactor;
             E.mask = Polygon.Square(E.levelWidth, E.levelHeight);
 
-            E.Update = (o) =>
-            {
-
-            };
+            E.Update = new cj { E = E }.api;
 
             E.debugDraw = false;
 

@@ -51,6 +51,7 @@ def stage(bosses, markers=(), screens=1, extra_layers='', scroll=None):
 foe = lambda label, x, y, w=64, h=64: [ent('ScriptFoe', x, y, w, h, label)]
 sides = [mark('left', 16, 112, 16, 32), mark('right', 288, 112, 16, 32), mark('start', 224, 112, 32, 32)]
 walls = [mark('wall_left', 0, 0, 16, 144), mark('wall_right', 304, 0, 16, 144)]
+hover = mark('INITFINALE', 0, 0, 320, 180)  # LiteScripts.INITFINALE: on its first update the player hovers and drifts with CAM
 
 # room name: (width in screens, document); names = Global.LevelList InitRoom values (src/Entities/Global.5.cs). Boss = ScriptFoe
 # labelled with its registered initializer; markers = the labels its script and closure look up.
@@ -70,8 +71,8 @@ stages = {
                         [rope('lefty', 96, 0), rope('righty', 224, 0), mark('leftball', 88, 48), mark('rightball', 216, 48),
                          mark('0', 160, 144),   # k1/k2: where the PREMURKY cut-in MURKY's death spawns leads the player
                          mark('k2', 200, 112), ent('LiteEntity', 240, 112, 16, 16, 'k1', path=[(240, 112), (160, 112), (80, 112)])]),
-    'boss ex1':   stage(foe('WORM', 224, 64)),                                                        # HOT DOG
-    'boss ex3':   stage(foe('HANDLORD', 224, 48)),                                                    # THE HANDLER
+    'boss ex1':   stage(foe('WORM', 224, 64), [hover], screens=2, scroll={'Loop': 'Level'}),            # HOT DOG (sets the loop's speed)
+    'boss ex3':   stage(foe('HANDLORD', 224, 48), [hover]),                                           # THE HANDLER
     'boss 6':     stage(foe('PREMURKY', 240, 48, 32, 32),             # finale: the cut-in, whose end brings CORRUPTMURKY
                         [mark('k2', 200, 112), ent('LiteEntity', 240, 112, 16, 16, 'k1', path=[(240, 112), (400, 112), (560, 112)]),
                          mark('MURKY_MID', 480, 112), mark('LEVELEND_R', 600, 112),
