@@ -125,6 +125,51 @@ namespace NowherePatrol.Tests
             Assert.Equal("S+", Rank(11, Global.LevelList[11].BestScore, Cheevo.Perfect));
         }
 
+        /// <summary>
+        /// Fights stage 01 to its results and gives the rank they show: quick and clean (no hit, the knight downed
+        /// as its entrance ends, the encore this plays, the knight downed again) or slow with a hit (the clock a
+        /// minute past par time, half a million points from grazes and evades, as the measured slow clears had).
+        /// </summary>
+        string ClearStage01(bool quickAndClean)
+        {
+            Global.Mode = GameMode.LevelSelect;
+            Global.CurrentLevelIndex = 1;
+            Global.SaveSetting = Lbsend.No;
+            Level level = Global.Current;
+            int records = level.Record.Count;
+            try
+            {
+                var boss = Fight.Enter(game, level.InitRoom, "KNIGHT");
+                Player.invincible = quickAndClean;
+                Fight.Entrance(game, boss);
+                if (quickAndClean)
+                {
+                    boss.HP = 0;
+                    Assert.True(game.Until(() => Global.Bonused && boss.visible && !boss.IGNOREBULLETS, 900), "no encore");
+                }
+                else
+                {
+                    Scene.player.getHit(boss);
+                    Global.current = level.BestTime + 3600;
+                    Global.AddScore(500000);
+                }
+                boss.HP = 0;
+                Assert.True(game.Until(() => level.Record.Count == records + 1, 900));
+                return Shown()[4];
+            }
+            finally { Player.invincible = false; Fight.Leave(game); }
+        }
+
+        [Fact]
+        public void ASlowClearWithHitsRanksBelowAQuickCleanOne()
+        {
+            var ranks = "S+,S,S-,A+,A,A-,B+,B,B-,C+,C,C-".Split(',').ToList();
+            string quick = ClearStage01(true), slow = ClearStage01(false);
+            Assert.StartsWith("S", quick);
+            Assert.StartsWith("C", slow);
+            Assert.True(ranks.IndexOf(slow) > ranks.IndexOf(quick), quick + " vs " + slow);
+        }
+
         [Fact]
         public void InBossRushAWinMovesOnToTheNextStage()
         {
