@@ -792,7 +792,7 @@ namespace NowherePatrol
                             gameOver.notif = null;
                             // The message is queued here but only appears when a notif menu opens
                             // and dequeues it.
-                            Global.Notifs.Enqueue("C+ ranks or higher are required on\\at least 3 levels to proceed!\\nUse level select to practice.");
+                            Global.Notifs.Enqueue("C+ ranks or higher are required on\\nat least 3 levels to proceed!\\nUse level select to practice.");
 
                             menu.update = gameOver.CheckNotifs;
                             menu.Render = gameOver.Render;
