@@ -126,5 +126,33 @@ namespace NowherePatrol.Tests
             }
             finally { Fight.Leave(game); }
         }
+
+        /// <summary>A no-hit kill of MURKY plays the encore; the giant stays in the world through it, takes shots after it, and its second kill ends the level.</summary>
+        [Fact]
+        public void MurkysEncoreKeepsTheGiantAndItsSecondKillEndsTheLevel()
+        {
+            bool bonused = Global.Bonused;
+            try
+            {
+                var boss = Fight.Enter(game, "boss 5", "GIANT");
+                var weak = (List<ScriptFoe>)Fight.Field(boss, "weakness");
+                Fight.Shoot(game, boss, 120, weak[0]);
+                Global.currenthits = 0;
+                Global.Bonused = false;
+                boss.HP = 0;
+                Assert.True(game.Until(() => { Global.HP = 100; return Global.Bonused; }, 30), "no encore");
+                Assert.True(game.Until(() => { Global.HP = 100; return boss.visible && !boss.IGNOREBULLETS; }, 900), "the encore never ended");
+                game.Frames(60);
+                Assert.Contains(boss, FP.world._update);
+                Fight.Shoot(game, boss, 300, weak[0]);
+                int ends = 0;
+                var proxy = Global.TestEnt.Proxy;
+                Global.TestEnt.Proxy = o => { if (System.Convert.ToInt32(o) == 1) ends++; return proxy(o); };
+                Fight.Kill(game, boss);
+                game.Frames(60);
+                Assert.Equal(1, ends);
+            }
+            finally { Global.Bonused = bonused; Fight.Leave(game); }
+        }
     }
 }

@@ -374,7 +374,7 @@ namespace NowherePatrol
                 if(E.HP <= 0 && CanBonus && !Bonused)
                 {
                     updatehp = false;
-                    initbonus(E, DieFunc(E, E.levelWidth, E.levelHeight)/60f,()=>
+                    initbonus(E, DieFunc(E, E.levelWidth, E.levelHeight, 1f, 0f, 0f, false)/60f,()=>
                     {
                        E.visible = false;
                     },delegate()
