@@ -1144,6 +1144,19 @@ namespace NowherePatrol
 
 		#region PREMURKY
 
+		/// <summary>
+		/// Leaves "boss 5" once its results are gone: for level select (the next stage in
+		/// Endurance) or, on a bad end outside level select, for the ending in "cutscenes".
+		/// The PREMURKY cut-in calls it after Murky's win, the results after a failed encore.
+		/// </summary>
+		internal static void LeaveBoss5()
+		{
+			if (FP.GetEntity("manualLEVELEND") != null) { Alarm.addFromFrames(LeaveBoss5, 1); return; }
+			var ending = Entities.Global.Mode != GameMode.LevelSelect && Entities.Level.BadEnd();
+			Entities.Global.MenuIndex = ending ? Entities.MenuState.none : Entities.MenuState.levelselect;
+			Scene.GotoLevel(ending ? "cutscenes" : "menus");
+		}
+
 		/* premurky */
 		public static void PREMURKY(Entity _E)
 		{
@@ -1308,15 +1321,7 @@ namespace NowherePatrol
 					// (a "yes" retries the stage, whose reset clears the alarms), so a late answer still leaves.
 					if (Scene.LevelRoomName == "boss 5")
 					{
-						Action leave = null;
-						leave = delegate ()
-						{
-							if (FP.GetEntity("manualLEVELEND") != null) { Alarm.addFromFrames(leave, 1); return; }
-							var ending = Entities.Global.Mode != GameMode.LevelSelect && Entities.Level.BadEnd();
-							Entities.Global.MenuIndex = ending ? Entities.MenuState.none : Entities.MenuState.levelselect;
-							Scene.GotoLevel(ending ? "cutscenes" : "menus");
-						};
-						leave();
+						LeaveBoss5();
 						return;
 					}
 					FP.world.remove(E);

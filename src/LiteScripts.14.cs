@@ -178,7 +178,8 @@ namespace NowherePatrol
             public void ara(object o)
                     {
                         // Fade-out used after the final boss: each alpha is eased toward 0 by
-                        // factor t, and the entity is removed once t reaches 1.
+                        // factor t, and the entity is removed once t reaches 1. After a failed
+                        // encore no PREMURKY cut-in leaves the room, so the results do.
                         if (specialend) {
                             ResultAlpha = FP.lerp(ResultAlpha, 0f, t);
                             SubTitleAlpha = FP.lerp(SubTitleAlpha, 0f, t);
@@ -188,6 +189,7 @@ namespace NowherePatrol
                                 t += World.Elapsed;
                             else {
                                 FP.world.remove(e);
+                                if (FP.GetEntity("PREMURKY") == null) EntityScripts.LeaveBoss5();
                             }
                         }
                         // Results are committed once, only after the tally, the pending score and

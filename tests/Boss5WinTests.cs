@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Xna.Framework.Input;
 using NowherePatrol;
@@ -74,6 +75,40 @@ namespace NowherePatrol.Tests
             finally
             {
                 Global.Mode = mode; Global.SaveSetting = send;
+                Fight.Leave(game);
+            }
+        }
+
+        /// <summary>Dying in MURKY's encore ends the stage with MURKY alive (no cut-in); the results, their win prompt
+        /// answered "no", fade out and leave for level select.</summary>
+        [Fact]
+        public void DyingInMurkysEncoreLeavesThroughTheResultsForLevelSelect()
+        {
+            var mode = Global.Mode; var send = Global.SaveSetting; bool bonused = Global.Bonused;
+            try
+            {
+                Global.Mode = GameMode.LevelSelect; Global.SaveSetting = Lbsend.No; Global.CurrentLevelIndex = 8;
+                var boss = Fight.Enter(game, "boss 5", "GIANT");
+                Fight.Shoot(game, boss, 120, ((List<ScriptFoe>)Fight.Field(boss, "weakness"))[0]);
+                Global.currenthits = 0;
+                Global.Bonused = false;
+                boss.HP = 0;
+                Assert.True(game.Until(() => { Global.HP = 100; return Global.Bonused; }, 30), "no encore");
+                Global.HP = 0;
+                Assert.True(game.Until(() => FP.GetEntity("manualLEVELEND") != null, 600), "the failed encore never ended the level");
+                Assert.True(game.Until(() =>
+                {
+                    if (Scene.t % 20 == 0 && Scene.LevelRoomName == "boss 5")
+                    {
+                        if (Button.Current?.label == "win") game.Press(Keys.Right);
+                        game.Press(Keys.A);
+                    }
+                    return Scene.LevelRoomName == "menus" && Button.Current?.label == "level select";
+                }, 2400), "the results of the failed encore never left boss 5");
+            }
+            finally
+            {
+                Global.Mode = mode; Global.SaveSetting = send; Global.Bonused = bonused;
                 Fight.Leave(game);
             }
         }
