@@ -16,7 +16,18 @@ namespace NowherePatrol
         {
             ThreadPool.QueueUserWorkItem((s) =>
             {
-                var result = contentManager.Load<T>(assetName);
+                T result;
+                try
+                {
+                    lock (contentManager)
+                    {
+                        result = contentManager.Load<T>(assetName);
+                    }
+                }
+                catch (Exception)
+                {
+                    return;
+                }
                 if (action != null)
                 {
                     action.BeginInvoke(result, null, null);
