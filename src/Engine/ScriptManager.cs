@@ -26,6 +26,8 @@ namespace NowherePatrol.Engine
 		
 		private static bool initialize;
 		
+		private static bool compiled;
+		
 		private static Action<string> Logger = Console.WriteLine;
 		
 		/// <summary>
@@ -44,7 +46,7 @@ namespace NowherePatrol.Engine
 				Files(Environment.CurrentDirectory + "/Scripts/");
 			}
 
-			return Scripts.Count > 0;
+			return Scripts.Count > 0 || compiled;
 		}
 
 		public ScriptManager()
@@ -123,6 +125,8 @@ namespace NowherePatrol.Engine
 					                                                                                   	                                newScripts.Add(s);
 					                                                                                   });
 										
+					compiled = true;
+					
 					// Putting the swap off to an alarm runs Dispose and Start on the thread that
 					// updates alarms, not on the watcher's thread. The scripts to dispose are looked
 					// up at the swap, so two compiles of one file before a frame both swap in turn.
