@@ -131,7 +131,8 @@ namespace NowherePatrol.Engine.graphics
 			this.height = frameHeight;
 			this.loop = loop;
 			this.frameRate = frameRate;
-			this.loopAt = 0;
+			this.loopAt = Math.Max(loopAt, 0);
+			this.callBack = callback;
 			this.frameCount = frames.Length;
 			this._parent = parent;
 			updatebuffer();
