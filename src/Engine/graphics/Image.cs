@@ -193,7 +193,10 @@ namespace NowherePatrol.Engine.graphics
 
                     if (UseTarget)
                     {
+                        target.GraphicsDevice.SetRenderTarget(World.current);
                         FP.world.beginBatch(depth: null, effect: shader, blend: null);
+                        target.Draw(Targ, new Rectangle((int)Game1.cam.UnCentered.X, (int)Game1.cam.UnCentered.Y,
+                            Game1.WIDTH, Game1.HEIGHT), Color.White);
                         FP.world.endbatch();
                     }
                     if (!FP.world.began)
