@@ -30,7 +30,7 @@ namespace NowherePatrol.Engine.graphics
             if (texture != null)
             {
                 // With a texture, every mesh effect is cast to BasicEffect; when nuEffect is
-                // given, only the local variable is replaced and the mesh effect stays unchanged.
+                // given, it replaces the effect on every part of the mesh.
                 foreach (ModelMesh mesh in model.Meshes)
                     for (int i = 0; i < mesh.Effects.Count; i++)
                     {
@@ -44,7 +44,7 @@ namespace NowherePatrol.Engine.graphics
                             effect.LightingEnabled = false;
                             effect.VertexColorEnabled = false;
                         }
-                        else effect = nuEffect;
+                        else foreach (ModelMeshPart part in mesh.MeshParts) part.Effect = nuEffect;
                     }
             }
             else
