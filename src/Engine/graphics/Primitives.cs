@@ -40,12 +40,17 @@ namespace NowherePatrol.Engine.graphics
 
 
             this.Points = new Vector2[Points.Length];
-            Vertices = new VertexPositionColor[Points.Length];
+            Vertices = new VertexPositionColor[filledPoly.Triangles.Count * 3];
 
             for(int i = 0; i < Points.Length; i++)
             {
                 this.Points[i] = Points[i];
-                Vertices[i].Position = new Vector3(Points[i], 0);
+            }
+
+            for(int i = 0; i < Vertices.Length; i++)
+            {
+                PolygonPoint p = filledPoly.Triangles[i / 3].Points[i % 3];
+                Vertices[i].Position = new Vector3((float)p.X, (float)p.Y, 0);
                 Vertices[i].Color = Color.Magenta;
             }
 
@@ -83,7 +88,7 @@ namespace NowherePatrol.Engine.graphics
                     }
                 }
                 VertexPositionColor[] vertices = new VertexPositionColor[3];
-                target.GraphicsDevice.DrawUserPrimitives(PrimitiveType.TriangleList, Vertices, 0, Vertices.Length);
+                target.GraphicsDevice.DrawUserPrimitives(PrimitiveType.TriangleList, Vertices, 0, Vertices.Length / 3);
 
             }
         }
@@ -210,8 +215,7 @@ namespace NowherePatrol.Engine.graphics
         public void removeIndex(int vertex)
         {
             // Every triangle that uses the vertex is blanked, because the loop carries on after
-            // the first match. This changes only the array; the index buffer still holds what was
-            // set in the constructor.
+            // the first match. The index buffer is updated from the array after each change.
             for (int i = 0; i < indices16Bit.Length; i++)
             {
                 ushort tmp = indices16Bit[i];
@@ -247,6 +251,7 @@ namespace NowherePatrol.Engine.graphics
                             indices16Bit[i] = z;
                         break;
                     }
+                    indexBuffer.SetData(indices16Bit);
                 }
             }
         }
