@@ -280,7 +280,7 @@ namespace NowherePatrol.Engine.graphics {
 					   target.GraphicsDevice.Viewport.Height, 0, // bottom, top
 					   0, 1000); // zNearPlane, zFarplane
 			if (Child)
-				Game1.quadEffect.Parameters["WorldViewProjection"].SetValue(view * projection * effect.World);
+				Game1.quadEffect.Parameters["WorldViewProjection"].SetValue(effect.World * view * projection);
 			else
 				Game1.quadEffect.Parameters["WorldViewProjection"].SetValue(view * projection);
 			Game1.quadEffect.Parameters["TileTexture"].SetValue(texture);
