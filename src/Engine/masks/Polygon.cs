@@ -577,7 +577,8 @@ namespace NowherePatrol.Engine.masks
             // Centre of the generated shape, so rotation turns it in place.
             poly.origin.X = radius;
             poly.origin.Y = radius;
-            poly._angle = angle;
+            poly.rotate(angle);
+            poly.update();
 
             return poly;
         }
