@@ -105,6 +105,7 @@ namespace NowherePatrol.Entities
             {
                 FP.world.remove(chain);
                 FP.world.remove(this);
+                return;
             }
 
             var anchor = new Vector2(chain.x, chain.y);
