@@ -16,6 +16,7 @@ namespace NowherePatrol.Entities
         float time;
         Color c;
         float delay = 0;
+        float alpha;
         Func<object> callback;
         bool volume = false;
 
@@ -34,6 +35,7 @@ namespace NowherePatrol.Entities
                 c.A = 255;
             else
                 c.A = 0;
+            alpha = c.A;
             this.delay = delay;
 
             this.volume = volume;
@@ -51,9 +53,10 @@ namespace NowherePatrol.Entities
             r = inOut == false ? 1 : -1;
 
             // Each render moves alpha by 255/time, so the default 30 takes about 30 renders; the
-            // step is cast to byte per frame and so depends on rounding.
-            if (inOut) c.A = (byte)MathHelper.Clamp(c.A + 255 / time, 0, 255);
-            else c.A = (byte)MathHelper.Clamp(c.A - 255 / time, 0, 255);
+            // step is accumulated as a float and cast to byte for drawing.
+            if (inOut) alpha = MathHelper.Clamp(alpha + 255 / time, 0, 255);
+            else alpha = MathHelper.Clamp(alpha - 255 / time, 0, 255);
+            c.A = (byte)alpha;
 
             if (c.A == (inOut?255:0))
             {
