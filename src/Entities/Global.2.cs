@@ -674,7 +674,7 @@ namespace NowherePatrol.Entities
                 b.debugDraw = true;
                 // The test bullet loses its hitbox and collision once t passes 1, so a melee box
                 // lasts only a short moment after DoMelee.
-                if (t > 1)
+                if (b.t > 1)
                 {
                     b.mask = null;
                     b.type = CollideType.none;
