@@ -58,13 +58,13 @@ namespace NowherePatrol.Entities
                 }
             });
         
-            Bullet end = new Bullet(338, y, s3, 1, 2)
+            Bullet end = new Bullet(x + 19, y, s3, 1, 2)
             {
                 angle = FP.PI
             };
             end.spd.X = -2;
         
-            Bullet body = new Bullet(319-48, y, s2, 1, 1);
+            Bullet body = new Bullet(x - 48, y, s2, 1, 1);
             body.SetEvent(h =>
             {
                 s2.frame = 1;
@@ -87,7 +87,7 @@ namespace NowherePatrol.Entities
                 e.x = e.startX + s2.scaleX * 16 * dir;
             });
 
-            Bullet bullet = new Bullet(319 - 24, y, s, 1, 0);
+            Bullet bullet = new Bullet(x - 24, y, s, 1, 0);
             bullet.SetEvent((h) =>
             {
                 s.frame = 0;
