@@ -140,7 +140,8 @@ namespace NowherePatrol.Entities
                     spinimg.y = b.y;
                     img.visible = false;
                 }
-                img.visible = true;
+                if (vanishing >= maxVanishing && vanishing % 3 != 0)
+                    img.visible = false;
                 // Hazards drain HP only while b.interrupt is set, 0.015 per frame.
                 if (b.touch(CollideType.hazard, b.x, b.y) && b.interrupt)
                     b.HP = FP.approach(b.HP, 0, 0.015f);
