@@ -95,9 +95,8 @@ namespace NowherePatrol.Entities
                     img.visible = vanishing % 3 == 0;
                     if (vanishing >= f*1.5) { b.destroy(); }
                 }
-                if (b.priority <= 1){b.graphic = null;img.visible=true;}
+                if (b.priority <= 1){b.graphic = null;img.visible = vanishing < f || vanishing % 3 == 0;}
                 else{spinimg.angle += -1.57079633f;spinimg.x = b.x;spinimg.y=b.y;img.visible=false;}
-                img.visible = true;
                 // Standing in a hazard while interruptible drains HP by 0.015 per frame.
                 if (b.touch(CollideType.hazard, b.x, b.y) && b.interrupt) b.HP = FP.approach(b.HP, 0, 0.015f);
                 // Once it deals attack collision it hurts the foe it overlaps, once every
