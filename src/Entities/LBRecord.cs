@@ -69,9 +69,8 @@ namespace NowherePatrol.Entities
                 // Unpacks character*10+weapon. For example, 23 gives character 2 and weapon 3.
                 int c = data[1] < 10 ? 0 : (data[1] - data[1] % 10) / 10;
                 int w = data[1] % 10;
-                // Only the last decimal digit of the cheevo value survives, so flag values of 10
-                // or more are lost.
-                Cheevo f = (Cheevo)(data[0] % 10);
+                // The cheevo value is read back whole, so every flag survives.
+                Cheevo f = (Cheevo)data[0];
                 // The data layout is cheevos, packed character/weapon, score, time, which matches
                 // toSteam.
                 return new LBRecord(level, c, w, data[3], data[2], f, name);//time
@@ -80,7 +79,7 @@ namespace NowherePatrol.Entities
             {
                 int c = data[1] < 10 ? 0 : (data[1] - data[1] % 10) / 10;
                 int w = data[1] % 10;
-                Cheevo f = (Cheevo)(data[0] % 10);
+                Cheevo f = (Cheevo)data[0];
                 return new LBRecord(level, c, w, data[3], data[2], f, name);//time
             }
         }
