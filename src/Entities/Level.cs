@@ -145,9 +145,9 @@ namespace NowherePatrol.Entities
         {
             get
             {
-                // The divisions are integer, so the time ratio and the score ratio each come out
-                // as whole numbers before clamping.
-                return FP.clamp((Time != 0 && Score != 0 && BestScore != 0 && BestTime != 0) ? FP.clamp((float)((Time - WorstTime) / (BestTime - WorstTime)), 0, 1) / (float)Math.Pow(1 - FP.clamp((float)((Score / BestScore)), 0, 1) + 1, 2) : 0, 0, 1);
+                // The divisions are done in floating point, so the time ratio and the score ratio
+                // keep their fractions before clamping.
+                return FP.clamp((Time != 0 && Score != 0 && BestScore != 0 && BestTime != 0 && BestTime != WorstTime) ? FP.clamp((float)(Time - WorstTime) / (float)(BestTime - WorstTime), 0, 1) / (float)Math.Pow(1 - FP.clamp((float)Score / (float)BestScore, 0, 1) + 1, 2) : 0, 0, 1);
             }
         }
     }
