@@ -240,7 +240,7 @@ namespace NowherePatrol.Entities
                 case 0: d = Player.Primary;break;
                 case 1: d = Player.Secondary;break;
             }
-            return Player.Primary[frame];
+            return d[frame];
         }
         void anidone()
         { 
@@ -977,7 +977,7 @@ namespace NowherePatrol.Entities
             // step moves toward the target along the shorter of the two differences.
             float l1 = to - from;
             float l2 = from - to;
-            float lerp = (Math.Abs(l1) < Math.Abs(l2) ? l1 : l2) * step;
+            float lerp = (Math.Abs(l1) <= Math.Abs(l2) ? l1 : l2) * step;
             return from + lerp;
         }
 
