@@ -35,7 +35,7 @@ namespace NowherePatrol.Entities
             {
                 e.Result = value;
             }
-            foreach (IGate f in children)
+            foreach (IGate f in children.OfType<IGate>())
                 f.NewResult = value;
         } }
 
