@@ -28,7 +28,8 @@ namespace NowherePatrol.Entities
             foreach (var e in children)
             {
                 CSwitch x = (CSwitch)e;
-                x.Result = value;
+                if (!(x is Signal))
+                    x.Result = value;
                 if (x is IGate)
                 {
                     ((IGate)x).NewResult = value;
