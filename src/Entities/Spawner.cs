@@ -118,7 +118,7 @@ namespace NowherePatrol.Entities {
                                 int index = spawnIndex + 1;
                                 // Destruction waits one tick past the last template (index reaches
                                 // Count) and until every spawned entity is gone.
-                                if(spawnIndex + 1 >= ChildrenTemplate.Count + 1 && DestroyAfter && (LastEnt == null || LastEnt.Count == 0) && !destroyed) {
+                                if(spawnIndex + 1 >= ChildrenTemplate.Count && DestroyAfter && (LastEnt == null || LastEnt.Count == 0) && !destroyed) {
                                     destroy();
                                     destroyed = true;
                                 }
