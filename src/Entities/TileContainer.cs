@@ -17,7 +17,7 @@ namespace NowherePatrol.Entities {
 
     public class TileContainer : Entity {
         public Texture2D         source = null;
-        public TileObject[]      tiles;
+        public TileObject[]      tiles = new TileObject[0];
         public Vector2           Parallax;
         public static string     LEVEL;
         public List<TileObject>  _tiles = new List<TileObject>();
@@ -132,6 +132,7 @@ namespace NowherePatrol.Entities {
                 } else if (chil0.Name == "layer") {
                     Console.WriteLine("layer");
                     TileContainer c = new TileContainer(Scene.tilesets[dict["tileset"]]);
+                    c.loadXML(chil0, chil0.InnerXml);
                     FP.world.add(c);
                     c.layer = Scene.layerstack = Scene.layerstack + Scene.baselayer;
                 }
