@@ -44,7 +44,7 @@ namespace NowherePatrol.Entities
                 PopulateFamily();
 
                 // If no family was found, the flag is reset so the search runs again next frame.
-                if (parent == null && children == null)
+                if (parent == null || children == null)
                 {
                     _add = false;
                     return;
@@ -76,7 +76,7 @@ namespace NowherePatrol.Entities
             {
                 Vector2 delta = ChildPos - ParentPos;
                 Vector2 z = delta;
-                z.Normalize();
+                if (delta != Vector2.Zero) z.Normalize();
 
                 // The magnitude is |delta|² × 0.01. Example: a 10 px gap gives 1.0.
                 Vector2 imp1 = z*delta.LengthSquared()*0.01f;
