@@ -136,7 +136,7 @@ namespace NowherePatrol.Entities
                 {
                     // Indices past the list reuse the last length, so short lists still produce a
                     // full chain.
-                    p.attatchTo(pointMasses[i - 1], lengths[System.Math.Min(i, lengths.Count - 1)], 0.98f, 0f);
+                    p.attatchTo(pointMasses[i - 1], lengths[System.Math.Min((i - 1) / amount, lengths.Count - 1)], 0.98f, 0f);
                 }
 
                 if (i == a)
@@ -266,8 +266,8 @@ namespace NowherePatrol.Entities
             this.Squares = Squares;
             // A 2x2 mask so that each point-mass collision check tests a small area.
             mask = Polygon.Square(2, 2);
-            float s = Squares.X;
-            float g = Squares.Y;
+            float s = Squares.Y;
+            float g = Squares.X;
             //width height
             float w = Size.X / Squares.X;
             float h = Size.Y / Squares.Y;
