@@ -32,6 +32,7 @@ namespace NowherePatrol
 					// with dir, so its art faces the opposite way from the rest.
 					this.head.flip(-(int)this.dir, 1);
 					image.flip(-(int)this.dir, 1);
+					image4.flip(-(int)this.dir, 1);
 					image2.flip((int)this.dir, 1);
 					image3.flip(-(int)this.dir, 1);
 					this.head.shader = this.E.shader;
