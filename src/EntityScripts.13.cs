@@ -550,7 +550,7 @@ namespace NowherePatrol
                 MoveFunction MFI = null;
                 bool test = false;
 
-                if (c.HP > 0){
+                if (c.Changed){
 
                     DoTheBonus();
 
