@@ -82,7 +82,7 @@ namespace NowherePatrol
                 yt += 0.025f + ydif * 0.25f;
                 prevx = E.x;
                 prevy = E.y;
-                Global.AmbientSpeed = cam.speed.X;
+                if (cam != null) Global.AmbientSpeed = cam.speed.X;
                 for (int i = 2; i-- > 0;)
                 {
                     weakness[i].debugDraw = true;
@@ -478,7 +478,7 @@ namespace NowherePatrol
                                             // dir, and the camera is slowed to half speed. The
                                             // event added at the end doubles the speed back and
                                             // turns the chain off, so the two must stay paired.
-                                            HEY.Insert(0, Events.EasyEvent(5, (_e) => { c = new Bullet(E.x + ShotPoint.X, E.y + ShotPoint.Y, null, "chain"); c.index = (int)dir; c.PARENT = E; cam.speed.X *= 0.5f; }));
+                                            HEY.Insert(0, Events.EasyEvent(5, (_e) => { FP.world.add(c = new Bullet(E.x + ShotPoint.X, E.y + ShotPoint.Y, null, "chain")); c.index = (int)dir; c.PARENT = E; cam.speed.X *= 0.5f; }));
                                             HEY.Add(Events.EasyEvent(2, (_e) => { cam.speed.X *= 2; c.Toggle = false; }));
                                             break;
                                         case 5:
