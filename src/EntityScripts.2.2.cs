@@ -397,6 +397,7 @@ namespace NowherePatrol
 
                 t++;
                 bullett++;
+                p = Scene.player;
                 p.SecondCenter = true;
                 Player.SecondCameraPos = E.Position + new Vector2(-dir * 32, 0);
                 if (E.HP > 0 && activated)
