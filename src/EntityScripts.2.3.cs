@@ -262,7 +262,7 @@ namespace NowherePatrol
                 cam = findcamera();
                 ApplyScriptF(scr, (f) =>
                 {
-                    if (index == "0") E.MAXHP = E.HP = (int)f;
+                    E.MAXHP = E.HP = (int)f;
                 });
                 E.AddGraphic(chargecircle);
             };
