@@ -426,11 +426,11 @@ namespace NowherePatrol
                     boss.bt = 0;
                     // The entrance starts 300 units left of the camera and eases toward a
                     // camera-relative X, since Update adds cam.x to desiredX.
-                    startx = boss.cam.x - 300;
+                    startx = -300;
                     starty = boss.desiredY;
                     float spacingx = 64;
                     float spacingy = 24;
-                    boss.E.x = startx;
+                    boss.E.x = boss.cam.x + startx;
                     if (hasflag(attack.flags, 1024))
                         finalx = boss.p.x - boss.cam.x + 64;
                     else
