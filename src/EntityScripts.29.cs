@@ -68,7 +68,7 @@ namespace NowherePatrol
 			Player p = FP.GetEntity("PLAYER") as Player;
 			float bt = 0;
 			string state = "";
-			bool activated = false;
+			bool activated = true;
 			bool started = false;
 			Bullet a = null;
 			float dir = 1;
