@@ -27,7 +27,7 @@ namespace NowherePatrol
             // The starting angle sits 1% of the way from 270 toward 180, just short of 270.
             float cangle = FP.LerpAngle(270, 180, 0.01f);
 
-            int offset = index == 1 ? (hidelefthand == 0 ? 0 : 90) : -90;
+            int offset = index == 1 ? 1 : -1;
             
             ca.layer = E.layer + 1;
 
@@ -274,7 +274,7 @@ namespace NowherePatrol
                         }, () =>
                         {
                             // Target radius: 90 with flag 32, 64 with flag 16, otherwise 32.
-                            handradius = FP.lerp(start,
+                            handradius = FP.lerp(handradius,
                             hasflag(flags, 32) ? 90 :
                             hasflag(flags, 16) ? 64 :
                             32,
