@@ -683,6 +683,7 @@ namespace NowherePatrol {
                 wing.scale = 1f;
                 // The red tint scales against 600, not the 180-tick fuse, so this wing never goes
                 // fully red.
+                if (die > 0)
                 wing.color = Color.Lerp(Color.White, Color.Red, 1 - die/(float)(6 * 100));
                     wing.render(T);
                 wing.origin.X = 32;
