@@ -56,7 +56,7 @@ namespace NowherePatrol
             // Per-frame update. It runs the unpause check, wing sway timers, particles, camera and
             // player facing.
             E.UpdateScripts.Add(delegate(Entity __E) {
-                badend = Global.Mode == NowherePatrol.Entities.GameMode.LevelSelect ? Level.temp[Global.CurrentLevelIndex].GetRank(Global.CurrentLevelIndex) < 5f / 11 : Level.BadEnd();
+                badend = Global.Mode == NowherePatrol.Entities.GameMode.LevelSelect ? Level.temp[Global.CurrentLevelIndex].GetRank(Global.CurrentLevelIndex) < 6f / 11 : Level.BadEnd();
                 if(pausecheck > 0) pausecheck--;
                 // While paused, the handler is released only when no entity in the update list has
                 // a label containing "levelend", so a level-end sequence in progress keeps the
@@ -76,7 +76,7 @@ namespace NowherePatrol
                         if(c)
                         {
                             Console.WriteLine("Unpause");
-                            se.SetPause(c);
+                            se.SetPause(false);
                             Global.LEVELENDING = false;
                             Button.Current = null;
                         }
