@@ -112,13 +112,13 @@ namespace NowherePatrol {
                     // step below is queued at 6.5 s.
                     maxsec = (float)E.levelID + 1.5f;
                     se.schedule.Add(maxsec + 2f, 3, (int readyFor) => {
-                        // Global.Bonused is true when the combo was lost, HP fell below 1 or a
-                        // cheat was used; any one of them is enough.
-                        Global.Bonused = (Global.LostCombo || Global.HP < 1f || Global.HasCheated);
+                        // Global.Bonused is true only when the combo was kept, HP stayed at 1 or
+                        // more and no cheat was used.
+                        Global.Bonused = !(Global.LostCombo || Global.HP < 1f || Global.HasCheated);
                         if (Global.Bonused) {
-                            // Each character owns one unlock bit starting at bit 2: character 0
-                            // gives 1 << 2 = 4, character 1 gives 8.
-                            int mask = 1 << (2+Global.CharacterIndex);
+                            // Each character owns one unlock bit starting at bit 1: character 0
+                            // gives 1 << 1 = 2, character 1 gives 4.
+                            int mask = 1 << (1+Global.CharacterIndex);
                             // The bit is saved only the first time, so the notification and the
                             // save are not repeated on later clears.
                             if (!Global.UNLOCKS.HasFlag((Unlocks)mask)) {
@@ -164,6 +164,7 @@ namespace NowherePatrol {
                 }
                 warningstrip0.selfUpdate();
                 warningstrip1.selfUpdate();
+                t += 1f / 60f;
                 // Once 4 s have passed beyond maxsec, seconds is held at maxsec and the HUD is
                 // hidden.
                 if (maxsec + 4f <= seconds) {
@@ -295,8 +296,8 @@ namespace NowherePatrol {
             // flags as the stage ended.
             Game1.cheevohandler.CheckCheevos();
             if (Global.Bonused) {
-                // This bit starts at bit 1, one lower than in ScriptedTest, so the same character
-                // sets different bits in the two methods.
+                // This bit starts at bit 1, as in ScriptedTest, so the same character sets the
+                // same bit in the two methods.
                 int mask = 1 << (1+Global.CharacterIndex);
                 if (!Global.UNLOCKS.HasFlag((Unlocks)mask)) {
                     Global.UNLOCKS |= (Unlocks)(mask);
