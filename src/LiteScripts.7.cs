@@ -100,7 +100,7 @@ namespace NowherePatrol
                     }
                     LOGO.x = Game1.HALFWIDTH;
                     LOGO.y = 16 * 3;
-                    menutext.render(T);
+                    LOGO.render(T);
                     // The selection marker is drawn from each button's position and width as set
                     // on the previous frame, so on the first frame those may still be unset.
                     renderselected(T, main.selectedChild(), -new Vector2(main.selectedChild().width / 2, 0));
@@ -257,11 +257,12 @@ namespace NowherePatrol
                 main.confirm = (b) =>
                 {
                     // Children 0–2 are actions (defaults, a no-op, save); every index above 2 is a
-                    // rebindable slot. current is never updated here, so the slot written is
-                    // always 0.
+                    // rebindable slot. current is set from the selection, so child 3 maps to
+                    // slot 0.
                     if (b.selected > 2)
                     {
                         t = 0;
+                        current = b.selected - 3;
                         Button.Current = rebind;
                         b.children.Add(rebind);
                         key = null;
@@ -288,6 +289,7 @@ namespace NowherePatrol
                     // the value is floored to stay pixel-aligned.
                     menutext.y = (float)Math.Floor(yy + 4 - (Controls.keynames[current].Contains("Alt") ? 5 : 0));
                     menutext.render(T);
+                    t += World.Elapsed;
                     if (t >= 0.25f)
                     {
                         object pressed = Input.anypressed();
