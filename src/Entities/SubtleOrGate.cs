@@ -24,8 +24,7 @@ namespace NowherePatrol.Entities
             {
                 e.Result = value;
             }
-            // This foreach casts every child to IGate, so every child must implement it.
-            foreach (IGate f in children)
+            foreach (IGate f in children.OfType<IGate>())
                 f.NewResult = value;
         } }
 

@@ -34,7 +34,7 @@ namespace NowherePatrol.Entities
             {
                 e.Result = value;
             }
-            foreach (IGate f in children)
+            foreach (IGate f in children.OfType<IGate>())
                 f.NewResult = value;
             // Unlike the other gates, NewResult also sets this timer's own Result.
             Result = value;
