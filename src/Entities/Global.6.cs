@@ -565,7 +565,7 @@ namespace NowherePatrol.Entities
                 if (b.priority <= 1)
                 {
                     b.graphic = null;
-                    img.visible = true;
+                    img.visible = vanishing < limit || vanishing % 3 == 0;
                 }
                 else
                 {
@@ -574,7 +574,6 @@ namespace NowherePatrol.Entities
                     spinimg.y = b.y;
                     img.visible = false;
                 }
-                img.visible = true;
                 // A shard hurts the foe it overlaps, once every interruptmax frames (interrupted
                 // counts down in Bullet.update).
                 Enemy e = b.collide(CollideType.hazard, b.x, b.y) as Enemy;
