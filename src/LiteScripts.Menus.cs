@@ -132,7 +132,7 @@ namespace NowherePatrol
                     }
                     LOGO.x = Game1.HALFWIDTH;
                     LOGO.y = 16 * 3;
-                    owner.menutext.render(T);
+                    LOGO.render(T);
                     renderselected(T, main.selectedChild(), -new Vector2(main.selectedChild().width / 2, 0));
                     // Only child 0 is laid out and drawn here; its width is taken from the
                     // measured text after rendering.
