@@ -33,7 +33,8 @@ namespace NowherePatrol.Entities
         public bool NewResult { get { return _newresult; } set { _newresult = value;
             foreach (CSwitch e in children)
             {
-                e.Result = value;
+                if (!(e is Signal))
+                    e.Result = value;
             }
             foreach (IGate f in children.OfType<IGate>())
                 f.NewResult = value;
