@@ -115,5 +115,32 @@ namespace NowherePatrol.Tests
             Assert.True(game.Until(() => spiral.world == null, 200), "the script never reached destroy");
             game.Goto("tutorial");
         }
+
+        /// <summary>
+        /// A gate's NewResult (OrGate here; Signal, Resetter, SubtleOrGate and Timer the same) is
+        /// set on every child switch, and passed on as NewResult to the children that are gates: a
+        /// plain switch child takes the value, and a Signal with Swap, which flips on each write,
+        /// flips once.
+        /// </summary>
+        [Fact]
+        public void GatesPassNewResultOnToPlainSwitchesAndFlipASwapSignalOnce()
+        {
+            Assert.True(game.Goto("tutorial"));
+            foreach (CSwitch gate in new CSwitch[] { new OrGate(0, 0), new Signal(0, 0) })
+            {
+                var plain = new CSwitch(0, 0);
+                var swap = new Signal(0, 0);
+                swap.property["Swap"] = "True";
+                FP.world.add(gate);
+                FP.world.add(plain);
+                FP.world.add(swap);
+                game.Frames(1);
+                Entity.CreateLink(gate, new Entity[] { plain, swap });
+                ((IGate)gate).NewResult = true;
+                Assert.True(plain.Result, gate.GetType().Name);
+                Assert.True(swap.Result, gate.GetType().Name);
+            }
+            game.Goto("tutorial");
+        }
     }
 }

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Xml;
 using System.Xml.Linq;
 using NowherePatrol;
 using NowherePatrol.Engine;
@@ -46,6 +47,33 @@ namespace NowherePatrol.Tests
                 Global.MenuIndex = MenuState.splash;
                 game.Goto("cutscenes");
             }
+        }
+
+        /// <summary>
+        /// A tile layer (TileContainer.loadXML, as Scene loads each layer node) with no objects
+        /// draws nothing, and a layer nested in it loads its own objects into its own container.
+        /// </summary>
+        [Fact]
+        public void ATileLayerWithoutTilesDrawsAndANestedLayerLoadsItsTiles()
+        {
+            Assert.True(game.Goto("tutorial"));
+            Scene.tilesets["nested"] = "storybg.png";
+            var before = Game1.scene._update.OfType<TileContainer>().ToList();
+            var xml = new XmlDocument();
+            xml.LoadXml("<layer tileset=\"nested\"><layer tileset=\"nested\"><object x=\"0\" y=\"0\" clipX=\"0\" clipY=\"0\" clipWidth=\"16\" clipHeight=\"16\"/></layer></layer>");
+            var empty = new TileContainer("storybg.png");
+            var outer = new TileContainer("storybg.png");
+            FP.world.add(empty);
+            FP.world.add(outer);
+            empty.loadXML(xml.CreateElement("layer"), "");
+            outer.loadXML(xml.DocumentElement, xml.DocumentElement.InnerXml);
+            game.Frames(2);
+            Assert.Empty(empty.tiles);
+            Assert.Empty(outer.tiles);
+            var inner = Game1.scene._update.OfType<TileContainer>().Except(before).Single(c => c != empty && c != outer);
+            Assert.Equal(16, inner.tiles[0].clipRect.Width);
+            Scene.tilesets.Remove("nested");
+            game.Goto("tutorial");
         }
     }
 }
