@@ -160,6 +160,25 @@ namespace NowherePatrol.Tests
             finally { Global.Bonused = bonused; Fight.Leave(game); }
         }
 
+        /// <summary>The knight's near and far leg swap with its facing, and both mirror with it.</summary>
+        [Fact]
+        public void KnifehoofsLegsMirrorTogetherWithItsFacing()
+        {
+            try
+            {
+                var boss = Fight.Enter(game, "miniboss 1", "KNIGHT");
+                Fight.Entrance(game, boss);
+                object fight = boss.UpdateScript.Target;
+                foreach (float dir in new[] { 1f, -1f })
+                {
+                    fight.GetType().GetField("dir").SetValue(fight, dir);
+                    game.Frames(1);
+                    Assert.Equal(((NowherePatrol.Engine.graphics.Image)Fight.Field(boss, "legBack")).effect, ((NowherePatrol.Engine.graphics.Image)Fight.Field(boss, "legFront")).effect);
+                }
+            }
+            finally { Fight.Leave(game); }
+        }
+
         [Fact]
         public void GigaRookTakesShotsChangesPhaseAndEndsTheLevel() => OneHpPhases("boss 1", "PILLAR");
 
