@@ -17,7 +17,7 @@ namespace NowherePatrol
 {
     public partial class LiteScripts : Script
     {
-        private sealed partial class an
+        private sealed partial class MenuScript
         {
             internal sealed partial class BadgeMenu
             {
@@ -101,7 +101,7 @@ namespace NowherePatrol
             /// </summary>
             internal sealed class NotifMenu
             {
-                public LiteScripts.an akl;
+                public LiteScripts.MenuScript akl;
 
                 public bool close;
                 public float tt;
@@ -179,7 +179,7 @@ namespace NowherePatrol
 
             internal sealed class WinMenu
             {
-                public LiteScripts.an akp;
+                public LiteScripts.MenuScript akp;
 
                 public Ent.Button main;
 

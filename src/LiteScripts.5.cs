@@ -188,7 +188,7 @@ namespace NowherePatrol{
             }
         }
 
-        private sealed partial class an{
+        private sealed partial class MenuScript{
             public LiteEntity E;
             public SpriteText menutext;
             public SpriteText bigtext;

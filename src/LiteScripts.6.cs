@@ -10,7 +10,7 @@ namespace NowherePatrol
 {
     public partial class LiteScripts : Script
     {
-        private sealed partial class an
+        private sealed partial class MenuScript
         {
             /// <summary>
             /// Builds the root Button for the requested menu state and makes it Button.Current.

@@ -12,7 +12,7 @@ namespace NowherePatrol
 {
     public partial class LiteScripts : Script
     {
-        private sealed partial class an
+        private sealed partial class MenuScript
         {
             internal sealed partial class ControlsMenu
             {
@@ -94,7 +94,7 @@ namespace NowherePatrol
 
             internal sealed class PaletteMenu
             {
-                public an owner;
+                public MenuScript owner;
                 public Button main;
                 public float x;
                 public float y;
@@ -270,7 +270,7 @@ namespace NowherePatrol
             internal sealed class PaletteSelector
             {
                 public PaletteMenu menu;
-                public an owner;
+                public MenuScript owner;
                 public Button button;
 
                 public void Render(SpriteBatch T)
@@ -299,7 +299,7 @@ namespace NowherePatrol
 
             internal sealed class OptionsMenu
             {
-                public an owner;
+                public MenuScript owner;
                 public Button main;
                 public float x;
                 public float y;
@@ -410,7 +410,7 @@ namespace NowherePatrol
             internal sealed class ScaleSetting
             {
                 public OptionsMenu menu;
-                public an owner;
+                public MenuScript owner;
                 public Button button;
 
                 public void Render(SpriteBatch T)
@@ -433,7 +433,7 @@ namespace NowherePatrol
             internal sealed class ScreenSetting
             {
                 public OptionsMenu menu;
-                public an owner;
+                public MenuScript owner;
                 public Button button;
 
                 public void Render(SpriteBatch T)
@@ -454,7 +454,7 @@ namespace NowherePatrol
             internal sealed class MusicSetting
             {
                 public OptionsMenu menu;
-                public an owner;
+                public MenuScript owner;
                 public Button button;
 
                 public void Render(SpriteBatch T)
@@ -476,7 +476,7 @@ namespace NowherePatrol
             internal sealed class SoundSetting
             {
                 public OptionsMenu menu;
-                public an owner;
+                public MenuScript owner;
                 public Button button;
 
                 public void Render(SpriteBatch T)
@@ -497,7 +497,7 @@ namespace NowherePatrol
             internal sealed class LeaderboardSetting
             {
                 public OptionsMenu menu;
-                public an owner;
+                public MenuScript owner;
                 public Button button;
 
                 public void Render(SpriteBatch T)
@@ -518,7 +518,7 @@ namespace NowherePatrol
 
             internal sealed partial class LevelSelectMenu
             {
-                public an aiu;
+                public MenuScript aiu;
                 public bool M;
                 public float offset;
                 public Button main;

@@ -10,7 +10,7 @@ namespace NowherePatrol
 {
     public partial class LiteScripts : Script
     {
-		private sealed partial class an
+		private sealed partial class MenuScript
 		{
 			internal sealed partial class LevelSelectMenu
 			{
@@ -188,7 +188,7 @@ namespace NowherePatrol
 
 			internal sealed class EnduranceIntro
 			{
-				public an owner;
+				public MenuScript owner;
 				public LevelSelectMenu levelSelect;
 				public float mt;
 				public SceneEventHandler se;
@@ -206,7 +206,7 @@ namespace NowherePatrol
 			{
 				public EnduranceIntro slide;
 				public LevelSelectMenu levelSelect;
-				public an owner;
+				public MenuScript owner;
 				public float tt;
 				public Button tutask;
 
@@ -270,7 +270,7 @@ namespace NowherePatrol
 
 			internal sealed class CharSelectMenu
 			{
-				public an owner;
+				public MenuScript owner;
 				public Button main;
 				public Button weps;
 				public float starty;
@@ -338,7 +338,7 @@ namespace NowherePatrol
 
 			internal sealed class CharButton
 			{
-				public an owner;
+				public MenuScript owner;
 				public CharSelectMenu playerSelect;
 				public int index;
 
@@ -356,7 +356,7 @@ namespace NowherePatrol
 
 			internal sealed class ModeSelectMenu
 			{
-				public an owner;
+				public MenuScript owner;
 				public bool levelselectlocked;
 				public Button main;
 
@@ -396,7 +396,7 @@ namespace NowherePatrol
 
 			internal sealed class MainMenu
 			{
-				public an owner;
+				public MenuScript owner;
 				public Button main;
 
 				public void Render(SpriteBatch T)
@@ -423,7 +423,7 @@ namespace NowherePatrol
 
 			internal sealed class GameOverMenu
 			{
-				public an owner;
+				public MenuScript owner;
 				public string time;
 				public string score;
 				public Button notif;
@@ -489,7 +489,7 @@ namespace NowherePatrol
 
 			internal sealed class ContinueMenu
 			{
-				public an owner;
+				public MenuScript owner;
 				public Button gameover;
 
 				public void Render(SpriteBatch T)
@@ -521,7 +521,7 @@ namespace NowherePatrol
 
 			internal sealed class OverwriteMenu
 			{
-				public an owner;
+				public MenuScript owner;
 				public Button gameover;
 				public float tt;
 
@@ -557,7 +557,7 @@ namespace NowherePatrol
 
 			internal sealed class ExitMenu
 			{
-				public an owner;
+				public MenuScript owner;
 				public Button gameover;
 				public float tt;
 
@@ -588,7 +588,7 @@ namespace NowherePatrol
 
 			internal sealed partial class BadgeMenu
 			{
-				public an akh;
+				public MenuScript akh;
 				public int badgeindex;
 				public bool[] badgecheck;
 				public string[] badgetext;

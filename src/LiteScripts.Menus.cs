@@ -56,7 +56,7 @@ namespace NowherePatrol
             }
         }
 
-        private sealed partial class an
+        private sealed partial class MenuScript
         {
             internal sealed partial class LevelSelectMenu
             {
@@ -68,7 +68,7 @@ namespace NowherePatrol
 
             internal sealed class StartMenu
             {
-                public an owner;
+                public MenuScript owner;
                 // Title intro timer: starts at 1 and must reach 0 before confirm is passed on, so
                 // presses during the intro are ignored.
                 public float tt;
@@ -152,7 +152,7 @@ namespace NowherePatrol
 
             internal sealed class PauseMenu
             {
-                public an owner;
+                public MenuScript owner;
                 public Button main;
                 public float x, y, tt;
 
@@ -224,7 +224,7 @@ namespace NowherePatrol
 
             internal sealed partial class ControlsMenu
             {
-                public an aho;
+                public MenuScript aho;
                 public bool oldrestrain;
                 public Vector2 oldcam;
                 // The binding slot being edited; Render keeps it on the selected row's slot.

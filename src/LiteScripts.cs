@@ -555,7 +555,7 @@ namespace NowherePatrol
 
         public static void MENU(Entity _E)
         {
-            var state = new an();
+            var state = new MenuScript();
             // Loaded once and then reused across menu openings.
             if (lockedtex == null) lockedtex = Game1.Request<Texture2D>("graphics/ui/lockedtex");
             titletop.origin.X = titlebot.origin.X = 240f;
