@@ -48,20 +48,20 @@ namespace NowherePatrol
                         int num = 56;
                         // The backdrop never goes above 75% black, even when the fade is complete.
                         Primitives2D.FillRectangle(T, Game1.cam.UnCentered + new Vector2(0f, (float)(Game1.HALFHEIGHT - 32 - num)), new Vector2((float)Game1.WIDTH, 64f), new Color(Color.Black, this.tt * 0.75f));
-                        this.akh.menutext.text = this.badgetext[this.badgeindex];
+                        this.owner.menutext.text = this.badgetext[this.badgeindex];
                         float x = Game1.cam.UnCentered.X;
                         float y = Game1.cam.UnCentered.Y;
                         // The text x is the screen centre in world space. The camera's UnCentered
                         // origin is added so the banner stays fixed on screen while the camera
                         // moves.
-                        this.akh.menutext.x = x + (float)(Game1.WIDTH / 2);
-                        this.akh.menutext.y = y + (float)Game1.HALFHEIGHT - 16f - (float)num;
-                        this.akh.menutext.color = new Color(Color.White, this.tt);
-                        this.akh.menutext.render(T);
+                        this.owner.menutext.x = x + (float)(Game1.WIDTH / 2);
+                        this.owner.menutext.y = y + (float)Game1.HALFHEIGHT - 16f - (float)num;
+                        this.owner.menutext.color = new Color(Color.White, this.tt);
+                        this.owner.menutext.render(T);
                         // The badge sits 20 pixels below the text baseline (24 - 12 + 8) and 12
                         // pixels left of the text centre.
-                        LiteScripts.badges.y = this.akh.menutext.y + 24f - 12f + 8f;
-                        LiteScripts.badges.x = this.akh.menutext.x - 12f;
+                        LiteScripts.badges.y = this.owner.menutext.y + 24f - 12f + 8f;
+                        LiteScripts.badges.x = this.owner.menutext.x - 12f;
                         // Frames 16 to 19 and 20 to 23 are two layers for the same badge. Both are
                         // drawn at the same spot, so the badge frame count must be kept in step
                         // with the four-badge limit.
@@ -83,13 +83,13 @@ namespace NowherePatrol
                         }
                         int num2 = 56;
                         Primitives2D.FillRectangle(T, Game1.cam.UnCentered + new Vector2(0f, (float)(Game1.HALFHEIGHT - 32 - num2)), new Vector2((float)Game1.WIDTH, 64f), new Color(Color.Black, this.tt * 0.75f));
-                        this.akh.menutext.text = this.badgetext[this.badgeindex];
+                        this.owner.menutext.text = this.badgetext[this.badgeindex];
                         float x2 = Game1.cam.UnCentered.X;
                         float y2 = Game1.cam.UnCentered.Y;
-                        this.akh.menutext.x = x2 + (float)(Game1.WIDTH / 2);
-                        this.akh.menutext.y = y2 + (float)Game1.HALFHEIGHT - 16f - (float)num2;
-                        this.akh.menutext.color = new Color(Color.White, this.tt);
-                        this.akh.menutext.render(T);
+                        this.owner.menutext.x = x2 + (float)(Game1.WIDTH / 2);
+                        this.owner.menutext.y = y2 + (float)Game1.HALFHEIGHT - 16f - (float)num2;
+                        this.owner.menutext.color = new Color(Color.White, this.tt);
+                        this.owner.menutext.render(T);
                     }
                 }
 
@@ -101,7 +101,7 @@ namespace NowherePatrol
             /// </summary>
             internal sealed class NotifMenu
             {
-                public LiteScripts.MenuScript akl;
+                public LiteScripts.MenuScript owner;
 
                 public bool close;
                 public float tt;
@@ -131,7 +131,7 @@ namespace NowherePatrol
                         {
                             Ent.Button.Host = null;
                             Ent.Button.Current = null;
-                            FP.world.remove(this.akl.E);
+                            FP.world.remove(this.owner.E);
                         }
                         else
                         {
@@ -162,24 +162,24 @@ namespace NowherePatrol
                         this.tt -= World.Elapsed * 2f;
                     }
                     int num = 0;
-                    int height = this.akl.menutext.height;
+                    int height = this.owner.menutext.height;
                     // The backdrop is twice the text height and centred vertically. For 16-pixel
                     // text, that is a 32-pixel strip from HALFHEIGHT-16.
                     Primitives2D.FillRectangle(T, Game1.cam.UnCentered + new Vector2(0f, (float)(Game1.HALFHEIGHT - height - num)), new Vector2((float)Game1.WIDTH, (float)(height * 2)), new Color(Color.Black, this.tt * 0.75f));
-                    this.akl.menutext.text = this.msg;
+                    this.owner.menutext.text = this.msg;
                     float x = Game1.cam.UnCentered.X;
                     float y = Game1.cam.UnCentered.Y;
-                    this.akl.menutext.x = x + (float)(Game1.WIDTH / 2);
+                    this.owner.menutext.x = x + (float)(Game1.WIDTH / 2);
                     // Half the text height is subtracted so the text sits centred in the strip.
-                    this.akl.menutext.y = y + (float)Game1.HALFHEIGHT - (float)num - (float)(this.akl.menutext.height / 2);
-                    this.akl.menutext.color = new Color(Color.White, this.tt);
-                    this.akl.menutext.render(T);
+                    this.owner.menutext.y = y + (float)Game1.HALFHEIGHT - (float)num - (float)(this.owner.menutext.height / 2);
+                    this.owner.menutext.color = new Color(Color.White, this.tt);
+                    this.owner.menutext.render(T);
                 }
             }
 
             internal sealed class WinMenu
             {
-                public LiteScripts.MenuScript akp;
+                public LiteScripts.MenuScript owner;
 
                 public Ent.Button main;
 
@@ -193,25 +193,25 @@ namespace NowherePatrol
                     // This is a fixed 320×64 box at the screen's left edge, centred vertically,
                     // and it does not scale with WIDTH.
                     Primitives2D.FillRectangle(T, new Vector2(x, y + (float)Game1.HALFHEIGHT - 32f), new Vector2(320f, 64f), new Color(Color.Black, 0.8f));
-                    this.akp.menutext.text = ((Ent.Global.Mode == Ent.GameMode.LevelSelect) ? "Retry for higher rank?" : "Once more?");
-                    this.akp.menutext.x = x + (float)(Game1.WIDTH / 2);
-                    this.akp.menutext.y = y + (float)(Game1.HEIGHT / 2) - 24f;
-                    this.akp.menutext.render(T);
+                    this.owner.menutext.text = ((Ent.Global.Mode == Ent.GameMode.LevelSelect) ? "Retry for higher rank?" : "Once more?");
+                    this.owner.menutext.x = x + (float)(Game1.WIDTH / 2);
+                    this.owner.menutext.y = y + (float)(Game1.HEIGHT / 2) - 24f;
+                    this.owner.menutext.render(T);
                     // Option labels start 24 pixels under the title line.
-                    this.akp.menutext.y += 24f;
+                    this.owner.menutext.y += 24f;
                     int num = 0;
                     foreach (Ent.Button current in this.main.children)
                     {
-                        this.akp.menutext.text = current.label;
+                        this.owner.menutext.text = current.label;
                         // The offset adds to the running position, so the gaps grow 0, 16, 32 and
                         // so on. The third label ends up 48 pixels below the first, not 32.
-                        this.akp.menutext.position += new Vector2(0f, (float)(16 * num));
-                        this.akp.menutext.render(T);
+                        this.owner.menutext.position += new Vector2(0f, (float)(16 * num));
+                        this.owner.menutext.render(T);
                         // Each button's hit box is updated from its rendered label every frame, so
                         // selection follows the layout.
-                        current.Position = this.akp.menutext.position;
-                        current.width = this.akp.menutext.width;
-                        current.height = this.akp.menutext.height;
+                        current.Position = this.owner.menutext.position;
+                        current.width = this.owner.menutext.width;
+                        current.height = this.owner.menutext.height;
                         num++;
                     }
                     // The highlight needs at least one child. selectedChild() is called twice and

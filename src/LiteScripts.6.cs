@@ -169,7 +169,7 @@ namespace NowherePatrol
                         {
                             #region rebindmenu
                             ControlsMenu controls = new ControlsMenu();
-                            controls.aho = this;
+                            controls.owner = this;
                             // The camera restraint and position are stored on the menu object
                             // before the camera is moved at the end of this case.
                             controls.oldrestrain = Camera.RestrainCameraToLevelBoundary;
@@ -432,7 +432,7 @@ namespace NowherePatrol
                         {
                             #region levelselect
                             LevelSelectMenu levelSelect = new LevelSelectMenu();
-                            levelSelect.aiu = this;
+                            levelSelect.owner = this;
                             // Skip is turned off every time level select opens. Only the win
                             // prompt's retry turns it back on.
                             Global.enableskip = false;
@@ -1021,7 +1021,7 @@ namespace NowherePatrol
                         {
                             #region badger
                             BadgeMenu badge = new BadgeMenu();
-                            badge.akh = this;
+                            badge.owner = this;
                             Level level = Global.Current;
                             LBRecord ach = Global.CheevCheck;
                             badge.badgeindex = 0;
@@ -1070,7 +1070,7 @@ namespace NowherePatrol
                     case MenuState.notif:
                         {
                             NotifMenu notif = new NotifMenu();
-                            notif.akl = this;
+                            notif.owner = this;
                             notif.close = false;
                             Button butt = new Button(
                              0,
@@ -1098,7 +1098,7 @@ namespace NowherePatrol
                         {
                             #region win
                             WinMenu win = new WinMenu();
-                            win.akp = this;
+                            win.owner = this;
                             win.main = new Button(
                                 0,
                                 0,

@@ -50,45 +50,45 @@ namespace NowherePatrol
                             // The first three rows (i 0 to 2) are centred headings. Later rows are
                             // left-aligned at x + 32, pushed down an extra 16, and have their
                             // binding drawn right-aligned.
-                            aho.menutext.alignment = i > 2 ? Align.left : Align.center;
-                            aho.menutext.text = d.label;
-                            aho.menutext.position = new Vector2(x + (i > 2 ? 32 : Game1.HALFWIDTH), y + 16 + i * 16 + (i > 2 ? 16 : 0) + gap);
-                            aho.menutext.render(T);
+                            owner.menutext.alignment = i > 2 ? Align.left : Align.center;
+                            owner.menutext.text = d.label;
+                            owner.menutext.position = new Vector2(x + (i > 2 ? 32 : Game1.HALFWIDTH), y + 16 + i * 16 + (i > 2 ? 16 : 0) + gap);
+                            owner.menutext.render(T);
                             // Centred text is positioned by its middle, so the hit box is moved
                             // left by half the width to start at the text's left edge.
-                            d.Position = aho.menutext.position + (i > 2 ? Vector2.Zero : new Vector2(-aho.menutext.width / 2, 0));
-                            d.width = aho.menutext.width;
-                            d.height = aho.menutext.height;
+                            d.Position = owner.menutext.position + (i > 2 ? Vector2.Zero : new Vector2(-owner.menutext.width / 2, 0));
+                            d.width = owner.menutext.width;
+                            d.height = owner.menutext.height;
                             if (i > 2)
                             {
-                                aho.menutext.alignment = Align.right;
+                                owner.menutext.alignment = Align.right;
                                 // Button bindings are wrapped in [[ ]]; any other binding prints
                                 // as plain text.
                                 if (Controls.keys[(int)d.value] is Button)
-                                    aho.menutext.text = "[[" + Controls.keys[(int)d.value].ToString() + "]]";
+                                    owner.menutext.text = "[[" + Controls.keys[(int)d.value].ToString() + "]]";
                                 else
-                                    aho.menutext.text = Controls.keys[(int)d.value].ToString();
+                                    owner.menutext.text = Controls.keys[(int)d.value].ToString();
                                 // A binding that prints as "0" is shown as None.
-                                if (aho.menutext.text == "0")
-                                    aho.menutext.text = "None";
-                                aho.menutext.x = x + Game1.WIDTH - 32;
-                                aho.menutext.render(T);
+                                if (owner.menutext.text == "0")
+                                    owner.menutext.text = "None";
+                                owner.menutext.x = x + Game1.WIDTH - 32;
+                                owner.menutext.render(T);
                             }
                         }
                         i++;
                     }
-                    aho.menutext.alignment = Align.center;
-                    aho.menutext.x = x + Game1.WIDTH / 2;
-                    aho.menutext.y = y - 10;
-                    aho.menutext.text = "Rebind Controls";
-                    aho.menutext.render(T);
-                    aho.menutext.y = y + Game1.HEIGHT + 64 + 32 + 16;
-                    aho.menutext.maxLineWidth = 300;
-                    aho.menutext.text = "Arrow keys, Enter key, and backspace can always be used to navigate menus. Escape will always pause.";
-                    aho.menutext.render(T);
+                    owner.menutext.alignment = Align.center;
+                    owner.menutext.x = x + Game1.WIDTH / 2;
+                    owner.menutext.y = y - 10;
+                    owner.menutext.text = "Rebind Controls";
+                    owner.menutext.render(T);
+                    owner.menutext.y = y + Game1.HEIGHT + 64 + 32 + 16;
+                    owner.menutext.maxLineWidth = 300;
+                    owner.menutext.text = "Arrow keys, Enter key, and backspace can always be used to navigate menus. Escape will always pause.";
+                    owner.menutext.render(T);
                     // menutext is shared, so the wrap width is set back to 0 so later text drawn
                     // with it does not wrap.
-                    aho.menutext.maxLineWidth = 0;
+                    owner.menutext.maxLineWidth = 0;
                 }
             }
 
@@ -518,7 +518,7 @@ namespace NowherePatrol
 
             internal sealed partial class LevelSelectMenu
             {
-                public MenuScript aiu;
+                public MenuScript owner;
                 public bool M;
                 public float offset;
                 public Button main;
@@ -548,12 +548,12 @@ namespace NowherePatrol
                     if (b.selected != 0)
                     {
                         b.selected = 0;
-                        aiu.t = 0;
+                        owner.t = 0;
                     }
                     else
                     {
                         CurrentLevelIndex = 0;
-                        aiu.E.Proxy(MenuState.modeselect);
+                        owner.E.Proxy(MenuState.modeselect);
                         FP.world.add(new Fader(false, null, 30, 0, false));
                         Button.Current.selected = 1;
                     }
@@ -569,7 +569,7 @@ namespace NowherePatrol
                         if (LB == null || (LB != null && LB.Parent == null))
                         {
                             if (LB == null)
-                                LB = GenerateLeaderboard(aiu.menutext, main.selected);
+                                LB = GenerateLeaderboard(owner.menutext, main.selected);
                             LB.value = main.selected;
                             Button.Focus(LB);
                         }

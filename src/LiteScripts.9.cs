@@ -17,10 +17,10 @@ namespace NowherePatrol
 				public void RenderLevelSelect(SpriteBatch T)
 				{
 					// Camera eases toward the selected panel. The blend reaches the target once
-					// aiu.t hits 1/3, because aiu.t * 3 is capped at 1. The result is clamped
+					// owner.t hits 1/3, because owner.t * 3 is capped at 1. The result is clamped
 					// between HEIGHT - 20 and 308, then floored so the view stays on whole pixels.
 					if (sel != null)
-						Game1.cam.Pos = new Vector2(Game1.WIDTH, (float)Math.Floor(FP.clamp(FP.lerp(Game1.cam.Pos.Y, sel.Position.Y + Game1.HALFHEIGHT + sel.height / 2f, Easing.backOut(Math.Min(1f, aiu.t * 3f))), Game1.HEIGHT - 16 - 4, 308f)));
+						Game1.cam.Pos = new Vector2(Game1.WIDTH, (float)Math.Floor(FP.clamp(FP.lerp(Game1.cam.Pos.Y, sel.Position.Y + Game1.HALFHEIGHT + sel.height / 2f, Easing.backOut(Math.Min(1f, owner.t * 3f))), Game1.HEIGHT - 16 - 4, 308f)));
 					x = (float)Math.Floor(Game1.cam.UnCentered.X);
 					y = (float)Math.Floor(Game1.cam.UnCentered.Y);
 					Primitives2D.FillRectangle(T, new Vector2(x + 160f - 126f - 3f, y), new Vector2(258f, 180f), Palette.Yellorange);
@@ -96,25 +96,25 @@ namespace NowherePatrol
 						Primitives2D.FillRectangle(T, Game1.cam.UnCentered + new Vector2(0f, i), new Vector2(Game1.WIDTH, 1f), fade);
 					}
 
-					aiu.menutext.color = Color.White;
+					owner.menutext.color = Color.White;
 					if (!M)
 					{
-						aiu.menutext.x = x + Game1.HALFWIDTH;
-						aiu.menutext.y = y - 1f;
-						aiu.menutext.alignment = Align.center;
-						aiu.menutext.text = "Leaderboards: [[special button]]";
-						aiu.menutext.render(T);
+						owner.menutext.x = x + Game1.HALFWIDTH;
+						owner.menutext.y = y - 1f;
+						owner.menutext.alignment = Align.center;
+						owner.menutext.text = "Leaderboards: [[special button]]";
+						owner.menutext.render(T);
 					}
 					if (sel != null)
 					{
 						Primitives2D.FillRectangle(T, new Vector2(x, y + Game1.HEIGHT - 10f), new Vector2(Game1.WIDTH, 16f), new Color(Color.Black, 0.5f));
-						aiu.menutext.alignment = Align.center;
-						aiu.menutext.x = x + Game1.WIDTH / 2;
-						aiu.menutext.y = (float)Math.Floor(y + Game1.HEIGHT - 12f);
+						owner.menutext.alignment = Align.center;
+						owner.menutext.x = x + Game1.WIDTH / 2;
+						owner.menutext.y = (float)Math.Floor(y + Game1.HEIGHT - 12f);
 						// sel.value is used as an index into Global.LevelList, so it must stay
 						// within that list's range.
-						aiu.menutext.text = Global.LevelList[(int)sel.value].SubTitle;
-						aiu.menutext.render(T);
+						owner.menutext.text = Global.LevelList[(int)sel.value].SubTitle;
+						owner.menutext.render(T);
 					}
 				}
 
@@ -133,14 +133,14 @@ namespace NowherePatrol
 					if (sel == level)
 					{
 						// The rainbow outline is shown only while the level list itself has focus.
-						// The hue cycles once per unit of aiu.t.
+						// The hue cycles once per unit of owner.t.
 						if (Button.Current == main)
 						{
 							Panel.UseTarget = true;
 							Panel.shader = Global.Outline;
-							Global.Outline.Parameters["outlinecolor"].SetValue(new Vector4(FP.HSVtoRGB(aiu.t * 360f % 360f, 1f, 1f), 1f));
+							Global.Outline.Parameters["outlinecolor"].SetValue(new Vector4(FP.HSVtoRGB(owner.t * 360f % 360f, 1f, 1f), 1f));
 						}
-						Panel.y += (float)Math.Cos(aiu.t * 10f) * 2f;
+						Panel.y += (float)Math.Cos(owner.t * 10f) * 2f;
 					}
 					else
 					{
@@ -588,7 +588,7 @@ namespace NowherePatrol
 
 			internal sealed partial class BadgeMenu
 			{
-				public MenuScript akh;
+				public MenuScript owner;
 				public int badgeindex;
 				public bool[] badgecheck;
 				public string[] badgetext;
@@ -608,7 +608,7 @@ namespace NowherePatrol
 						Global.CheevCheck.cheevos = Global.Current.Cheevo;
 						Button.Host = null;
 						Button.Current = null;
-						FP.world.remove(akh.E);
+						FP.world.remove(owner.E);
 					}
 				}
 			}

@@ -224,7 +224,7 @@ namespace NowherePatrol
 
             internal sealed partial class ControlsMenu
             {
-                public MenuScript aho;
+                public MenuScript owner;
                 public bool oldrestrain;
                 public Vector2 oldcam;
                 // The binding slot being edited; Render keeps it on the selected row's slot.
@@ -242,7 +242,7 @@ namespace NowherePatrol
                     // a rebindable slot. The menu timer restarts for the 0.25 s guard.
                     if (b.selected > 2)
                     {
-                        aho.t = 0;
+                        owner.t = 0;
                         Button.Current = rebind;
                         b.children.Add(rebind);
                         key = null;
@@ -255,7 +255,7 @@ namespace NowherePatrol
                 {
                     // Input is accepted only 0.25 s after entering, so the confirm press that
                     // opened rebind is not taken as the new key.
-                    if (aho.t >= 0.25f && key != null)
+                    if (owner.t >= 0.25f && key != null)
                     {
                         Controls.keys[current] = key;
                         // Control goes back to main before the temporary child is removed, and
@@ -270,7 +270,7 @@ namespace NowherePatrol
                 {
                     Camera.RestrainCameraToLevelBoundary = oldrestrain;
                     Game1.cam.Pos = oldcam;
-                    aho.E.Proxy(MenuState.options);
+                    owner.E.Proxy(MenuState.options);
                     // Index 6 is the options entry that opens controls, so the cursor returns to
                     // it.
                     Button.Current.selected = 6;
@@ -285,7 +285,7 @@ namespace NowherePatrol
 
                 public void RenderRebind(SpriteBatch T)
                 {
-                    var menutext = aho.menutext;
+                    var menutext = owner.menutext;
                     // Priority is raised on every frame the prompt is drawn, so confirm goes to
                     // rebind until it finishes.
                     Button.ConfirmPriority = 1;
@@ -302,7 +302,7 @@ namespace NowherePatrol
                     // the value is floored to stay pixel-aligned.
                     menutext.y = (float)Math.Floor(yy + 4 - (Controls.keynames[current].Contains("Alt") ? 5 : 0));
                     menutext.render(T);
-                    if (aho.t >= 0.25f)
+                    if (owner.t >= 0.25f)
                     {
                         object pressed = Input.anypressed();
                         if (pressed != null)
