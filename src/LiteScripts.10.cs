@@ -227,7 +227,7 @@ namespace NowherePatrol
             }
         }
 
-        private sealed partial class bx
+        private sealed partial class Cutscene
         {
             public Image endmask;
             public Texture2D c_endmasktex;
@@ -268,7 +268,7 @@ namespace NowherePatrol
             public float scrollamount;
             public bool ended;
 
-            public bx()
+            public Cutscene()
             {
             }
             /// <summary>
@@ -668,15 +668,15 @@ namespace NowherePatrol
                 int i = 4;
                 while (i-- > 0)
                 {
-                    NowherePatrol.LiteScripts.bx.bz s = new NowherePatrol.LiteScripts.bx.bz();
-                    s.anp = this;
+                    NowherePatrol.LiteScripts.Cutscene.CardImpact s = new NowherePatrol.LiteScripts.Cutscene.CardImpact();
+                    s.owner = this;
                     s._i = i;
                     // Even indices push right and odd indices push left. Only index 3 gets a
                     // vertical push.
                     s.ox = (i % 2 == 0 ? 1 : -1);
                     s.oy = (i == 3 ? 1 : 0);
                     this.se.AddListBefore(FP.array<SceneEvent>(new SceneEvent[]{
-                    Ent.Events.EasyEvent(60,new System.Action(s.anq),new System.Action(s.anr),new System.Action(()=>{
+                    Ent.Events.EasyEvent(60,new System.Action(s.StartCard),new System.Action(s.MoveCard),new System.Action(()=>{
                         Sound.impactsoft.Play();
                     }),false)
                 }));

@@ -4,7 +4,7 @@ using NowherePatrol.Engine.graphics;
 using NowherePatrol.Entities;
 namespace NowherePatrol {
 	public partial class LiteScripts:Script {
-		private sealed partial class bx {
+		private sealed partial class Cutscene {
 			public void Draw(Microsoft.Xna.Framework.Graphics.SpriteBatch T) {
 				float cudX = Game1.cam.UnCentered.X, cudY = Game1.cam.UnCentered.Y;
 				if(!end) {
@@ -195,52 +195,52 @@ namespace NowherePatrol {
 				//fade out
 				Primitives2D.FillRectangle(T,cam.UnCentered,new Microsoft.Xna.Framework.Vector2(Game1.WIDTH,Game1.HEIGHT),new Microsoft.Xna.Framework.Color(Microsoft.Xna.Framework.Color.Black,fadet));
 			}
-			internal sealed class bz {
-				public bx anp;
+			internal sealed class CardImpact {
+				public Cutscene owner;
 				public int _i;
 				public float ox;
 				public float oy;
 				/// <summary>
-				/// Card 0 starts with the star hidden. anr shows it once t reaches 0.5.
+				/// Card 0 starts with the star hidden. MoveCard shows it once t reaches 0.5.
 				/// </summary>
-				public void anq() {
-					anp.t = 0;
+				public void StartCard() {
+					owner.t = 0;
 					LiteScripts.c_char.frame = _i;
 					LiteScripts.c_char.x = -320;
 					LiteScripts.c_char.y = -180;
-					anp.oldscale = LiteScripts.c_star.scale;
+					owner.oldscale = LiteScripts.c_star.scale;
 					LiteScripts.c_star.visible = !(_i==0);
 					Sound.impactheavy.Play();
 				}
-				public void anr() {
+				public void MoveCard() {
 					if(_i!=3) {
-						if(_i==0&&anp.t>=0.5f)
+						if(_i==0&&owner.t>=0.5f)
 							LiteScripts.c_star.visible = true;
-						anp.t += World.Elapsed*c(_i==3?60:30);
+						owner.t += World.Elapsed*c(_i==3?60:30);
 						// The card slides in horizontally only when oy is 0. Otherwise it comes in
 						// vertically.
-						LiteScripts.c_char.x = FP.lerp(320*ox*(oy!=0?0:1),0,Easing.backInOut(anp.t));
-						LiteScripts.c_char.y = FP.lerp(180*oy,0,Easing.backInOut(anp.t));
+						LiteScripts.c_char.x = FP.lerp(320*ox*(oy!=0?0:1),0,Easing.backInOut(owner.t));
+						LiteScripts.c_char.y = FP.lerp(180*oy,0,Easing.backInOut(owner.t));
 						// Using t/2 means the bounce covers only the first half of the ease over
 						// the intro.
-						LiteScripts.c_star.scale = FP.lerp(anp.oldscale,anp.oldscale+0.15f,Easing.bounceIn(anp.t/2));
+						LiteScripts.c_star.scale = FP.lerp(owner.oldscale,owner.oldscale+0.15f,Easing.bounceIn(owner.t/2));
 					} else {
 						// Card 3 counts frames instead of elapsed time. The star bounces for 30
 						// frames, the impact shake and flash fire at frame 30, and the card blinks
 						// every fourth frame until it stays visible at 45.
-						anp.t+=1;
-						if(anp.t<30) {
-							LiteScripts.c_star.scale = FP.lerp(0.70000005f,1,Easing.bounceInOut(anp.t/30));
+						owner.t+=1;
+						if(owner.t<30) {
+							LiteScripts.c_star.scale = FP.lerp(0.70000005f,1,Easing.bounceInOut(owner.t/30));
 						}
-						if(anp.t==30) {
+						if(owner.t==30) {
 							Scene.DoShake = new Microsoft.Xna.Framework.Vector3(4,6,15);
 							LiteScripts.c_char.x = 0;
 							LiteScripts.c_char.y = 0;
 							Sound.impactheavy.Play();
 							Global.WhiteFlash = new Microsoft.Xna.Framework.Vector2(1,1/20f);
 						}
-						if(anp.t<=45)
-							LiteScripts.c_char.visible = !(anp.t%4==0)||anp.t==45;
+						if(owner.t<=45)
+							LiteScripts.c_char.visible = !(owner.t%4==0)||owner.t==45;
 					}
 				}
 			}

@@ -8,7 +8,7 @@ using Xunit;
 namespace NowherePatrol.Tests
 {
     /// <summary>
-    /// Room "cutscenes" (LiteScripts.INTRO and its closure bx): the intro and its skip to the title, the ending with
+    /// Room "cutscenes" (LiteScripts.INTRO and its closure Cutscene): the intro and its skip to the title, the ending with
     /// its credits roll, the bad end, and the notification pop-up Global.update opens there.
     /// </summary>
     [Collection("game")]
@@ -23,8 +23,8 @@ namespace NowherePatrol.Tests
         /// <summary>The intro/ending state, read from the update the script handed to the entity.</summary>
         static T Field<T>(string name)
         {
-            object bx = Cutscene().Update.Target;
-            return (T)bx.GetType().GetField(name).GetValue(bx);
+            object state = Cutscene().Update.Target;
+            return (T)state.GetType().GetField(name).GetValue(state);
         }
 
         /// <summary>
