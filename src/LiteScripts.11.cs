@@ -292,7 +292,7 @@ namespace NowherePatrol {
 				model.render(T);
 			}
 		}
-		private sealed partial class cf {
+		private sealed partial class TutorialLesson {
 			public LiteEntity E;
 			public SceneEventHandler se;
 			public float t;

@@ -14,16 +14,16 @@ namespace NowherePatrol
 {
 	public partial class LiteScripts : Script
 	{
-		private sealed partial class cf
+		private sealed partial class TutorialLesson
 		{
 			/// <summary>
 			/// Tutorial state machine: each state returns the action that shows one textbox. A
 			/// textbox's callBack advances the sequence through GetBox(n). States outside 0..7
 			/// return null.
 			/// </summary>
-			public System.Action aod(int state)
+			public System.Action CreateBox(int state)
 			{
-				cf cf = this;
+				TutorialLesson lesson = this;
 				switch (state)
 				{
 				default:
@@ -35,19 +35,19 @@ namespace NowherePatrol
 				{
 					return delegate
 					{
-						cf.t = 0f;
-						cf.timer = 600;
+						lesson.t = 0f;
+						lesson.timer = 600;
 						Textbox textbox = new Textbox("\"Try it out!\\n\\nIf you haven't set your controls, you can hit ESC to pause and do it whenever.\",\"You can always navigate the menus with the arrow keys, esc, and enter, in addition to the controls you rebind.\"");
 						textbox.LockControls = false;
 						textbox.Proceed = () => {
-								if (cf.t >= 5f)
+								if (lesson.t >= 5f)
 								{
-									cf.t = 0f;
+									lesson.t = 0f;
 									return true;
 								}
 								return false;
 							};
-						textbox.callBack = cf.GetBox(1);
+						textbox.callBack = lesson.GetBox(1);
 						FP.world.add(textbox);
 					};
 				}
@@ -55,18 +55,18 @@ namespace NowherePatrol
 				{
 					return delegate
 					{
-						cf.timer = 0;
+						lesson.timer = 0;
 						Textbox textbox = new Textbox("\"You can do more than that. You can dash and shoot to defend yourself.\"");
-						cf.se.Add(Events.PlayerWalkEvent(Scene.player, new Vector2(160f, Scene.player.y)));
-						textbox.callBack = cf.GetBox(2);
+						lesson.se.Add(Events.PlayerWalkEvent(Scene.player, new Vector2(160f, Scene.player.y)));
+						textbox.callBack = lesson.GetBox(2);
 						FP.world.add(textbox);
 					};
 				}
 				case 2:
 				{
-					// State 2 hands off to aoi, which queues the bullet demonstrations and then
+					// State 2 hands off to ShowBulletDemo, which queues the bullet demonstrations and then
 					// points the callback at state 3.
-					return new System.Action(cf.aoi);
+					return new System.Action(lesson.ShowBulletDemo);
 				}
 				case 3:
 				{
@@ -75,10 +75,10 @@ namespace NowherePatrol
 						// Retry prompt. The choice is read in state 4, so the callback defers
 						// GetBox(4) until after the dialog has set Textbox.Choice.
 						Textbox textbox = new Textbox("\"Want to try that again?\"=no,ye\r\n-ye = \"Yes\"\r\nchoice=yes:\"Very well.\"\r\n-no = \"No\"\r\nchoice=no:\"Very well.\"\r\n");
-						cf.t = 0f;
+						lesson.t = 0f;
 						textbox.callBack = (System.Action)delegate
 						{
-							cf.GetBox(4)();
+							lesson.GetBox(4)();
 						};
 						FP.world.add(textbox);
 					};
@@ -89,18 +89,18 @@ namespace NowherePatrol
 					// Answering yes rebuilds state 2, which replays the bullet demo.
 					if (Textbox.Choice == DialogChoice.yes)
 					{
-						return cf.aod(2);
+						return lesson.CreateBox(2);
 					}
 					return delegate
 					{
-						cf.timer = 0;
+						lesson.timer = 0;
 						// Special descriptions by character. Index 0 and 1 get their own text, and
 						// any other index falls through to the third text. Each text ends with a
 						// comma so it joins the closing line into one list.
 						string text = (Global.CharacterIndex == 0) ? "\"Waxy's defense special is a column that will absorb solid bullets and turn them into health. It's weak and serves better as a shield.\",\"His attack special is a cross that will greatly damage foes in its path. Its strength depends on how many stars you have.\"," : ((Global.CharacterIndex == 1) ? "\"Brisky's defense special will consume all stars to stop time. The length of the time stopped depends on how many stars you have.\",\"His attack special increases his rate of fire, while turning all solid bullets in his radius into health\"," : "\"Murky's defense special is a shield that cuts into the opponent and bullets. Use it again once the shield is active to release it. Releasing the shield won't consume a star.\",\"His attack special is a devestating beam that fires in all directions. It's quite weak unless fully charged.\",");
 						Textbox textbox = new Textbox("\"After landing a certain amount of shots, a star will appear. Stars are required for your special attack.\"," + text + "\"Also, there's no contact damage from monsters, but be careful of their attacks.\"");
-						cf.se.Add(Events.PlayerWalkEvent(Scene.player, new Vector2(160f, Scene.player.y)));
-						textbox.callBack = cf.GetBox(5);
+						lesson.se.Add(Events.PlayerWalkEvent(Scene.player, new Vector2(160f, Scene.player.y)));
+						textbox.callBack = lesson.GetBox(5);
 						FP.world.add(textbox);
 					};
 				}
@@ -108,24 +108,24 @@ namespace NowherePatrol
 				{
 					return delegate
 					{
-						cf.timer = 0;
+						lesson.timer = 0;
 						Textbox textbox = new Textbox("\"Kill it and get the star.\",\"Now try using the special. Hold attack and the special button for the offensive version, or press special without holding attack for the defensive version.\"");
 						textbox.Proceed = delegate
 						{
-							bool result = cf.proceed;
-							cf.proceed = false;
+							bool result = lesson.proceed;
+							lesson.proceed = false;
 							return result;
 						};
 						// Reset state left by a previous attempt so a retry starts clean. This
 						// clears spawned children, the star, the stored textbox and the star flag
 						// in vars[0].
-						cf.E.children.Clear();
-						cf._tb = null;
-						cf.star = null;
-						cf.E.vars[0] = 0f;
-						cf.se.Add(Events.EasyEvent(60, null, null, delegate
+						lesson.E.children.Clear();
+						lesson._tb = null;
+						lesson.star = null;
+						lesson.E.vars[0] = 0f;
+						lesson.se.Add(Events.EasyEvent(60, null, null, delegate
 						{
-							// Only this foe is parented to E and added to its children. aoe takes
+							// Only this foe is parented to E and added to its children. UpdateLesson takes
 							// the star position from E.children.First(), so this one must stay the
 							// first child.
 							ScriptFoe scriptFoe3 = new ScriptFoe(160f, 80f);
@@ -133,11 +133,11 @@ namespace NowherePatrol
 							scriptFoe3.levelWidth = 16;
 							scriptFoe3.levelHeight = 16;
 							scriptFoe3.INDEX.W = 1f;
-							scriptFoe3.parent = cf.E;
-							cf.E.children.Add(scriptFoe3);
+							scriptFoe3.parent = lesson.E;
+							lesson.E.children.Add(scriptFoe3);
 							FP.world.add(scriptFoe3);
 						}, false));
-						cf.se.Add(Events.EasyEvent(300, null, null, delegate
+						lesson.se.Add(Events.EasyEvent(300, null, null, delegate
 						{
 							ScriptFoe scriptFoe2 = new ScriptFoe(64f, 80f);
 							scriptFoe2.label = "densestar$BALLOON";
@@ -148,7 +148,7 @@ namespace NowherePatrol
 						}, false));
 						// The event delays appear to be 60, then 300, then 1. This assumes se runs
 						// queued events in order, with each delay counted after the one before.
-						cf.se.Add(Events.EasyEvent(1, null, null, delegate
+						lesson.se.Add(Events.EasyEvent(1, null, null, delegate
 						{
 							ScriptFoe scriptFoe = new ScriptFoe(256f, 80f);
 							scriptFoe.label = "densestar$BALLOON";
@@ -157,16 +157,16 @@ namespace NowherePatrol
 							FP.world.add(scriptFoe);
 							scriptFoe.INDEX.Z = 1f;
 						}, false));
-						cf._tb = textbox;
+						lesson._tb = textbox;
 						// Presumably MPGainer 0 stops normal shots from building meter, and the
-						// tiny BOSSHP keeps a boss-style health state active until aoe zeroes it.
+						// tiny BOSSHP keeps a boss-style health state active until UpdateLesson zeroes it.
 						Global.MPGainer = 0f;
 						Global.BOSSHP = 0.001f;
 						// Controls stay unlocked so the player can fight. Proceed only fires when
-						// aoe sets proceed (star spawned) or swaps in the timed gate once the star
+						// UpdateLesson sets proceed (star spawned) or swaps in the timed gate once the star
 						// is collected.
 						textbox.LockControls = false;
-						textbox.callBack = cf.GetBox(6);
+						textbox.callBack = lesson.GetBox(6);
 						FP.world.add(textbox);
 					};
 				}
@@ -175,10 +175,10 @@ namespace NowherePatrol
 					return delegate
 					{
 						Textbox textbox = new Textbox("\"Want to try that again?\"=no,ye\r\n-ye = \"Yes\"\r\nchoice=yes:\"Very well.\"\r\n-no = \"No\"\r\nchoice=no:\"Very well.\"\r\n");
-						cf.t = 0f;
+						lesson.t = 0f;
 						textbox.callBack = (System.Action)delegate
 						{
-							cf.GetBox(7)();
+							lesson.GetBox(7)();
 						};
 						FP.world.add(textbox);
 					};
@@ -189,26 +189,26 @@ namespace NowherePatrol
 					// exercise.
 					if (Textbox.Choice == DialogChoice.yes)
 					{
-						return cf.aod(5);
+						return lesson.CreateBox(5);
 					}
 					return delegate
 					{
-						cf.timer = 0;
+						lesson.timer = 0;
 						Textbox textbox;
 						(textbox = new Textbox("\"Your special is very powerful but limited. Use your stars wisely in the real deal.\",\"With that in mind, you're all set! Do your best!\"")).callBack = (System.Action)delegate
 						{
 							// Fade out over 600 frames, then return to level select. Endurance
 							// mode also resets the level index and keeps the mode set before
 							// loading the menus.
-							cf.se.Add(Events.EasyEvent(600, delegate
+							lesson.se.Add(Events.EasyEvent(600, delegate
 							{
-								cf.t = 0f;
-								cf.timer = 600;
+								lesson.t = 0f;
+								lesson.timer = 600;
 							}, (System.Action)delegate
 							{
-								// Raises alpha each frame. aof draws it as a full-screen black
+								// Raises alpha each frame. RenderFade draws it as a full-screen black
 								// overlay, so the screen darkens toward black.
-								cf.alpha += World.Elapsed * c(600f);
+								lesson.alpha += World.Elapsed * c(600f);
 							}, (System.Action)delegate
 							{
 								if (Global.Mode == GameMode.Endurance)
@@ -225,8 +225,8 @@ namespace NowherePatrol
 								}
 							}, false));
 						};
-						cf.se.Add(Events.PlayerWalkEvent(Scene.player, new Vector2(160f, Scene.player.y)));
-						cf.timer = 600;
+						lesson.se.Add(Events.PlayerWalkEvent(Scene.player, new Vector2(160f, Scene.player.y)));
+						lesson.timer = 600;
 						FP.world.add(textbox);
 					};
 				}
@@ -236,7 +236,7 @@ namespace NowherePatrol
 			/// Per-frame update for the tutorial. It regenerates health, drives the star flag in
 			/// E.vars[0], advances the timers and syncs the HUD.
 			/// </summary>
-			public void aoe(object o)
+			public void UpdateLesson(object o)
 			{
 				// Every 180 ticks of Scene.t with HP below full, healing switches on and stays on
 				// until HP reaches 1. This lets the player keep practicing without dying.
@@ -307,7 +307,7 @@ namespace NowherePatrol
 			/// Full-screen fade overlay at 320x180, anchored to the camera's uncentered origin so
 			/// it covers the view wherever the camera is.
 			/// </summary>
-			public void aof(SpriteBatch T)
+			public void RenderFade(SpriteBatch T)
 			{
 				Primitives2D.FillRectangle(T, Game1.cam.UnCentered, new Vector2(320f, 180f), new Color(Color.Black, this.alpha));
 			}
@@ -315,7 +315,7 @@ namespace NowherePatrol
 			/// Bullet demonstration. It registers both bullet scripts, then queues three spawns
 			/// (right, centre, left) for each script, with a 120-frame pause after each set.
 			/// </summary>
-			public void aoi()
+			public void ShowBulletDemo()
 			{
 				Textbox textbox = new Textbox("\"For example, when you see a bullet you can avoid it or dash through it.\",\"This is a special type of bullet you can't dash through. You'll have to be extra careful!\"");
 				this.t = 0f;

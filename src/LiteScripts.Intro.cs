@@ -190,7 +190,7 @@ namespace NowherePatrol
         /// </summary>
         public static void TUTORIAL(Entity _E)
         {
-            var state = new cf();
+            var state = new TutorialLesson();
             state.E = (LiteEntity)_E;
             state.E.type = CollideType.reactor;
             state.E.mask = Polygon.Square(state.E.levelWidth, state.E.levelHeight);
@@ -200,12 +200,12 @@ namespace NowherePatrol
             // The lesson queues events at any time, so the handler is kept running.
             state.se.Persistent = true;
             state.se.Start();
-            state.GetBox = state.aod;
+            state.GetBox = state.CreateBox;
             state.t = 0f;
             state.timer = 0;
             state.alpha = 0f;
-            state.E.Update = state.aoe;
-            state.E.Render = state.aof;
+            state.E.Update = state.UpdateLesson;
+            state.E.Render = state.RenderFade;
             state.GetBox(0)();
         }
 

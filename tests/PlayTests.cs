@@ -299,7 +299,7 @@ namespace NowherePatrol.Tests
         {
             Enter();
             tutorial = (LiteEntity)FP.GetEntity("tutorial");
-            object lesson = tutorial.Update.Target;               // LiteScripts.cf, started by TUTORIAL
+            object lesson = tutorial.Update.Target;               // LiteScripts.TutorialLesson, started by TUTORIAL
             var getBox = (Delegate)lesson.GetType().GetField("GetBox").GetValue(lesson);
             ((Action)getBox.DynamicInvoke(5))();
             ScriptFoe foe = null;
