@@ -369,13 +369,13 @@ namespace NowherePatrol
 				FP.world.add(textbox);
 			}
 		}
-		private sealed class ch
+		private sealed class DemoStartText
 		{
 			public SpriteText ren;
 			/// <summary>
 			/// Hides the HUD, pins MP at 3 and centres the text on every draw.
 			/// </summary>
-			public void apf(Microsoft.Xna.Framework.Graphics.SpriteBatch T)
+			public void RenderText(Microsoft.Xna.Framework.Graphics.SpriteBatch T)
 			{
 				Global.RenderHUD = false;
 				Global.MP = 3;
@@ -383,14 +383,14 @@ namespace NowherePatrol
 				this.ren.render(T);
 			}
 		}
-		private sealed class ci
+		private sealed class DemoEndText
 		{
 			public SpriteText ren;
-			public void apg(object o)
+			public void UpdateText(object o)
 			{
 				this.ren.update();
 			}
-			public void aph(Microsoft.Xna.Framework.Graphics.SpriteBatch T)
+			public void RenderText(Microsoft.Xna.Framework.Graphics.SpriteBatch T)
 			{
 				Global.RenderHUD = false;
 				Global.MP = 3;
@@ -398,10 +398,10 @@ namespace NowherePatrol
 				this.ren.render(T);
 			}
 		}
-		private sealed class cj
+		private sealed class FinaleHoverTrigger
 		{
 			public LiteEntity E;
-			public void api(object o)
+			public void StartHover(object o)
 			{
 				// Copies the camera lock's horizontal scroll speed to the player and to bullets,
 				// so both drift with the auto-scroll. Then it enables hover. This runs once,
@@ -412,10 +412,10 @@ namespace NowherePatrol
 				this.E.destroy();
 			}
 		}
-		private sealed class ck
+		private sealed class JumpThroughReset
 		{
 			public LiteEntity E;
-			public void apj(object o)
+			public void ResetJumpThrough(object o)
 			{
 				// Touching this trigger turns jump-through platforms solid for the player again.
 				if (this.E.collide(CollideType.player, this.E.x, this.E.y) != null)
@@ -592,7 +592,7 @@ namespace NowherePatrol
 				}
 			}
 		}
-		private sealed class cn
+		private sealed class DebugOrbit
 		{
 			public LiteEntity E;
 			public Image charge;
@@ -602,7 +602,7 @@ namespace NowherePatrol
 			public float prevy;
 			public float xdif;
 			public float ydif;
-			public void app(object o)
+			public void UpdateOrbit(object o)
 			{
 				// Circles the start point with radius 16 and period 2π/0.05, about 126 ticks. xdif
 				// and ydif hold the per-frame velocity.

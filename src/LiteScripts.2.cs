@@ -34,7 +34,7 @@ namespace NowherePatrol
             // Update is empty, so the text is static and only drawn.
             E.Update = (o) => { };
 
-            E.Render = new ch { ren = ren }.apf;
+            E.Render = new DemoStartText { ren = ren }.RenderText;
         }
 
         public static void DEMOEND(Entity _E)
@@ -52,10 +52,10 @@ namespace NowherePatrol
             ren.alignment = Align.center;
             ren.maxLineWidth = 300;
 
-            var state = new ci { ren = ren };
-            E.Update = state.apg;
+            var state = new DemoEndText { ren = ren };
+            E.Update = state.UpdateText;
 
-            E.Render = state.aph;
+            E.Render = state.RenderText;
         }
 
         public static void PLAYERONLY(Entity _E)
@@ -79,7 +79,7 @@ namespace NowherePatrol
             E.type = CollideType.reactor;
             E.mask = Polygon.Square(E.levelWidth, E.levelHeight);
 
-            E.Update = new cj { E = E }.api;
+            E.Update = new FinaleHoverTrigger { E = E }.StartHover;
 
             E.debugDraw = false;
 
