@@ -424,7 +424,7 @@ namespace NowherePatrol
 				}
 			}
 		}
-		private sealed class cl
+		private sealed class ExShaderBackground
 		{
 			public float baseamount;
 			public ModelGraphic cylinder;
@@ -434,7 +434,7 @@ namespace NowherePatrol
 			public Entity cam;
 			public float bs;
 			public Texture2D tex;
-			public void apk(object o)
+			public void UpdateBackground(object o)
 			{
 				if (!this.spawned && Global.BOSSHP != 0f)
 				{
@@ -458,7 +458,7 @@ namespace NowherePatrol
 				// view scrolls.
 				this.effectt = Game1.cam.Pos.X * 0.0025f + this.baset;
 			}
-			public void apl(SpriteBatch T)
+			public void RenderDiamondLayer(SpriteBatch T)
 			{
 				((this.cylinder.model.Meshes.First<ModelMesh>().Effects.First<Effect>() as BasicEffect)).Texture = this.tex;
 				this.cylinder.blend = PSBlendState.Lighten;
@@ -469,7 +469,7 @@ namespace NowherePatrol
 				this.cylinder.render(T);
 				this.cylinder.render(T);
 			}
-			public void apm(SpriteBatch T)
+			public void RenderBackground(SpriteBatch T)
 			{
 				((this.cylinder.model.Meshes.First<ModelMesh>().Effects.First<Effect>() as BasicEffect)).Texture = this.cylinder.texture;
 				if (this.cam != null)
@@ -504,7 +504,7 @@ namespace NowherePatrol
 				this.cylinder.render(T);
 			}
 		}
-		private sealed class cm
+		private sealed class CutsceneBackground
 		{
 			public LiteEntity E;
 			public float baseamount;
@@ -516,7 +516,7 @@ namespace NowherePatrol
 			public float baset;
 			public float bs;
 			public bool murky;
-			public void apn(object o)
+			public void UpdateBackground(object o)
 			{
 				if (this.baseamount < 1f)
 				{
@@ -525,7 +525,7 @@ namespace NowherePatrol
 				this.baset += 1E-05f;
 				this.effectt = (Game1.cam.Pos.X + this.E.vars[3]) * 0.0025f + this.baset;
 			}
-			public void apo(SpriteBatch T)
+			public void RenderBackground(SpriteBatch T)
 			{
 				((this.cylinder.model.Meshes.First<ModelMesh>().Effects.First<Effect>() as BasicEffect)).Texture = this.cylinder.texture;
 				// The first branch is taken when murky is set or vars[1] is 1. vars[0] is used as
@@ -648,7 +648,7 @@ namespace NowherePatrol
 				this.baset += FP.lerp(0.2f, 0.01f, FP.clamp(Global.BOSSHPRAW / Global.MAXBOSSHP, 0f, 1f));
 			}
 		}
-		private sealed partial class cr
+		private sealed partial class PlayerEntrance
 		{
 			public LiteEntity E;
 			public Player p;

@@ -9,9 +9,9 @@ namespace NowherePatrol
 {
     public partial class LiteScripts : Script
     {
-        private sealed partial class cr
+        private sealed partial class PlayerEntrance
         {
-            public void aps(object o)
+            public void UpdateEntrance(object o)
             {
 
                 // The first call only counts itself; animation starts on the second call, so one
@@ -313,7 +313,7 @@ namespace NowherePatrol
                 }
             }
 
-            public void apt(SpriteBatch T)
+            public void RenderDoorMask(SpriteBatch T)
             {
                 if (!this.p.hover)
                 {
@@ -361,7 +361,7 @@ namespace NowherePatrol
                 }
             }
 
-            public void apu(SpriteBatch T)
+            public void RenderEntrance(SpriteBatch T)
             {
                 face.x = img.x;
                 face.y = img.y;
@@ -486,7 +486,7 @@ namespace NowherePatrol
         }
 
 
-        private sealed class cu
+        private sealed class GiantBackground
         {
             public Image charge;
 
@@ -502,7 +502,7 @@ namespace NowherePatrol
 
             public Entity cam;
 
-            public void apx(object o)
+            public void UpdateBackground(object o)
             {
 
                 // baseamount is eased toward 1 by 10% a frame and also gains Elapsed below, so it
@@ -520,7 +520,7 @@ namespace NowherePatrol
                 this.effectt = Game1.cam.Pos.X * 0.0025f + this.baset;
             }
 
-            public void apy(SpriteBatch T)
+            public void RenderBackground(SpriteBatch T)
             {
                 charge.x = p.x;
                 charge.y = p.y;
@@ -555,7 +555,7 @@ namespace NowherePatrol
             }
         }
 
-        private sealed class cv
+        private sealed class BillboardBackground
         {
             public Image charge;
 
@@ -571,7 +571,7 @@ namespace NowherePatrol
 
             public Entity cam;
 
-            public void apz(object o)
+            public void UpdateBackground(object o)
             {
                 // Keys Z, X, M, C and V fire the fill reset, dither toggle, ripple, white flash
                 // and a fader directly.
@@ -609,7 +609,7 @@ namespace NowherePatrol
                 this.effectt = Game1.cam.Pos.X * 0.0025f + this.baset;
             }
 
-            public void aqa(SpriteBatch T)
+            public void RenderBackground(SpriteBatch T)
             {
                 charge.x = p.x;
                 charge.y = p.y;
@@ -642,7 +642,7 @@ namespace NowherePatrol
             }
         }
 
-        private sealed class cx
+        private sealed class ShipBackground
         {
 
             public float baseamount;
@@ -654,7 +654,7 @@ namespace NowherePatrol
 
             public float starty;
 
-            public void aqd(object o)
+            public void UpdateBackground(object o)
             {
                 if (this.baseamount < 1f)
                 {
@@ -665,7 +665,7 @@ namespace NowherePatrol
                 this.effectt = Game1.cam.Pos.X * 0.0025f + this.baset;
             }
 
-            public void aqe(SpriteBatch T)
+            public void RenderBackground(SpriteBatch T)
             {
                 this.cylinder.x = Game1.cam.UnCentered.X + Game1.HALFWIDTH;
                 // This works out to HALFHEIGHT plus starty, so the cylinder keeps a fixed world y

@@ -180,11 +180,11 @@ namespace NowherePatrol
                 cylinder.Render(new Vector3(E.x, E.y, 0), new Microsoft.Xna.Framework.Matrix(), position - new Vector3(FP.camera.Position.X, FP.camera.Position.Y, 0), 0, Vector2.Zero, Vector2.One);
             };
 #endif
-            var state = new cl { baseamount = baseamount, cylinder = cylinder, effectt = effectt, baset = baset, spawned = spawned, cam = cam, bs = bs, tex = tex };
-            E.Update = state.apk;
-            graphic.RenderScript = state.apl;
+            var state = new ExShaderBackground { baseamount = baseamount, cylinder = cylinder, effectt = effectt, baset = baset, spawned = spawned, cam = cam, bs = bs, tex = tex };
+            E.Update = state.UpdateBackground;
+            graphic.RenderScript = state.RenderDiamondLayer;
             FP.world.add(graphic);
-            E.Render = state.apm;
+            E.Render = state.RenderBackground;
 
         }
 
@@ -247,9 +247,9 @@ namespace NowherePatrol
                 Texture2D currentMap = E.vars[0] == 0 ? bg1 : (E.vars[2] == 0 ? bg2 : bg3);
             };
 #endif
-            var state = new cm { E = E, baseamount = baseamount, cylinder = cylinder, bg1 = bg1, bg2 = bg2, bg3 = bg3, effectt = effectt, baset = baset, bs = bs, murky = murky };
-            E.Update = state.apn;
-            E.Render = state.apo;
+            var state = new CutsceneBackground { E = E, baseamount = baseamount, cylinder = cylinder, bg1 = bg1, bg2 = bg2, bg3 = bg3, effectt = effectt, baset = baset, bs = bs, murky = murky };
+            E.Update = state.UpdateBackground;
+            E.Render = state.RenderBackground;
 
         }
 
@@ -458,12 +458,12 @@ namespace NowherePatrol
             float y = 0;
             float _y = 0;
 
-            var state = new cr {
+            var state = new PlayerEntrance {
                 E = E, p = p, x = x, t0 = t0, t = t, t1 = t1, t2 = t2, t3 = t3, retract = retract, img = img,
                 doorframe = doorframe, door = door, doormask = doormask, frontchoice = frontchoice, backchoice = backchoice,
                 cam = cam, started = started, soundplayed = soundplayed, face = face, y = y, _y = _y
             };
-            E.Update = state.aps;
+            E.Update = state.UpdateEntrance;
 
             // The door-and-portrait graphic exists only for character 0. Only then is it added to
             // the world.
@@ -485,7 +485,7 @@ namespace NowherePatrol
                     img.Render(new Vector2(x - t2 * (48 + img.Width / 2), y));
                 };
 #endif
-                graphic.RenderScript = state.apt;
+                graphic.RenderScript = state.RenderDoorMask;
 
                 FP.world.add(graphic);
             }
@@ -551,7 +551,7 @@ namespace NowherePatrol
                 Game1.DEBUGLAYER.Effect = null;
             };
 #endif
-            E.Render = state.apu;
+            E.Render = state.RenderEntrance;
 
         }
 
@@ -618,9 +618,9 @@ namespace NowherePatrol
                 cylinder.Render(new Vector3(E.x, E.y, 0), new Microsoft.Xna.Framework.Matrix(), position - new Vector3(FP.camera.Position.X, FP.camera.Position.Y, 0), 0, Vector2.Zero, Vector2.One);
             };
 #endif
-            var state = new cu { charge = charge, baseamount = baseamount, cylinder = cylinder, p = p, effectt = effectt, baset = baset, cam = cam };
-            E.Update = state.apx;
-            E.Render = state.apy;
+            var state = new GiantBackground { charge = charge, baseamount = baseamount, cylinder = cylinder, p = p, effectt = effectt, baset = baset, cam = cam };
+            E.Update = state.UpdateBackground;
+            E.Render = state.RenderBackground;
 
         }
 
@@ -684,9 +684,9 @@ namespace NowherePatrol
                 cylinder.Render(new Vector3(E.x, E.y, 0), new Microsoft.Xna.Framework.Matrix(), position - new Vector3(FP.camera.Position.X, FP.camera.Position.Y, 0), 0, Vector2.Zero, Vector2.One);
             };
 #endif
-            var state = new cv { charge = charge, baseamount = baseamount, cylinder = cylinder, p = p, effectt = effectt, baset = baset, cam = cam };
-            E.Update = state.apz;
-            E.Render = state.aqa;
+            var state = new BillboardBackground { charge = charge, baseamount = baseamount, cylinder = cylinder, p = p, effectt = effectt, baset = baset, cam = cam };
+            E.Update = state.UpdateBackground;
+            E.Render = state.RenderBackground;
 
         }
 
@@ -733,9 +733,9 @@ namespace NowherePatrol
                 cylinder.Render(new Vector3(E.x, E.y, 0), position - new Vector3(FP.camera.Position.X, FP.camera.Position.Y, 0), new Vector2(0, starty - cylinder.Height / 2), Vector2.One);
             };
 #endif
-            var state = new cx { baseamount = baseamount, cylinder = cylinder, effectt = effectt, baset = baset, starty = starty };
-            E.Update = state.aqd;
-            E.Render = state.aqe;
+            var state = new ShipBackground { baseamount = baseamount, cylinder = cylinder, effectt = effectt, baset = baset, starty = starty };
+            E.Update = state.UpdateBackground;
+            E.Render = state.RenderBackground;
 
         }
     }
