@@ -701,7 +701,7 @@ namespace NowherePatrol
             }
         }
 
-        private sealed class cy
+        private sealed class CloudRide
         {
             public LiteEntity E;
 
@@ -713,7 +713,7 @@ namespace NowherePatrol
 
             public TrailGraphicEntity trail;
 
-            public void aqf(SpriteBatch T)
+            public void RenderRide(SpriteBatch T)
             {
                 {
                     E.x = p.x;
@@ -773,7 +773,7 @@ namespace NowherePatrol
             }
         }
 
-        private sealed partial class cz
+        private sealed partial class StageBanner
         {
             public bool initshit;
 
@@ -809,7 +809,7 @@ namespace NowherePatrol
 
             public float maxsec;
 
-            public object aqh(object o)
+            public object HandleProxy(object o)
             {
                 // o chooses the action: 1 adds a level-end entity, 0 builds and starts the opening
                 // sequence and returns its length; anything else returns null.
@@ -822,8 +822,8 @@ namespace NowherePatrol
                 }
                 if ((int)o == 0)
                 {
-                    da f = new da();
-                    f.aqt = this;
+                    BannerFades f = new BannerFades();
+                    f.banner = this;
                     int intime = 15;
                     int holdtime = 30;
                     int outtime = 15;
@@ -839,17 +839,17 @@ namespace NowherePatrol
                     se.AddList(new SceneEvent[]
                     {
                         Events.EasyEvent(1, () => { wt = 0f; }, null, null, false),
-                        Events.EasyEvent(intime, () => t = 0f, f.aqu, null, false),
+                        Events.EasyEvent(intime, () => t = 0f, f.FadeInTitle, null, false),
                         Events.Wait(holdtime),
-                        Events.EasyEvent(outtime, () => t = 0f, f.aqv, null, false),
+                        Events.EasyEvent(outtime, () => t = 0f, f.FadeInSubtitle, null, false),
                         Events.Wait(holdtime),
-                        Events.EasyEvent(intime, () => t = 0f, f.aqw, null, false),
+                        Events.EasyEvent(intime, () => t = 0f, f.FadeInStrips, null, false),
                         Events.Wait(holdtime),
-                        Events.EasyEvent(outtime, () => t = 0f, f.aqx, null, false),
+                        Events.EasyEvent(outtime, () => t = 0f, f.FadeOutStrips, null, false),
                         Events.Wait(holdtime),
-                        Events.EasyEvent(intime, () => t = 0f, f.aqy, () => wt = 1f, false),
+                        Events.EasyEvent(intime, () => t = 0f, f.FadeInStripsAgain, () => wt = 1f, false),
                         Events.Wait(holdtime),
-                        Events.EasyEvent(outtime + holdtime, () => t = 0f, f.aqz, null, false),
+                        Events.EasyEvent(outtime + holdtime, () => t = 0f, f.FadeOutAll, null, false),
                         Events.EasyEvent(1, () => { Global.RenderHUD = true; }, null, null, false)
                     });
                     maxsec = seconds = se.SceneLength;
@@ -859,7 +859,7 @@ namespace NowherePatrol
                 return null;
             }
 
-            public void aqi(object o)
+            public void UpdateBanner(object o)
             {
                 // Each stage room opens with its banner on the first update, as ScriptedTest's other
                 // version starts its sequence by itself.

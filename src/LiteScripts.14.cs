@@ -12,11 +12,11 @@ namespace NowherePatrol
     public partial class LiteScripts : Script
     {
         //Introbar Script
-        private sealed partial class cz
+        private sealed partial class StageBanner
         {
             // Draws the stage banner. When initshit is set, the next draw hides the level and
             // score text and zeroes the alphas before the opening sequence shows them.
-                public void aqj(SpriteBatch T)
+                public void RenderBanner(SpriteBatch T)
                 {
                     // Nothing shows until a stage asks for its banner (Proxy(0)).
                     if (se == null) return;
@@ -137,7 +137,7 @@ namespace NowherePatrol
         }
 
         //End script
-        private sealed partial class db
+        private sealed partial class LevelResults
         {
             // Frames left to count down; it reaches 0 once, is pushed to -1 when results are
             // committed, and is never decremented again after that.
@@ -175,7 +175,7 @@ namespace NowherePatrol
             };
             public bool drawscores = false;
             public SceneEventHandler se;
-            public void ara(object o)
+            public void UpdateResults(object o)
                     {
                         // Fade-out used after the final boss: each alpha is eased toward 0 by
                         // factor t, and the entity is removed once t reaches 1. After a failed

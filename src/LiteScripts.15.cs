@@ -12,9 +12,9 @@ namespace NowherePatrol
     // ReSharper disable once ClassNeverInstantiated.Global
     public partial class LiteScripts : Script
     {
-        private sealed partial class db
+        private sealed partial class LevelResults
         {
-            public void arb(SpriteBatch T)
+            public void RenderResults(SpriteBatch T)
             {
                 #region START
 

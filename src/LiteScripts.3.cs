@@ -274,16 +274,16 @@ namespace NowherePatrol {
             };
 #endif
             // The banner closure: Proxy(0) shows the stage banner, Proxy(1) ends the level.
-            cz state = new cz {
+            StageBanner state = new StageBanner {
                 initshit = initshit, dropPlayer = dropPlayer, se = se, warningstrip0 = warningstrip0,
                 warningstrip1 = warningstrip1, playerY = playerY, p = p, LevelAlpha = LevelAlpha,
                 SubTitleAlpha = SubTitleAlpha, RectAlpha = RectAlpha, StartAlpha = StartAlpha, NextAlpha = NextAlpha,
                 subtitlepos = subtitlepos, t = t, wt = wt, seconds = seconds, maxsec = maxsec
             };
             warningstrip0.shader = warningstrip1.shader = Global.AngRipple;
-            whatsit.Proxy = state.aqh;
-            whatsit.Update = state.aqi;
-            whatsit.Render = state.aqj;
+            whatsit.Proxy = state.HandleProxy;
+            whatsit.Update = state.UpdateBanner;
+            whatsit.Render = state.RenderBanner;
             #endregion set up
 
             return whatsit;
@@ -792,9 +792,9 @@ namespace NowherePatrol {
                 cutscene_draw(T);
             };
 #endif
-            // The results closure: db draws the results and writes the records, its update runs
+            // The results closure: LevelResults draws the results and writes the records, its update runs
             // the confirm, badge, win and overwrite menus.
-            db state = new db {
+            LevelResults state = new LevelResults {
                 e = e, tally = tally, initshit = initshit, skip = skip, nextlevel = nextlevel, donextlevel = donextlevel,
                 canskip = canskip, finalproc = finalproc, LevelAlpha = LevelAlpha, SubTitleAlpha = SubTitleAlpha,
                 ResultAlpha = ResultAlpha, RectAlpha = RectAlpha, ScorePositions = ScorePositions, ScoreTexts = ScoreTexts,
@@ -802,8 +802,8 @@ namespace NowherePatrol {
                 lastupdate = lastupdate, bg = bg, confirmed = confirmed, medaly = medaly, ranks = ranks,
                 specialend = specialend, started = started, cheev = cheev, lb = lb, final = final
             };
-            e.Update = state.ara;
-            e.Render = state.arb;
+            e.Update = state.UpdateResults;
+            e.Render = state.RenderResults;
 
             return e;
         }

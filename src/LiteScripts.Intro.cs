@@ -210,11 +210,11 @@ namespace NowherePatrol
         }
 
         /// <summary>
-        /// The stage banner's fades, one step per event of cz's opening sequence.
+        /// The stage banner's fades, one step per event of StageBanner's opening sequence.
         /// </summary>
-        private sealed class da
+        private sealed class BannerFades
         {
-            public cz aqt;
+            public StageBanner banner;
             public float timeadjust;
             public float timeadjust2;
             public float min;
@@ -222,50 +222,50 @@ namespace NowherePatrol
 
             private float step(float rate)
             {
-                aqt.t = Math.Min(aqt.t + World.Elapsed * rate, 1f);
-                return aqt.t;
+                banner.t = Math.Min(banner.t + World.Elapsed * rate, 1f);
+                return banner.t;
             }
 
             // Band and stage name fade in; the HUD is hidden while the banner shows.
-            public void aqu()
+            public void FadeInTitle()
             {
                 Global.RenderHUD = false;
-                aqt.RectAlpha = aqt.LevelAlpha = FP.lerp(min, max, step(timeadjust));
+                banner.RectAlpha = banner.LevelAlpha = FP.lerp(min, max, step(timeadjust));
             }
 
             // The subtitle fades in and slides up into place.
-            public void aqv()
+            public void FadeInSubtitle()
             {
                 float k = step(timeadjust2);
-                aqt.SubTitleAlpha = FP.lerp(min, max, k);
-                aqt.subtitlepos = FP.lerp(Game1.HEIGHT, 0f, Easing.quintOut(k));
+                banner.SubTitleAlpha = FP.lerp(min, max, k);
+                banner.subtitlepos = FP.lerp(Game1.HEIGHT, 0f, Easing.quintOut(k));
             }
 
             // The warning strips fade in, dip, and come back.
-            public void aqw()
+            public void FadeInStrips()
             {
-                aqt.NextAlpha = FP.lerp(min, max, step(timeadjust));
+                banner.NextAlpha = FP.lerp(min, max, step(timeadjust));
             }
 
-            public void aqx()
+            public void FadeOutStrips()
             {
-                aqt.NextAlpha = FP.lerp(max, min, step(timeadjust2));
+                banner.NextAlpha = FP.lerp(max, min, step(timeadjust2));
             }
 
-            public void aqy()
+            public void FadeInStripsAgain()
             {
-                aqt.NextAlpha = FP.lerp(min, max, step(timeadjust));
+                banner.NextAlpha = FP.lerp(min, max, step(timeadjust));
             }
 
             // Everything fades out.
-            public void aqz()
+            public void FadeOutAll()
             {
                 float a = FP.lerp(max, 0f, step(timeadjust2));
-                aqt.RectAlpha = aqt.LevelAlpha = aqt.SubTitleAlpha = aqt.NextAlpha = a;
+                banner.RectAlpha = banner.LevelAlpha = banner.SubTitleAlpha = banner.NextAlpha = a;
             }
         }
 
-        private sealed partial class db
+        private sealed partial class LevelResults
         {
             public Image bg;
             public LBRecord final;
