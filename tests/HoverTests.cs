@@ -15,7 +15,7 @@ namespace NowherePatrol.Tests
 
         /// <summary>
         /// The finale: the PREMURKY cut-in plays on foot; its end brings CORRUPTMURKY and the INITFINALE trigger
-        /// (LiteScripts.cj), which turns hover on. A jump lifts the player off the ground, then the arrows fly
+        /// (LiteScripts.FinaleHoverTrigger), which turns hover on. A jump lifts the player off the ground, then the arrows fly
         /// them in eight directions.
         /// </summary>
         [Fact]
