@@ -577,13 +577,13 @@ namespace NowherePatrol
 		        FP.world.add(rt2=new Entity(xx, yy+8));
 		        rt2.RenderScript=T=>Primitives2D.FillRectangle(T,rt2.Position+Game1.cam.UnCentered,new Vector2(w,h),Color.Red);
 
-		        var jgt=(Entity)null;
-		        FP.world.add(jgt=new Entity(xx,yy+4));
-		        jgt.RenderScript=T=>Primitives2D.FillRectangle(T,jgt.Position+Game1.cam.UnCentered-new Vector2(12,(h+4)/2),new Vector2(24,h+4),Color.Red);
-		        jgt.visible=true;
+		        var flashBar=(Entity)null;
+		        FP.world.add(flashBar=new Entity(xx,yy+4));
+		        flashBar.RenderScript=T=>Primitives2D.FillRectangle(T,flashBar.Position+Game1.cam.UnCentered-new Vector2(12,(h+4)/2),new Vector2(24,h+4),Color.Red);
+		        flashBar.visible=true;
 		        Alarm.add(delegate()
 		            {
-		            jgt.visible=false;
+		            flashBar.visible=false;
 		            }, 0.2f);
 
 		        Alarm.add(delegate()
@@ -595,10 +595,10 @@ namespace NowherePatrol
 			        {
 			          //SLICE INTO IT
 			          //make small red centre (this is a good color choice, it represents (very bad) hp :UI)
-			          var gdp=(Entity)null;
+			          var darkRedStrip=(Entity)null;
 			          // The cast truncates yy-0.2 to 47, one unit above the other bars.
-			          FP.world.add(gdp=new Entity(xx,(int)(yy-0.2f)));
-			          gdp.RenderScript=T=>Primitives2D.FillRectangle(T,gdp.Position+Game1.cam.UnCentered,new Vector2(w,h*0.2f),Color.DarkRed);
+			          FP.world.add(darkRedStrip=new Entity(xx,(int)(yy-0.2f)));
+			          darkRedStrip.RenderScript=T=>Primitives2D.FillRectangle(T,darkRedStrip.Position+Game1.cam.UnCentered,new Vector2(w,h*0.2f),Color.DarkRed);
 
 			          Alarm.add(delegate()
 			          {
@@ -624,18 +624,18 @@ namespace NowherePatrol
 						            FP.world.add(rtw=new Entity(xx, yy));
 						            rtw.RenderScript=T=>Primitives2D.FillRectangle(T,rtw.Position+Game1.cam.UnCentered,new Vector2(w,h),Color.Red);
 
-						            var jg=(Entity)null;
-						            FP.world.add(jg=new Entity(0,0,new Spritemap(Game1.Request<Texture2D>("graphics/effect/fx1"), new Rectangle(0,256, 64,64),64,64, delegate()
+						            var shatterEffect=(Entity)null;
+						            FP.world.add(shatterEffect=new Entity(0,0,new Spritemap(Game1.Request<Texture2D>("graphics/effect/fx1"), new Rectangle(0,256, 64,64),64,64, delegate()
 						            {
 						              //ANIMATION END
 						            })){label="decoration"});
-						              ((Spritemap)jg.graphic).centerOrigin();
-						              ((Spritemap)jg.graphic).frame=0;
-						              ((Spritemap)jg.graphic).angle=45;
+						              ((Spritemap)shatterEffect.graphic).centerOrigin();
+						              ((Spritemap)shatterEffect.graphic).frame=0;
+						              ((Spritemap)shatterEffect.graphic).angle=45;
 						              // The shatter effect is centred on the dark red strip added
 						              // earlier in the chain.
-						              jg.x=Game1.cam.UnCentered.X+gdp.x+w/2;
-						              jg.y=Game1.cam.UnCentered.Y+gdp.y+h*0.1f;
+						              shatterEffect.x=Game1.cam.UnCentered.X+darkRedStrip.x+w/2;
+						              shatterEffect.y=Game1.cam.UnCentered.Y+darkRedStrip.y+h*0.1f;
 						        }, 0.14f);
 						      }, 0.14f);
 						    }, 0.14f);
@@ -697,7 +697,7 @@ namespace NowherePatrol
 	        BreakableBlock tl=new BreakableBlock((float)Math.Floor(bu.x/s)*s, (float)Math.Floor(bu.y/s)*s);
 	        tl.levelWidth=(int)s;
 	        tl.levelHeight=(int)s;
-          var hj=FP.rand(90);
+          var startAngle=FP.rand(90);
           for(int i=2;i-- > 0;)
             Alarm.add(delegate()
             {
@@ -705,7 +705,7 @@ namespace NowherePatrol
           for(int i=3;i--> 0;)
           {
             // Three bursts spread 120 degrees apart from a random starting angle.
-            Scene.Emit.play(FX.Angular, FP.array<float>(bu.x+bu.halfWidth, bu.y+bu.halfHeight, 1.5f, hj+120f*i, chargemax), FX.SmokeAnim);
+            Scene.Emit.play(FX.Angular, FP.array<float>(bu.x+bu.halfWidth, bu.y+bu.halfHeight, 1.5f, startAngle+120f*i, chargemax), FX.SmokeAnim);
           }
 
 	        add(tl);
@@ -721,14 +721,14 @@ namespace NowherePatrol
 	        tl.levelHeight=(int)s;
           // Same as slot 0, except the block is of type 1.
           tl.blocktype = 1;
-          var hj=FP.rand(90);
+          var startAngle=FP.rand(90);
           for(int i=2;i-- > 0;)
             Alarm.add(delegate()
             {
 	        	}, i*0.08f);
           for(int i=3;i--> 0;)
           {
-            Scene.Emit.play(FX.Angular, FP.array<float>(bu.x+bu.halfWidth, bu.y+bu.halfHeight, 1.5f, hj+120f*i, chargemax), FX.SmokeAnim);
+            Scene.Emit.play(FX.Angular, FP.array<float>(bu.x+bu.halfWidth, bu.y+bu.halfHeight, 1.5f, startAngle+120f*i, chargemax), FX.SmokeAnim);
           }
 
 	        add(tl);
