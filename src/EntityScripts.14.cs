@@ -15,7 +15,7 @@ namespace NowherePatrol
 {
     public partial class EntityScripts : Script
     {
-        private sealed partial class fv
+        private sealed partial class ShieldedRook
         {
             public ScriptFoe E;
             public Player p;
@@ -30,15 +30,15 @@ namespace NowherePatrol
             public ScriptFoe shield;
             public bool shielddead, shieldflicker;
 
-            internal sealed partial class fw
+            internal sealed partial class ChargeSmoke
             {
-                public fv bfj;
+                public ShieldedRook owner;
                 public float et;
 
                 public void EmitChargeFast()
                 {
                     et++;
-                    Vector2 pos = bfj.shield.Position;
+                    Vector2 pos = owner.shield.Position;
                     // A burst fires only on every third tick of et, so the fast charge puffs more
                     // densely than the slow one.
                     if (et % 3f == 0f)
@@ -52,16 +52,16 @@ namespace NowherePatrol
                     }
                     // Zeroed every tick so the jump and shot timers cannot run out while the
                     // charge is building.
-                    bfj.jumpdelay = 0f;
-                    bfj.shoottimer = 0f;
+                    owner.jumpdelay = 0f;
+                    owner.shoottimer = 0f;
                 }
 
                 public void EmitChargeSlow()
                 {
-                    bfj.jumpdelay = 0f;
-                    bfj.shoottimer = 0f;
+                    owner.jumpdelay = 0f;
+                    owner.shoottimer = 0f;
                     et++;
-                    Vector2 pos = bfj.shield.Position;
+                    Vector2 pos = owner.shield.Position;
                     // The slow charge bursts on every seventh tick of et; otherwise it matches
                     // EmitChargeFast.
                     if (et % 7f == 0f)
@@ -75,7 +75,7 @@ namespace NowherePatrol
 
             internal sealed class AttackScope
             {
-                public fv owner;
+                public ShieldedRook owner;
                 public int flags;
 
                 public void SpawnStarbombs()
@@ -294,7 +294,7 @@ namespace NowherePatrol
                 internal sealed class ShotSmoke
                 {
                     public AttackScope scope;
-                    public fv owner;
+                    public ShieldedRook owner;
                     public float xx;
                     public float yy;
 
@@ -312,7 +312,7 @@ namespace NowherePatrol
                 internal sealed class CrashSmoke
                 {
                     public AttackScope scope;
-                    public fv owner;
+                    public ShieldedRook owner;
                     public float xx;
                     public float yy;
 
@@ -333,7 +333,7 @@ namespace NowherePatrol
             internal sealed class ShieldRecoil
             {
                 public AttackScope scope;
-                public fv owner;
+                public ShieldedRook owner;
                 public float angle;
                 public float ox;
                 public float oy;
@@ -352,7 +352,7 @@ namespace NowherePatrol
             internal sealed class StepMove
             {
                 public AttackScope scope;
-                public fv owner;
+                public ShieldedRook owner;
                 public float startpos;
                 public float steps;
                 public float secs;
@@ -391,7 +391,7 @@ namespace NowherePatrol
             internal sealed class SlideMove
             {
                 public AttackScope scope;
-                public fv owner;
+                public ShieldedRook owner;
                 public float startpos;
 
                 public void Update()
@@ -411,7 +411,7 @@ namespace NowherePatrol
             internal sealed class RushMove
             {
                 public AttackScope scope;
-                public fv owner;
+                public ShieldedRook owner;
                 public float rushpos;
                 public float startpos;
                 public float steps;
