@@ -480,17 +480,17 @@ namespace NowherePatrol
             }
         }
 
-        /// <summary>FURNACE MIMIC (boss 2): the pawn; the fight runs in gg.</summary>
+        /// <summary>FURNACE MIMIC (boss 2): the pawn; the fight runs in PawnFight.</summary>
         public static void PAWN(Entity _E)
         {
-            new gg().Init((ScriptFoe)_E);
+            new PawnFight().Init((ScriptFoe)_E);
         }
 
-        private sealed partial class gg
+        private sealed partial class PawnFight
         {
             /// <summary>
             /// Sets the pawn up on E: its bullet scripts, charge circle and event handler, and
-            /// E's update (bhl), render (bhm) and phase hooks. Phase 2 starts at half HP (bhl);
+            /// E's update (Update), render (Render) and phase hooks. Phase 2 starts at half HP (Update);
             /// the death sequence ends the level.
             /// </summary>
             public void Init(ScriptFoe e)
@@ -501,7 +501,7 @@ namespace NowherePatrol
                 state = "";
                 activated = true;
                 grv = 0.25f;
-                // bhl starts an action once jumpdelay has reached 30 and nothing lowers it there.
+                // Update starts an action once jumpdelay has reached 30 and nothing lowers it there.
                 jumpdelay = 120f;
                 E.stepmask = CollideType.level | CollideType.ground;
                 E.delay = -1;
@@ -517,13 +517,13 @@ namespace NowherePatrol
                 chargecircle.centerOrigin();
                 se = new SceneEventHandler();
                 actions = new List<int>();
-                populate = bhk;
+                populate = Populate;
                 E.UpdateScript = _e =>
                 {
-                    bhl(_e);
+                    Update(_e);
                     SetBossHP(E.HP, Phase, E.MAXHP);
                 };
-                E.RenderScript = bhm;
+                E.RenderScript = Render;
                 E.PhaseChange = () =>
                 {
                     if (E.HP <= 0f && E.canRemove)

@@ -11,13 +11,13 @@ namespace NowherePatrol
 {
 	public partial class EntityScripts : Script
 	{
-		private sealed partial class gg
+		private sealed partial class PawnFight
 		{
 			/// <summary>
 			/// Returns the event sequence for one action id; ids are the values queued into actions
-			/// in bhl. An id with no case returns null.
+			/// in Update. An id with no case returns null.
 			/// </summary>
-			public SceneEvent[] bhk (int toreturn)
+			public SceneEvent[] Populate (int toreturn)
 			{
 				SceneEvent[] events = null;
 				switch (toreturn)
@@ -38,8 +38,8 @@ namespace NowherePatrol
 						events = FP.array(new SceneEvent[] { Events.Wait(EntityScripts.WaitShort) });
 						break;
 					case 5:
-						gh hover = new gh();
-						hover.biq = this;
+						HoverLift hover = new HoverLift();
+						hover.owner = this;
 						hover.playerx = 0f;
 						events = FP.array(new SceneEvent[]
 						{
@@ -187,7 +187,7 @@ namespace NowherePatrol
 				return events;
 			}
 
-			public void bhl (Entity _e)
+			public void Update (Entity _e)
 			{
 				// Stopping the sequence on death keeps queued attacks from running against a dead
 				// boss.
@@ -310,7 +310,7 @@ namespace NowherePatrol
 				}
 			}
 
-			public void bhm (SpriteBatch T)
+			public void Render (SpriteBatch T)
 			{
 				// The charge circle draws only when chargeset reports an active charge; its
 				// position is set after drawing, so it shows the previous frame's spot.
@@ -464,9 +464,9 @@ namespace NowherePatrol
 				}
 			}
 
-			internal sealed partial class gh
+			internal sealed partial class HoverLift
 			{
-				public EntityScripts.gg biq;
+				public EntityScripts.PawnFight owner;
 				public float playerx;
 			}
 		}

@@ -18,25 +18,25 @@ namespace NowherePatrol
 {
     public partial class EntityScripts : Script
     {
-        private sealed partial class gg
+        private sealed partial class PawnFight
         {
-            internal sealed partial class gh
+            internal sealed partial class HoverLift
             {
                 public void Lift()
                 {
                     // bt runs from 0 toward 1, so the upward push fades from 1.05 to 0 across the
                     // lift.
-                    biq.bt += Elapsed(15f);
-                    biq.E.spd.Y -= FP.lerp(1.05f, 0f, biq.bt);
+                    owner.bt += Elapsed(15f);
+                    owner.E.spd.Y -= FP.lerp(1.05f, 0f, owner.bt);
                     // onGround is cleared so the ground check does not cancel the push.
-                    biq.E.onGround = false;
-                    playerx = biq.p.x;
+                    owner.E.onGround = false;
+                    playerx = owner.p.x;
                 }
             }
 
             internal sealed class SlowSmokeBurst
             {
-                public gg owner;
+                public PawnFight owner;
                 public float xx;
                 public float yy;
 
@@ -55,7 +55,7 @@ namespace NowherePatrol
 
             internal sealed class JumpLift
             {
-                public gg owner;
+                public PawnFight owner;
                 public float playerx;
 
                 public void Lift()
@@ -71,7 +71,7 @@ namespace NowherePatrol
 
             internal sealed class ShortSmokeBurst
             {
-                public gg owner;
+                public PawnFight owner;
                 public float xx;
                 public float yy;
 
@@ -90,7 +90,7 @@ namespace NowherePatrol
 
             internal sealed class SlowSmokeBurst2
             {
-                public gg owner;
+                public PawnFight owner;
                 public float xx;
                 public float yy;
 
@@ -107,7 +107,7 @@ namespace NowherePatrol
 
             internal sealed class BounceSlide
             {
-                public gg owner;
+                public PawnFight owner;
                 public float startpos;
 
                 public void Slide()
@@ -126,7 +126,7 @@ namespace NowherePatrol
 
             internal sealed class LinearSlide
             {
-                public gg owner;
+                public PawnFight owner;
                 public float startpos;
 
                 public void Slide()
@@ -141,7 +141,7 @@ namespace NowherePatrol
 
             internal sealed class SlowSmokeBurst3
             {
-                public gg owner;
+                public PawnFight owner;
                 public float xx;
                 public float yy;
 
@@ -158,7 +158,7 @@ namespace NowherePatrol
 
             internal sealed class ShortSmokeBurst2
             {
-                public gg owner;
+                public PawnFight owner;
                 public float xx;
                 public float yy;
 
