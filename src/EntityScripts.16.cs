@@ -15,7 +15,7 @@ namespace NowherePatrol
 {
     public partial class EntityScripts : Script
     {
-        private sealed partial class gs
+        private sealed partial class PianoBoss
         {
             /// <summary>
             /// Runs when the boss takes a hit. The first block may turn a fatal hit into a one-time
@@ -365,7 +365,7 @@ namespace NowherePatrol
             /// </summary>
             internal sealed class PianoAction
             {
-                public EntityScripts.gs owner;
+                public EntityScripts.PianoBoss owner;
                 public int movefactor;
                 public int flags;
 
@@ -618,8 +618,8 @@ namespace NowherePatrol
 
                 internal sealed class ShotSmoke
                 {
-                    public EntityScripts.gs.PianoAction attack;
-                    public EntityScripts.gs owner;
+                    public EntityScripts.PianoBoss.PianoAction attack;
+                    public EntityScripts.PianoBoss owner;
                     public ScriptFoe wek;
 
                     public void EmitSmoke()
@@ -636,10 +636,10 @@ namespace NowherePatrol
                 }
             }
 
-            internal sealed partial class gv
+            internal sealed partial class OutswingScope
             {
-                public EntityScripts.gs.PianoAction attack;
-                public EntityScripts.gs owner;
+                public EntityScripts.PianoBoss.PianoAction attack;
+                public EntityScripts.PianoBoss owner;
                 public int waiter;
             }
         }

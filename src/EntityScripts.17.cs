@@ -11,39 +11,39 @@ namespace NowherePatrol
 {
     public partial class EntityScripts : NowherePatrol.Engine.Script
     {
-        // The piano boss's scopes (gs, BossFight.Second.f.cs), kept under their readable names:
+        // The piano boss's scopes (PianoBoss, BossFight.Second.f.cs), kept under their readable names:
         // CenterMove is the outswing step, SlamScope the rise, ZigScope/ZagScope the up/down
-        // steps and InitScope the weak point's hooks; their events scope is gs's PianoAction.
-        private sealed partial class gs
+        // steps and InitScope the weak point's hooks; their events scope is PianoBoss's PianoAction.
+        private sealed partial class PianoBoss
         {
             internal sealed partial class CenterMove
             {
-                public PianoAction blq;
-                public gs blr;
+                public PianoAction attack;
+                public PianoBoss owner;
                 public int waiter;
 
                 public void MoveToCenter()
                 {
                     // At a third of Elapsed per frame, bt takes about three seconds of
                     // World.Elapsed to reach 1; the warning fires once, halfway.
-                    blr.bt += World.Elapsed / 3f;
+                    owner.bt += World.Elapsed / 3f;
                     // Setting waiter to 1 stops AddWarn from firing again on later frames.
-                    if (blr.bt > 0.5f && waiter == 0)
+                    if (owner.bt > 0.5f && waiter == 0)
                     {
                         waiter = 1;
                         AddWarn(null);
                     }
-                    blr.desiredX = FP.lerp(blr.E.startX, Game1.WIDTH / 2 + 32, blr.bt);
-                    blr.desiredY = FP.lerp(blr.E.startY, 0f, blr.bt);
+                    owner.desiredX = FP.lerp(owner.E.startX, Game1.WIDTH / 2 + 32, owner.bt);
+                    owner.desiredY = FP.lerp(owner.E.startY, 0f, owner.bt);
                     // Walk speed slows from 4 to 2 as the boss nears the center.
-                    blr.walkspeed = FP.lerp(4f, 2f, blr.bt);
+                    owner.walkspeed = FP.lerp(4f, 2f, owner.bt);
                 }
             }
 
             internal sealed class SlamScope
             {
                 public PianoAction events;
-                public gs boss;
+                public PianoBoss boss;
                 public float oldy;
                 public float roof;
 
@@ -88,7 +88,7 @@ namespace NowherePatrol
             internal sealed class ZigScope
             {
                 public PianoAction events;
-                public gs boss;
+                public PianoBoss boss;
                 public float nextY;
 
                 public void Step()
@@ -101,7 +101,7 @@ namespace NowherePatrol
             internal sealed class ZagScope
             {
                 public PianoAction events;
-                public gs boss;
+                public PianoBoss boss;
                 public float nextY;
 
                 public void Step()
@@ -113,7 +113,7 @@ namespace NowherePatrol
 
             internal sealed class InitScope
             {
-                public gs boss;
+                public PianoBoss boss;
                 public ScriptFoe W;
 
                 public void Damaged(float dmg)

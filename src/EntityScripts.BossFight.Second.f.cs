@@ -174,7 +174,7 @@ namespace NowherePatrol
             }
         }
 
-        private sealed partial class gs
+        private sealed partial class PianoBoss
         {
             public ScriptFoe E;
             public int Phase;
@@ -237,95 +237,95 @@ namespace NowherePatrol
 
             public SceneEvent[] Populate(int toreturn)
             {
-                PianoAction gr = new PianoAction();
-                gr.owner = this;
+                PianoAction action = new PianoAction();
+                action.owner = this;
                 SceneEvent[] events = null;
-                gr.movefactor = 3;
-                gr.flags = toreturn;
+                action.movefactor = 3;
+                action.flags = toreturn;
                 // Flags 16, 32 and 512 win over every other bit, in that order: flags 16|32 picks
-                // 16 and 32|512 picks 32. gr.flags keeps the full set, so a case can still test
+                // 16 and 32|512 picks 32. action.flags keeps the full set, so a case can still test
                 // extra bits such as 16384.
                 toreturn = hasflag(toreturn, 16) ? 16 : hasflag(toreturn, 32) ? 32 : hasflag(toreturn, 512) ? 512 : toreturn;
                 switch (toreturn)
                 {
                     case 1048576://outswing STANDARD
                         CenterMove outswing = new CenterMove();
-                        outswing.blq = gr;
-                        outswing.blr = this;
+                        outswing.attack = action;
+                        outswing.owner = this;
                         outswing.waiter = 0;
                         events = FP.array<SceneEvent>(
-                            EasyEvent(180, gr.StartRecenter, outswing.MoveToCenter, gr.NextPhase),
-                            EasyEvent(60, gr.ResetTimer, gr.AdvanceTimer, null),
-                            EasyEvent(1, null, null, gr.ExposeWeakness)
+                            EasyEvent(180, action.StartRecenter, outswing.MoveToCenter, action.NextPhase),
+                            EasyEvent(60, action.ResetTimer, action.AdvanceTimer, null),
+                            EasyEvent(1, null, null, action.ExposeWeakness)
                             );
                         break;
                     case 512://swing in STANDARD
                         events = FP.array<SceneEvent>(
-                            EasyEvent(1, null, null, gr.ShieldWeaknessByFlag)
+                            EasyEvent(1, null, null, action.ShieldWeaknessByFlag)
                             );
                         break;
                     case 64:
                         SlamScope rise = new SlamScope();
-                        rise.events = gr;
+                        rise.events = action;
                         rise.boss = this;
                         rise.oldy = 0f;
                         rise.roof = 0f;
                         events = FP.array<SceneEvent>(
                             EasyEvent(60, rise.Begin, rise.Drop, () => { }),
                             Events.Wait(60),
-                            EasyEvent(15, gr.ResetCrashTimer, rise.Slam, gr.Crash),
+                            EasyEvent(15, action.ResetCrashTimer, rise.Slam, action.Crash),
                             Events.Wait(60),
-                            EasyEvent(60, gr.ResetChargeTimer, rise.Recover, gr.SlowWalk)
+                            EasyEvent(60, action.ResetChargeTimer, rise.Recover, action.SlowWalk)
                             );
                         break;
                     case 32://spin STANDARD
                         events = FP.array<SceneEvent>(
-                            EasyEvent(hasflag(gr.flags, 16384) ? 120 : 60, gr.StartCharge, gr.ConvertCharge, gr.FireShot)
+                            EasyEvent(hasflag(action.flags, 16384) ? 120 : 60, action.StartCharge, action.ConvertCharge, action.FireShot)
                             );
                         break;
                     case 16://rush STANDARD
                         events = FP.array<SceneEvent>(
-                            EasyEvent(1, gr.BeginMove, null, gr.SpawnAttack)
+                            EasyEvent(1, action.BeginMove, null, action.SpawnAttack)
                             );
                         break;
                     case 128://skid around STANDARD
                         events = FP.array<SceneEvent>(
-                            EasyEvent(60, gr.BeginReturn, gr.ReturnToCenter, gr.EndReturn)
+                            EasyEvent(60, action.BeginReturn, action.ReturnToCenter, action.EndReturn)
                             );
                         break;
                     case 8:
                         events = FP.array<SceneEvent>(
-                            EasyEvent(60 * gr.movefactor, gr.BeginMoveLeft, gr.MoveLeft, gr.SnapLeft)
+                            EasyEvent(60 * action.movefactor, action.BeginMoveLeft, action.MoveLeft, action.SnapLeft)
                             );
                         break;
                     case 7:
                         events = FP.array<SceneEvent>(
-                            EasyEvent(60 * gr.movefactor, gr.BeginMoveCenter, gr.MoveCenter, gr.SnapCenter)
+                            EasyEvent(60 * action.movefactor, action.BeginMoveCenter, action.MoveCenter, action.SnapCenter)
                             );
                         break;
                     case 6:
                         events = FP.array<SceneEvent>(
-                            EasyEvent(60 * gr.movefactor, gr.BeginMoveRight, gr.MoveRight, gr.SnapRight)
+                            EasyEvent(60 * action.movefactor, action.BeginMoveRight, action.MoveRight, action.SnapRight)
                             );
                         break;
                     case 1:
                         ZigScope up = new ZigScope();
-                        up.events = gr;
+                        up.events = action;
                         up.boss = this;
                         // Each step moves the target height by 8, bounded between 0 and -24.
                         up.nextY = FP.clamp(desiredY - 8f, 0f, -24f);
                         events = FP.array<SceneEvent>(
-                            EasyEvent(15, gr.BeginVerticalMove, up.Step, null)
+                            EasyEvent(15, action.BeginVerticalMove, up.Step, null)
                             );
                         break;
                     case 2:
                         ZagScope down = new ZagScope();
-                        down.events = gr;
+                        down.events = action;
                         down.boss = this;
                         // Mirror of the upward step, with the same 8-unit step and bounds.
                         down.nextY = FP.clamp(desiredY + 8f, 0f, -24f);
                         events = FP.array<SceneEvent>(
-                            EasyEvent(15, gr.BeginVerticalReturn, down.Step, null)
+                            EasyEvent(15, action.BeginVerticalReturn, down.Step, null)
                             );
                         break;
                     case 3:
@@ -474,7 +474,7 @@ namespace NowherePatrol
             /// <summary>
             /// This turns the given entity into a weak point whose HP and MAXHP both start at hp.
             /// It collides as a hazard, but ishazard is false. Damage, update and render go through
-            /// the gz hooks. The entity must be a ScriptFoe.
+            /// the InitScope hooks. The entity must be a ScriptFoe.
             /// </summary>
             public void CastWeak(float hp, int size, Entity _W)
             {
