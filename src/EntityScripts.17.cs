@@ -367,13 +367,13 @@ namespace NowherePatrol
             }
             internal sealed class SinkScope : RiseScope { }
 
-            // A fist strike: the hand (bpi.leftorright) flies to the start of vec (X, Y), charges,
+            // A fist strike: the hand (scope.leftorright) flies to the start of vec (X, Y), charges,
             // then sweeps to its end (W, Z) firing attack (FireSweep, .19); reversedir swaps the
             // ends. The points are relative to the camera.
             internal sealed partial class FistScope
             {
-                public EventScope bpi;
-                public BellBoss bpj;
+                public EventScope scope;
+                public BellBoss boss;
                 public Vector4 vec;
                 public string attack;
                 public float startx;
@@ -381,37 +381,37 @@ namespace NowherePatrol
 
                 public void WarnStart()
                 {
-                    bpj.bt = 0f;
-                    bpj.state = "fist";
-                    bpi.leftorright.INDEX.Y = 0;
-                    startx = bpi.leftorright.x;
-                    starty = bpi.leftorright.y;
-                    float x0 = bpi.reversedir ? vec.W : vec.X, y0 = bpi.reversedir ? vec.Z : vec.Y;
-                    float x1 = bpi.reversedir ? vec.X : vec.W, y1 = bpi.reversedir ? vec.Y : vec.Z;
-                    Warn(bpj.cam.x + x0, bpj.cam.y + y0, FP.angle(x0, y0, x1, y1), 32f, true, true, false);
+                    boss.bt = 0f;
+                    boss.state = "fist";
+                    scope.leftorright.INDEX.Y = 0;
+                    startx = scope.leftorright.x;
+                    starty = scope.leftorright.y;
+                    float x0 = scope.reversedir ? vec.W : vec.X, y0 = scope.reversedir ? vec.Z : vec.Y;
+                    float x1 = scope.reversedir ? vec.X : vec.W, y1 = scope.reversedir ? vec.Y : vec.Z;
+                    Warn(boss.cam.x + x0, boss.cam.y + y0, FP.angle(x0, y0, x1, y1), 32f, true, true, false);
                 }
                 public void WarnStep()
                 {
-                    bpj.bt += World.Elapsed * 2f;
-                    float e = Easing.quadOut(FP.clamp(bpj.bt, 0f, 1f));
-                    bpi.leftorright.x = FP.lerp(startx, bpj.cam.x + (bpi.reversedir ? vec.W : vec.X), e);
-                    bpi.leftorright.y = FP.lerp(starty, bpj.cam.y + (bpi.reversedir ? vec.Z : vec.Y), e);
+                    boss.bt += World.Elapsed * 2f;
+                    float e = Easing.quadOut(FP.clamp(boss.bt, 0f, 1f));
+                    scope.leftorright.x = FP.lerp(startx, boss.cam.x + (scope.reversedir ? vec.W : vec.X), e);
+                    scope.leftorright.y = FP.lerp(starty, boss.cam.y + (scope.reversedir ? vec.Z : vec.Y), e);
                 }
                 public void ChargeStep()
                 {
-                    bpi.leftorright.INDEX.Z = 1;
+                    scope.leftorright.INDEX.Z = 1;
                 }
                 public void StrikeStart()
                 {
-                    bpj.bt = 0f;
-                    bpi.leftorright.INDEX.Z = 0;
+                    boss.bt = 0f;
+                    scope.leftorright.INDEX.Z = 0;
                     Sound.slash.Play();
                 }
                 // The strike lasts 15 frames, so bt gets three more Elapsed on top of FireSweep's
                 // one and the sweep ends with the event.
                 public void StrikeStep()
                 {
-                    bpj.bt += World.Elapsed * 3f;
+                    boss.bt += World.Elapsed * 3f;
                     FireSweep();
                 }
             }
@@ -575,8 +575,8 @@ namespace NowherePatrol
                         break;
                     case 11:
                         var fist = new FistScope();
-                        fist.bpi = events;
-                        fist.bpj = this;
+                        fist.scope = events;
+                        fist.boss = this;
                         fist.vec = arrayIndex2 == 0 ? UpDownPoints[arrayIndex] : LeftRightPoints[arrayIndex];
                         // The attack name is crossed with the table: the up/down points pair with
                         // "bell_leftright" and the left/right points with "bell_updown".

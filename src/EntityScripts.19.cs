@@ -14,31 +14,31 @@ namespace NowherePatrol
 {
     public partial class EntityScripts : Script
     {
-        // BellBoss under its compiler name: hi is the fist's sweep part (.17 FistScope).
+        // BellBoss: the fist's sweep part (.17 FistScope).
         private sealed partial class BellBoss
         {
             internal sealed partial class FistScope
             {
                 public void FireSweep()
                 {
-                    bpj.bt += World.Elapsed;
+                    boss.bt += World.Elapsed;
                     // reversedir swaps the sweep endpoints, so the same bt runs the hand the other
                     // way. The result is relative to the camera and shifted into world space
                     // after.
-                    bpi.leftorright.x = lerp(bpi.reversedir ? vec.W : vec.X, bpi.reversedir ? vec.X : vec.W, bpj.bt);
-                    bpi.leftorright.x += bpj.cam.x;
-                    bpi.leftorright.y = lerp(bpi.reversedir ? vec.Z : vec.Y, bpi.reversedir ? vec.Y : vec.Z, bpj.bt);
-                    bpi.leftorright.y += bpj.cam.y;
+                    scope.leftorright.x = lerp(scope.reversedir ? vec.W : vec.X, scope.reversedir ? vec.X : vec.W, boss.bt);
+                    scope.leftorright.x += boss.cam.x;
+                    scope.leftorright.y = lerp(scope.reversedir ? vec.Z : vec.Y, scope.reversedir ? vec.Y : vec.Z, boss.bt);
+                    scope.leftorright.y += boss.cam.y;
 
                     // Fires on every fourth frame of bullett. It is an exact float compare, so
                     // this holds only while bullett counts in whole steps.
-                    if (bpj.bullett % 4f == 0f)
+                    if (boss.bullett % 4f == 0f)
                     {
-                        Bullet d = bpi.whichhand == 0 ? bpj.a : bpj.b;
-                        FP.world.add(d = new Bullet(bpi.leftorright.x, bpi.leftorright.y, null, attack));
-                        d.PARENT = bpi.leftorright;
+                        Bullet d = scope.whichhand == 0 ? boss.a : boss.b;
+                        FP.world.add(d = new Bullet(scope.leftorright.x, scope.leftorright.y, null, attack));
+                        d.PARENT = scope.leftorright;
                         // whichhand 0 gives index -1 and 1 gives 1, a side sign for the pattern.
-                        d.index = bpi.whichhand * 2 - 1;
+                        d.index = scope.whichhand * 2 - 1;
                     }
                 }
 
@@ -46,18 +46,18 @@ namespace NowherePatrol
                 {
                     // bt is reset and the start saved so ReturnHand eases from here. ReturnHand's
                     // ×4 rate finishes in about a quarter of the time.
-                    bpj.bt = 0;
-                    startx = bpi.leftorright.x;
-                    starty = bpi.leftorright.y;
+                    boss.bt = 0;
+                    startx = scope.leftorright.x;
+                    starty = scope.leftorright.y;
                 }
 
                 public void ReturnHand()
                 {
-                    bpj.bt += World.Elapsed * 4f;
+                    boss.bt += World.Elapsed * 4f;
                     // The hand eases back to its weld point, taken from lefty or righty by
                     // whichhand.
-                    bpi.leftorright.x = lerp(startx, bpi.whichhand == 0 ? bpj.lefty.WeldVector.X : bpj.righty.WeldVector.X, Easing.cubeOut(bpj.bt));
-                    bpi.leftorright.y = lerp(starty, bpi.whichhand == 0 ? bpj.lefty.WeldVector.Y : bpj.righty.WeldVector.Y, Easing.cubeOut(bpj.bt));
+                    scope.leftorright.x = lerp(startx, scope.whichhand == 0 ? boss.lefty.WeldVector.X : boss.righty.WeldVector.X, Easing.cubeOut(boss.bt));
+                    scope.leftorright.y = lerp(starty, scope.whichhand == 0 ? boss.lefty.WeldVector.Y : boss.righty.WeldVector.Y, Easing.cubeOut(boss.bt));
                 }
             }
 
