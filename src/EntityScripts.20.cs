@@ -280,8 +280,8 @@ namespace NowherePatrol
 
             public SceneEvent[] Populate(int toreturn)
             {
-                var r = new hu();
-                r.bse = this;
+                var r = new BridgeAction();
+                r.owner = this;
                 r.flags = toreturn;
                 var events = (SceneEvent[])null;
                 // Collapses a flag word to one switch key, checked in priority order: 2048 beats
@@ -294,13 +294,13 @@ namespace NowherePatrol
                 switch (toreturn)
                 {
                     // int.MinValue is a sentinel key. It waits one frame, shows a warning for 60
-                    // frames, and then runs r.bsf.
+                    // frames, and then runs r.StartWave.
                     case int.MinValue:
                         {
                             events = FP.array(Events.Wait(1), Events.EasyEvent(60, new Action(() =>
                                 {
                                     AddWarn(null);
-                                }), null, new Action(r.bsf), false));
+                                }), null, new Action(r.StartWave), false));
                             break;
                         }
                     case 0:
@@ -326,9 +326,9 @@ namespace NowherePatrol
                     case 8:
                         {
                             // queue the selected bridges
-                            var queue = new hv();
-                            queue.bsh = r;
-                            queue.bsi = this;
+                            var queue = new EyeSwitch();
+                            queue.action = r;
+                            queue.owner = this;
                             queue.prequeue = new[] { -1, -1, -1, -1, -1, -1 };
                             for (var i = 0; i < 6; i++)
                             {
@@ -342,14 +342,14 @@ namespace NowherePatrol
                                     queue.prequeue[i] = r.flags;
                                 }
                             }
-                            events = FP.array(Events.EasyEvent(1, null, null, new Action(queue.bsj), false));
+                            events = FP.array(Events.EasyEvent(1, null, null, new Action(queue.SwitchEyes), false));
                             break;
                         }
                     case 4096:
                         {
-                            var attack = new hw();
-                            attack.bsk = r;
-                            attack.bsl = this;
+                            var attack = new BridgeAttack();
+                            attack.action = r;
+                            attack.owner = this;
                             attack.prequeue = new[] { -1, -1, -1, -1, -1, -1 };
                             for (var i = 0; i < 6; i++)
                             {
@@ -362,15 +362,15 @@ namespace NowherePatrol
                                     Console.WriteLine(i);
                                 }
                             }
-                            events = FP.array(Events.EasyEvent(1, null, null, new Action(attack.bsm), false));
+                            events = FP.array(Events.EasyEvent(1, null, null, new Action(attack.QueueAttacks), false));
                             break;
                         }
                     case 65536:
                         {
                             // raise or lower the selected bridges
-                            var move = new hx();
-                            move.bsn = r;
-                            move.bso = this;
+                            var move = new BridgeMove();
+                            move.action = r;
+                            move.owner = this;
                             move.index = new[] { -1, -1, -1, -1, -1, -1 };
                             move.startY = null;
                             // Bit 8 picks the direction: with it the distance is 16, without it
@@ -380,25 +380,25 @@ namespace NowherePatrol
                             {
                                 if ((r.flags & 1 << 4 + i) != 0) move.index[i] = i;
                             }
-                            // One event runs over 60 frames, calling move.bsq and move.bsr along
+                            // One event runs over 60 frames, calling move.Begin and move.Step along
                             // the way. startY starts null so the start heights are taken when the
                             // event runs, not when it is built.
-                            events = FP.array(Events.EasyEvent(60, new Action(move.bsq), new Action(move.bsr), null, false));
+                            events = FP.array(Events.EasyEvent(60, new Action(move.Begin), new Action(move.Step), null, false));
                             break;
                         }
                     case 2048:
                         {
                             // bridges close sequence
-                            var close = new hy();
-                            close.bst = r;
-                            close.bsu = this;
+                            var close = new BridgeClose();
+                            close.action = r;
+                            close.owner = this;
                             close.startY = null;
-                            events = FP.array(Events.EasyEvent(90, new Action(close.bsw), new Action(close.bsx), new Action(close.bsy), false));
+                            events = FP.array(Events.EasyEvent(90, new Action(close.Begin), new Action(close.Settle), new Action(close.Finish), false));
                             break;
                         }
                     case 1024:
                         {
-                            events = FP.array(Events.EasyEvent(1, new Action(r.bsg), null, null, false));
+                            events = FP.array(Events.EasyEvent(1, new Action(r.StopWave), null, null, false));
                             break;
                         }
                 }
@@ -470,13 +470,13 @@ namespace NowherePatrol
                 if (E.HP > 0)
                 {
                     E.HP = E.MAXHP - Phase;
-                    var je = (Phase += 1);
+                    var newPhase = (Phase += 1);
                     PhaseChange(true);
                     actions.Clear();
                     BridgeSine.X = 0f;
-                    // je holds the new phase. Only phase 2 gets a lead-in action; other phases
+                    // newPhase holds the new phase. Only phase 2 gets a lead-in action; other phases
                     // start with an empty list that Update fills.
-                    switch (je)
+                    switch (newPhase)
                     {
                         case 2:
                             {
@@ -708,19 +708,19 @@ namespace NowherePatrol
                 }
             }
 
-            // The flag word of one Populate call. bsf starts the bridges' wave once the warning is
-            // over; bsg stops it.
-            internal sealed class hu
+            // The flag word of one Populate call. StartWave starts the bridges' wave once the warning is
+            // over; StopWave stops it.
+            internal sealed class BridgeAction
             {
-                public BridgeBossScript bse;
+                public BridgeBossScript owner;
                 public int flags;
 
-                public void bsf()
+                public void StartWave()
                 {
                     BridgeSine = new Vector3(1f, 0f, 16f);
                 }
 
-                public void bsg()
+                public void StopWave()
                 {
                     BridgeSine.X = 0f;
                 }
@@ -729,18 +729,18 @@ namespace NowherePatrol
             // Bit 8 words: each selected bridge's eye opens (1 << 27), closes (1 << 26) or, with
             // neither, toggles; an open eye (INDEX.Z 1) takes bullets. The word is also queued to
             // the bridge itself.
-            internal sealed class hv
+            internal sealed class EyeSwitch
             {
-                public hu bsh;
-                public BridgeBossScript bsi;
+                public BridgeAction action;
+                public BridgeBossScript owner;
                 public int[] prequeue;
 
-                public void bsj()
+                public void SwitchEyes()
                 {
                     for (int i = 0; i < prequeue.Length; i++)
                     {
                         if (prequeue[i] == -1) continue;
-                        Entity bridge = bsi.bridges[i];
+                        Entity bridge = owner.bridges[i];
                         bridge.INDEX.Z = hasflag(prequeue[i], 134217728) ? 1f : hasflag(prequeue[i], 67108864) ? 0f : 1f - bridge.INDEX.Z;
                         bridgequeue[i] = prequeue[i];
                     }
@@ -748,13 +748,13 @@ namespace NowherePatrol
             }
 
             // Bit 4096 words: each selected, living bridge runs the attack itself (its Populate).
-            internal sealed class hw
+            internal sealed class BridgeAttack
             {
-                public hu bsk;
-                public BridgeBossScript bsl;
+                public BridgeAction action;
+                public BridgeBossScript owner;
                 public int[] prequeue;
 
-                public void bsm()
+                public void QueueAttacks()
                 {
                     for (int i = 0; i < prequeue.Length; i++)
                     {
@@ -766,57 +766,57 @@ namespace NowherePatrol
 
             // Bit 65536 words: the selected bridges move dist from their spawn height over the
             // event.
-            internal sealed class hx
+            internal sealed class BridgeMove
             {
-                public hu bsn;
-                public BridgeBossScript bso;
+                public BridgeAction action;
+                public BridgeBossScript owner;
                 public int[] index;
                 public float[] startY;
                 public float dist;
 
-                public void bsq()
+                public void Begin()
                 {
-                    bso.bt = 0f;
-                    startY = bso.bridges.Select(br => br.y).ToArray();
+                    owner.bt = 0f;
+                    startY = owner.bridges.Select(br => br.y).ToArray();
                 }
 
-                public void bsr()
+                public void Step()
                 {
-                    bso.bt = FP.approach(bso.bt, 1f, World.Elapsed);
+                    owner.bt = FP.approach(owner.bt, 1f, World.Elapsed);
                     for (int i = 0; i < index.Length; i++)
                     {
                         if (index[i] == -1) continue;
-                        Entity bridge = bso.bridges[index[i]];
-                        bridge.y = FP.lerp(startY[index[i]], bridge.startY + dist, Easing.bounceInOut(bso.bt));
+                        Entity bridge = owner.bridges[index[i]];
+                        bridge.y = FP.lerp(startY[index[i]], bridge.startY + dist, Easing.bounceInOut(owner.bt));
                     }
                 }
             }
 
             // Bit 2048: the wave stops and every bridge settles back to its spawn height with its
             // eye closed.
-            internal sealed class hy
+            internal sealed class BridgeClose
             {
-                public hu bst;
-                public BridgeBossScript bsu;
+                public BridgeAction action;
+                public BridgeBossScript owner;
                 public float[] startY;
 
-                public void bsw()
+                public void Begin()
                 {
-                    bsu.bt = 0f;
+                    owner.bt = 0f;
                     BridgeSine.X = 0f;
-                    startY = bsu.bridges.Select(br => br.y).ToArray();
+                    startY = owner.bridges.Select(br => br.y).ToArray();
                 }
 
-                public void bsx()
+                public void Settle()
                 {
-                    bsu.bt = FP.approach(bsu.bt, 1f, World.Elapsed / 1.5f);
-                    for (int i = 0; i < bsu.bridges.Length; i++)
-                        bsu.bridges[i].y = FP.lerp(startY[i], bsu.bridges[i].startY, Easing.bounceInOut(bsu.bt));
+                    owner.bt = FP.approach(owner.bt, 1f, World.Elapsed / 1.5f);
+                    for (int i = 0; i < owner.bridges.Length; i++)
+                        owner.bridges[i].y = FP.lerp(startY[i], owner.bridges[i].startY, Easing.bounceInOut(owner.bt));
                 }
 
-                public void bsy()
+                public void Finish()
                 {
-                    foreach (Entity bridge in bsu.bridges)
+                    foreach (Entity bridge in owner.bridges)
                     {
                         bridge.y = bridge.startY;
                         bridge.INDEX.Z = 0f;
