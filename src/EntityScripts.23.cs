@@ -13,76 +13,76 @@ namespace NowherePatrol
 {
 	public partial class EntityScripts : Script
 	{
-		private sealed partial class iw
+		private sealed partial class RookBoss
 		{
-			internal sealed partial class iz
+			internal sealed partial class RookSlide
 			{
-				public void bzx()
+				public void Step()
 				{
-					if(bzv.oneoff > 0)
+					if(boss.oneoff > 0)
 					{
-						bzv.oneoff = FP.lerp(bzv.oneoff, 0, 0.2f);
-						bzv.resetfrompenta = true;
+						boss.oneoff = FP.lerp(boss.oneoff, 0, 0.2f);
+						boss.resetfrompenta = true;
 					}
 
 					if (Global.difficulty == Difficulty.hard)
-					if(hasflag(bzu.flags, 32768))
+					if(hasflag(action.flags, 32768))
 					{
 						// On hard difficulty, stakes spawn every 10 ticks between ticks 40 and 80;
 						// phase 4 adds a second stake higher up.
-						if(bzt.spawntest > 30 && bzt.spawntest < 90 && bzt.spawntest % 10 == 0 )
+						if(stakeSpawn.spawntest > 30 && stakeSpawn.spawntest < 90 && stakeSpawn.spawntest % 10 == 0 )
 						{
-							SpawnStake(bzv.E.cX, bzt.y, 80f + (FP.random * 20), "heartflame");
+							SpawnStake(boss.E.cX, stakeSpawn.y, 80f + (FP.random * 20), "heartflame");
 
-							if (bzv.Phase == 4)
+							if (boss.Phase == 4)
 							{
-								SpawnStake(bzv.E.cX, bzt.y - 180f + 16 + 8 + 64, 260f + (FP.random * 20), "heartflame");
+								SpawnStake(boss.E.cX, stakeSpawn.y - 180f + 16 + 8 + 64, 260f + (FP.random * 20), "heartflame");
 							}
 						}
 
-						bzt.spawntest++;
+						stakeSpawn.spawntest++;
 					}
 
-					bzv.bt += World.Elapsed / 2;
+					boss.bt += World.Elapsed / 2;
 
-                    bzv.E.x = FP.lerp(startx, endx, Easing.backInOut(bzv.bt));
+                    boss.E.x = FP.lerp(startx, endx, Easing.backInOut(boss.bt));
                 }
 			}
 
-			internal sealed class ja
+			internal sealed class RookDrop
 			{
-				public iy bzy;
-				public ix bzz;
-				public iw caa;
+				public StakeSpawnState stakeSpawn;
+				public RookAction action;
+				public RookBoss boss;
 				public float starty;
 
-				public void cab()
+				public void Begin()
 				{
 					// A desiredY of 0 is read as "not set yet", so the movement starts from the
 					// current y.
-					starty = caa.desiredY == 0 ? caa.E.y : caa.desiredY;
-					caa.bt = 0;
+					starty = boss.desiredY == 0 ? boss.E.y : boss.desiredY;
+					boss.bt = 0;
 					// Flag 16 sends the target above the camera view, flag 64 below it, and
 					// otherwise it goes to the middle of the screen. The lines after this shift
 					// every target by half the height, minus 12, plus 4.
-					caa.desiredY = hasflag(bzz.flags, 16) ? caa.campos.Y - caa.E.levelHeight / 2 : hasflag(bzz.flags, 64) ? caa.campos.Y + Game1.HEIGHT + caa.E.levelHeight / 2 : caa.campos.Y + Game1.HEIGHT / 2;
-					caa.desiredY -= caa.E.levelHeight / 2;
-					caa.desiredY -= 12f;
-					caa.desiredY += 4f;
-					caa.state = "other";
+					boss.desiredY = hasflag(action.flags, 16) ? boss.campos.Y - boss.E.levelHeight / 2 : hasflag(action.flags, 64) ? boss.campos.Y + Game1.HEIGHT + boss.E.levelHeight / 2 : boss.campos.Y + Game1.HEIGHT / 2;
+					boss.desiredY -= boss.E.levelHeight / 2;
+					boss.desiredY -= 12f;
+					boss.desiredY += 4f;
+					boss.state = "other";
 					Scene.DoShake = new Vector3(1,2,60);
 				}
 
-				public void cac()
+				public void Step()
 				{
 					// Flag 8388608 halves the speed of this move.
-					caa.bt += World.Elapsed * (hasflag(bzz.flags, 8388608) ? 0.5f : 1f);
-					caa.E.y = FP.lerp(starty, caa.desiredY, Easing.quintIn(caa.bt));
+					boss.bt += World.Elapsed * (hasflag(action.flags, 8388608) ? 0.5f : 1f);
+					boss.E.y = FP.lerp(starty, boss.desiredY, Easing.quintIn(boss.bt));
 
-					float smokex = caa.E.x + caa.ShotPoint.X;
-					float smokey = caa.E.y + caa.E.levelHeight;
+					float smokex = boss.E.x + boss.ShotPoint.X;
+					float smokey = boss.E.y + boss.E.levelHeight;
 
-					if(hasflag(bzz.flags, 16))
+					if(hasflag(action.flags, 16))
 					{
 						int i = 3;
 						while(i-- > 0)
@@ -91,14 +91,14 @@ namespace NowherePatrol
 
 							// The emit interval grows from every frame toward every 8 frames as bt
 							// runs from 0 to 1, so the smoke thins out as the move finishes.
-							if(Scene.t % Math.Floor(FP.lerp(1f, 8f, caa.bt)) == 0)
+							if(Scene.t % Math.Floor(FP.lerp(1f, 8f, boss.bt)) == 0)
 							{
-								Scene.Emit.play(FX.Angular, FP.array<float>(smokex + FP.rand((uint)caa.E.levelWidth / 2), smokey, 2.5f + speed, 270 + FP.randrange(30, false), 60f), FX.SmokeShortAnim, true);
+								Scene.Emit.play(FX.Angular, FP.array<float>(smokex + FP.rand((uint)boss.E.levelWidth / 2), smokey, 2.5f + speed, 270 + FP.randrange(30, false), 60f), FX.SmokeShortAnim, true);
 							}
 
-							if(Scene.t % Math.Floor(FP.lerp(1f, 8f, caa.bt)) == 0)
+							if(Scene.t % Math.Floor(FP.lerp(1f, 8f, boss.bt)) == 0)
 							{
-								Scene.Emit.play(FX.Angular, FP.array<float>(smokex - FP.rand((uint)caa.E.levelWidth / 2), smokey, 2.5f + speed, 270 + FP.randrange(30, false), 60f), FX.SmokeShortAnim, true);
+								Scene.Emit.play(FX.Angular, FP.array<float>(smokex - FP.rand((uint)boss.E.levelWidth / 2), smokey, 2.5f + speed, 270 + FP.randrange(30, false), 60f), FX.SmokeShortAnim, true);
 							}
 						}
 					}

@@ -766,8 +766,8 @@ namespace NowherePatrol {
             float oneoff = 0f;
             bool resetfrompenta = false;
             SceneEventHandler se = new SceneEventHandler();
-            iw boss = new iw();
-            Func<int, SceneEvent[]> populate = boss.byt;
+            RookBoss boss = new RookBoss();
+            Func<int, SceneEvent[]> populate = boss.Populate;
             int QueuedState = 0;
             List<int> actions = new List<int>();
 
@@ -817,7 +817,7 @@ namespace NowherePatrol {
             E.RenderScript = delegate (SpriteBatch T) {
 
             };      
-            // The fight itself runs in iw: it gets these locals and drives the hooks.
+            // The fight itself runs in RookBoss: it gets these locals and drives the hooks.
             boss.E = E;
             boss.img = img;
             boss.Phase = Phase;
@@ -859,11 +859,11 @@ namespace NowherePatrol {
             boss.invinc = invinc;
             boss.populate = populate;
             boss.face = (ModelGraphic)face;
-            E.damagedscript = boss.byu;
-            // byw turns a fatal hit into the bonus round or the next phase; with no bonus left, byv runs the death once.
-            E.PhaseChange = () => { boss.byw(); if (E.HP <= 0 && E.canRemove) boss.byv(); };
-            E.UpdateScript = boss.byx;
-            E.RenderScript = boss.byy;
+            E.damagedscript = boss.Damaged;
+            // ChangePhase turns a fatal hit into the bonus round or the next phase; with no bonus left, Die runs the death once.
+            E.PhaseChange = () => { boss.ChangePhase(); if (E.HP <= 0 && E.canRemove) boss.Die(); };
+            E.UpdateScript = boss.Update;
+            E.RenderScript = boss.Render;
         }
 
 
