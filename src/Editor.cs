@@ -13,21 +13,21 @@ namespace NowherePatrol
 {
   public partial class EntityScripts : Script
     { 
-        private sealed partial class ik{
+        private sealed partial class WeakpointBoss{
             public ScriptFoe E; public int Phase; public Engine.graphics.Image chargecircle; public List<ScriptFoe> weakness;
-            internal sealed partial class iu{
-                public ik byf; public ScriptFoe W;
-                public void byg (float dmg){if (this.W.HP <= 0f){this.byf.weakness.Remove(this.W);} if (this.byf.E.HP > 0f){this.byf.E.INDEX.X = dmg*0.9f;}}
-                public void byh (NowherePatrol.Engine.Entity _w){if(this.byf.Phase>1)this.W.INDEX.X=_w.x; this.W.INDEX.Y=_w.y; this.W.stepmask=NowherePatrol.Engine.CollideType.none; this.W.interuptable=true;if(!this.byf.E.alive)NowherePatrol.Engine.FP.world.remove(this.W);this.W.canRemove=false;}
-                public void byi (SpriteBatch T){if (this.W.INDEX.Z>0f){this.byf.chargecircle.x=this.W.INDEX.X;this.byf.chargecircle.y=this.W.INDEX.Y;this.byf.chargecircle.scale=0.75f+NowherePatrol.Engine.FP.choose<float>(new float[]{0.25f,0.20f,0.15f});this.byf.chargecircle.visible=((Scene.t+1)%4==0);this.byf.chargecircle.render(T);}this.byf.chargecircle.visible=false;}
+            internal sealed partial class BossWeakpoint{
+                public WeakpointBoss owner; public ScriptFoe W;
+                public void OnDamage (float dmg){if (this.W.HP <= 0f){this.owner.weakness.Remove(this.W);} if (this.owner.E.HP > 0f){this.owner.E.INDEX.X = dmg*0.9f;}}
+                public void OnUpdate (NowherePatrol.Engine.Entity _w){if(this.owner.Phase>1)this.W.INDEX.X=_w.x; this.W.INDEX.Y=_w.y; this.W.stepmask=NowherePatrol.Engine.CollideType.none; this.W.interuptable=true;if(!this.owner.E.alive)NowherePatrol.Engine.FP.world.remove(this.W);this.W.canRemove=false;}
+                public void OnRender (SpriteBatch T){if (this.W.INDEX.Z>0f){this.owner.chargecircle.x=this.W.INDEX.X;this.owner.chargecircle.y=this.W.INDEX.Y;this.owner.chargecircle.scale=0.75f+NowherePatrol.Engine.FP.choose<float>(new float[]{0.25f,0.20f,0.15f});this.owner.chargecircle.visible=((Scene.t+1)%4==0);this.owner.chargecircle.render(T);}this.owner.chargecircle.visible=false;}
             }
         }
-private sealed class iv{
-	public iv(){}
+private sealed class BulletClear{
+	public BulletClear(){}
 public int cleared;public bool flash;
-public void byk(){if(flash) NowherePatrol.Entities.Global.WhiteFlash=new Vector2(1f,0.15f); }
-public void byl(){ if(this.flash)NowherePatrol.Entities.Global.WhiteFlash=new Vector2(1f,0.15f);}
-public void bym(){ if((this.cleared++)<14) { Entity[] toRemove = NowherePatrol.Engine.FP.world._update.Where<NowherePatrol.Engine.Entity>(_b => _b is Bullet && _b.type!=CollideType.playeronly && _b.type!=CollideType.level && !_b.type.HasFlag(CollideType.shield) && !_b.type.HasFlag(CollideType.rift) && !_b.type.HasFlag(CollideType.item) && !_b.type.HasFlag(CollideType.reactor) && _b.label!="NO").ToArray<NowherePatrol.Engine.Entity>();if(toRemove!=null&&toRemove.Length>0)NowherePatrol.Engine.FP.world.removeList(toRemove);}}
+public void StartFlash(){if(flash) NowherePatrol.Entities.Global.WhiteFlash=new Vector2(1f,0.15f); }
+public void EndFlash(){ if(this.flash)NowherePatrol.Entities.Global.WhiteFlash=new Vector2(1f,0.15f);}
+public void ClearBullets(){ if((this.cleared++)<14) { Entity[] toRemove = NowherePatrol.Engine.FP.world._update.Where<NowherePatrol.Engine.Entity>(_b => _b is Bullet && _b.type!=CollideType.playeronly && _b.type!=CollideType.level && !_b.type.HasFlag(CollideType.shield) && !_b.type.HasFlag(CollideType.rift) && !_b.type.HasFlag(CollideType.item) && !_b.type.HasFlag(CollideType.reactor) && _b.label!="NO").ToArray<NowherePatrol.Engine.Entity>();if(toRemove!=null&&toRemove.Length>0)NowherePatrol.Engine.FP.world.removeList(toRemove);}}
 }
 private sealed partial class RookBoss{
 	public RookBoss(){}
