@@ -105,7 +105,7 @@ namespace NowherePatrol
 				}
 			}
 		}
-		private sealed class jb
+		private sealed class PillarSpawnerState
 		{
 			public ScriptFoe E;
 			public float dir, jump;
@@ -135,7 +135,7 @@ namespace NowherePatrol
 			/// <summary>
 			/// Maps an action id to its event list; any id without a case returns null.
 			/// </summary>
-			public SceneEvent[] cad(int toreturn)
+			public SceneEvent[] Populate(int toreturn)
 			{
 				SceneEvent[] se = null;
 				switch(toreturn)
@@ -185,7 +185,7 @@ namespace NowherePatrol
 				return se;
 			}
 
-			public void cae(Entity _e)
+			public void UpdateBoss(Entity _e)
 			{
 				E.collidable = activated;
 
@@ -310,7 +310,7 @@ namespace NowherePatrol
 				}
 			}
 
-			public void caf(SpriteBatch T)
+			public void RenderCharge(SpriteBatch T)
 			{
 				chargecircle.x = E.x + ShotPoint.X;
 				chargecircle.y = E.y + ShotPoint.Y;

@@ -494,7 +494,7 @@ namespace NowherePatrol
             }
         }
 
-        private sealed partial class jh
+        private sealed partial class TowerState
         {
             public ScriptFoe E;
             public float dir;

@@ -15,7 +15,7 @@ namespace NowherePatrol
 {
     public partial class EntityScripts : Script
     {
-        private sealed partial class jh
+        private sealed partial class TowerState
         {
             /// <summary>
             /// Runs once per frame for the orbiting boss. The camera is looked up until found; on
@@ -196,7 +196,7 @@ namespace NowherePatrol
             /// </summary>
             internal sealed class FlagActions
             {
-                public jh owner;
+                public TowerState owner;
                 public int flags;
 
                 public void DoCharge()
@@ -237,7 +237,7 @@ namespace NowherePatrol
             internal sealed class HorizontalMove
             {
                 public FlagActions flagActions;
-                public jh owner;
+                public TowerState owner;
                 public float startx;
                 public float endx;
 
@@ -265,7 +265,7 @@ namespace NowherePatrol
             internal sealed class VerticalMove
             {
                 public FlagActions flagActions;
-                public jh owner;
+                public TowerState owner;
                 public float starty;
 
                 public void Begin()
@@ -331,7 +331,7 @@ namespace NowherePatrol
 
             internal sealed class ArmoredWeakpoint
             {
-                public jh owner;
+                public TowerState owner;
                 public ScriptFoe W;
 
                 public void OnDamage(float dmg)
@@ -369,7 +369,7 @@ namespace NowherePatrol
 
             internal sealed class Weakpoint
             {
-                public jh owner;
+                public TowerState owner;
                 public ScriptFoe W;
 
                 public void OnDamage(float dmg)
