@@ -381,8 +381,8 @@ namespace NowherePatrol
 
 			/// <summary>
 			/// Builds HOT DOG on E (the registered WORM hands its foe here after loading the bullet
-			/// scripts): three body segments on a chain (cal) that take the damage, the wings, the
-			/// pattern table can, and the update, render and phase hooks (cap per phase, cao at
+			/// scripts): three body segments on a chain (AddSegment) that take the damage, the wings, the
+			/// pattern table Populate, and the update, render and phase hooks (ChangePhase per phase, Die at
 			/// death). Each HP point is one of the phases 1 to 3.
 			/// </summary>
 			public void Init(ScriptFoe E)
@@ -413,12 +413,12 @@ namespace NowherePatrol
 				wing.centerOrigin();
 				wing.origin.X = 32;
 				se = new SceneEventHandler();
-				populate = can;
+				populate = Populate;
 				actions = new List<int>();
 				amount = 3;
 				linkList = new Entity[amount];
 				for (int i = 0; i < amount; i++)
-					cal(i);
+					AddSegment(i);
 				chain = new ChainWeld(0.5f);
 				chain.visible = false;
 				FP.world.add(chain);
@@ -434,13 +434,13 @@ namespace NowherePatrol
 				E.PhaseChange = () =>
 				{
 					if (E.HP <= 0 && !(Global.CanBonus && !Global.Bonused))
-						cao();
+						Die();
 					else
-						cap();
+						ChangePhase();
 				};
 			}
 			
-			public void cal(int index)
+			public void AddSegment(int index)
 			{
 				int frame1 = 1;
 				int frame2 = 3;
@@ -489,7 +489,7 @@ namespace NowherePatrol
 				linkList[p.index] = p._b;
 			}
 
-			public SceneEvent[] can(int toreturn)
+			public SceneEvent[] Populate(int toreturn)
 			{
 				SceneEvent[] se = null;
 				AttackScope p = new AttackScope();
@@ -579,9 +579,9 @@ namespace NowherePatrol
 				return se;
 			}
 
-			public void cao()
+			public void Die()
 			{
-				// test guards the death sequence so it runs only once, even if cao is called
+				// test guards the death sequence so it runs only once, even if Die is called
 				// again.
 				if(test == 0)
 				{
@@ -602,7 +602,7 @@ namespace NowherePatrol
 				while(co < linkList.Length)
 				{
 					// Every entry of linkList is used here, so every slot must have been filled by
-					// cal before this point.
+					// AddSegment before this point.
 					linkList[co].destroy();
 					(linkList[co] as Enemy).HP = 0;
 					co++;
@@ -628,7 +628,7 @@ namespace NowherePatrol
 				}
 			}
 
-            public void cap()
+            public void ChangePhase()
             {
 				// On the first kill while a bonus is allowed, death is held back: HP goes to 1,
 				// MAXHP rises by 1, and the scripted sequence takes over instead.

@@ -20,7 +20,7 @@ namespace NowherePatrol.Tests
 
         /// <summary>
         /// HOT DOG: the head ignores shots; its body segments (linkList) take them and pass the damage to the
-        /// worm; phases of one HP (cap), the entrance (action 5) ending in phase 1; death removes the body and ends the level.
+        /// worm; phases of one HP (ChangePhase), the entrance (action 5) ending in phase 1; death removes the body and ends the level.
         /// </summary>
         [Fact]
         public void HotDogTakesShotsOnItsBodyChangesPhaseAndEndsTheLevel()
