@@ -636,7 +636,7 @@ namespace NowherePatrol
             }
         }
 
-        private sealed partial class jp
+        private sealed partial class GiantMurkyBoss
         {
             public ScriptFoe E;
             public int Phase;
@@ -698,9 +698,9 @@ namespace NowherePatrol
 
             /// <summary>
             /// Builds MURKY on E (the registered GIANT hands its foe here after loading the bullet
-            /// scripts): head weak point (cdi) that passes its damage to E, the two hands (cdh,
+            /// scripts): head weak point (SetupHead) that passes its damage to E, the two hands (SetupHand,
             /// contact hazards), the ropes "lefty"/"righty" of the room, the body parts, the
-            /// pattern table cdg, and the update, render and phase hooks (cdk per phase, cdj at
+            /// pattern table Populate, and the update, render and phase hooks (ChangePhase per phase, Die at
             /// death, which hands over to the PREMURKY cut-in).
             /// </summary>
             public void Init(ScriptFoe E)
@@ -729,20 +729,20 @@ namespace NowherePatrol
                 lefty = FP.GetEntity("lefty") as Rope;
                 righty = FP.GetEntity("righty") as Rope;
                 se = new SceneEventHandler();
-                populate = cdg;
+                populate = Populate;
                 actions = new List<int>();
                 weaksize = 32;
                 weakness = new List<ScriptFoe>();
                 ScriptFoe w = new ScriptFoe(E.x, E.y, new Circle(weaksize, -weaksize, -weaksize)) { label = "manual" };
-                cdi(150, 0, w);
+                SetupHead(150, 0, w);
                 w.damagedscript = dmg => { if (E.HP > 0) E.HP -= dmg; };
                 weakness.Add(w);
                 FP.world.add(w);
                 headent = w;
                 LeftHand = new ScriptFoe(E.x, E.y, new Circle(24, -24, -24)) { label = "manual" };
                 RightHand = new ScriptFoe(E.x, E.y, new Circle(24, -24, -24)) { label = "manual" };
-                cdh(50, 0, LeftHand);
-                cdh(50, 1, RightHand);
+                SetupHand(50, 0, LeftHand);
+                SetupHand(50, 1, RightHand);
                 FP.world.add(LeftHand);
                 FP.world.add(RightHand);
                 head = new Image(Game1.Request<Texture2D>("graphics/entity/mob/giantmurky"), new Rectangle(0, 128, 128, 96));
@@ -757,7 +757,7 @@ namespace NowherePatrol
                 face.scale = 2;
                 clothbit = new Image(head.texture, new Rectangle(160, 64, 64, 64));
                 clothbit.origin.X = clothbit.width;
-                Bullet.FuncProxy[0] = cdl;
+                Bullet.FuncProxy[0] = SpawnTriMissile;
                 E.damagedscript = null;
                 E.UpdateScript = Update;
                 E.RenderScript = Render;
@@ -767,10 +767,10 @@ namespace NowherePatrol
                     {
                         if (state == "dying") return;
                         state = "dying";
-                        cdj();
+                        Die();
                     }
                     else
-                        cdk();
+                        ChangePhase();
                 };
             }
         }

@@ -16,7 +16,7 @@ namespace NowherePatrol
 {
     public partial class EntityScripts : Script
     {
-        private sealed partial class jp
+        private sealed partial class GiantMurkyBoss
         {
             public void Update(Entity entity)
             {
@@ -411,7 +411,7 @@ namespace NowherePatrol
             /// </summary>
             internal sealed class BossAction
             {
-                public jp boss;
+                public GiantMurkyBoss boss;
                 public ScriptFoe leftorright;
                 public int flags;
 
@@ -582,10 +582,10 @@ namespace NowherePatrol
                 }
             }
 
-            internal sealed partial class jr
+            internal sealed partial class BigExplosiveScope
             {
                 public BossAction action;
-                public jp boss;
+                public GiantMurkyBoss boss;
                 public float maxdepth;
                 public Vector2 start;
                 public Vector4 bothstart;

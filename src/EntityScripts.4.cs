@@ -823,9 +823,9 @@ namespace NowherePatrol {
             Global.AddScript("giant_knifecircle", "", EntityScripts.BULLETSCRIPTDIR + "$.bum");
 
             Global.AddScript("tower_rayarts", "", EntityScripts.BULLETSCRIPTDIR + "$.bum");
-            // The fight itself runs in jp: Init builds MURKY on E (parts, pattern table, update,
+            // The fight itself runs in GiantMurkyBoss: Init builds MURKY on E (parts, pattern table, update,
             // render and phase hooks). The older setup below is not reached.
-            new jp().Init(E);
+            new GiantMurkyBoss().Init(E);
             return;
 
             // The as casts give null if the named entity is not a Rope. The phase 2 code calls

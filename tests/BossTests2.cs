@@ -110,7 +110,7 @@ namespace NowherePatrol.Tests
             finally { Fight.Leave(game); }
         }
 
-        /// <summary>MURKY: the head weak point passes its damage to the giant; phases of one HP (cdk, from the wander of phase 0); death ends the level.</summary>
+        /// <summary>MURKY: the head weak point passes its damage to the giant; phases of one HP (ChangePhase, from the wander of phase 0); death ends the level.</summary>
         [Fact]
         public void MurkyTakesShotsOnItsHeadChangesPhaseAndEndsTheLevel()
         {

@@ -12,7 +12,7 @@ namespace NowherePatrol
 {
     public partial class EntityScripts : Script
     {
-        private sealed partial class jp
+        private sealed partial class GiantMurkyBoss
         {
             // Passes of the wander move (action int.MinValue); the bonus round adds 3 a pass.
             public float VanishTracker;
@@ -47,7 +47,7 @@ namespace NowherePatrol
             /// only one selects the sequence, and the original value stays in flags for the timing
             /// modifiers.
             /// </summary>
-            public SceneEvent[] cdg(int toreturn)
+            public SceneEvent[] Populate(int toreturn)
             {
                 // Bit 2097152 picks the left hand and bit 4194304 the right hand, each falling
                 // back to the other hand once its HP is at or below zero; with neither bit set
@@ -245,7 +245,7 @@ namespace NowherePatrol
             /// Sets up a contact hazard. It takes hp damage, and on the first player contact within
             /// 2 tiles (64 units) it deals 0.5 + Phase/2 and then disables itself.
             /// </summary>
-            public void cdh(int hp, int index, Entity _W)
+            public void SetupHand(int hp, int index, Entity _W)
             {
                 var W = _W as ScriptFoe;
                 W.HP = W.MAXHP = hp;
@@ -288,7 +288,7 @@ namespace NowherePatrol
             /// <summary>
             /// Sets up a hazard with fixed HP 99; the hp and index arguments are ignored.
             /// </summary>
-            public void cdi(int hp, int index, Entity _W)
+            public void SetupHead(int hp, int index, Entity _W)
             {
                 var W = _W as ScriptFoe;
                 W.HP = W.MAXHP = 99;
@@ -345,7 +345,7 @@ namespace NowherePatrol
             /// removed only after the death animation delay of t/70, when the PREMURKY cut-in
             /// starts; the level ends (results) at the end of the death sequence.
             /// </summary>
-            public void cdj()
+            public void Die()
             {
                 E.canRemove = false;
                  E.spd.X = 0;
@@ -367,7 +367,7 @@ namespace NowherePatrol
                 Alarm.add(() => Global.TestEnt.Proxy(1), t / 60f);
                 
             }
-            public void cdk()
+            public void ChangePhase()
             {
                 // The bonus round starts only once, when HP runs out. HP is set to 1 and MAXHP
                 // raised by one, so the later E.HP > 0 branch also runs on this same call.
@@ -456,7 +456,7 @@ namespace NowherePatrol
                     }
                 }
             }
-            public void cdl(Bullet bu)
+            public void SpawnTriMissile(Bullet bu)
             {
                 SpawnMissile(ShotPoint.X, ShotPoint.Y, random * 360, "tri");
             }
