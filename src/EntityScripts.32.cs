@@ -21,7 +21,7 @@ namespace NowherePatrol
 {
     public partial class EntityScripts : NowherePatrol.Engine.Script
     {
-        private sealed partial class lf
+        private sealed partial class BoatBoss
         {
             public ScriptFoe E;
             public int Phase;
@@ -240,7 +240,7 @@ namespace NowherePatrol
 
             internal sealed class CannonScript
             {
-                public lf boss;
+                public BoatBoss boss;
                 public X mask;
                 public ScriptFoe ca;
                 public float cangle;
@@ -319,7 +319,7 @@ namespace NowherePatrol
             internal sealed class FireEvent
             {
                 public FlagSet flagSet;
-                public lf boss;
+                public BoatBoss boss;
                 public int[] prequeue;
                 public bool cannonfire;
 
@@ -379,7 +379,7 @@ namespace NowherePatrol
             internal sealed class AimEvent
             {
                 public FlagSet flagSet;
-                public lf boss;
+                public BoatBoss boss;
                 public int[] prequeue;
 
                 public void Aim()
@@ -397,7 +397,7 @@ namespace NowherePatrol
             internal sealed class CameraShiftEvent
             {
                 public FlagSet flagSet;
-                public lf boss;
+                public BoatBoss boss;
                 public float start;
 
                 public void Begin()
@@ -422,7 +422,7 @@ namespace NowherePatrol
             internal sealed class MoveEvent
             {
                 public FlagSet flagSet;
-                public lf boss;
+                public BoatBoss boss;
                 public float starty;
                 public float endy;
                 public float startx;
@@ -513,7 +513,7 @@ namespace NowherePatrol
 
             internal sealed class BlockGlow
             {
-                public lf boss;
+                public BoatBoss boss;
                 public BreakableBlock bl;
                 public float _t;
 
@@ -730,7 +730,7 @@ namespace NowherePatrol
             }
         }
 
-        private sealed partial class lw
+        private sealed partial class LifeDrop
         {
             public Player p;
             public int die;
