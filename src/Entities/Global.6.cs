@@ -11,18 +11,18 @@ namespace NowherePatrol.Entities
 
     public partial class Global : Entity
     {
-        private sealed partial class np
+        private sealed partial class RiftCastPiece
         {
-            internal sealed partial class nq
+            internal sealed partial class RiftCastPieceState
             {
                 /// <summary>
                 /// Draws the rift through the BlackMask shader. The rift opens fast and closes
                 /// slowly; once the bullet's timer passes 45 + 15 * size, the rift starts closing.
                 /// </summary>
-                public void cro(SpriteBatch T)
+                public void Render(SpriteBatch T)
                 {
                     // Example: at size 2 the closing starts after bul.t passes 75.
-                    if (bul.t > 45f + 15f * crm.size)
+                    if (bul.t > 45f + 15f * data.size)
                         sign = -1f;
                     // t runs from 0 to 2 while opening and back toward 0 while closing. Once it
                     // falls below zero, the rift has fully closed.
@@ -32,7 +32,7 @@ namespace NowherePatrol.Entities
                     // per second while opening and shrinks at 3 per second while closing.
                     if (t < 1f)
                     {
-                        scaleY = FP.lerp(0f, crm.finaly, Easing.bounceOut(t));
+                        scaleY = FP.lerp(0f, data.finaly, Easing.bounceOut(t));
                         t += World.Elapsed * (sign == 1f ? 32 : 3) * sign;
                     }
                     else
@@ -49,18 +49,18 @@ namespace NowherePatrol.Entities
                         if (sign == -1f && t == 2f)
                             t += World.Elapsed * 2f * sign;
                         // bounceIn receives t - 1, which is in 0..1 during this phase.
-                        scaleX = FP.lerp(crm.basex, crm.finalx, Easing.bounceIn(t - 1f));
+                        scaleX = FP.lerp(data.basex, data.finalx, Easing.bounceIn(t - 1f));
                     }
                     // At full size, a random offset of ±0.1 or +0.05 each frame makes the rift
                     // shimmer.
                     if (t >= 2f)
                     {
-                        scaleX = crm.finalx + FP.choose<float>(new float[] { 0.1f, -0.1f, 0.05f });
-                        scaleY = crm.finaly + FP.choose<float>(new float[] { 0.1f, -0.1f, 0.05f });
+                        scaleX = data.finalx + FP.choose<float>(new float[] { 0.1f, -0.1f, 0.05f });
+                        scaleY = data.finaly + FP.choose<float>(new float[] { 0.1f, -0.1f, 0.05f });
                     }
-                    // The rift hides for one frame in every 16. The offset crl._i keeps several
+                    // The rift hides for one frame in every 16. The offset piece._i keeps several
                     // rifts from blinking together.
-                    crm.rift.visible = (Scene.t + crl._i) % 16 != 0;
+                    data.rift.visible = (Scene.t + piece._i) % 16 != 0;
                     // The mask texture is sampled with wrapping and filtering so the scrolling
                     // distortion tiles smoothly. Both samplers go back to PointWrap after the
                     // draw, and other sprites depend on that.
@@ -69,15 +69,15 @@ namespace NowherePatrol.Entities
                     Global.BlackMask.Parameters["MaskTexture"].SetValue(Global.INK_TEXTURE);
                     Global.BlackMask.Parameters["texdistort"].SetValue(new Vector2(0.5f, 0.5f));
                     Global.BlackMask.Parameters["time"].SetValue(new Vector2((Scene.t + o) * 0.025f));
-                    crm.rift.x = bul.x;
-                    crm.rift.y = bul.y;
+                    data.rift.x = bul.x;
+                    data.rift.y = bul.y;
                     // Each later rift (higher _i) is drawn 0.01 smaller per step, up to 1 smaller
                     // in total. The size never goes below zero.
-                    crm.rift.scaleX = System.Math.Max(0f, scaleX - FP.clamp(crl._i * 0.01f, 0f, 1f));
-                    crm.rift.scaleY = System.Math.Max(0f, scaleY - FP.clamp(crl._i * 0.01f, 0f, 1f));
-                    crm.rift.angle = angle;
-                    crm.rift.blend = null;
-                    crm.rift.render(T);
+                    data.rift.scaleX = System.Math.Max(0f, scaleX - FP.clamp(piece._i * 0.01f, 0f, 1f));
+                    data.rift.scaleY = System.Math.Max(0f, scaleY - FP.clamp(piece._i * 0.01f, 0f, 1f));
+                    data.rift.angle = angle;
+                    data.rift.blend = null;
+                    data.rift.render(T);
                     Game1.gd.SamplerStates[0] = SamplerState.PointWrap;
                     Game1.gd.SamplerStates[1] = SamplerState.PointWrap;
                 }

@@ -10,7 +10,7 @@ namespace NowherePatrol.Entities
 {
     /// <summary>
     /// The weapon state that no other part of Global declares: the lost field parts of Ctx (the homing
-    /// shot of trackbullet/trackbullet2), np/np.nq (a rift piece) and nz.ob (a beam), and the helpers of
+    /// shot of trackbullet/trackbullet2), RiftCastPiece/RiftCastPiece.RiftCastPieceState (a rift piece) and nz.ob (a beam), and the helpers of
     /// PadLock, Ricochet and bonusbullet.
     /// </summary>
     public partial class Global : Entity
@@ -27,25 +27,25 @@ namespace NowherePatrol.Entities
         }
 
         /// <summary>A rift segment; _i is its place in the chain.</summary>
-        private sealed partial class np
+        private sealed partial class RiftCastPiece
         {
             public int _i;
 
-            internal sealed partial class nq
+            internal sealed partial class RiftCastPieceState
             {
-                public RiftCast crm;
-                public np crl;
+                public RiftCast data;
+                public RiftCastPiece piece;
                 public Bullet bul;
                 public float sign, t, scaleX, scaleY, angle, o;
             }
 
             /// <summary>
             /// Opens piece number i of a rift: it leaves the cast point 8 pixels per index along
-            /// angs[i], hurts foes while opening, and is drawn by nq.cro until it closes.
+            /// angs[i], hurts foes while opening, and is drawn by RiftCastPieceState.Render until it closes.
             /// </summary>
             public static void Open(RiftCast data, int i, Func<bool> drift)
             {
-                nq f = new nq { crm = data, crl = new np { _i = i }, sign = 1, o = FP.rand(100), scaleX = data.basex, angle = data.ang };
+                RiftCastPieceState f = new RiftCastPieceState { data = data, piece = new RiftCastPiece { _i = i }, sign = 1, o = FP.rand(100), scaleX = data.basex, angle = data.ang };
                 float ang = data.angs[i % data.angs.Length] * -0.017453292f;
                 // As in RiftSegment.Spawn: sideways arms tilt by ang twice, upright arms stand
                 // straight, and the others turn the rift across their direction.
@@ -63,7 +63,7 @@ namespace NowherePatrol.Entities
                 f.bul.HP = 100;
                 f.bul.interrupt = true;
                 f.bul.emit = false;
-                f.bul.RenderScript = f.cro;
+                f.bul.RenderScript = f.Render;
                 FP.world.add(f.bul);
             }
         }
@@ -113,7 +113,7 @@ namespace NowherePatrol.Entities
             public void Spawn()
             {
                 // After 60 piece updates the rift starts to drift with the scenery.
-                np.Open(data, index, () => ++shot.staticX > 60);
+                RiftCastPiece.Open(data, index, () => ++shot.staticX > 60);
             }
         }
 
@@ -140,7 +140,7 @@ namespace NowherePatrol.Entities
             public void Spawn()
             {
                 data.size = beam.size;
-                np.Open(data, index, () => ++beam.staticX > 60);
+                RiftCastPiece.Open(data, index, () => ++beam.staticX > 60);
             }
         }
 
