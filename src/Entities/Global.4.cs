@@ -413,7 +413,7 @@ namespace NowherePatrol.Entities {
 
         public static void bonusbullet(float[] stuff)
         {
-            var outer = new os();
+            var outer = new BonusVolley();
             // The glow image is created on first use and then shared by later calls.
             if (glow == null) {
                 glow = new Image(Game1.Request<Texture2D>("graphics/effect/radialgradientsmall"), null);
@@ -447,8 +447,8 @@ namespace NowherePatrol.Entities {
 			}
 			int offsetangle = 0;
 			for (int i = outer.amount; i-- > 0; ) {
-				var a = new ot();
-				a.ctu = outer;
+				var a = new BonusSparkle();
+				a.volley = outer;
 				int q = i + diff;
 				offsetangle += 20 * (int)Player.direction.X;
 				a.img = new Animation(items_other, FP.array(0), 1, new Rectangle(160, 168, 16, 16), 16, 16);
@@ -482,7 +482,7 @@ namespace NowherePatrol.Entities {
 
 				if (outer.a.Y == 1) ydir = 0;
 				a.stoppedbullet = Scene.timeStop;
-				var bullet = new Bullet(null, player.x, player.y - ydir + q % 5 * ydir + FP.randrange(3, false), new Bullet.Action(a.ctv));
+				var bullet = new Bullet(null, player.x, player.y - ydir + q % 5 * ydir + FP.randrange(3, false), new Bullet.Action(a.Update));
 				Scene.BackEmit.play(FX.Slash, FP.array((float) bullet.x, (float) bullet.y), FX.StrangeMatterAnim);
 				bullet.HP = .1f;
 				Sound.twinkle.Play();
@@ -494,7 +494,7 @@ namespace NowherePatrol.Entities {
 				bullet.priority = Scene.timeStop ? pri : 4;
 				bullet.angle = angle2;
 				a.of = FP.choose(0, 1);
-				bullet.RenderScript = new RENDER(a.ctw);
+				bullet.RenderScript = new RENDER(a.Render);
                 FP.world.add(bullet);
 			}
 		}

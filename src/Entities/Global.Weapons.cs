@@ -145,7 +145,7 @@ namespace NowherePatrol.Entities
         }
 
         /// <summary>The outer scope of bonusbullet: the target and the aim.</summary>
-        private sealed class os
+        private sealed class BonusVolley
         {
             public Vector2 track;
             public List<Entity> l;
@@ -154,15 +154,15 @@ namespace NowherePatrol.Entities
         }
 
         /// <summary>A bonus sparkle: launched in a random direction, it bends toward otherAngle.</summary>
-        private sealed class ot
+        private sealed class BonusSparkle
         {
-            public os ctu;
+            public BonusVolley volley;
             public Animation img;
             public int spawn, vanishing, of;
             public float speed, oldspeed, percentage, otherAngle, dcos, dsin, spinmagnitude;
             public bool stuck, stoppedbullet;
 
-            public void ctv(Bullet b)
+            public void Update(Bullet b)
             {
                 img.x = b.x;
                 img.y = b.y;
@@ -181,7 +181,7 @@ namespace NowherePatrol.Entities
                 if (vanishing >= 90) b.destroy();
             }
 
-            public void ctw(SpriteBatch T)
+            public void Render(SpriteBatch T)
             {
                 img.shader = (Scene.t + of) % 10 == 0 ? Enemy.flash : null;
                 img.render(T);
