@@ -129,7 +129,7 @@ namespace NowherePatrol.Entities {
 		public static void Ricochet(float[] stuff) {
 			var dir = setdirection(true);
 
-			var g = new oj();
+			var g = new RicochetShot();
             g.img = new Animation(items_other, FP.array(0), 1, new Rectangle(72, 8, 40, 32), 40, 32);
             g.img.centerOrigin();
 			int[] diffs = new int[]{4, 6, 8};
@@ -190,7 +190,7 @@ namespace NowherePatrol.Entities {
             Scene.BackEmit.play(FX.Shrink, FP.array((float)player.x, (float)player.y, (float)2, (float)(-Math.Atan2(direc.Y != 0 ? -1 : direc.Y, -direc.X)) * -57.29578f + 15f, (float)30), FX.MedFlashAnim);
             Scene.BackEmit.play(FX.Shrink, FP.array((float)player.x, (float)player.y, (float)2, (float)(-Math.Atan2(direc.Y != 0 ? -1 : direc.Y, -direc.X)) * -57.29578f - 15f, (float)30), FX.MedFlashAnim);
             g.stoppedbullet = Scene.timeStop;
-            g.dial = new Bullet(null, X, Y - 8, new Bullet.Action(g.cte));
+            g.dial = new Bullet(null, X, Y - 8, new Bullet.Action(g.Update));
 			g.dial.mask = Polygon.Square(8, 8, -4, -4);
 			g.dial.type = CollideType.attack;
 			g.dial.HP = 1;
@@ -200,11 +200,11 @@ namespace NowherePatrol.Entities {
 			g.dial.ignore = CollideType.jumpthrough;
 			g.dial.interruptmax = 7;
 			g.cam = Game1.cam;
-			g.dial.horizontalCollide = g.ctf;
+			g.dial.horizontalCollide = g.BounceOffWall;
 			bool sp = Scene.timeStop;
             if (stuff.Length >= 3) sp = false;
-            g.dial.verticalCollide = g.ctg;
-			g.dial.RenderScript = new RENDER(g.cth);
+            g.dial.verticalCollide = g.BounceOffFloorOrCeiling;
+			g.dial.RenderScript = new RENDER(g.Render);
 			FP.world.add(g.dial);
 			// Layer is lowered after the world add.
 			g.dial.layer -= 1;

@@ -192,7 +192,7 @@ namespace NowherePatrol.Entities
         /// A ricochet shot: flies along dirangle, turns back off walls, floors and ceilings, and
         /// ends when its bounces or its delay run out.
         /// </summary>
-        private sealed class oj
+        private sealed class RicochetShot
         {
             public Animation img;
             public float angle, secondangle, delay, spinspeed, offsetangle, dirangle, speed;
@@ -201,7 +201,7 @@ namespace NowherePatrol.Entities
             public Bullet dial;
             public Camera cam;
 
-            public void cte(Bullet b)
+            public void Update(Bullet b)
             {
                 delay--;
                 if (delay <= 0 || bouncecount <= 0) b.destroy();
@@ -234,19 +234,19 @@ namespace NowherePatrol.Entities
                 Scene.Emit.play(FX.HitPuff, FP.array(dial.x + FP.randrange(8), dial.y + FP.randrange(8)), FX.HitPuffAnim);
             }
 
-            public void ctf()
+            public void BounceOffWall()
             {
                 dirangle = MathHelper.Pi - dirangle;
                 Bounced();
             }
 
-            public void ctg()
+            public void BounceOffFloorOrCeiling()
             {
                 dirangle = -dirangle;
                 Bounced();
             }
 
-            public void cth(SpriteBatch T)
+            public void Render(SpriteBatch T)
             {
                 img.x = dial.x;
                 img.y = dial.y;
