@@ -677,7 +677,7 @@ namespace NowherePatrol.Entities
             }
         }
 
-        private sealed partial class nz
+        private sealed partial class BeamLauncher
         {
             public float dir;
             public bool shot;
@@ -685,17 +685,17 @@ namespace NowherePatrol.Entities
             /// <summary>
             /// Decelerates the launcher. When its speed reverses direction, it fires the beam once.
             /// </summary>
-            public void csl(Bullet b)
+            public void Update(Bullet b)
             {
-                oa e = new oa();
+                LauncherBullet e = new LauncherBullet();
                 e.b = b;
                 e.b.spd.X = FP.lerp(e.b.spd.X - 0.05f * dir, 0f, 0.25f);
                 // The shot flag makes sure the beam is built only once per launcher.
                 if (!shot && FP.sign(e.b.spd.X) != dir)
                 {
-                    ob d = new ob();
-                    d.csm = e;
-                    d.csn = this;
+                    Beam d = new Beam();
+                    d.launcherBullet = e;
+                    d.launcher = this;
                     shot = true;
                     d.s = new Spritemap(Game1.Request<Texture2D>("graphics/entity/items_other"), new Rectangle(0, 64, 48, 32), 16, 32, null);
                     d.s2 = new Spritemap(Game1.Request<Texture2D>("graphics/entity/items_other"), new Rectangle(0, 64, 48, 32), 16, 32, null);
@@ -709,12 +709,12 @@ namespace NowherePatrol.Entities
                     d.s3 = (Spritemap) d.s.Clone();
                     d.flickerSize = false;
                     d.life = 60;
-                    d.updater = new Bullet(e.b.x, e.b.y, null, new Bullet.Action(d.cso));
-                    d.body = new Bullet(e.b.x + 32f * dir, e.b.y, d.s2, new Bullet.Action(d.csp));
+                    d.updater = new Bullet(e.b.x, e.b.y, null, new Bullet.Action(d.UpdateLife));
+                    d.body = new Bullet(e.b.x + 32f * dir, e.b.y, d.s2, new Bullet.Action(d.UpdateBody));
                     d.body.HP = 100f;
                     d.body.type = CollideType.attack;
-                    d.end = new Bullet(e.b.x + 40f * dir, e.b.y, d.s3, new Bullet.Action(d.csq));
-                    Bullet start = new Bullet(e.b.x + 16f * dir, e.b.y, d.s, new Bullet.Action(d.csr));
+                    d.end = new Bullet(e.b.x + 40f * dir, e.b.y, d.s3, new Bullet.Action(d.UpdateEnd));
+                    Bullet start = new Bullet(e.b.x + 16f * dir, e.b.y, d.s, new Bullet.Action(d.UpdateStart));
                     // All five parts share priority 2 so they update together.
                     e.b.priority = start.priority = d.body.priority = d.end.priority = d.updater.priority = 2;
                     FP.world.add(start);
@@ -724,15 +724,15 @@ namespace NowherePatrol.Entities
                 }
             }
 
-            internal sealed class oa
+            internal sealed class LauncherBullet
             {
                 public Bullet b;
             }
 
-            internal sealed partial class ob
+            internal sealed partial class Beam
             {
-                public oa csm;
-                public nz csn;
+                public LauncherBullet launcherBullet;
+                public BeamLauncher launcher;
                 public Spritemap s;
                 public Spritemap s2;
                 public Spritemap s3;

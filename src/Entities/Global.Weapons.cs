@@ -10,7 +10,7 @@ namespace NowherePatrol.Entities
 {
     /// <summary>
     /// The weapon state that no other part of Global declares: the lost field parts of Ctx (the homing
-    /// shot of trackbullet/trackbullet2), RiftCastPiece/RiftCastPiece.RiftCastPieceState (a rift piece) and nz.ob (a beam), and the helpers of
+    /// shot of trackbullet/trackbullet2), RiftCastPiece/RiftCastPiece.RiftCastPieceState (a rift piece) and BeamLauncher.Beam (a beam), and the helpers of
     /// PadLock, Ricochet and bonusbullet.
     /// </summary>
     public partial class Global : Entity
@@ -257,12 +257,12 @@ namespace NowherePatrol.Entities
             }
         }
 
-        private sealed partial class nz
+        private sealed partial class BeamLauncher
         {
-            internal sealed partial class ob
+            internal sealed partial class Beam
             {
                 /// <summary>The beam's life: it opens, holds, then closes and removes the launcher.</summary>
-                public void cso(Bullet b)
+                public void UpdateLife(Bullet b)
                 {
                     life--;
                     flickerSize = !flickerSize;
@@ -270,34 +270,34 @@ namespace NowherePatrol.Entities
                     s.scaleY = s2.scaleY = s3.scaleY = FP.lerp(s.scaleY, h, 0.3f);
                     if (life <= 0)
                     {
-                        csm.b.destroy();
+                        launcherBullet.b.destroy();
                         b.destroy();
                     }
                 }
 
                 /// <summary>The body stretches out to 12 cells and hurts what it covers.</summary>
-                public void csp(Bullet b)
+                public void UpdateBody(Bullet b)
                 {
                     s2.scaleX = FP.approach(s2.scaleX, 12f, 1f);
-                    b.x = csm.b.x + 32f * csn.dir;
-                    b.y = csm.b.y;
+                    b.x = launcherBullet.b.x + 32f * launcher.dir;
+                    b.y = launcherBullet.b.y;
                     int w = (int)(16 * s2.scaleX), h = (int)(32 * s2.scaleY);
-                    b.mask = Polygon.Square(Math.Max(w, 1), Math.Max(h, 1), csn.dir < 0 ? -w : 0, -h / 2);
+                    b.mask = Polygon.Square(Math.Max(w, 1), Math.Max(h, 1), launcher.dir < 0 ? -w : 0, -h / 2);
                     b.DMG = 0.0005f;
                     if (life <= 0) b.destroy();
                 }
 
-                public void csq(Bullet b)
+                public void UpdateEnd(Bullet b)
                 {
-                    b.x = body.x + 16 * s2.scaleX * csn.dir;
+                    b.x = body.x + 16 * s2.scaleX * launcher.dir;
                     b.y = body.y;
                     if (life <= 0) b.destroy();
                 }
 
-                public void csr(Bullet b)
+                public void UpdateStart(Bullet b)
                 {
-                    b.x = csm.b.x + 16f * csn.dir;
-                    b.y = csm.b.y;
+                    b.x = launcherBullet.b.x + 16f * launcher.dir;
+                    b.y = launcherBullet.b.y;
                     if (life <= 0) b.destroy();
                 }
             }
