@@ -1311,10 +1311,10 @@ namespace NowherePatrol
 				}, delegate()
 				{
 					// The cut-in ends. After boss 5 (whose results fade out in the room) it leaves the
-					// stage as GanderState.End in EntityScripts.7 does: to level select (in Endurance
+					// stage as GanderState.End in EntityScripts.PianomanDrowsySmurfGander.cs does: to level select (in Endurance
 					// on to the next stage), or on a bad end outside level select to the ending in
 					// "cutscenes". In the finale the figure gives way to the finale MURKY (as Murky's
-					// chase in EntityScripts.8 hands over) and the player gets the controls back. The
+					// chase in EntityScripts.DrowsyMurkyHover.cs hands over) and the player gets the controls back. The
 					// INITFINALE trigger added with it turns hover on, as GanderState does in its cut-in
 					// (not from the room's start: a hovering player never lands from the jump above).
 					// After boss 5 it waits for the results to close: a "no" to their prompts fades them out

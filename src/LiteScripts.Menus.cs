@@ -11,7 +11,7 @@ namespace NowherePatrol
     /// <summary>
     /// The menu parts that ShowMenu and GeneratePanels name but that had no class form: the title
     /// and pause screens and the controls rebind (ported from the LiteScripts(LiteEntity)
-    /// constructor in LiteScripts.7.cs), the field part of PanelsState and its confirm.
+    /// constructor in LiteScripts.MenuSetup.cs), the field part of PanelsState and its confirm.
     /// </summary>
     public partial class LiteScripts : Script
     {

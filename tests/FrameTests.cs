@@ -106,7 +106,7 @@ namespace NowherePatrol.Tests
         [Fact]
         public void RanksRunFromSPlusAtParWithBothBadgesToCMinusWithoutScore()
         {
-            // The results screen's table and lookup (src/LiteScripts.3.cs LEVELEND, src/LiteScripts.15.cs) over
+            // The results screen's table and lookup (src/LiteScripts.LevelEnd.cs LEVELEND, src/LiteScripts.LevelResultsRender.cs) over
             // LBRecord.GetRank.
             string[] ranks = "S+,S,S-,A+,A,A-,B+,B,B-,C+,C,C-".Split(',');
             string Rank(int level, int score, Cheevo badges)

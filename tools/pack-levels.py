@@ -53,7 +53,7 @@ sides = [mark('left', 16, 112, 16, 32), mark('right', 288, 112, 16, 32), mark('s
 walls = [mark('wall_left', 0, 0, 16, 144), mark('wall_right', 304, 0, 16, 144)]
 hover = mark('INITFINALE', 0, 0, 320, 180)  # LiteScripts.INITFINALE: on its first update the player hovers and drifts with CAM
 
-# room name: (width in screens, document); names = Global.LevelList InitRoom values (src/Entities/Global.5.cs). Boss = ScriptFoe
+# room name: (width in screens, document); names = Global.LevelList InitRoom values (src/Entities/Global.GameVariables.cs). Boss = ScriptFoe
 # labelled with its registered initializer; markers = the labels its script and closure look up.
 stages = {
     'miniboss 1': stage(foe('KNIGHT', 224, 80), sides + [mark('midpoint', 152, 112, 16, 32)]),   # KNIFEHOOF

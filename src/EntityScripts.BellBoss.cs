@@ -11,7 +11,7 @@ namespace NowherePatrol
 {
     public partial class EntityScripts : NowherePatrol.Engine.Script
     {
-        // The piano boss's scopes (PianoBoss, BossFight.Second.f.cs), kept under their readable names:
+        // The piano boss's scopes (PianoBoss, EntityScripts.PawnScopesAndPianoBoss.cs), kept under their readable names:
         // CenterMove is the outswing step, SlamScope the rise, ZigScope/ZagScope the up/down
         // steps and InitScope the weak point's hooks; their events scope is PianoBoss's PianoAction.
         private sealed partial class PianoBoss

@@ -13,7 +13,7 @@ namespace NowherePatrol
 {
     public partial class EntityScripts : Engine.Script
     {
-        // FlyerBoss's scopes (EntityScriptScene.cs) under other names: this part of BridgeShift is
+        // FlyerBoss's scopes (EntityScripts.FlyerBoss.cs) under other names: this part of BridgeShift is
         // its Finish, SwoopMove is the reposition step and its call is the Pattern.
         private sealed partial class FlyerBoss
         {

@@ -12,7 +12,7 @@ namespace NowherePatrol
     public partial class EntityScripts : Script
     {
         // The knight's update/pattern part; its render and attack steps are the other part of
-        // the same closure (.12).
+        // the same closure (EntityScripts.KnightFightMoves.cs).
         /// <summary>KNIFEHOOF (miniboss 1): the fight runs in KnightFight.</summary>
         public static void KNIGHT(Entity _E)
         {
@@ -239,7 +239,7 @@ namespace NowherePatrol
                         var dd = dir;
                         var shotangle = 0f;
                         var flagged = inversepercent;
-                        // The windup and the shot are KnightAttack's steps (.12); the flags pick
+                        // The windup and the shot are KnightAttack's steps (EntityScripts.KnightFightMoves.cs); the flags pick
                         // the bullet (2048 knight_spam, 4096 knight_raytrack, else knight_slash).
                         var slash = new KnightAttack { Owner = this, flags = flags };
 

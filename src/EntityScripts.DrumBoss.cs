@@ -14,7 +14,7 @@ namespace NowherePatrol
 {
     public partial class EntityScripts : Script
     {
-        // BellBoss: the fist's sweep part (.17 FistScope).
+        // BellBoss: the fist's sweep part (EntityScripts.BellBoss.cs FistScope).
         private sealed partial class BellBoss
         {
             internal sealed partial class FistScope
@@ -570,7 +570,7 @@ namespace NowherePatrol
             }
         }
 
-        // BridgeScript's field and pattern part (.20 holds its update, render and BridgeShot).
+        // BridgeScript's field and pattern part (EntityScripts.BridgeBoss.cs holds its update, render and BridgeShot).
         private sealed partial class BridgeScript
         {
             public ScriptFoe E;
