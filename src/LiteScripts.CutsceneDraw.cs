@@ -75,7 +75,7 @@ namespace NowherePatrol {
 								c_cloud.frame = 1;
 								c_cloud.scale = 0.25f+(float)Math.Abs(Math.Sin(Scene.t*0.005f))*0.66f;
 								c_cloud.x = (float)Math.Floor(Game1.cam.UnCentered.X+64+16+(float)Math.Floor(Math.Sin(Scene.t*0.02f)*8)+cloudo.Y);
-								c_cloud.y = (float)Math.Floor(Game1.cam.UnCentered.Y+90+(float)Math.Floor(Math.Cos(Scene.t*0.01f)*32) - cloudo.X);
+								c_cloud.y = (float)Math.Floor(Game1.cam.UnCentered.Y+Game1.HALFHEIGHT+(float)Math.Floor(Math.Cos(Scene.t*0.01f)*32) - cloudo.X);
 								c_cloud.render(T);
 								light.x = c_cloud.x;light.y = c_cloud.y;light.scale = c_cloud.scale*0.25f;
 								light.render(T);
@@ -89,7 +89,7 @@ namespace NowherePatrol {
 							}
 						} else {
 							c_cloud.x = (float)Math.Floor(Game1.cam.UnCentered.X+64-16+(float)Math.Floor(Math.Sin(Scene.t*0.02f)*8)+cloudo.Y);
-							c_cloud.y = (float)Math.Floor(Game1.cam.UnCentered.Y+90+(float)Math.Floor(Math.Cos(Scene.t*0.01f)*48) - cloudo.X);
+							c_cloud.y = (float)Math.Floor(Game1.cam.UnCentered.Y+Game1.HALFHEIGHT+(float)Math.Floor(Math.Cos(Scene.t*0.01f)*48) - cloudo.X);
 							c_cloud.visible = false;
 							c_cloud.render(T);
 							light.x = c_cloud.x;light.y = c_cloud.y;light.scale = c_cloud.scale*0.5f;

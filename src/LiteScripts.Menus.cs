@@ -140,7 +140,7 @@ namespace NowherePatrol
                     {
                         Button b = main.children[j];
                         owner.menutext.text = b.label;
-                        b.Position = new Vector2(Game1.cam.UnCentered.X + 160, Game1.cam.UnCentered.Y + 180 - 16 - 4);
+                        b.Position = new Vector2(Game1.cam.UnCentered.X + Game1.HALFWIDTH, Game1.cam.UnCentered.Y + Game1.HEIGHT - 16 - 4);
                         b.height = 12;
                         owner.menutext.position = b.Position;
                         owner.menutext.color = Color.White;

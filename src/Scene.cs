@@ -917,8 +917,8 @@ namespace NowherePatrol
                     g.ALIGNTEXT.alignment = gfx.Align.right;
                     g.ALIGNTEXT.text = "Sending Leaderboard...";
                     g.ALIGNTEXT.DropShadow = true;
-                    g.ALIGNTEXT.x = (Game1.cam.UnCentered.X + 320);
-                    g.ALIGNTEXT.y = (Game1.cam.UnCentered.Y + 180 - 16);
+                    g.ALIGNTEXT.x = (Game1.cam.UnCentered.X + Game1.WIDTH);
+                    g.ALIGNTEXT.y = (Game1.cam.UnCentered.Y + Game1.HEIGHT - 16);
                     g.ALIGNTEXT.render(spritebatch);
                 }
             endbatch();

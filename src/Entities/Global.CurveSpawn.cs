@@ -80,17 +80,17 @@ namespace NowherePatrol.Entities
                     b.onGround = false;
                     // The bounce area is 320 wide and LEFT tall, measured from the camera's
                     // top-left corner.
-                    if (b.x >= Game1.cam.UnCentered.X + 320 || b.x <= Game1.cam.UnCentered.X)
+                    if (b.x >= Game1.cam.UnCentered.X + Game1.WIDTH || b.x <= Game1.cam.UnCentered.X)
                         b.horizontalCollide();
                     if (b.y >= Game1.cam.UnCentered.Y + LEFT || b.y <= Game1.cam.UnCentered.Y)
                         b.verticalCollide();
                     // The bounce cooldowns only count down while the bullet is at least 32 px
                     // inside the edge. This keeps it from re-bouncing while it leaves the edge.
-                    if (b.x <= Game1.cam.UnCentered.X + 320 - 32 && b.x >= Game1.cam.UnCentered.X + 32)
+                    if (b.x <= Game1.cam.UnCentered.X + Game1.WIDTH - 32 && b.x >= Game1.cam.UnCentered.X + 32)
                         bounced = FP.approach(bounced, 0, 1);
                     if (b.y <= Game1.cam.UnCentered.Y + LEFT - 32 && b.y >= Game1.cam.UnCentered.Y + 32)
                         bouncey = FP.approach(bouncey, 0, 1);
-                    while (b.x > Game1.cam.UnCentered.X + 320 || b.x < Game1.cam.UnCentered.X)
+                    while (b.x > Game1.cam.UnCentered.X + Game1.WIDTH || b.x < Game1.cam.UnCentered.X)
                     {
                         // f is 1 past the far edge and -1 before the near one. The speed is
                         // pointed inward and the bullet is stepped 1 px back per pass until it is
@@ -141,7 +141,7 @@ namespace NowherePatrol.Entities
                         bulletspeed += 3f;
                         float abs = Math.Abs(dial.spd.X);
                         int side;
-                        if (dial.x > cam.UnCentered.X + 160)
+                        if (dial.x > cam.UnCentered.X + Game1.HALFWIDTH)
                             side = -1;
                         else
                             side = 1;
