@@ -4,7 +4,7 @@ using NowherePatrol.Engine.graphics;
 using NowherePatrol.Entities;
 namespace NowherePatrol {
 	public partial class LiteScripts:Script {
-		private sealed partial class Cutscene {
+		private sealed partial class CutsceneScript {
 			public void Draw(Microsoft.Xna.Framework.Graphics.SpriteBatch T) {
 				float cudX = Game1.cam.UnCentered.X, cudY = Game1.cam.UnCentered.Y;
 				if(!end) {
@@ -196,7 +196,7 @@ namespace NowherePatrol {
 				Primitives2D.FillRectangle(T,cam.UnCentered,new Microsoft.Xna.Framework.Vector2(Game1.WIDTH,Game1.HEIGHT),new Microsoft.Xna.Framework.Color(Microsoft.Xna.Framework.Color.Black,fadet));
 			}
 			internal sealed class CardImpact {
-				public Cutscene owner;
+				public CutsceneScript owner;
 				public int _i;
 				public float ox;
 				public float oy;

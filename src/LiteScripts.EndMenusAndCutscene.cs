@@ -227,7 +227,7 @@ namespace NowherePatrol
             }
         }
 
-        private sealed partial class Cutscene
+        private sealed partial class CutsceneScript
         {
             public Image endmask;
             public Texture2D c_endmasktex;
@@ -268,7 +268,7 @@ namespace NowherePatrol
             public float scrollamount;
             public bool ended;
 
-            public Cutscene()
+            public CutsceneScript()
             {
             }
             /// <summary>
@@ -668,7 +668,7 @@ namespace NowherePatrol
                 int i = 4;
                 while (i-- > 0)
                 {
-                    NowherePatrol.LiteScripts.Cutscene.CardImpact s = new NowherePatrol.LiteScripts.Cutscene.CardImpact();
+                    NowherePatrol.LiteScripts.CutsceneScript.CardImpact s = new NowherePatrol.LiteScripts.CutsceneScript.CardImpact();
                     s.owner = this;
                     s._i = i;
                     // Even indices push right and odd indices push left. Only index 3 gets a

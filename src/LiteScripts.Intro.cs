@@ -44,7 +44,7 @@ namespace NowherePatrol
         private static void StartCutscene(LiteEntity E, bool intro, bool end)
         {
             LoadCutsceneImages();
-            var state = new Cutscene();
+            var state = new CutsceneScript();
             E.type = CollideType.reactor;
             E.mask = Polygon.Square(E.levelWidth, E.levelHeight);
             E.debugDraw = false;

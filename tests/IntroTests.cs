@@ -8,7 +8,7 @@ using Xunit;
 namespace NowherePatrol.Tests
 {
     /// <summary>
-    /// Room "cutscenes" (LiteScripts.INTRO and its closure Cutscene): the intro and its skip to the title, the ending with
+    /// Room "cutscenes" (LiteScripts.INTRO and its closure CutsceneScript): the intro and its skip to the title, the ending with
     /// its credits roll, the bad end, and the notification pop-up Global.update opens there.
     /// </summary>
     [Collection("game")]

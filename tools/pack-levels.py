@@ -79,7 +79,7 @@ stages = {
                          ent('LiteEntity', 240, 48, 16, 16, 'MPLATFORM', path=[(240, 48), (480, 48)])], screens=2),
 }
 
-# The intro/ending driver (LiteScripts.Cutscene) pans the CameraLock CAM and moves the room's tile layers (bg[3], alias "mid").
+# The intro/ending driver (LiteScripts.CutsceneScript) pans the CameraLock CAM and moves the room's tile layers (bg[3], alias "mid").
 backdrop = ''.join(layer(a, [(0, 0, 0, 0, 320, 180)]) for a in ('back', 'sky', 'mid', 'front'))
 scenery = lambda label: [ent('LiteEntity', 0, 0, 320, 180, label), ent('CameraLock', 0, 0, 320, 180, 'CAM', {'Lock X': 'True', 'Lock Y': 'True'})]
 
