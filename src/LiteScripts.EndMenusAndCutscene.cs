@@ -491,13 +491,13 @@ namespace NowherePatrol
                 this.fadet = 0f;
                 this.drawcredits = true;
             }
-            public void alq()
+            public void StartTitleDrop()
             {
                 this.vert = 1f;
                 this.t = 0f;
                 LiteScripts.movecam(0f, -32f);
             }
-            public void alr()
+            public void DropInTitle()
             {
                 this.t += World.Elapsed * LiteScripts.c(180f);
                 this.fadet = FP.lerp(1f, 0f, this.t);
@@ -506,7 +506,7 @@ namespace NowherePatrol
                 // 85 move.
                 this.talnevia.y = FP.lerp((float)Game1.cam.UnCentered.Y - 10f, (float)Game1.cam.UnCentered.Y + 90f - 5f, Easing.backInOut(this.t));
             }
-            public void als()
+            public void StartStarfieldCut()
             {
                 this.vert = 1f;
                 this.t = 0f;
@@ -516,14 +516,14 @@ namespace NowherePatrol
                 this.cut = 1;
                 LiteScripts.c_one.visible = true;
             }
-            public void alu()
+            public void FadeTitleAndOpenBars()
             {
                 this.t += World.Elapsed * LiteScripts.c(180f);
                 this.talnevia.color.A = (byte)FP.lerp(255f, 0f, this.t);
                 this.vert = FP.lerp(1f, 0.26666668f, Easing.quadInOut(this.t));
                 this.cam.Pos = FP.lerp(new Vector2((float)this.w, (float)this.h - 32f), new Vector2((float)this.w, (float)this.h), Easing.sineInOut(this.t));
             }
-            public void alv()
+            public void StartStarFall()
             {
                 this.t = 0f;
                 SceneEventHandler handler = new SceneEventHandler();
@@ -536,7 +536,7 @@ namespace NowherePatrol
                 }));
                 handler.Start();
             }
-            public void alw()
+            public void FollowFallingStar()
             {
                 this.t += World.Elapsed * LiteScripts.c(300f);
                 this.cam.Pos = FP.lerp(new Vector2((float)this.w, (float)this.h), new Vector2((float)this.w, (float)this.h + 360f), Easing.sineInOut(this.t));
@@ -546,7 +546,7 @@ namespace NowherePatrol
                 // The horizontal sway shrinks to zero as t reaches 1, so the star lands centred.
                 LiteScripts.c_star.x = (float)Game1.HALFWIDTH + (float)Math.Cos((double)((float)Scene.t * 0.05f)) * 64f * (1f - this.t);
             }
-            public void alx()
+            public void StartTowerCut()
             {
                 this.cut = 2;
                 this.t = 0f;
@@ -565,7 +565,7 @@ namespace NowherePatrol
             /// The fade-out runs only while fadet is positive. hori goes from 1 to 0.5 as fadet
             /// falls from 1 to 0.
             /// </summary>
-            public void aly()
+            public void RevealTowerAndStar()
             {
                 if (this.fadet > 0f)
                 {
@@ -583,7 +583,7 @@ namespace NowherePatrol
             /// the scale at its own start, so the second pulse grows from the first's result by a
             /// further 0.2.
             /// </summary>
-            public void alz()
+            public void QueueStarPulses()
             {
                 int i;
                 for (i = 0; i < 2; i++)
@@ -605,7 +605,7 @@ namespace NowherePatrol
                     bn.AddListBefore(FP.array<SceneEvent>(array));
                 }
             }
-            public void ama()
+            public void FlashAndHideMonsters()
             {
                 Ent.Global.WhiteFlash = new Vector2(1f, 0.05f);
                 // Both monster animations are hidden together. mons must have at least two
@@ -613,7 +613,7 @@ namespace NowherePatrol
                 this.mons[0].visible = (this.mons[1].visible = false);
 
             }
-            public void amb()
+            public void StartCrewCut()
             {
                 LiteScripts.c_star.scale = 0.1f;
                 LiteScripts.c_one.visible = true;
@@ -639,7 +639,7 @@ namespace NowherePatrol
                 }));
                 handler.Start();
             }
-            public void amc()
+            public void RaiseCrew()
             {
                 // The fade-in only runs in the first half of the move.
                 if (this.t < 0.5f && this.fadet > 0f)
@@ -650,7 +650,7 @@ namespace NowherePatrol
                 LiteScripts.c_crew.y = FP.lerp(0f, -8f, Easing.sineInOut(this.t)) + 16f;
                 this.cam.Pos = FP.lerp(new Vector2((float)this.w, (float)this.h), new Vector2((float)this.w, (float)this.h + 16f), Easing.sineInOut(this.t));
             }
-            public void amd()
+            public void StartCharacterCards()
             {
                 LiteScripts.c_star.x = (float)Game1.HALFWIDTH;
                 LiteScripts.c_star.y = (float)Game1.HALFHEIGHT;
@@ -661,7 +661,7 @@ namespace NowherePatrol
                 this.fadet = 0f;
                 LiteScripts.movecam(0f, 0f);
             }
-            public void ame()
+            public void QueueCardImpacts()
             {
                 // Creates four impact events, counting i from 3 down to 0. Each is put ahead of
                 // the queue, so they play in order 0 to 3.
@@ -682,19 +682,19 @@ namespace NowherePatrol
                 }));
                 }
             }
-            public void amf()
+            public void StartClosingShake()
             {
                 this.t = 0f;
                 // The Z component appears to be the shake length: it is the value ami checks for
                 // non-zero.
                 Scene.DoShake = new Vector3(3f, 3f, 180f);
             }
-            public void amg()
+            public void CloseBars()
             {
                 this.t += World.Elapsed * LiteScripts.c(180f);
                 this.vert = FP.lerp(0.08888889f, 1f, Easing.backIn(this.t));
             }
-            public void amh()
+            public void FinishIntro()
             {
                 this.endintro = true;
             }

@@ -100,14 +100,14 @@ namespace NowherePatrol
             if (!end)
             {
                 se.AddList(
-                    Events.EasyEvent(180, state.alq, state.alr),
-                    Events.EasyEvent(180, state.als, state.alu),
-                    Events.EasyEvent(300, state.alv, state.alw),
-                    Events.EasyEvent(90, state.alx, state.aly),
-                    Events.EasyEvent(60, state.alz, null, state.ama),
-                    Events.EasyEvent(240, state.amb, state.amc),
-                    Events.EasyEvent(1, state.amd, null, state.ame),
-                    Events.EasyEvent(180, state.amf, state.amg, state.amh));
+                    Events.EasyEvent(180, state.StartTitleDrop, state.DropInTitle),
+                    Events.EasyEvent(180, state.StartStarfieldCut, state.FadeTitleAndOpenBars),
+                    Events.EasyEvent(300, state.StartStarFall, state.FollowFallingStar),
+                    Events.EasyEvent(90, state.StartTowerCut, state.RevealTowerAndStar),
+                    Events.EasyEvent(60, state.QueueStarPulses, null, state.FlashAndHideMonsters),
+                    Events.EasyEvent(240, state.StartCrewCut, state.RaiseCrew),
+                    Events.EasyEvent(1, state.StartCharacterCards, null, state.QueueCardImpacts),
+                    Events.EasyEvent(180, state.StartClosingShake, state.CloseBars, state.FinishIntro));
             }
             else
             {
