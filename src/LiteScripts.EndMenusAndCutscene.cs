@@ -275,7 +275,7 @@ namespace NowherePatrol
             /// Sets up the opening card. After 120 frames the fade factor drops over 60 frames,
             /// starting from the 1 set below.
             /// </summary>
-            public void akt()
+            public void OpenEndingCard()
             {
                 this.sparkle.vars[0] = 3f;
                 this.sparkle.vars[2] = -1f;
@@ -306,19 +306,19 @@ namespace NowherePatrol
                 }));
                 handler.Start();
             }
-            public void aku()
+            public void StartMurkyCredits()
             {
                 this.t = 0f;
                 this.drawcredits = true;
             }
-            public void akv()
+            public void SlideMurkyCardAside()
             {
                 // Once t passes 1, quintOut holds the card at 16. Nothing here clamps t.
                 this.cardx = FP.lerp(this.w / 2f - 64f, 16f, Easing.quintOut(this.t));
                 this.vert = 0.08888889f;
                 this.t += World.Elapsed * LiteScripts.c(60f);
             }
-            public void akw()
+            public void StartBadEndMurkDrop()
             {
                 this.sparkle.vars[0] = 4f;
                 LiteScripts.c_base.visible = false;
@@ -335,7 +335,7 @@ namespace NowherePatrol
                 }));
                 handler.Start();
             }
-            public void akx()
+            public void DropInMurkBadEnd()
             {
                 this.vert = 0.08888889f;
                 this.t += World.Elapsed * LiteScripts.c(90f);
@@ -344,21 +344,21 @@ namespace NowherePatrol
                 // The sprite drops from -64 to 90 over about 90 frames.
                 LiteScripts.c_murk.y = FP.lerp(-64f, 90f, Easing.quintInOut(this.t));
             }
-            public void aky()
+            public void StartBadEndFadeIn()
             {
                 this.sparkle.vars[0] = 4f;
                 LiteScripts.c_base.visible = false;
                 this.t = 0f;
             }
-            public void akz()
+            public void FadeInBadEnd()
             {
                 this.fadet -= World.Elapsed * 2f;
             }
-            public void ala()
+            public void FinishBadEndFadeIn()
             {
                 this.fadet = 0f;
             }
-            public void alb()
+            public void StartMurkFall()
             {
                 LiteScripts.c_murk.frame = 1;
                 this.vert = 0.08888889f;
@@ -373,14 +373,14 @@ namespace NowherePatrol
                 }));
                 handler.Start();
             }
-            public void alc()
+            public void DropMurkOffScreen()
             {
                 this.t += World.Elapsed * LiteScripts.c(60f);
                 this.cardx = this.w / 2f - 64f;
                 LiteScripts.c_murk.x = 64f;
                 LiteScripts.c_murk.y = FP.lerp(-64f, 244f, Easing.sineInOut(this.t));
             }
-            public void ald()
+            public void ShowBadEndCreditsCard()
             {
                 this.cardx = 16f;
                 LiteScripts.c_base.frame = 1;
@@ -389,16 +389,16 @@ namespace NowherePatrol
                 this.sparkle.vars[0] = 0f;
                 this.t = 0f;
             }
-            public void ale()
+            public void FadeInBadEndCreditsCard()
             {
                 this.fadet -= World.Elapsed;
             }
-            public void alf()
+            public void StartBadEndCredits()
             {
                 this.fadet = 0f;
                 this.drawcredits = true;
             }
-            public void alg()
+            public void StartGoodEndMurkDrop()
             {
                 this.sparkle.vars[0] = 4f;
                 this.sparkle.vars[1] = 1f;
@@ -418,14 +418,14 @@ namespace NowherePatrol
                 }));
                 handler.Start();
             }
-            public void alh()
+            public void DropInMurkGoodEnd()
             {
                 this.t += World.Elapsed * LiteScripts.c(90f);
                 this.cardx = this.w / 2f - 64f;
                 LiteScripts.c_murk.x = 64f;
                 LiteScripts.c_murk.y = FP.lerp(-64f, 90f, Easing.quintInOut(this.t));
             }
-            public void ali()
+            public void ShowCatcher()
             {
                 LiteScripts.c_murk.visible = false;
                 LiteScripts.c_catcher.visible = true;
@@ -439,15 +439,15 @@ namespace NowherePatrol
                 LiteScripts.c_base.visible = true;
                 this.t = 0f;
             }
-            public void alj()
+            public void FadeInCatcher()
             {
                 this.fadet -= World.Elapsed * 2f;
             }
-            public void alk()
+            public void FinishCatcherFadeIn()
             {
                 this.fadet = 0f;
             }
-            public void all()
+            public void StartFallerCatch()
             {
                 this.vert = 0.08888889f;
                 this.t = 0f;
@@ -464,7 +464,7 @@ namespace NowherePatrol
                 }));
                 handler.Start();
             }
-            public void alm()
+            public void LowerFallerToCatcher()
             {
                 this.t += World.Elapsed * LiteScripts.c(300f);
                 this.cardx = this.w / 2f - 64f;
@@ -473,7 +473,7 @@ namespace NowherePatrol
                 // This is a small 4-pixel bob around 128 to 136 while the faller descends.
                 LiteScripts.c_catcher.y = 132f + (float)Math.Cos((double)(this.t * 3f)) * 4f;
             }
-            public void aln()
+            public void ShowGoodEndCreditsCard()
             {
                 LiteScripts.c_faller.visible = false;
                 this.cardx = 16f;
@@ -482,11 +482,11 @@ namespace NowherePatrol
                 this.sparkle.vars[1] = 0f;
                 this.t = 0f;
             }
-            public void alo()
+            public void FadeInGoodEndCreditsCard()
             {
                 this.fadet -= World.Elapsed;
             }
-            public void alp()
+            public void StartGoodEndCredits()
             {
                 this.fadet = 0f;
                 this.drawcredits = true;

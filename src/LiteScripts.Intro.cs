@@ -111,21 +111,21 @@ namespace NowherePatrol
             }
             else
             {
-                se.Add(Events.EasyEvent(180, state.akt));
+                se.Add(Events.EasyEvent(180, state.OpenEndingCard));
                 if (state.murky)
-                    se.Add(Events.EasyEvent(60, state.aku, state.akv));
+                    se.Add(Events.EasyEvent(60, state.StartMurkyCredits, state.SlideMurkyCardAside));
                 else if (state.badend)
                     se.AddList(
-                        Events.EasyEvent(180, state.akw, state.akx),
-                        Events.EasyEvent(30, state.aky, state.akz, state.ala),
-                        Events.EasyEvent(60, state.alb, state.alc),
-                        Events.EasyEvent(60, state.ald, state.ale, state.alf));
+                        Events.EasyEvent(180, state.StartBadEndMurkDrop, state.DropInMurkBadEnd),
+                        Events.EasyEvent(30, state.StartBadEndFadeIn, state.FadeInBadEnd, state.FinishBadEndFadeIn),
+                        Events.EasyEvent(60, state.StartMurkFall, state.DropMurkOffScreen),
+                        Events.EasyEvent(60, state.ShowBadEndCreditsCard, state.FadeInBadEndCreditsCard, state.StartBadEndCredits));
                 else
                     se.AddList(
-                        Events.EasyEvent(180, state.alg, state.alh),
-                        Events.EasyEvent(30, state.ali, state.alj, state.alk),
-                        Events.EasyEvent(300, state.all, state.alm),
-                        Events.EasyEvent(60, state.aln, state.alo, state.alp));
+                        Events.EasyEvent(180, state.StartGoodEndMurkDrop, state.DropInMurkGoodEnd),
+                        Events.EasyEvent(30, state.ShowCatcher, state.FadeInCatcher, state.FinishCatcherFadeIn),
+                        Events.EasyEvent(300, state.StartFallerCatch, state.LowerFallerToCatcher),
+                        Events.EasyEvent(60, state.ShowGoodEndCreditsCard, state.FadeInGoodEndCreditsCard, state.StartGoodEndCredits));
             }
             se.Start();
         }
