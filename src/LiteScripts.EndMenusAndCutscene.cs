@@ -685,7 +685,7 @@ namespace NowherePatrol
             public void StartClosingShake()
             {
                 this.t = 0f;
-                // The Z component appears to be the shake length: it is the value ami checks for
+                // The Z component appears to be the shake length: it is the value Update checks for
                 // non-zero.
                 Scene.DoShake = new Vector3(3f, 3f, 180f);
             }
@@ -698,7 +698,7 @@ namespace NowherePatrol
             {
                 this.endintro = true;
             }
-            public void ami(object o)
+            public void Update(object o)
             {
                 if (this.cament == null)
                 {

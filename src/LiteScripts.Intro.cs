@@ -93,7 +93,7 @@ namespace NowherePatrol
             state.sparkle.label = LiteEntity.MANUAL;
             CUTSCENESHADER(state.sparkle);
 
-            E.Update = state.ami;
+            E.Update = state.Update;
             E.Render = state.Draw;
 
             SceneEventHandler se = state.se;
