@@ -215,7 +215,7 @@ namespace NowherePatrol.Engine.graphics
         public void removeIndex(int vertex)
         {
             // Every triangle that uses the vertex is blanked, because the loop carries on after
-            // the first match. The index buffer is updated from the array after each change.
+            // the first match. The index buffer is then updated from the array once.
             for (int i = 0; i < indices16Bit.Length; i++)
             {
                 ushort tmp = indices16Bit[i];
@@ -251,9 +251,9 @@ namespace NowherePatrol.Engine.graphics
                             indices16Bit[i] = z;
                         break;
                     }
-                    indexBuffer.SetData(indices16Bit);
                 }
             }
+            indexBuffer.SetData(indices16Bit);
         }
         
 
