@@ -350,5 +350,18 @@ namespace NowherePatrol.Tests
             game.Frames(2);
             Assert.Equal(Microsoft.Xna.Framework.Audio.SoundState.Playing, song.State);
         }
+
+        /// <summary>A sound that fails to play stops and disposes every sound, and the set is built again once.</summary>
+        [Fact]
+        public void AFailedSoundDisposesEverySoundAndTheSetIsBuiltAgain()
+        {
+            if (!Game1.UseAudio) return;
+            SoundArg[] old = Sound.sounds;
+            Sound.jump.sound.Dispose();                              // Play throws on a disposed instance
+            Sound.jump.Play();
+            Assert.All(old, s => Assert.True(s.sound.IsDisposed));
+            Assert.NotSame(old, Sound.sounds);
+            Assert.All(Sound.sounds, s => Assert.False(s.sound.IsDisposed));
+        }
     }
 }

@@ -182,14 +182,14 @@ namespace NowherePatrol.Engine
             {
                 if (!logged)
                     logged = true;
-                // On a play failure every sound is stopped and disposed, and the whole sound set
-                // is rebuilt; InitializeSound runs once per entry.
+                // On a play failure every sound is stopped and disposed, then the whole sound set
+                // is rebuilt once.
                 for (int i = 0; i < Sound.sounds.Length; i++)
                 {
                     Sound.sounds[i].sound.Stop();
                     Sound.sounds[i].sound.Dispose();
-                    NowherePatrol.Engine.Sound.InitializeSound();
                 }
+                NowherePatrol.Engine.Sound.InitializeSound();
             }
         }
 
