@@ -113,6 +113,14 @@ namespace NowherePatrol.Tests
             Assert.All(pellets, b => Assert.Equal(1, b.btype));
             Assert.True(pellets[0].x != spiral.x || pellets[0].y != spiral.y, "the first pellet did not move");
             Assert.True(game.Until(() => spiral.world == null, 200), "the script never reached destroy");
+
+            // A kind set by an expression that gives a fraction type is still a kind.
+            Global.AddScript("playtest_kind", "set type = 6 / 2\npause");
+            var kind = new Bullet(p.x + 100, p.y - 40, null, "playtest_kind");
+            FP.world.add(kind);
+            game.Frames(2);
+            Assert.Equal(3, kind.btype);
+            Global.scripts.RemoveAll(s => s.name == "playtest_kind");
             game.Goto("tutorial");
         }
 

@@ -1561,7 +1561,7 @@ namespace NowherePatrol.Entities
                                 Sound.bossshoot.Play();
                                 // Changing the kind re-runs full sprite and stat setup, which
                                 // resets HP, DMG and the scales.
-                                parseType((int)expereser.Evaluate());
+                                parseType(Convert.ToInt32(expereser.Evaluate()));
                                 break;
                             case (int)Foperations.Health:
                                 // Health is truncated to a whole number here.
