@@ -178,6 +178,11 @@ namespace NowherePatrol.Tests
             Assert.Equal(-2f, d.Y, 3);
             Assert.Equal(new Vector2(3, 0), FP.anchorTo(new Vector2(10, 0), Vector2.Zero, 3));
             Assert.Equal(new Vector3(0, 1, 0), FP.HSVtoRGB(480, 1, 1));
+            // Two projections that partly overlap share the same length either way round.
+            var a = new NowherePatrol.Engine.math.Projection { min = 0, max = 2 };
+            var b = new NowherePatrol.Engine.math.Projection { min = 1, max = 4 };
+            Assert.Equal(1f, a.getOverlap(b));
+            Assert.Equal(1f, b.getOverlap(a));
         }
 
         /// <summary>Replays reseed FP._random with the stored seed (src/Controls.cs); every helper must draw from it.</summary>

@@ -34,12 +34,12 @@ namespace NowherePatrol.Engine.math
         /// <param name="other">The other Projection instance.</param>
         public float getOverlap(Projection other)
         {
-            // Gives the span from the lower min to the higher max, the combined extent; [0,2] and
-            // [1,4] give 4 - 0 = 4.
+            // For two projections that partly overlap this is the length they share; [0,2] and
+            // [1,4] give 2 - 1 = 1 either way round.
             if (max > other.max)
-                return max - other.min;
-            else
                 return other.max - min;
+            else
+                return max - other.min;
         }
 
         /// <summary>
