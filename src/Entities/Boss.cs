@@ -38,6 +38,15 @@ namespace NowherePatrol.Entities
         public override void render(SpriteBatch spritebatch)
         {
             Vector2 pos = Game1.cam.UnCentered + new Vector2((float)(Game1.WIDTH / 2), (float)(Game1.HEIGHT - 16));
+            // The bar starts at pos: the frame's left end just before it, then the middle column
+            // stretched over HP pixels; the skull sits left of the frame, the name above it.
+            HPFrame.setpos(pos.X - HPFrame.width, pos.Y);
+            HPFrameMid.setpos(pos);
+            HPFrameMid.scaleX = HP;
+            Skull.setpos(HPFrame.x - Skull.width, pos.Y);
+            NameFrame.setpos(HPFrame.x, pos.Y - NameFrame.height);
+            Name.x = NameFrame.x + NameFrame.width;
+            Name.y = NameFrame.y;
 
             base.render(spritebatch);
         }
