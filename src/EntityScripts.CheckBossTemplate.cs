@@ -53,7 +53,7 @@ namespace NowherePatrol
 
             var weakness = new List<ScriptFoe>();
 
-            CameraLock cam = null;
+            CameraLock cam = FP.GetEntity("CAM") as CameraLock;
 
 
             // Fixed sequence handed to each laser shot as its n value, cycled by laserindex.
