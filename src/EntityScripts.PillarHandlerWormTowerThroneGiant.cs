@@ -354,8 +354,8 @@ namespace NowherePatrol {
                             if (posflipx != flipx) {
                                 foreach (ScriptFoe n in linkList) {
                                     if (n.layer == 0) continue;
-                                    xdif = (E.Position - E.Position).X;
-                                    ydif = (E.Position - E.Position).Y;
+                                    xdif = (n.Position - E.Position).X;
+                                    ydif = (n.Position - E.Position).Y;
                                     n.layer = -(layer + 3);
                                 }
 
